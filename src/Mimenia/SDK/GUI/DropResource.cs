@@ -1,0 +1,15 @@
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Resources;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Mimenia.SDK.GUI
+{
+    /// <summary>
+    /// Holds the image of a dropped resource.
+    /// </summary>
+    public class DropResource : MonoBehaviour
+    {
+        public Image image;
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class TypeSwitchAttribute : PropertyAttribute {
+
+	public System.Type[] types;
+	/// <summary>
+	/// Types offered to the inspector for the field.
+	/// </summary>
+	public TypeSwitchAttribute (System.Type[] types) {
+		this.types = types;
+	}
+	
+
+}

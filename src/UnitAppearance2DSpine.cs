@@ -1,0 +1,64 @@
+using UnityEngine;
+
+/// <summary>
+/// Spine look: animation names are set on the skeleton, not on an Animator.
+/// </summary>
+[RequireComponent(typeof (Billboard))]
+public class UnitAppearance2DSpine : UnitAppearance
+{
+    [HideInInspector] public SkeletonAnimation skeleton;
+
+    /// <summary>
+    /// Base Awake is skipped, so no Animator is looked up and no custom states are hashed.
+    /// </summary>
+    protected override void Awake()
+    {
+        skeleton = GetComponent<SkeletonAnimation>();
+        if (!skeleton)
+        {
+            skeleton = GetComponentInChildren<SkeletonAnimation>(true);
+        }
+        trans = transform;
+        right = Camera.main.transform.right;
+    }
+
+    public override void TriggerState(int activeStateID)
+    {
+    }
+
+    public override void OnMove(Vector3 position, float speed = 1)
+    {
+
+        CheckAnimDirection(position);
+        if (skeleton != null)
+            skeleton.AnimationName = "go";
+    }
+
+    public override void OnStop()
+    {
+        // Needs at least one idle name, or the index is out of range.
+        if (skeleton != null)
+            skeleton.AnimationName = idleAnimationStates[Random.Range(0, idleAnimationStates.Count)];
+
+    }
+
+    public override void OnDeath()
+    {
+    }
+
+    public override void OnAttack(Vector3 position)
+    {
+    }
+
+    public override void OnPause()
+    {
+    }
+
+    public override void TurnToPlayer()
+    {
+    }
+
+    public override void Flash()
+    {
+    }
+}
