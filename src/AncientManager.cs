@@ -6,7 +6,6 @@ using Mimenia.SDK.Game;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Tools;
-using Mimenia.SDK.Language;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Skills;
 using Mimenia.SDK.Achievements;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Json;
 
 /// <summary>
 /// Runs in edit mode as well; this component holds only its names and an empty data class.

@@ -28,7 +28,7 @@ public class DeskController:MonoBehaviour
 			// An icon shows only for an active or complete quest that has tasks and whose start
 			// time has passed. Anything else clears the sprite, including an empty slot or hidden
 			// quests.
-			if(!QuestManager.hideQuests && qi != null && (qi.state ==  QuestState.Active || qi.state == QuestState.Complete) && qi.tasks.Count > 0 && qi.time <= Tools.Clocks.time)
+			if(!QuestManager.hideQuests && qi != null && (qi.state ==  QuestState.Active || qi.state == QuestState.Complete) && qi.tasks.Count > 0 && qi.time <= Mimenia.SDK.Tools.Clocks.time)
 			{
 				if(qi.state == QuestState.Complete)
 					Icons[i].sprite = IconComplete;

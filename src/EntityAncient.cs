@@ -4,6 +4,8 @@ using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Prime31;
+using Mimenia.SDK.Plugins;
+using Entities = Mimenia.SDK.Entities;
 using UnityEngine;
 
 public class EntityAncient : Entities.EntityBase
@@ -218,7 +220,7 @@ public class EntityAncient : Entities.EntityBase
         IEntityView[] views = ViewObject.ViewInterfaces;
         if (views != null && views.Length > 0)
         {
-            foreach (AncientView i in views)
+            foreach (AncientView i in views.OfType<AncientView>())
             {
                 if (i != null)
                 {

@@ -20,7 +20,7 @@ public class EntityBuildData
 			// database has none.
 			if (_itemType == null)
 			{
-				var currency = ItemDatabase.instance.GetByCategory(ItemCategory.Currency);
+				var currency = ItemDatabase.instance.getByCategory(ItemCategory.Currency);
 				if (currency.Count > 0)
 					_itemType = (ItemData)currency[0];
 			}

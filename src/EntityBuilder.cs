@@ -79,7 +79,7 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent
         }
         // Only narrows the answer: with building forbidden or purchase refused, cancelling stays
         // allowed only if it already was and the purchase was not refused.
-        if ((GameCamera.GetRestrictions() & GameCamera.Bounds.NoBuilding) > 0 || _failedToAccept)
+        if ((GameCamera.GetRestrictions() & GameCamera.Restrictions.NoBuilding) > 0 || _failedToAccept)
         {
             // если запрещено строить или пользователь запретил закупку
             _isAllowed = _isAllowed && !_failedToAccept;
@@ -410,7 +410,7 @@ public class EntityBuilder : EntityBase, TentGenerator.ITent
         if (entity == null) { Debug.LogError("Entity with ID " + EntityID + " does not exists. Can't build it"); Destroy(); return; }
         // The finished entity takes the builder's position and controller; the builder itself is
         // then destroyed.
-        var spawn = EntityBase.Create(entity, ViewObjectPosition, controller: Controller);
+        var spawn = EntityBase.Create(entity, ViewObjectPosition, _controller: Controller);
         spawn.ViewObjectCreate(); 
         // For instant builds the finished entity's selection runs straight through to its end, so
         // its own first action happens at once.

@@ -6,6 +6,7 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tools;
 using UnityEngine;
+using Prime31;
 using Random = System.Random;
 
 [RequireComponent(typeof(ComponentFilter))]
@@ -81,10 +82,10 @@ public class EntityCustomer : EntityNPC
 			}
 			else Generator = quests.Entry as TaskData;
 		}
-		ShowLevel = EntityData.GetValue<int>("ShowLevel", 0);
+		ShowLevel = FilterValues.GetValue<int>(EntityData, "ShowLevel", 0);
 		// The quest level is never below the show level, so a customer never takes quests before
 		// it can be seen.
-		QuestLevel = Mathf.Max(ShowLevel, EntityData.GetValue<int>("QuestLevel", 0));
+		QuestLevel = Mathf.Max(ShowLevel, FilterValues.GetValue<int>(EntityData, "QuestLevel", 0));
 
 		Player.OnLevelUp += OnLevelUp;
 	}
@@ -153,7 +154,7 @@ public class EntityCustomer : EntityNPC
 	/// Returns false while idle, below the quest level, hidden, without a quest or without an
 	/// active spawner slot; the caller then falls back to wandering.
 	/// </summary>
-	public override bool TrySendToQuest(bool _instant)
+	public override bool TrySendToQuest(bool _instant = false)
 	{
 		if (CurrentEntityState == EntityState.IDLE) return false;
 

@@ -7,7 +7,7 @@ using Mimenia.SDK.Quests;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
-using Debug = Helpers.Debug;
+using Debug = UnityEngine.Debug;
 using Transform = UnityEngine.Transform;
 using Vector3 = UnityEngine.Vector3;
 

@@ -5,7 +5,7 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
-using Debug = Helpers.Debug;
+using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;
 
 [RequireComponent(typeof (ComponentJobQueueData))]
@@ -98,7 +98,7 @@ public class EntityRepairable : EntityBase , TentGenerator.ITent {
 		if( Map != null ) {
 			Map.IsDraggable = false;
 			var area = AreaManager.FindArea(ViewObjectPosition);
-			Map.IsClickableSet(this);
+			Map.IsClickableSet(this, true);
 			Map.OnSelectFirst += _b => {
 				if( !_b || RepairInfo == null ) {
 					return true;

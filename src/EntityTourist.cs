@@ -413,8 +413,8 @@ public class EntityTourist : EntityNPC
     private void MapOnBeforeDragEnd(ref bool _showConfirm)
     {
         // When the player drags this tourist's stall, the tourist reroutes to its new entrance.
-        if (currentTarget != null && Mimenia.SDK.Map.instance.DraggedObject != null &&
-                ReferenceEquals(Mimenia.SDK.Map.instance.DraggedObject.View.Entity, currentTarget)) unit.Move(currentTarget.GetTargetPosition());
+        if (currentTarget != null && Map.instance.DraggedObject != null &&
+                ReferenceEquals(Map.instance.DraggedObject.View.Entity, currentTarget)) unit.Move(currentTarget.GetTargetPosition());
     }
 
     protected override GameObject ViewObjectInstantiate(EntityData _entity)

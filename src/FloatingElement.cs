@@ -50,7 +50,7 @@ public class FloatingElement : SpawnableUI
                 // A destroyed target yields the canvas origin.
                 return Vector2.zero;
             }
-            return GetPosition(Target.position, Offset, _uiTarget, Space);
+            return FloatingElement.GetPosition(Target.position, Offset, _uiTarget, Space);
         }
     }
 

@@ -8,7 +8,6 @@ using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
 using Prime31;
-using Tapjoy;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -43,7 +43,7 @@ public class FriendsIcon : GUIItem
                 myFriend.OnServerResponse += CheckResponse;
                 switch (myFriend.Status)
                 {
-                    case SocialManager.SocialData.SaveStatus.Empty:
+                    case SocialManager.SocialData.SaveStatus.Unavailable:
                         SocialManager.DownLoadProfile(myFriend);
                         break;
                     case SocialManager.SocialData.SaveStatus.WaitingForResponse:

@@ -1,5 +1,4 @@
 using System;
-using Tutorials;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -124,7 +124,9 @@ public class ItemDescription {
 
 	public enum Type : byte {
 		info = 0,
-		info_use = 1
+		info_use = 1,
+		STORAGE = 2,
+		BAG = 3
 	}
 	public static readonly string[] Defaults;
 	/// <summary>

@@ -43,7 +43,7 @@ public class ItemObject : ClickerObjectBase
 		if (_item == null) return;
 
 		// When the inventory refuses the item, the object stays in the world and in Items.
-		if (!Player.Current.Items.AddItem(Item, gameObject)) return;
+		if (!Player.Current.Items.AddItem(Item, gameObject, Mimenia.SDK.Plugins.StatisticTag.COLLECT)) return;
 
 		Items.Remove(this);
 		// The item is cleared before the collect animation, so a second tap during it does

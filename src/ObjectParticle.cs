@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using Mimenia.SDK;
 
 /// <summary>
 /// Simple sprite particle with speed, gravity, drag and an optional floor bounce at local y = 0,

@@ -72,7 +72,7 @@ public class Players : MonoBehaviour {
 		Player.OnBeforeLoad += OnBeforeLoad;
 
 		player = Player.Current;
-		player.SetEnabled();
+		player.SetEnabled(true);
 		isLoading = true;
 		Instance.StartCoroutine(WaitForLoad(player.Load()));				
 	}

@@ -41,7 +41,7 @@ public class QuestActionPutReward : TutorialAction
         if (gotExp)
             UICountSlider.OnAnimationEnd += CheckAnim;
 
-        if (CollectMode != QuestActions.AutoCollectMode.Disabled)
+        if (CollectMode != QuestActions.AutoCollectMode.Manual)
         {
             if (TryComplete())
                 return;

@@ -4,7 +4,7 @@ using Mimenia.SDK.Entities;
 using Mimenia.SDK.Quests;
 using Prime31;
 using UnityEngine;
-using Logic = Mimenia.SDK.Quests.QuestLogic;
+using Logic = global::QuestLogic;
 
 /// <summary>
 /// Completes when the area with AreaIndex is unlocked.

@@ -8,7 +8,7 @@ using Mimenia.SDK.Quests;
 using JetBrains.Annotations;
 using Prime31;
 using UnityEngine;
-using Logic = Mimenia.SDK.Quests.QuestLogic;
+using Logic = global::QuestLogic;
 
 /// <summary>
 /// Item objective whose meaning depends on QuestKind: total gained, held in store, held then handed

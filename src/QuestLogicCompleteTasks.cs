@@ -6,7 +6,7 @@ using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
 using Prime31;
-using Logic = Mimenia.SDK.Quests.QuestLogic;
+using Logic = global::QuestLogic;
 
 /// <summary>
 /// Counts completed character tasks whose owner is Target, until Count are done.

@@ -7,7 +7,7 @@ using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
 using Prime31;
 using UnityEngine;
-using Logic = Mimenia.SDK.Quests.QuestLogic;
+using Logic = global::QuestLogic;
 
 /// <summary>
 /// Counts job starts or drop claims on buildings of one type or category; the target count is

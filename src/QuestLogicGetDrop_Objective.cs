@@ -5,7 +5,7 @@ using Mimenia.SDK.Quests;
 using JetBrains.Annotations;
 using Prime31;
 using UnityEngine;
-using Logic = Mimenia.SDK.Quests.QuestLogic;
+using Logic = global::QuestLogic;
 
 /// <summary>
 /// Drop collection target whose amount follows from the player's chance of getting the drop.

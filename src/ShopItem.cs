@@ -1,7 +1,6 @@
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Events;
-using Mimenia.SDK.Extensions;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Tools;
@@ -39,7 +38,7 @@ public class ShopItem : GUIItem, IDragHandler, IEndDragHandler, IBeginDragHandle
                 string Message = string.Empty;
                 // For a level failure, the first pack whose owned-count limit is not yet reached
                 // gives the level shown.
-                if ((Buyable & EntityData.CanBuyResult.FailNeedLevel) > 0) {
+                if ((Buyable & EntityData.CanBuyResult.FailInsufficientLevel) > 0) {
                     foreach (var Pack in _data.shopPacks) {
                         if (Player.Current.Entities.GetEntities(_data).Count < Pack.maxSelfCount && Message == string.Empty) {
                             Message = Pack.level.ToString();

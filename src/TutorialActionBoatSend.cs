@@ -1,5 +1,5 @@
 using UnityEngine;
-using Mimenia.SDK.Player;
+using static Mimenia.SDK.Player;
 using Mimenia.SDK.Tutorial;
 
 /// <summary>

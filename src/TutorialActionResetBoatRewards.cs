@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Player;
+using static Mimenia.SDK.Player;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tutorial;
 using UnityEngine;

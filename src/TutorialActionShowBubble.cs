@@ -73,7 +73,7 @@ public class TutorialActionShowBubble : TutorialAction
             }
             else
             {
-                Bubbles.ShowIcon(Bubbles.GetBubbleNode(target), Icon);
+                Bubbles.ShowIcon(Bubbles.GetBubbleNode(target), Icon, null);
             }
         }
         else
@@ -90,7 +90,7 @@ public class TutorialActionShowBubble : TutorialAction
             IconBubble iconBubble = group.bubbles[0] as IconBubble;
             if (iconBubble != null)
             {
-                iconBubble.Set(Icon);
+                iconBubble.Set(Icon, null);
             }
         }
     }

@@ -127,7 +127,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
         
         // If the entity is not yet affordable, the step waits in WaitForAvailable and
         // CheckAvailable moves it on when items change.
-        state = Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Ok ? 
+        state = Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Success ? 
             State.Shopping : State.WaitForAvailable;
         
         path = ShopWindow.instance.GetItemPath(Entity);
@@ -207,7 +207,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
         if (Player.Current.Entities.GetEntities(Entity).Count >= desiredCountTemp) 
             return false;
         
-        if (QuitIsUnbuyable && Entity.CanBuy(Player.Current) != EntityData.CanBuyResult.Ok)
+        if (QuitIsUnbuyable && Entity.CanBuy(Player.Current) != EntityData.CanBuyResult.Success)
             return false;
         
         return true;
@@ -218,7 +218,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
         if (state != State.WaitForAvailable)
             return;
         
-        if (Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Ok)
+        if (Entity.CanBuy(Player.Current) == EntityData.CanBuyResult.Success)
         {
             state = State.Shopping;
             UpdateStage();
@@ -289,7 +289,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
 
                     ShowPosition(false);
                     ShowMessage(TextClickShop, UITutorialInterface.TutorialPosition.OverHead);
-                    FloatingGUI.ArrowShow(Root, ShopButton.Instance.transform, Vector3.right, angle: -90);
+                    FloatingGUI.ArrowShow(Root, ShopButton.Instance.transform, Vector3.right, _rotation: -90);
                     // With UnblockOpenPart the map can be moved and zoomed while the shop is
                     // closed; otherwise only the shop button is usable.
                     GameCamera.Allow(this, UnblockOpenPart ? 
@@ -306,7 +306,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
                     ShowPosition(false);
                     ShowMessage(TextSelectCategory, UITutorialInterface.TutorialPosition.TopRight);
                     var obj = ShopWindow.instance.GetCategoryObject(path).gameObject;
-                    FloatingGUI.ArrowShow(Root, obj.transform, Vector3.right, angle: -90);
+                    FloatingGUI.ArrowShow(Root, obj.transform, Vector3.right, _rotation: -90);
                     GameCamera.Allow(this, GameCamera.Restrictions.None, null, obj);
                 }
                 else if (!ShopWindow.instance.IsSubcatSelected(path))
@@ -314,7 +314,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
                     ShowPosition(false);
                     var obj = ShopWindow.instance.GetSubcategoryObject(path);
                     ShowMessage(TextSelectSubcategory, UITutorialInterface.TutorialPosition.TopRight);
-                    FloatingGUI.ArrowShow(Root, obj.transform, Vector3.right, angle: -90);
+                    FloatingGUI.ArrowShow(Root, obj.transform, Vector3.right, _rotation: -90);
                     GameCamera.Allow(this, GameCamera.Restrictions.None, null, obj.gameObject);
                 }
                 else
@@ -343,7 +343,7 @@ public class TutorialPrefabBuyItem : TutorialPrefab
                             // offset away from the item.
                             if (entities.Count == 0)
                             {
-                                FloatingGUI.HandAppend(Root, itemTrans, pointTo: new Vector3(3f, -1f));
+                                FloatingGUI.HandAppend(Root, itemTrans, _offset: new Vector3(3f, -1f));
                             }
                             else
                             {

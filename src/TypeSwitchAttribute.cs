@@ -6,7 +6,7 @@ public class TypeSwitchAttribute : PropertyAttribute {
 	/// <summary>
 	/// Types offered to the inspector for the field.
 	/// </summary>
-	public TypeSwitchAttribute (System.Type[] types) {
+	public TypeSwitchAttribute (params System.Type[] types) {
 		this.types = types;
 	}
 	

@@ -49,7 +49,7 @@ public class UIAncientButton : MonoBehaviour, IPointerClickHandler
         Init(AncientManager.Instance.CurrentEntityAncient());
     }
 
-    void EntityAncient_OnEntityResearched(Entities.EntityBase obj)
+    void EntityAncient_OnEntityResearched(Mimenia.SDK.Entities.EntityBase obj)
     {
         Init(AncientManager.Instance.CurrentEntityAncient());
     }

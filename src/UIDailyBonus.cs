@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
 using System.Collections.Generic;
+using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.BannerRouter;
 using Pathfinding.Serialization.JsonFx;

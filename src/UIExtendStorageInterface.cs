@@ -1,4 +1,4 @@
-using Mimenia.SDK.Items.PlayerItems;
+using static Mimenia.SDK.Items.PlayerItems;
 using UnityEngine;
 using UnityEngine.UI;
 using Mimenia.SDK.GUI;

@@ -97,14 +97,14 @@ public abstract class UIFeedBase : WindowBase, ITargetedWindow {
     int id = _item != null ? _item.id : -1;
     int i = 0;
     // Walks the pool in index order until getElement returns null.
-    var findGameObject = pool.getElement(i++);
+    var findGameObject = pool.getElement(i++, false);
     while ( findGameObject != null ) {
       var item = findGameObject.GetComponent<DragItemPrefab>();
       if (item.ItemId == id) {
         return findGameObject.gameObject;
       }
 
-      findGameObject = pool.getElement(i++);
+      findGameObject = pool.getElement(i++, false);
     }
 
     return null;
@@ -433,7 +433,7 @@ public abstract class UIFeedBase : WindowBase, ITargetedWindow {
   /// <summary>
   /// Drags still running are ended so no item stays attached to the pointer.
   /// </summary>
-  public virtual void Close() {
+  public override void Close() {
     base.Close();
     var prefabList = GetComponentsInChildren<DragItemPrefab>();
     foreach ( var item in prefabList ) {

@@ -35,7 +35,7 @@ public class UIGarbageInterface : UIFeedBase
             {
                 // The branches look inverted by name; the item is queued when CanRemoveItem is
                 // false, and the storage window opens otherwise.
-                if (!Player.Current.Items.CanRemoveItem(garbageEntity.ItemRequired.id))
+                if (!Player.Current.Items.CanRemoveItem(garbageEntity.ItemRequired.id, 1))
                 {
                     AddInCollectedItem(garbageEntity);
                     StartQueueAdd(garbageEntity, garbageEntity.ItemRequired.icon);

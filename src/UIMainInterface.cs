@@ -218,7 +218,7 @@ public class UIMainInterface : MonoBehaviour {
 		yield return new WaitForSeconds(5);
 
         // This coroutine is not started in the shown code; ShowVoteInterface is the path in use.
-        while (GUIManager.Instanse.AnyWindowsOpened(false, true) || (GameCamera.GetRestrictions() & CameraRest.Move) != CameraRest.None)
+        while (GUIManager.Instanse.AnyWindowsOpened(false, true) || (GameCamera.GetRestrictions() & GameCamera.Restrictions.Move) != GameCamera.Restrictions.None)
         yield return null;
         UIVoteInterface.Show(()=>
         {

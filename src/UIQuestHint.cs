@@ -150,7 +150,7 @@ public class UIQuestHint : WindowBase, IPointerClickHandler
         titleText.text = recipe != null && recipe.Item.Count > 1 ? ItemDatabase.instance[id].name.CapitalLocalize() + "\r\nx" + recipe.Item.Count : ItemDatabase.instance[id].name.CapitalLocalize();
         descriptionText.gameObject.SetActive(true);
         // Names the producer when there is one, otherwise the item's own description.
-        descriptionText.text = producer != null ? Language.Get(LocaleKey, producer.name.CapitalLocalize()) : ItemDatabase.instance[id].GetDecription();
+        descriptionText.text = producer != null ? Language.Get(LocaleKey, producer.name.CapitalLocalize()) : ItemDatabase.instance[id].GetDecription(ItemDescription.Type.info);
 
         if (producer != null)
             InitProducer(producer.icon);

@@ -81,7 +81,7 @@ public class UIQuestNotification : MonoBehaviour, IPointerClickHandler
 	/// </summary>
 	bool CanShow
 	{
-		get { return Mimenia.SDK.Player.Active.IsCurrent() && (GameCamera.GetRestrictions() & GameCamera.RestrictionModes.ClickerCameraControl) <= 0 && !Mimenia.SDK.GUI.GUIManager.Instance.AnyWindowsOpened() && !UITutorialInterface.IsOpen(); }
+		get { return Mimenia.SDK.Player.Active.IsCurrent() && (GameCamera.GetRestrictions() & GameCamera.Restrictions.ClickerCameraControl) <= 0 && !Mimenia.SDK.GUI.GUIManager.Instance.AnyWindowsOpened() && !UITutorialInterface.IsOpen(); }
 	}
 
 	public void OnPointerClick(PointerEventData eventData)

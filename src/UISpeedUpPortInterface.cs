@@ -39,7 +39,7 @@ public class UISpeedUpPortInterface : WindowBase
     private void SpeedUp()
     {
         // Seconds left until the boat returns; the price is derived from that remaining time.
-        long time = Player.Current.BoatQuests.ReturnTime - Tools.Clocks.time;
+        long time = Player.Current.BoatQuests.ReturnTime - Mimenia.SDK.Tools.Clocks.time;
         int speedUpPrice = GamePricing.SpeedUpPrice(time);
         // At zero price nothing is paid, but the window still closes.
         if (speedUpPrice > 0) {

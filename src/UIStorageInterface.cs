@@ -2,7 +2,7 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Items.PlayerItems;
+using static Mimenia.SDK.Items.PlayerItems;
 using JetBrains.Annotations;
 using System;
 using System.Collections;
@@ -288,7 +288,7 @@ public class UIStorageInterface : WindowBase
             {
                 // Uses index i, so a zero-count item leaves its slot unfilled rather than shifting
                 // later items.
-                ClickableItemPrefab c = items.getElement(i);
+                ClickableItemPrefab c = items.getElement(i) as ClickableItemPrefab;
                 ((StorageItem)c).Init(item);
             }
             // Staggers the items so the whole list appears over about a tenth of AnimationTime.
@@ -302,7 +302,7 @@ public class UIStorageInterface : WindowBase
 		Show(_entity.Player.Items.GetStorage(_entity.name));
 	}
 	
-	public static UIStorageInterface Show (Storage _storage)
+	public static UIStorageInterface Show (Storage _storage = null)
 	{
 		// A null storage falls back to the first storage.
 		TargetStorage = _storage ?? Player.Current.Items.Storages[0];

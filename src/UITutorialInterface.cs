@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Candlelight;
-using Mimenia.SDK.Animation;
 using Mimenia.SDK.Data;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;

@@ -15,7 +15,7 @@ public class VCGiveItems : VCReactor<VCGiveItems.VersionUpdateInfo> {
 		foreach ( var itemPack in _pack.Packs ) {
 			if ( _player.level >= itemPack.LevelMin && _player.level <= itemPack.LevelMax ) {
 				// NoCheck is passed, so items are added without the usual processing checks.
-				_player.Items.AddItems( itemPack.Items, process: ProcessMethod.NoCheck, statisticTag: StatisticTag.DEBUG );
+				_player.Items.AddItems( itemPack.Items, _object: null, _method: ProcessMethod.NoCheck, _statisticTag: StatisticTag.DEBUG );
 			}
 		}
 	}

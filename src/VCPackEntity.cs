@@ -26,7 +26,7 @@ public class VCPackEntity : VCReactor<VCPackEntity.UpdatePack> {
 				queueData.DoCurrentJob();
 			}
 			foreach ( var drop in queueData.GetDrop() ) {
-				_player.Items.AddItem( drop.ID, drop.Count, statisticTag: StatisticTag.Entity );
+				_player.Items.AddItem( drop.ID, drop.Count, _object: null, _statisticTag: StatisticTag.Entity );
 			}
 			queueData.SetDrop( null );
 		}

@@ -4,7 +4,6 @@ using Mimenia;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Player.Analytics;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Purchases;
 using Mimenia.SDK.Quests;
@@ -370,7 +369,7 @@ public class ZooRewards : PlayerStored {
             if (cost != null) {
                 Payment.Pay(cost, StatisticTag.PURCHASE, delegate {
                     TakeReward(_info, _method, true, _display);
-                }, targetObject: targetObject.ViewGameObject);
+                }, viewAnchor: targetObject.ViewGameObject);
                 // Reports success when the payment is started, before the reward is actually
                 // granted.
                 return true;

@@ -57,7 +57,7 @@ namespace Mimenia.SDK {
 				ShowItemEffects();
 				Player.Current.Items.RemoveItem(
 					Player.Current.Items.Experience.id,
-					max
+					max, null, StatisticTag.LEVELUP
 					);
 
 				// The reward is read at the current level index before the increment, so
@@ -65,8 +65,8 @@ namespace Mimenia.SDK {
 				if ( instance.levels.IsInRange( Player.Current.level ) ) {
 					Player.Current.Items.EffectDelayBegin();
 					Player.Current.Items.AddItems( instance.levels[ Player.Current.level ].reward,
-					                               statisticTag: StatisticTag.LEVELUP,
-					                               process: ProcessMethod.NoCheck );
+					                               _object: null, _statisticTag: StatisticTag.LEVELUP,
+					                               _method: ProcessMethod.NoCheck );
 					lastEffect = Player.Current.Items.EffectDelayEnd();
 				}
 

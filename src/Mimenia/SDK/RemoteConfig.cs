@@ -6,6 +6,8 @@ using JsonObject = Prime31.JsonObject;
 using Mimenia.SDK.BannerRouter;
 using System.Collections.Generic;
 using Mimenia.SDK.Tools;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Plugins;
 
 namespace Mimenia.SDK
 {

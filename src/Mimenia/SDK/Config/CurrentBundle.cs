@@ -67,7 +67,13 @@ namespace Mimenia.SDK.Config
 				// unset; assigning a value other than None overrides that lookup.
 				if (_platform == PlatformType.None) {
 					StandardPurchasingModule module = StandardPurchasingModule.Instance ();
-					_platform = module.appStore;
+					switch (module.appStore) {
+					case AppStore.GooglePlay: _platform = PlatformType.ANDROID; break;
+					case AppStore.AmazonAppStore: _platform = PlatformType.AMAZON; break;
+					case AppStore.AppleAppStore: case AppStore.MacAppStore: _platform = PlatformType.IOS; break;
+					case AppStore.XiaomiMiPay: _platform = PlatformType.XIAOMI; break;
+					case AppStore.FacebookStore: _platform = PlatformType.WEB; break;
+					}
 				}
 				return _platform;
 			}

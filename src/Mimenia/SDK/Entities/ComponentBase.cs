@@ -5,7 +5,6 @@ using System.Reflection;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using JetBrains.Annotations;
-using StackTrace = Mimenia.SDK.Debug.StackTrace;
 using Mimenia.SDK.Entities;
 
 namespace Mimenia.SDK.Entities

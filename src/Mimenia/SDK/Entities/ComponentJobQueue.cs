@@ -3,13 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Json;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
 using JetBrains.Annotations;
 using Prime31;
 using UnityEngine;
-using Db = Mimenia.SDK.Items.ItemDatabase;
+using Db = ItemDatabase;
 
 namespace Mimenia.SDK.Entities
 {

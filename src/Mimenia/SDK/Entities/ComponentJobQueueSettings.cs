@@ -2,7 +2,6 @@ using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using System.Collections.Generic;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Json;
 using UnityEngine;
 
 namespace Mimenia.SDK.Entities

@@ -6,7 +6,6 @@ using UnityEngine;
 using Debug = UnityEngine.Debug;
 using Object = UnityEngine.Object;
 using UnityEngine.Assertions;
-using Mimenia.SDK.Debug;
 using Prime31;
 using Mimenia.SDK;
 

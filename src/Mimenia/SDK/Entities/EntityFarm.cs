@@ -4,6 +4,7 @@ using Mimenia.SDK.Items;
 using Mimenia.SDK.Localization;
 using Mimenia.SDK.Tools;
 using UnityEngine;
+using Prime31;
 
 namespace Mimenia.SDK.Entities
 {

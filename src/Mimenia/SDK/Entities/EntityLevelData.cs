@@ -1,5 +1,4 @@
 using Mimenia.SDK.Entities;
-using Mimenia.SDK.Resources;
 using UnityEngine;
 
 namespace Mimenia.SDK.Entities

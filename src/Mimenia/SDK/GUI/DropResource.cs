@@ -1,5 +1,4 @@
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Resources;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Resources;
 using Mimenia.SDK.Tools;
 using UnityEngine;
 using UnityEngine.UI;

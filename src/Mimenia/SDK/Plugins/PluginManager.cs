@@ -34,6 +34,14 @@ namespace Mimenia.SDK.Plugins
 
     public class PoloAppInfo
     {
+        [System.Flags]
+        public enum PoloPhase : byte
+        {
+            clicked = 1,
+            uploaded = 2,
+            completed = 4,
+        }
+
         public string bundle;
         public byte awardedPhase;
         public long unixTime;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Mimenia.SDK.Items;
+using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Tools;
 using Prime31;
 using UnityEngine;

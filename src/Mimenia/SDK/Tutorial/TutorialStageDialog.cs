@@ -93,9 +93,9 @@ namespace Mimenia.SDK.Tutorial
                 Text,
                 DoNotWait ? (Action)null : OnNext,
                 position,
-                nextButton: HideNextButton ? TriLogic.No : TriLogic.Yes,
-                speakerObject:(UnityEngine.Object)target ?? SpeakerObject,
-                closeOnAnyClick: CloseOnAnyClick);
+                _forceButton: HideNextButton ? TriLogic.No : TriLogic.Yes,
+                mob:(UnityEngine.Object)target ?? SpeakerObject,
+                _closeOnAnyClick: CloseOnAnyClick);
             GameCamera.Allow(this, GameCamera.Restrictions.None, null, GUIManager.Instance.GetWindow<UITutorialInterface>().gameObject);
             if (DoNotWait)
             {

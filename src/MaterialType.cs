@@ -1,0 +1,9 @@
+/// <summary>
+/// Shared materials handed out by Materials.Get.
+/// </summary>
+public enum MaterialType
+{
+	Sprite,
+	SpriteDefault = Sprite,
+	Grayscale,
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// Extra price sprites of the shop.
+/// </summary>
+public enum SpritesEnum
+{
+	Timer,
+	MaxPeople,
+}

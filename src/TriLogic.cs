@@ -1,0 +1,9 @@
+/// <summary>
+/// Yes, no, or either.
+/// </summary>
+public enum TriLogic
+{
+	Any,
+	Yes,
+	No,
+}

@@ -1,0 +1,62 @@
+// Stands in for the Android local-notification plug-in (class LocalNotification): nothing is shown
+// here; it records what is scheduled and what is cancelled, so a run can be checked.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class LocalNotification
+{
+	public enum NotificationExecuteMode
+	{
+		Inexact = 0,
+		Exact = 1,
+		ExactAndAllowWhileIdle = 2,
+	}
+
+	public class Scheduled
+	{
+		public int id;
+		public long delaySeconds;
+		public string title;
+		public string message;
+		public Color bgColor;
+		public bool sound;
+		public bool vibrate;
+		public bool lights;
+		public string bigIcon;
+		public NotificationExecuteMode executeMode;
+	}
+
+	/// <summary>Notifications now pending, by id (a new one with the same id replaces the old).</summary>
+	public static readonly Dictionary<int, Scheduled> Pending = new Dictionary<int, Scheduled>();
+
+	/// <summary>Every SendNotification call, in order.</summary>
+	public static readonly List<Scheduled> Sent = new List<Scheduled>();
+
+	/// <summary>Every id passed to CancelNotification, in order.</summary>
+	public static readonly List<int> Cancelled = new List<int>();
+
+	public static void SendNotification(int id, long delay, string title, string message, Color bgColor, bool sound = true, bool vibrate = true, bool lights = true, string bigIcon = "", NotificationExecuteMode executeMode = NotificationExecuteMode.Inexact)
+	{
+		var n = new Scheduled
+		{
+			id = id,
+			delaySeconds = delay,
+			title = title,
+			message = message,
+			bgColor = bgColor,
+			sound = sound,
+			vibrate = vibrate,
+			lights = lights,
+			bigIcon = bigIcon,
+			executeMode = executeMode,
+		};
+		Pending[id] = n;
+		Sent.Add(n);
+	}
+
+	public static void CancelNotification(int id)
+	{
+		Pending.Remove(id);
+		Cancelled.Add(id);
+	}
+}

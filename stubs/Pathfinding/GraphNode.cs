@@ -1,0 +1,53 @@
+// Stands in for the game's modified copy of A* Pathfinding's GraphNode: a cell of the grid graph,
+// with the stock members (position, Walkable, Tag, Penalty, NodeIndex) plus the game's own: a
+// writable area index (-1 when the node is in no area) and the map object standing on it and the
+// map objects whose safety zone covers it. In the original those two are typed MapObject, a class
+// of the game; this library cannot see the game's classes, so it keeps them here untyped and the
+// game reads them as GraphNode.mapObject / GraphNode.SafetyZones through the extension members in
+// src/GraphNodeGameMembers.cs.
+namespace Pathfinding
+{
+	public class GraphNode
+	{
+		/// <summary>Centre of the cell (world position × 1000).</summary>
+		public Int3 position;
+
+		/// <summary>Index of the game's area the node belongs to; -1 for none.</summary>
+		public int area = -1;
+
+		/// <summary>Backing store of the game's GraphNode.mapObject (a MapObject or null).</summary>
+		public object mapObjectValue;
+
+		/// <summary>Backing store of the game's GraphNode.SafetyZones (a List of MapObject or null).</summary>
+		public object safetyZonesValue;
+
+		internal readonly int gridX;
+		internal readonly int gridZ;
+
+		internal GraphNode(int gridX, int gridZ, int index)
+		{
+			this.gridX = gridX;
+			this.gridZ = gridZ;
+			NodeIndex = index;
+			Walkable = true;
+		}
+
+		/// <summary>Searches only pass through walkable nodes.</summary>
+		public bool Walkable { get; set; }
+
+		/// <summary>A free label (0..31); the game marks road and path cells with it.</summary>
+		public uint Tag { get; set; }
+
+		/// <summary>Extra cost of entering the node (1000 = one node's length).</summary>
+		public uint Penalty { get; set; }
+
+		/// <summary>The node's index in its grid: z * width + x.</summary>
+		public int NodeIndex { get; private set; }
+
+		/// <summary>Column of the node in its grid.</summary>
+		public int XCoordinateInGrid { get { return gridX; } }
+
+		/// <summary>Row of the node in its grid.</summary>
+		public int ZCoordinateInGrid { get { return gridZ; } }
+	}
+}

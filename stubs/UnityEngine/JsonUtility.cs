@@ -1,0 +1,244 @@
+// Stand-in for UnityEngine.JsonUtility (Unity engine JSON of serialized fields), on System.Text.Json,
+// and the engine's serialized-field rules that Object.Instantiate also clones by: public or
+// [SerializeField] fields, not [NonSerialized]; [Serializable] nested classes; arrays and List<T>;
+// enums as ints; engine objects by reference ({"instanceID":n}; a string names a Resources path).
+using System;
+using System.Collections;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.Json;
+using UnityEngine.Serialization;
+
+namespace UnityEngine
+{
+	public static class JsonUtility
+	{
+		public static string ToJson(object obj) => ToJson(obj, false);
+		public static string ToJson(object obj, bool prettyPrint)
+		{
+			if (obj is null) return "";
+			using var ms = new MemoryStream();
+			using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
+				SerializedData.WriteObject(w, obj, obj.GetType(), 0);
+			return Encoding.UTF8.GetString(ms.ToArray());
+		}
+
+		public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
+		public static object FromJson(string json, Type type)
+		{
+			if (typeof(Object).IsAssignableFrom(type))
+				throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
+			if (string.IsNullOrEmpty(json)) return null;
+			object obj = SerializedData.New(type);
+			using (var doc = SerializedData.Parse(json)) obj = SerializedData.ReadInto(doc.RootElement, obj, type);
+			return obj;
+		}
+
+		public static void FromJsonOverwrite(string json, object objectToOverwrite)
+		{
+			if (objectToOverwrite is null) throw new ArgumentNullException(nameof(objectToOverwrite));
+			if (string.IsNullOrEmpty(json)) return;
+			using var doc = SerializedData.Parse(json);
+			SerializedData.ReadInto(doc.RootElement, objectToOverwrite, objectToOverwrite.GetType());
+		}
+	}
+
+	internal static class SerializedData
+	{
+		const int MaxDepth = 10;
+		static readonly ConcurrentDictionary<Type, FieldInfo[]> s_Fields = new ConcurrentDictionary<Type, FieldInfo[]>();
+
+		static bool IsEngineBase(Type t) => t == typeof(object) || t == typeof(ValueType) || t == typeof(Object) || t == typeof(Component)
+			|| t == typeof(Behaviour) || t == typeof(MonoBehaviour) || t == typeof(ScriptableObject);
+
+		static bool IsEngineStruct(Type t) => t.IsValueType && !t.IsPrimitive && !t.IsEnum && t.Namespace != null && t.Namespace.StartsWith("UnityEngine");
+
+		internal static FieldInfo[] Fields(Type type) => s_Fields.GetOrAdd(type, t =>
+		{
+			var chain = new List<Type>();
+			for (var x = t; x is not null && !IsEngineBase(x); x = x.BaseType) chain.Insert(0, x);
+			bool all = IsEngineStruct(t);
+			return chain.SelectMany(x => x.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				.Where(f => !f.IsInitOnly && !f.IsNotSerialized && (all || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType))
+				.ToArray();
+		});
+
+		static Type ElementType(Type t)
+		{
+			if (t.IsArray) return t.GetArrayRank() == 1 ? t.GetElementType() : null;
+			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return t.GetGenericArguments()[0];
+			return null;
+		}
+
+		static bool IsPlain(Type t) => t.IsPrimitive || t.IsEnum || t == typeof(string);
+
+		internal static bool IsSerializable(Type t)
+		{
+			if (IsPlain(t) || typeof(Object).IsAssignableFrom(t) || IsEngineStruct(t)) return true;
+			var e = ElementType(t);
+			if (e is not null) return ElementType(e) is null && IsSerializable(e);
+			if (t.IsArray || t.IsAbstract || t.IsInterface || t.IsPointer || t.ContainsGenericParameters || typeof(Delegate).IsAssignableFrom(t)) return false;
+			if (t.Namespace != null && (t.Namespace.StartsWith("System") || t.Namespace.StartsWith("Microsoft"))) return false;
+			return (t.Attributes & TypeAttributes.Serializable) != 0;
+		}
+
+		internal static object New(Type t)
+		{
+			try { return Activator.CreateInstance(t, true); }
+			catch (MissingMethodException) { return RuntimeHelpers.GetUninitializedObject(t); }
+		}
+
+		// ---- cloning (Instantiate) ----
+		internal static void CopyFields(Object src, Object dst, Dictionary<Object, Object> map)
+		{
+			if (src is ISerializationCallbackReceiver r) Engine.Try(r.OnBeforeSerialize);
+			if (src is Behaviour sb && dst is Behaviour db) db.m_Enabled = sb.m_Enabled;
+			dst.hideFlags = src.hideFlags;
+			foreach (var f in Fields(src.GetType())) f.SetValue(dst, Clone(f.GetValue(src), f.FieldType, map, 0));
+			if (dst is ISerializationCallbackReceiver d) Engine.Try(d.OnAfterDeserialize);
+		}
+
+		static object Clone(object v, Type ft, Dictionary<Object, Object> map, int depth)
+		{
+			if (IsPlain(ft) || IsEngineStruct(ft)) return v;
+			if (typeof(Object).IsAssignableFrom(ft))
+				return v is Object o && map != null && map.TryGetValue(o, out var m) ? m : v;
+			var et = ElementType(ft);
+			if (et is not null)
+			{
+				var src = (IList)v;
+				int n = src?.Count ?? 0;
+				IList dst = ft.IsArray ? Array.CreateInstance(et, n) : (IList)Activator.CreateInstance(ft);
+				for (int i = 0; i < n; i++)
+				{
+					var item = Clone(src[i], et, map, depth + 1);
+					if (ft.IsArray) dst[i] = item; else dst.Add(item);
+				}
+				return dst;
+			}
+			if (depth > MaxDepth) return ft.IsValueType ? v : null;
+			var from = v ?? New(ft);
+			if (from is ISerializationCallbackReceiver r) Engine.Try(r.OnBeforeSerialize);
+			var to = New(ft);
+			foreach (var f in Fields(ft)) f.SetValue(to, Clone(f.GetValue(from), f.FieldType, map, depth + 1));
+			if (to is ISerializationCallbackReceiver d) Engine.Try(d.OnAfterDeserialize);
+			return to;
+		}
+
+		// ---- writing ----
+		internal static void WriteObject(Utf8JsonWriter w, object obj, Type t, int depth)
+		{
+			if (obj is ISerializationCallbackReceiver r) r.OnBeforeSerialize();
+			w.WriteStartObject();
+			foreach (var f in Fields(t))
+			{
+				w.WritePropertyName(f.Name);
+				WriteValue(w, f.GetValue(obj), f.FieldType, depth + 1);
+			}
+			w.WriteEndObject();
+		}
+
+		static void WriteValue(Utf8JsonWriter w, object v, Type ft, int depth)
+		{
+			if (ft == typeof(string)) { w.WriteStringValue((string)v ?? ""); return; }
+			if (ft == typeof(bool)) { w.WriteBooleanValue((bool)v); return; }
+			if (ft == typeof(float) || ft == typeof(double))
+			{
+				double d = Convert.ToDouble(v);
+				if (double.IsNaN(d) || double.IsInfinity(d)) w.WriteStringValue(d.ToString(CultureInfo.InvariantCulture));
+				else if (ft == typeof(float)) w.WriteNumberValue((float)v); else w.WriteNumberValue(d);
+				return;
+			}
+			if (ft == typeof(ulong)) { w.WriteNumberValue((ulong)v); return; }
+			if (ft.IsPrimitive || ft.IsEnum) { w.WriteNumberValue(Convert.ToInt64(v)); return; }
+			if (typeof(Object).IsAssignableFrom(ft))
+			{
+				w.WriteStartObject();
+				w.WriteNumber("instanceID", v is Object o && o ? o.m_InstanceID : 0);
+				w.WriteEndObject();
+				return;
+			}
+			var et = ElementType(ft);
+			if (et is not null)
+			{
+				w.WriteStartArray();
+				if (v is IList list) foreach (var item in list) WriteValue(w, item, et, depth + 1);
+				w.WriteEndArray();
+				return;
+			}
+			if (depth > MaxDepth) { w.WriteStartObject(); w.WriteEndObject(); return; }
+			WriteObject(w, v ?? New(ft), ft, depth);
+		}
+
+		// ---- reading ----
+		internal static JsonDocument Parse(string json) =>
+			JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
+
+		internal static object ReadInto(JsonElement e, object target, Type t)
+		{
+			if (e.ValueKind != JsonValueKind.Object) return target;
+			foreach (var f in Fields(t))
+			{
+				if (!e.TryGetProperty(f.Name, out var p))
+				{
+					bool found = false;
+					foreach (FormerlySerializedAsAttribute a in f.GetCustomAttributes(typeof(FormerlySerializedAsAttribute), false))
+						if (e.TryGetProperty(a.oldName, out p)) { found = true; break; }
+					if (!found) continue;
+				}
+				f.SetValue(target, ReadValue(p, f.FieldType, f.GetValue(target)));
+			}
+			if (target is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
+			return target;
+		}
+
+		static object ReadValue(JsonElement e, Type ft, object existing)
+		{
+			var k = e.ValueKind;
+			if (ft == typeof(string)) return k == JsonValueKind.String ? e.GetString() : k == JsonValueKind.Null ? null : e.GetRawText();
+			if (ft == typeof(bool))
+				return k == JsonValueKind.True || (k == JsonValueKind.Number && e.GetDouble() != 0) || (k == JsonValueKind.String && bool.TryParse(e.GetString(), out var b) && b);
+			if (ft.IsEnum)
+			{
+				if (k == JsonValueKind.String) return Enum.Parse(ft, e.GetString(), true);
+				return k == JsonValueKind.Number ? Enum.ToObject(ft, e.TryGetInt64(out var l) ? l : (long)e.GetDouble()) : existing;
+			}
+			if (ft.IsPrimitive)
+			{
+				if (k == JsonValueKind.String)
+					return ft == typeof(char) ? (object)(e.GetString() + "\0")[0] : Convert.ChangeType(double.Parse(e.GetString(), CultureInfo.InvariantCulture), ft, CultureInfo.InvariantCulture);
+				if (k != JsonValueKind.Number) return existing;
+				if (ft == typeof(float) || ft == typeof(double)) return Convert.ChangeType(e.GetDouble(), ft, CultureInfo.InvariantCulture);
+				if (ft == typeof(ulong)) return e.GetUInt64();
+				return Convert.ChangeType(e.TryGetInt64(out var n) ? n : (long)Math.Round(e.GetDouble()), ft, CultureInfo.InvariantCulture);
+			}
+			if (typeof(Object).IsAssignableFrom(ft))
+			{
+				if (k == JsonValueKind.String) return Resources.Load(e.GetString(), ft);
+				if (k == JsonValueKind.Object && e.TryGetProperty("instanceID", out var id) && id.TryGetInt32(out var i))
+				{
+					var o = Engine.FindById(i);
+					return ft.IsInstanceOfType(o) ? o : null;
+				}
+				return null;
+			}
+			var et = ElementType(ft);
+			if (et is not null)
+			{
+				if (k != JsonValueKind.Array) return existing;
+				var items = e.EnumerateArray().Select(x => ReadValue(x, et, null)).ToList();
+				IList dst = ft.IsArray ? Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(ft);
+				for (int i = 0; i < items.Count; i++) { if (ft.IsArray) dst[i] = items[i]; else dst.Add(items[i]); }
+				return dst;
+			}
+			if (k != JsonValueKind.Object) return existing;
+			return ReadInto(e, existing ?? New(ft), ft);
+		}
+	}
+}
