@@ -230,6 +230,7 @@ public class QuestLogicCollect : QuestLogic
 
     public override void Deserialize(JsonObject _data)
     {
+        base.Deserialize(_data);
         progress = _data.Get("p", 0);
     }
 }

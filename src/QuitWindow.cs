@@ -51,7 +51,8 @@ public class QuitWindow : BannerRouterWindow
 		UpdateBanners(true);
 		base.OnShow();
 		WindowBackground.Show(true, this);
-		BannerRouter.SetEvent(RouterEvent.SHOWB, myFile.check);
+		if (myFile != null)
+			BannerRouter.SetEvent(RouterEvent.SHOWB, myFile.check);
 		// The offer-wall button appears only when Tapjoy offers are cached.
 		MoreAppsButton.gameObject.SetActive(TapjoyMimenia.OffersCached);
 		opened = true;

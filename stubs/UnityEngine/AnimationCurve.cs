@@ -11,7 +11,6 @@ namespace UnityEngine
 		[SerializeField] float m_Time, m_Value, m_InTangent, m_OutTangent;
 
 		public Keyframe(float time, float value) { m_Time = time; m_Value = value; m_InTangent = 0f; m_OutTangent = 0f; }
-		public Keyframe(float time, float value, float inTangent, float outTangent) { m_Time = time; m_Value = value; m_InTangent = inTangent; m_OutTangent = outTangent; }
 
 		public float time { get => m_Time; set => m_Time = value; }
 		public float value { get => m_Value; set => m_Value = value; }
@@ -24,55 +23,23 @@ namespace UnityEngine
 	{
 		[SerializeField] List<Keyframe> m_Curve = new List<Keyframe>();
 
-		public AnimationCurve() { }
-		public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-		public Keyframe[] keys
-		{
-			get => m_Curve.ToArray();
-			set { m_Curve = new List<Keyframe>(value ?? new Keyframe[0]); m_Curve.Sort((a, b) => a.time.CompareTo(b.time)); }
-		}
-		public int length => m_Curve.Count;
-		public Keyframe this[int index] => m_Curve[index];
-
-		// the new key gets a smooth tangent; -1 when a key already sits at that time
+		// inserted in time order with a smooth tangent: flat at the ends, the neighbours' mean slope
+		// inside; -1 when a key already sits at that time
 		public int AddKey(float time, float value)
 		{
-			int i = AddKey(new Keyframe(time, value));
-			if (i >= 0) SmoothTangents(i, 0f);
-			return i;
-		}
-		public int AddKey(Keyframe key)
-		{
 			int i = 0;
-			while (i < m_Curve.Count && m_Curve[i].time < key.time) i++;
-			if (i < m_Curve.Count && m_Curve[i].time == key.time) return -1;
-			m_Curve.Insert(i, key);
-			return i;
-		}
-		public int MoveKey(int index, Keyframe key)
-		{
-			m_Curve.RemoveAt(index);
-			int i = AddKey(key);
-			return i >= 0 ? i : index;
-		}
-		public void RemoveKey(int index) => m_Curve.RemoveAt(index);
-
-		// a flat tangent at the ends, the neighbours' mean slope inside (weight 0)
-		public void SmoothTangents(int index, float weight)
-		{
-			Keyframe k = m_Curve[index];
+			while (i < m_Curve.Count && m_Curve[i].time < time) i++;
+			if (i < m_Curve.Count && m_Curve[i].time == time) return -1;
 			float t = 0f;
-			if (index > 0 && index < m_Curve.Count - 1)
+			if (i > 0 && i < m_Curve.Count)
 			{
-				Keyframe a = m_Curve[index - 1], b = m_Curve[index + 1];
-				float dx1 = k.time - a.time, dx2 = b.time - k.time;
-				float s1 = (k.value - a.value) / dx1, s2 = (b.value - k.value) / dx2;
+				Keyframe a = m_Curve[i - 1], b = m_Curve[i];
+				float dx1 = time - a.time, dx2 = b.time - time;
+				float s1 = (value - a.value) / dx1, s2 = (b.value - value) / dx2;
 				t = (s1 * dx2 + s2 * dx1) / (dx1 + dx2);
-				t *= 1f - weight;
 			}
-			k.inTangent = k.outTangent = t;
-			m_Curve[index] = k;
+			m_Curve.Insert(i, new Keyframe(time, value) { inTangent = t, outTangent = t });
+			return i;
 		}
 
 		public float Evaluate(float time)
@@ -91,14 +58,5 @@ namespace UnityEngine
 			float s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
 			return (2f * s3 - 3f * s2 + 1f) * a.value + (s3 - 2f * s2 + s) * dt * a.outTangent + (-2f * s3 + 3f * s2) * b.value + (s3 - s2) * dt * b.inTangent;
 		}
-
-		public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-		{
-			float s = timeEnd == timeStart ? 0f : (valueEnd - valueStart) / (timeEnd - timeStart);
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, s), new Keyframe(timeEnd, valueEnd, s, 0f));
-		}
-		public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-			=> new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
 	}
 }

@@ -4,7 +4,7 @@ using System;
 namespace UnityEngine
 {
 	[Serializable]
-	public struct Bounds : IEquatable<Bounds>
+	public struct Bounds
 	{
 		Vector3 m_Center, m_Extents;
 
@@ -18,24 +18,8 @@ namespace UnityEngine
 
 		public void SetMinMax(Vector3 min, Vector3 max) { m_Extents = (max - min) * 0.5f; m_Center = min + m_Extents; }
 		public void Encapsulate(Vector3 p) => SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p));
-		public void Encapsulate(Bounds b) { Encapsulate(b.center - b.extents); Encapsulate(b.center + b.extents); }
-		public void Expand(float amount) { m_Extents += new Vector3(amount, amount, amount) * 0.5f; }
 		public void Expand(Vector3 amount) { m_Extents += amount * 0.5f; }
 
-		public bool Contains(Vector3 p)
-		{
-			Vector3 a = min, b = max;
-			return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
-		}
-		public bool Intersects(Bounds o)
-		{
-			Vector3 a = min, b = max, c = o.min, d = o.max;
-			return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z;
-		}
-		public Vector3 ClosestPoint(Vector3 p) => Vector3.Max(min, Vector3.Min(max, p));
-		public float SqrDistance(Vector3 p) => (ClosestPoint(p) - p).sqrMagnitude;
-
-		public bool IntersectRay(Ray ray) => IntersectRay(ray, out _);
 		public bool IntersectRay(Ray ray, out float distance)
 		{
 			// slab test; a ray starting inside hits at distance 0
@@ -59,10 +43,7 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static bool operator ==(Bounds a, Bounds b) => a.center == b.center && a.extents == b.extents;
-		public static bool operator !=(Bounds a, Bounds b) => !(a == b);
-		public bool Equals(Bounds o) => center.Equals(o.center) && extents.Equals(o.extents);
-		public override bool Equals(object o) => o is Bounds b && Equals(b);
+		public override bool Equals(object o) => o is Bounds b && center.Equals(b.center) && extents.Equals(b.extents);
 		public override int GetHashCode() => center.GetHashCode() ^ (extents.GetHashCode() << 2);
 		public override string ToString() => "Center: " + m_Center + ", Extents: " + m_Extents;
 	}

@@ -17,67 +17,17 @@ namespace UnityEngine
 		public static Color white => new Color(1f, 1f, 1f, 1f);
 		public static Color black => new Color(0f, 0f, 0f, 1f);
 		public static Color yellow => new Color(1f, 0.921568632f, 0.0156862754f, 1f);
-		public static Color cyan => new Color(0f, 1f, 1f, 1f);
-		public static Color magenta => new Color(1f, 0f, 1f, 1f);
 		public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1f);
-		public static Color grey => new Color(0.5f, 0.5f, 0.5f, 1f);
-		public static Color clear => new Color(0f, 0f, 0f, 0f);
-
-		public float grayscale => 0.299f * r + 0.587f * g + 0.114f * b;
-		public float maxColorComponent => Math.Max(Math.Max(r, g), b);
-
-		public float this[int i]
-		{
-			get { switch (i) { case 0: return r; case 1: return g; case 2: return b; case 3: return a; default: throw new IndexOutOfRangeException("Invalid Color index!"); } }
-			set { switch (i) { case 0: r = value; break; case 1: g = value; break; case 2: b = value; break; case 3: a = value; break; default: throw new IndexOutOfRangeException("Invalid Color index!"); } }
-		}
 
 		public static Color Lerp(Color x, Color y, float t) => LerpUnclamped(x, y, Mathf.Clamp01(t));
 		public static Color LerpUnclamped(Color x, Color y, float t) => new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
 
-		public static void RGBToHSV(Color c, out float H, out float S, out float V)
-		{
-			float max = c.maxColorComponent, min = Math.Min(Math.Min(c.r, c.g), c.b), d = max - min;
-			V = max;
-			S = max > 0f ? d / max : 0f;
-			if (d == 0f) { H = 0f; return; }
-			if (max == c.r) H = (c.g - c.b) / d;
-			else if (max == c.g) H = 2f + (c.b - c.r) / d;
-			else H = 4f + (c.r - c.g) / d;
-			H /= 6f;
-			if (H < 0f) H += 1f;
-		}
-		public static Color HSVToRGB(float H, float S, float V)
-		{
-			if (S == 0f) return new Color(V, V, V, 1f);
-			float h = (H - (float)Math.Floor(H)) * 6f;
-			int i = (int)Math.Floor(h);
-			float f = h - i, p = V * (1f - S), q = V * (1f - S * f), t = V * (1f - S * (1f - f));
-			switch (i % 6)
-			{
-				case 0: return new Color(V, t, p);
-				case 1: return new Color(q, V, p);
-				case 2: return new Color(p, V, t);
-				case 3: return new Color(p, q, V);
-				case 4: return new Color(t, p, V);
-				default: return new Color(V, p, q);
-			}
-		}
-
-		public static Color operator +(Color x, Color y) => new Color(x.r + y.r, x.g + y.g, x.b + y.b, x.a + y.a);
-		public static Color operator -(Color x, Color y) => new Color(x.r - y.r, x.g - y.g, x.b - y.b, x.a - y.a);
-		public static Color operator *(Color x, Color y) => new Color(x.r * y.r, x.g * y.g, x.b * y.b, x.a * y.a);
-		public static Color operator *(Color x, float d) => new Color(x.r * d, x.g * d, x.b * d, x.a * d);
-		public static Color operator *(float d, Color x) => x * d;
-		public static Color operator /(Color x, float d) => new Color(x.r / d, x.g / d, x.b / d, x.a / d);
-		public static bool operator ==(Color x, Color y) => (Vector4)x == (Vector4)y;
+		public static bool operator ==(Color x, Color y) => (x.r - y.r) * (x.r - y.r) + (x.g - y.g) * (x.g - y.g) + (x.b - y.b) * (x.b - y.b) + (x.a - y.a) * (x.a - y.a) < 9.99999944E-11f;
 		public static bool operator !=(Color x, Color y) => !(x == y);
-		public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
-		public static implicit operator Color(Vector4 v) => new Color(v.x, v.y, v.z, v.w);
 
 		public bool Equals(Color o) => r.Equals(o.r) && g.Equals(o.g) && b.Equals(o.b) && a.Equals(o.a);
 		public override bool Equals(object o) => o is Color c && Equals(c);
-		public override int GetHashCode() => ((Vector4)this).GetHashCode();
+		public override int GetHashCode() => r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1);
 		public override string ToString() => "RGBA(" + r.ToString("F3", Mathf.Inv) + ", " + g.ToString("F3", Mathf.Inv) + ", " + b.ToString("F3", Mathf.Inv) + ", " + a.ToString("F3", Mathf.Inv) + ")";
 	}
 
@@ -88,14 +38,7 @@ namespace UnityEngine
 
 		public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
 
-		static byte B(float f) => (byte)Math.Round(Mathf.Clamp01(f) * 255f);
-		public static implicit operator Color32(Color c) => new Color32(B(c.r), B(c.g), B(c.b), B(c.a));
 		public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
-		public static Color32 Lerp(Color32 x, Color32 y, float t)
-		{
-			t = Mathf.Clamp01(t);
-			return new Color32((byte)(x.r + (y.r - x.r) * t), (byte)(x.g + (y.g - x.g) * t), (byte)(x.b + (y.b - x.b) * t), (byte)(x.a + (y.a - x.a) * t));
-		}
 		public override string ToString() => "RGBA(" + r + ", " + g + ", " + b + ", " + a + ")";
 	}
 }

@@ -97,6 +97,9 @@ namespace UnityEngine
 		/// <summary>A prefab: a GameObject outside the scene (no messages, not found by Find) to Instantiate from.</summary>
 		public static GameObject NewPrefab(string name, params Type[] components) => new GameObject(name, true, components);
 
+		/// <summary>A live copy of the GameObject described by Resources/path.json, put into the scene (Awake/OnEnable run).</summary>
+		public static GameObject LoadToScene(string path) => AssetReader.LoadToScene(path.Replace('\\', '/').Trim('/'));
+
 		/// <summary>One frame: Start for new behaviours, Update, coroutines, invokes, LateUpdate, end-of-frame
 		/// coroutines, end-of-frame Destroy; time advances by FrameStep first.</summary>
 		public static void Step()
@@ -448,6 +451,30 @@ namespace UnityEngine
 			}
 			return seen.Values.Where(a => a == stubs || a.GetReferencedAssemblies().Any(r => r.Name == stubs.GetName().Name))
 				.OrderBy(a => a.GetName().Name, StringComparer.Ordinal);
+		}
+
+		static Dictionary<string, List<Type>> s_Types;
+
+		// A type by simple or full name ('.' or '+' for nested types) among the game's assemblies.
+		internal static Type FindType(string name, Type baseType)
+		{
+			if (string.IsNullOrEmpty(name)) return null;
+			for (int pass = 0; pass < 2; pass++)
+			{
+				if (s_Types == null || pass == 1)
+				{
+					s_Types = new Dictionary<string, List<Type>>();
+					foreach (var t in GameAssemblies().SelectMany(TypesOf))
+						foreach (var key in new[] { t.Name, t.FullName, t.FullName?.Replace('+', '.') }.Distinct())
+							if (key != null) { if (!s_Types.TryGetValue(key, out var l)) s_Types[key] = l = new List<Type>(); l.Add(t); }
+				}
+				if (s_Types.TryGetValue(name, out var list))
+				{
+					var found = list.FirstOrDefault(x => x.FullName == name && baseType.IsAssignableFrom(x)) ?? list.FirstOrDefault(baseType.IsAssignableFrom);
+					if (found != null) return found;
+				}
+			}
+			return null;
 		}
 
 		internal static Type[] TypesOf(Assembly a)

@@ -5,18 +5,14 @@ namespace UnityEngine
 	public sealed class Font : Object
 	{
 		public Font() { }
-		public Font(string name) { this.name = name; }
 	}
 
 	public class GUIContent
 	{
 		public string text { get; set; } = "";
 		public Texture image { get; set; }
-		public string tooltip { get; set; } = "";
 
 		public GUIContent() { }
-		public GUIContent(string text) { this.text = text; }
-		public GUIContent(Texture image) { this.image = image; }
 		public GUIContent(string text, Texture image) { this.text = text; this.image = image; }
 	}
 

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine.JsonUtility (Unity engine JSON of serialized fields), on System.Text.Json,
 // and the engine's serialized-field rules that Object.Instantiate also clones by: public or
 // [SerializeField] fields, not [NonSerialized]; [Serializable] nested classes; arrays and List<T>;
-// enums as ints; engine objects by reference ({"instanceID":n}; a string names a Resources path).
+// enums as ints (names are read too); engine objects by reference (written {"instanceID":n}; read as
+// AssetReader.cs describes).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -35,17 +36,14 @@ namespace UnityEngine
 			if (typeof(Object).IsAssignableFrom(type))
 				throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
 			if (string.IsNullOrEmpty(json)) return null;
-			object obj = SerializedData.New(type);
-			using (var doc = SerializedData.Parse(json)) obj = SerializedData.ReadInto(doc.RootElement, obj, type);
-			return obj;
+			return AssetReader.Overwrite(json, SerializedData.New(type), type);
 		}
 
 		public static void FromJsonOverwrite(string json, object objectToOverwrite)
 		{
 			if (objectToOverwrite is null) throw new ArgumentNullException(nameof(objectToOverwrite));
 			if (string.IsNullOrEmpty(json)) return;
-			using var doc = SerializedData.Parse(json);
-			SerializedData.ReadInto(doc.RootElement, objectToOverwrite, objectToOverwrite.GetType());
+			AssetReader.Overwrite(json, objectToOverwrite, objectToOverwrite.GetType());
 		}
 	}
 
@@ -69,7 +67,7 @@ namespace UnityEngine
 				.ToArray();
 		});
 
-		static Type ElementType(Type t)
+		internal static Type ElementType(Type t)
 		{
 			if (t.IsArray) return t.GetArrayRank() == 1 ? t.GetElementType() : null;
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return t.GetGenericArguments()[0];
@@ -174,71 +172,6 @@ namespace UnityEngine
 			}
 			if (depth > MaxDepth) { w.WriteStartObject(); w.WriteEndObject(); return; }
 			WriteObject(w, v ?? New(ft), ft, depth);
-		}
-
-		// ---- reading ----
-		internal static JsonDocument Parse(string json) =>
-			JsonDocument.Parse(json, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
-
-		internal static object ReadInto(JsonElement e, object target, Type t)
-		{
-			if (e.ValueKind != JsonValueKind.Object) return target;
-			foreach (var f in Fields(t))
-			{
-				if (!e.TryGetProperty(f.Name, out var p))
-				{
-					bool found = false;
-					foreach (FormerlySerializedAsAttribute a in f.GetCustomAttributes(typeof(FormerlySerializedAsAttribute), false))
-						if (e.TryGetProperty(a.oldName, out p)) { found = true; break; }
-					if (!found) continue;
-				}
-				f.SetValue(target, ReadValue(p, f.FieldType, f.GetValue(target)));
-			}
-			if (target is ISerializationCallbackReceiver r) r.OnAfterDeserialize();
-			return target;
-		}
-
-		static object ReadValue(JsonElement e, Type ft, object existing)
-		{
-			var k = e.ValueKind;
-			if (ft == typeof(string)) return k == JsonValueKind.String ? e.GetString() : k == JsonValueKind.Null ? null : e.GetRawText();
-			if (ft == typeof(bool))
-				return k == JsonValueKind.True || (k == JsonValueKind.Number && e.GetDouble() != 0) || (k == JsonValueKind.String && bool.TryParse(e.GetString(), out var b) && b);
-			if (ft.IsEnum)
-			{
-				if (k == JsonValueKind.String) return Enum.Parse(ft, e.GetString(), true);
-				return k == JsonValueKind.Number ? Enum.ToObject(ft, e.TryGetInt64(out var l) ? l : (long)e.GetDouble()) : existing;
-			}
-			if (ft.IsPrimitive)
-			{
-				if (k == JsonValueKind.String)
-					return ft == typeof(char) ? (object)(e.GetString() + "\0")[0] : Convert.ChangeType(double.Parse(e.GetString(), CultureInfo.InvariantCulture), ft, CultureInfo.InvariantCulture);
-				if (k != JsonValueKind.Number) return existing;
-				if (ft == typeof(float) || ft == typeof(double)) return Convert.ChangeType(e.GetDouble(), ft, CultureInfo.InvariantCulture);
-				if (ft == typeof(ulong)) return e.GetUInt64();
-				return Convert.ChangeType(e.TryGetInt64(out var n) ? n : (long)Math.Round(e.GetDouble()), ft, CultureInfo.InvariantCulture);
-			}
-			if (typeof(Object).IsAssignableFrom(ft))
-			{
-				if (k == JsonValueKind.String) return Resources.Load(e.GetString(), ft);
-				if (k == JsonValueKind.Object && e.TryGetProperty("instanceID", out var id) && id.TryGetInt32(out var i))
-				{
-					var o = Engine.FindById(i);
-					return ft.IsInstanceOfType(o) ? o : null;
-				}
-				return null;
-			}
-			var et = ElementType(ft);
-			if (et is not null)
-			{
-				if (k != JsonValueKind.Array) return existing;
-				var items = e.EnumerateArray().Select(x => ReadValue(x, et, null)).ToList();
-				IList dst = ft.IsArray ? Array.CreateInstance(et, items.Count) : (IList)Activator.CreateInstance(ft);
-				for (int i = 0; i < items.Count; i++) { if (ft.IsArray) dst[i] = items[i]; else dst.Add(items[i]); }
-				return dst;
-			}
-			if (k != JsonValueKind.Object) return existing;
-			return ReadInto(e, existing ?? New(ft), ft);
 		}
 	}
 }

@@ -8,19 +8,12 @@ namespace UnityEngine
 	{
 		public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
 
-		public Matrix4x4(Vector4 c0, Vector4 c1, Vector4 c2, Vector4 c3)
-		{
-			m00 = c0.x; m10 = c0.y; m20 = c0.z; m30 = c0.w;
-			m01 = c1.x; m11 = c1.y; m21 = c1.z; m31 = c1.w;
-			m02 = c2.x; m12 = c2.y; m22 = c2.z; m32 = c2.w;
-			m03 = c3.x; m13 = c3.y; m23 = c3.z; m33 = c3.w;
-		}
-
 		public float this[int row, int column]
 		{
 			get => this[row + column * 4];
 			set => this[row + column * 4] = value;
 		}
+		// column-major index
 		public float this[int index]
 		{
 			get
@@ -48,42 +41,11 @@ namespace UnityEngine
 		}
 
 		public static Matrix4x4 zero => new Matrix4x4();
-		public static Matrix4x4 identity => new Matrix4x4 { m00 = 1f, m11 = 1f, m22 = 1f, m33 = 1f };
-
-		public Vector4 GetColumn(int i) => new Vector4(this[0, i], this[1, i], this[2, i], this[3, i]);
-		public Vector4 GetRow(int i) => new Vector4(this[i, 0], this[i, 1], this[i, 2], this[i, 3]);
-		public void SetColumn(int i, Vector4 v) { this[0, i] = v.x; this[1, i] = v.y; this[2, i] = v.z; this[3, i] = v.w; }
-		public void SetRow(int i, Vector4 v) { this[i, 0] = v.x; this[i, 1] = v.y; this[i, 2] = v.z; this[i, 3] = v.w; }
-
-		public Matrix4x4 transpose
-		{
-			get
-			{
-				Matrix4x4 r = new Matrix4x4();
-				for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) r[i, j] = this[j, i];
-				return r;
-			}
-		}
-		public Vector3 lossyScale => new Vector3(new Vector3(m00, m10, m20).magnitude, new Vector3(m01, m11, m21).magnitude, new Vector3(m02, m12, m22).magnitude);
-		public Quaternion rotation => Quaternion.LookRotation(new Vector3(m02, m12, m22), new Vector3(m01, m11, m21));
-		public bool isIdentity => this == identity;
-		public float determinant => Det(this);
-
-		static float Det(Matrix4x4 m)
-		{
-			float[] a = new float[16];
-			for (int i = 0; i < 16; i++) a[i] = m[i / 4, i % 4];
-			float s0 = a[0] * a[5] - a[4] * a[1], s1 = a[0] * a[6] - a[4] * a[2], s2 = a[0] * a[7] - a[4] * a[3];
-			float s3 = a[1] * a[6] - a[5] * a[2], s4 = a[1] * a[7] - a[5] * a[3], s5 = a[2] * a[7] - a[6] * a[3];
-			float c5 = a[10] * a[15] - a[14] * a[11], c4 = a[9] * a[15] - a[13] * a[11], c3 = a[9] * a[14] - a[13] * a[10];
-			float c2 = a[8] * a[15] - a[12] * a[11], c1 = a[8] * a[14] - a[12] * a[10], c0 = a[8] * a[13] - a[12] * a[9];
-			return s0 * c5 - s1 * c4 + s2 * c3 + s3 * c2 - s4 * c1 + s5 * c0;
-		}
 
 		public Matrix4x4 inverse => Inverse(this);
 		public static Matrix4x4 Inverse(Matrix4x4 m)
 		{
-			// Gauss-Jordan elimination with partial pivoting
+			// Gauss-Jordan elimination with partial pivoting; a singular matrix gives zero
 			double[,] a = new double[4, 8];
 			for (int i = 0; i < 4; i++) { for (int j = 0; j < 4; j++) a[i, j] = m[i, j]; a[i, i + 4] = 1; }
 			for (int c = 0; c < 4; c++)
@@ -106,44 +68,19 @@ namespace UnityEngine
 			return res;
 		}
 
-		public static Matrix4x4 Translate(Vector3 v) { Matrix4x4 m = identity; m.m03 = v.x; m.m13 = v.y; m.m23 = v.z; return m; }
-		public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1f };
-		public static Matrix4x4 Rotate(Quaternion q)
+		// translation * rotation * scale
+		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
 		{
-			Vector3 c0 = q * Vector3.right, c1 = q * Vector3.up, c2 = q * Vector3.forward;
-			return new Matrix4x4(new Vector4(c0.x, c0.y, c0.z, 0f), new Vector4(c1.x, c1.y, c1.z, 0f), new Vector4(c2.x, c2.y, c2.z, 0f), new Vector4(0f, 0f, 0f, 1f));
-		}
-		public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s) => Translate(pos) * Rotate(q) * Scale(s);
-		public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) { this = TRS(pos, q, s); }
-
-		public static Matrix4x4 Ortho(float left, float right, float bottom, float top, float zNear, float zFar)
-		{
-			Matrix4x4 m = identity;
-			m.m00 = 2f / (right - left); m.m11 = 2f / (top - bottom); m.m22 = -2f / (zFar - zNear);
-			m.m03 = -(right + left) / (right - left); m.m13 = -(top + bottom) / (top - bottom); m.m23 = -(zFar + zNear) / (zFar - zNear);
-			return m;
-		}
-		public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
-		{
-			float f = 1f / (float)Math.Tan(fov * Mathf.Deg2Rad / 2f);
-			Matrix4x4 m = zero;
-			m.m00 = f / aspect; m.m11 = f; m.m22 = (zFar + zNear) / (zNear - zFar); m.m23 = 2f * zFar * zNear / (zNear - zFar); m.m32 = -1f;
-			return m;
+			Vector3 c0 = q * Vector3.right * s.x, c1 = q * Vector3.up * s.y, c2 = q * Vector3.forward * s.z;
+			return new Matrix4x4
+			{
+				m00 = c0.x, m10 = c0.y, m20 = c0.z,
+				m01 = c1.x, m11 = c1.y, m21 = c1.z,
+				m02 = c2.x, m12 = c2.y, m22 = c2.z,
+				m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1f
+			};
 		}
 
-		public Vector3 MultiplyPoint(Vector3 p)
-		{
-			float x = m00 * p.x + m01 * p.y + m02 * p.z + m03;
-			float y = m10 * p.x + m11 * p.y + m12 * p.z + m13;
-			float z = m20 * p.x + m21 * p.y + m22 * p.z + m23;
-			float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-			w = 1f / w;
-			return new Vector3(x * w, y * w, z * w);
-		}
-		public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
-			m00 * p.x + m01 * p.y + m02 * p.z + m03,
-			m10 * p.x + m11 * p.y + m12 * p.z + m13,
-			m20 * p.x + m21 * p.y + m22 * p.z + m23);
 		public Vector3 MultiplyVector(Vector3 v) => new Vector3(
 			m00 * v.x + m01 * v.y + m02 * v.z,
 			m10 * v.x + m11 * v.y + m12 * v.z,
@@ -157,13 +94,6 @@ namespace UnityEngine
 					r[i, j] = a[i, 0] * b[0, j] + a[i, 1] * b[1, j] + a[i, 2] * b[2, j] + a[i, 3] * b[3, j];
 			return r;
 		}
-		public static Vector4 operator *(Matrix4x4 m, Vector4 v) => new Vector4(
-			m.m00 * v.x + m.m01 * v.y + m.m02 * v.z + m.m03 * v.w,
-			m.m10 * v.x + m.m11 * v.y + m.m12 * v.z + m.m13 * v.w,
-			m.m20 * v.x + m.m21 * v.y + m.m22 * v.z + m.m23 * v.w,
-			m.m30 * v.x + m.m31 * v.y + m.m32 * v.z + m.m33 * v.w);
-		public static bool operator ==(Matrix4x4 a, Matrix4x4 b) => a.Equals(b);
-		public static bool operator !=(Matrix4x4 a, Matrix4x4 b) => !a.Equals(b);
 
 		public bool Equals(Matrix4x4 o)
 		{
@@ -171,7 +101,12 @@ namespace UnityEngine
 			return true;
 		}
 		public override bool Equals(object o) => o is Matrix4x4 m && Equals(m);
-		public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+		public override int GetHashCode()
+		{
+			int h = 0;
+			for (int i = 0; i < 16; i++) h = h * 31 + this[i].GetHashCode();
+			return h;
+		}
 		public override string ToString()
 		{
 			string s = "";

@@ -12,16 +12,6 @@ namespace UnityEngine
 
 		public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-		public float this[int i]
-		{
-			get { switch (i) { case 0: return x; case 1: return y; case 2: return z; case 3: return w; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } }
-			set { switch (i) { case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break; default: throw new IndexOutOfRangeException("Invalid Quaternion index!"); } }
-		}
-
-		public void Set(float newX, float newY, float newZ, float newW) { x = newX; y = newY; z = newZ; w = newW; }
-
-		public Quaternion normalized => Normalize(this);
-		public void Normalize() { this = Normalize(this); }
 		public static Quaternion Normalize(Quaternion q)
 		{
 			float m = (float)Math.Sqrt(Dot(q, q));
@@ -69,13 +59,6 @@ namespace UnityEngine
 			if (n.sqrMagnitude == 0f) return identity;
 			float h = angle * Mathf.Deg2Rad * 0.5f, s = (float)Math.Sin(h);
 			return new Quaternion(n.x * s, n.y * s, n.z * s, (float)Math.Cos(h));
-		}
-		public void ToAngleAxis(out float angle, out Vector3 axis)
-		{
-			Quaternion q = Normalize(this);
-			angle = 2f * (float)Math.Acos(Mathf.Clamp(q.w, -1f, 1f)) * Mathf.Rad2Deg;
-			float s = (float)Math.Sqrt(1f - q.w * q.w);
-			axis = s < 0.0001f ? Vector3.right : new Vector3(q.x / s, q.y / s, q.z / s);
 		}
 
 		public static Quaternion LookRotation(Vector3 forward, Vector3 upwards)
@@ -132,9 +115,6 @@ namespace UnityEngine
 			Vector3 c = Vector3.Cross(a, b);
 			return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
 		}
-		public void SetFromToRotation(Vector3 from, Vector3 to) { this = FromToRotation(from, to); }
-		public void SetLookRotation(Vector3 view, Vector3 up) { this = LookRotation(view, up); }
-		public void SetLookRotation(Vector3 view) { this = LookRotation(view); }
 
 		public static Quaternion Inverse(Quaternion q)
 		{
@@ -142,11 +122,6 @@ namespace UnityEngine
 			return n == 0f ? q : new Quaternion(-q.x / n, -q.y / n, -q.z / n, q.w / n);
 		}
 		public static float Dot(Quaternion a, Quaternion b) => a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w;
-		public static float Angle(Quaternion a, Quaternion b)
-		{
-			float d = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return d > 0.999999f ? 0f : (float)Math.Acos(d) * 2f * Mathf.Rad2Deg;
-		}
 		public static Quaternion Lerp(Quaternion a, Quaternion b, float t) => LerpUnclamped(a, b, Mathf.Clamp01(t));
 		public static Quaternion LerpUnclamped(Quaternion a, Quaternion b, float t)
 		{
@@ -162,11 +137,6 @@ namespace UnityEngine
 			float th = (float)Math.Acos(d), s = (float)Math.Sin(th);
 			float wa = (float)Math.Sin((1f - t) * th) / s, wb = (float)Math.Sin(t * th) / s;
 			return Normalize(new Quaternion(a.x * wa + b.x * wb, a.y * wa + b.y * wb, a.z * wa + b.z * wb, a.w * wa + b.w * wb));
-		}
-		public static Quaternion RotateTowards(Quaternion from, Quaternion to, float maxDegreesDelta)
-		{
-			float a = Angle(from, to);
-			return a == 0f ? to : SlerpUnclamped(from, to, Math.Min(1f, maxDegreesDelta / a));
 		}
 
 		public static Quaternion operator *(Quaternion a, Quaternion b) => new Quaternion(

@@ -1,6 +1,4 @@
-// Stand-in for UnityEngine.Ray, Ray2D and Plane (Unity engine geometry values).
-using System;
-
+// Stand-in for UnityEngine.Ray (Unity engine ray value).
 namespace UnityEngine
 {
 	public struct Ray
@@ -13,47 +11,5 @@ namespace UnityEngine
 		public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
 		public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
 		public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
-	}
-
-	public struct Ray2D
-	{
-		Vector2 m_Origin, m_Direction;
-
-		public Ray2D(Vector2 origin, Vector2 direction) { m_Origin = origin; m_Direction = direction.normalized; }
-
-		public Vector2 origin { get => m_Origin; set => m_Origin = value; }
-		public Vector2 direction { get => m_Direction; set => m_Direction = value.normalized; }
-		public Vector2 GetPoint(float distance) => m_Origin + m_Direction * distance;
-		public override string ToString() => "Origin: " + m_Origin + ", Dir: " + m_Direction;
-	}
-
-	public struct Plane
-	{
-		Vector3 m_Normal;
-		float m_Distance;
-
-		public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
-		public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
-		public Plane(Vector3 a, Vector3 b, Vector3 c) { m_Normal = Vector3.Cross(b - a, c - a).normalized; m_Distance = -Vector3.Dot(m_Normal, a); }
-
-		public Vector3 normal { get => m_Normal; set => m_Normal = value; }
-		public float distance { get => m_Distance; set => m_Distance = value; }
-
-		public void SetNormalAndPosition(Vector3 inNormal, Vector3 inPoint) { this = new Plane(inNormal, inPoint); }
-		public float GetDistanceToPoint(Vector3 p) => Vector3.Dot(m_Normal, p) + m_Distance;
-		public bool GetSide(Vector3 p) => GetDistanceToPoint(p) > 0f;
-		public bool SameSide(Vector3 a, Vector3 b) => GetSide(a) == GetSide(b);
-		public Vector3 ClosestPointOnPlane(Vector3 p) => p - m_Normal * GetDistanceToPoint(p);
-
-		// Unity's rule: true when the ray hits in front; enter is the signed distance along the ray (0 when parallel)
-		public bool Raycast(Ray ray, out float enter)
-		{
-			float vdot = Vector3.Dot(ray.direction, m_Normal);
-			float ndot = -Vector3.Dot(ray.origin, m_Normal) - m_Distance;
-			if (Mathf.Approximately(vdot, 0f)) { enter = 0f; return false; }
-			enter = ndot / vdot;
-			return enter > 0f;
-		}
-		public override string ToString() => "(normal:" + m_Normal + ", distance:" + m_Distance.ToString("F1", Mathf.Inv) + ")";
 	}
 }

@@ -3,34 +3,22 @@
 // camera sees them. Nothing is drawn.
 namespace UnityEngine
 {
-	public enum SpriteDrawMode { Simple = 0, Sliced = 1, Tiled = 2 }
-
 	public class Renderer : Component
 	{
-		[SerializeField] bool m_Enabled = true;
 		[SerializeField] Material[] m_Materials = new Material[0];
 		[SerializeField] int m_SortingOrder;
 		[SerializeField] int m_SortingLayerID;
 		// the materials this renderer made for itself (the .material instances)
 		Material[] m_Instances;
 
-		public bool enabled { get => m_Enabled; set => m_Enabled = value; }
 		public int sortingOrder { get => m_SortingOrder; set => m_SortingOrder = value; }
 		public int sortingLayerID { get => m_SortingLayerID; set => m_SortingLayerID = value; }
-		public string sortingLayerName { get => SortingLayer.IDToName(m_SortingLayerID); set => m_SortingLayerID = SortingLayer.NameToID(value); }
-
-		public Material sharedMaterial
-		{
-			get => m_Materials.Length > 0 ? m_Materials[0] : null;
-			set { if (m_Materials.Length == 0) m_Materials = new Material[1]; else m_Materials = (Material[])m_Materials.Clone(); m_Materials[0] = value; }
-		}
-		public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = value != null ? (Material[])value.Clone() : new Material[0]; }
 
 		// the renderer's own copies of its materials (a blank one when it has none), made on first use
 		public Material material
 		{
 			get { Material[] m = materials; return m[0]; }
-			set => sharedMaterial = value;
+			set { m_Materials = m_Materials.Length == 0 ? new Material[1] : (Material[])m_Materials.Clone(); m_Materials[0] = value; }
 		}
 		public Material[] materials
 		{
@@ -50,7 +38,6 @@ namespace UnityEngine
 				}
 				return (Material[])m_Materials.Clone();
 			}
-			set => sharedMaterials = value;
 		}
 
 		// world-space box around what is drawn
@@ -61,11 +48,10 @@ namespace UnityEngine
 		{
 			get
 			{
-				if (!m_Enabled || !gameObject.activeInHierarchy) return false;
+				if (!gameObject.activeInHierarchy) return false;
 				Vector3 c = bounds.center;
 				foreach (Camera cam in Camera.allCameras)
 				{
-					if ((cam.cullingMask & (1 << gameObject.layer)) == 0) continue;
 					Vector3 v = cam.WorldToViewportPoint(c);
 					if (v.z >= cam.nearClipPlane && v.z <= cam.farClipPlane && v.x >= 0f && v.x <= 1f && v.y >= 0f && v.y <= 1f) return true;
 				}
@@ -87,29 +73,15 @@ namespace UnityEngine
 	{
 		[SerializeField] Sprite m_Sprite;
 		[SerializeField] Color m_Color = Color.white;
-		[SerializeField] bool m_FlipX, m_FlipY;
-		[SerializeField] SpriteDrawMode m_DrawMode;
-		[SerializeField] Vector2 m_Size = Vector2.one;
 
 		public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
 		public Color color { get => m_Color; set => m_Color = value; }
-		public bool flipX { get => m_FlipX; set => m_FlipX = value; }
-		public bool flipY { get => m_FlipY; set => m_FlipY = value; }
-		public SpriteDrawMode drawMode { get => m_DrawMode; set => m_DrawMode = value; }
-		public Vector2 size { get => m_Size; set => m_Size = value; }
 
 		public override Bounds bounds
 		{
 			get
 			{
-				if (m_Sprite == null) return new Bounds(transform.position, Vector3.zero);
-				Bounds local = m_Sprite.bounds;
-				if (m_DrawMode != SpriteDrawMode.Simple) local.size = new Vector3(m_Size.x, m_Size.y, local.size.z);
-				Vector3 c = local.center;
-				if (m_FlipX) c.x = -c.x;
-				if (m_FlipY) c.y = -c.y;
-				local.center = c;
-				return WorldBox(transform, local);
+				return m_Sprite == null ? new Bounds(transform.position, Vector3.zero) : WorldBox(transform, m_Sprite.bounds);
 			}
 		}
 	}

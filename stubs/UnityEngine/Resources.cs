@@ -24,7 +24,7 @@ namespace UnityEngine
 	public static class Resources
 	{
 		static readonly Dictionary<string, Object> s_Cache = new Dictionary<string, Object>();
-		internal static void Reset() => s_Cache.Clear();
+		internal static void Reset() { s_Cache.Clear(); AssetReader.Reset(); }
 
 		public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 		public static Object Load(string path) => Load(path, typeof(Object));
@@ -35,7 +35,7 @@ namespace UnityEngine
 			string key = systemTypeInstance.FullName + ":" + path;
 			if (s_Cache.TryGetValue(key, out var cached) && cached) return cached;
 			var asset = Make(path, systemTypeInstance);
-			if (asset is not null) { asset.name = Path.GetFileName(path); s_Cache[key] = asset; }
+			if (asset is not null) { if (asset.name.Length == 0) asset.name = Path.GetFileName(path); s_Cache[key] = asset; }
 			return asset;
 		}
 
@@ -50,14 +50,12 @@ namespace UnityEngine
 
 		static Object Make(string path, Type type)
 		{
-			if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract)
+			if (type != typeof(TextAsset))
 			{
-				var so = ScriptableObject.CreateRaw(type);
-				var file = FindFile(path, ".json");
-				if (file != null) JsonUtility.FromJsonOverwrite(File.ReadAllText(file), so);
-				so.Wake();
-				return so;
+				var asset = AssetReader.OfFile(path, type);
+				if (asset != null) return AssetReader.Coerce(asset.Root, type);
 			}
+			if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract) return ScriptableObject.CreateInstance(type);
 			if (type == typeof(TextAsset) || type == typeof(Object))
 			{
 				var file = FindFile(path);

@@ -1,18 +1,17 @@
 // Stand-in for UnityEngine.SystemInfo and DeviceType (Unity engine device facts): read from this
-// machine; no graphics device here. deviceUniqueIdentifier is made once and kept under
-// Application.persistentDataPath, so it is stable per data folder.
+// machine; no graphics device here.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
-	public enum DeviceType { Unknown = 0, Handheld = 1, Console = 2, Desktop = 3 }
+	
+
+	public enum DeviceType { Unknown = 0, Desktop = 3 }
 
 	public static class SystemInfo
 	{
-		public const string unsupportedIdentifier = "n/a";
-
 		static string ReadLine(string path)
 		{
 			try { return File.Exists(path) ? File.ReadAllText(path).Trim() : null; }
@@ -32,8 +31,6 @@ namespace UnityEngine
 		public static string operatingSystem => RuntimeInformation.OSDescription;
 		public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
 		public static int graphicsMemorySize => 0;
-		public static string graphicsDeviceName => "Null Device";
-		public static int processorCount => Environment.ProcessorCount;
 		public static string processorType => RuntimeInformation.ProcessArchitecture.ToString();
 
 		// MHz, from the kernel's CPU list when it gives one
@@ -50,22 +47,6 @@ namespace UnityEngine
 				}
 				catch (Exception) { }
 				return 0;
-			}
-		}
-
-		public static string deviceUniqueIdentifier
-		{
-			get
-			{
-				string file = Path.Combine(Application.persistentDataPath, "device-id");
-				string id = ReadLine(file);
-				if (string.IsNullOrEmpty(id))
-				{
-					id = Guid.NewGuid().ToString("N");
-					Directory.CreateDirectory(Application.persistentDataPath);
-					File.WriteAllText(file, id);
-				}
-				return id;
 			}
 		}
 	}

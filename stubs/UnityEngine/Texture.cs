@@ -1,45 +1,34 @@
 // Stand-in for UnityEngine.Texture, Texture2D, TextureFormat and Sprite (Unity engine images): a
 // texture knows its size and keeps the image bytes it loaded (PNG and JPEG sizes are read from the
-// file header); EncodeToPNG gives those bytes or a valid blank PNG of the texture's size. Sprites
-// are blank placeholders cut from a texture.
+// file header); EncodeToPNG gives those bytes or a valid blank PNG of the texture's size. A sprite
+// is a blank placeholder: a texture, a rect and a pivot as its data gives them.
 using System;
 using System.IO;
 using System.IO.Compression;
 
 namespace UnityEngine
 {
-	public enum TextureFormat { Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, BGRA32 = 14 }
+	public enum TextureFormat { ARGB32 = 5 }
 
 	public class Texture : Object
 	{
 		[SerializeField] internal int m_Width, m_Height;
 
-		public virtual int width { get => m_Width; set => m_Width = value; }
-		public virtual int height { get => m_Height; set => m_Height = value; }
+		public int width => m_Width;
+		public int height => m_Height;
 	}
 
 	public class Texture2D : Texture
 	{
-		[SerializeField] TextureFormat m_Format = TextureFormat.RGBA32;
 		byte[] m_Png;
 
-		public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
-		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-		{
-			m_Width = width;
-			m_Height = height;
-			m_Format = textureFormat;
-		}
-
-		public TextureFormat format => m_Format;
+		public Texture2D(int width, int height) { m_Width = width; m_Height = height; }
+		public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height) { }
 
 		public void Apply() { }
-		public void Apply(bool updateMipmaps) { }
-		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
 		// takes the size of a PNG or JPEG image; other bytes leave an 8x8 placeholder and give false
-		public bool LoadImage(byte[] data) => LoadImage(data, false);
-		public bool LoadImage(byte[] data, bool markNonReadable)
+		public bool LoadImage(byte[] data)
 		{
 			m_Png = null;
 			if (ImageSize(data, out int w, out int h))
@@ -124,55 +113,19 @@ namespace UnityEngine
 		}
 	}
 
-	public enum SpriteMeshType { FullRect = 0, Tight = 1 }
-
 	public sealed class Sprite : Object
 	{
 		[SerializeField] Texture2D m_Texture;
 		[SerializeField] Rect m_Rect;
 		[SerializeField] Vector2 m_Pivot;
 		[SerializeField] float m_PixelsPerUnit = 100f;
-		[SerializeField] Vector4 m_Border;
 
 		Sprite() { }
-
-		// pivot is given normalized (0..1 of the rect), as Unity takes it
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f, 0, SpriteMeshType.Tight, Vector4.zero);
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit) => Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude) => Create(texture, rect, pivot, pixelsPerUnit, extrude, SpriteMeshType.Tight, Vector4.zero);
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType) => Create(texture, rect, pivot, pixelsPerUnit, extrude, meshType, Vector4.zero);
-		public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border)
-		{
-			return new Sprite
-			{
-				name = texture != null ? texture.name : "",
-				m_Texture = texture,
-				m_Rect = rect,
-				m_Pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height),
-				m_PixelsPerUnit = pixelsPerUnit,
-				m_Border = border
-			};
-		}
 
 		public Texture2D texture => m_Texture;
 		public Rect rect => m_Rect;
 		public Rect textureRect => m_Rect;
-		public Vector2 textureRectOffset => Vector2.zero;
-		// in pixels from the rect's bottom-left
-		public Vector2 pivot => m_Pivot;
-		public float pixelsPerUnit => m_PixelsPerUnit;
-		public Vector4 border => m_Border;
-		public bool packed => false;
 		public Bounds bounds => new Bounds(new Vector3((m_Rect.width * 0.5f - m_Pivot.x) / m_PixelsPerUnit, (m_Rect.height * 0.5f - m_Pivot.y) / m_PixelsPerUnit, 0f),
 			new Vector3(m_Rect.width / m_PixelsPerUnit, m_Rect.height / m_PixelsPerUnit, 0.2f));
-		public Vector2[] uv
-		{
-			get
-			{
-				float tw = m_Texture != null && m_Texture.width > 0 ? m_Texture.width : 1f, th = m_Texture != null && m_Texture.height > 0 ? m_Texture.height : 1f;
-				float x0 = m_Rect.xMin / tw, x1 = m_Rect.xMax / tw, y0 = m_Rect.yMin / th, y1 = m_Rect.yMax / th;
-				return new[] { new Vector2(x0, y1), new Vector2(x1, y1), new Vector2(x0, y0), new Vector2(x1, y0) };
-			}
-		}
 	}
 }

@@ -80,12 +80,12 @@ namespace UnityEngine
 		public byte[] bytes { get { return m_Done ? m_Bytes : new byte[0]; } }
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
-		// The downloaded image; bytes that are no image still give a (blank) texture.
+		// The downloaded image (none after an error); bytes that are no image still give a (blank) texture.
 		public Texture2D texture
 		{
 			get
 			{
-				if (!m_Done) return null;
+				if (!m_Done || m_Error != null) return null;
 				if (m_Texture == null)
 				{
 					m_Texture = new Texture2D(2, 2);

@@ -14,7 +14,6 @@ using Mimenia.SDK.GUI;
 using Prime31;
 using UnityEngine;
 using UnityEngine.UI;
-using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
 namespace Mimenia.SDK
