@@ -40,7 +40,7 @@ public static class GameStart
 	public static GameObject Boot()
 	{
 		// Camera and input.
-		GameObject camera = Make("Main Camera", null, typeof(Camera), typeof(GameCamera));
+		GameObject camera = Make("MainCamera", null, typeof(Camera), typeof(GameCamera));
 		camera.tag = "MainCamera";
 		Activate(camera);
 		Activate(Make("EventSystem", null, typeof(EventSystem)));
@@ -59,11 +59,17 @@ public static class GameStart
 		Activate(Make("CustomerSpawner", null, typeof(CustomerSpawner)));
 		Activate(Make("AncientManager", null, typeof(AncientManager)));
 		GameObject trader = Make("Trader", null);
-		GameObject canoe = Make("Tuzeme", trader.transform, typeof(Tuzeme), typeof(TuzemeTempController));
+		GameObject canoe = Make("Tuzeme", trader.transform);
+		Add(canoe, typeof(Tuzeme), Route("TuzemePath"), Route("TuzemeSpeedUpPath"));
+		Add(canoe, typeof(TuzemeTempController));
 		Add(trader, typeof(Trader), canoe.GetComponent<Tuzeme>());
 		Activate(trader);
-		Activate(Make("Boat", null, typeof(Boat)));
-		Activate(Make("Airplane", null, typeof(Airplane)));
+		GameObject boat = Make("Boat", null);
+		Add(boat, typeof(Boat), Route("BoatPath"), Route("BoatTrainingPath"));
+		Activate(boat);
+		GameObject plane = Make("Airplane", null);
+		Add(plane, typeof(Airplane), Route("AirplanePath"));
+		Activate(plane);
 		Activate(Make("Path", null, typeof(Path)));
 		Activate(Make("TheRoad", null, typeof(TheRoad)));
 		Activate(Make("EntityCollectableAnimations", null, typeof(EntityCollectableAnimations)));
@@ -127,6 +133,17 @@ public static class GameStart
 			levels.SetValue(manager, experience);
 		}
 		return go;
+	}
+
+	/// <summary>
+	/// A vehicle's route: a path object of its own (its nodes are its children), outside the
+	/// vehicle that moves along it.
+	/// </summary>
+	private static BezierPath Route(string _name)
+	{
+		GameObject go = Make(_name, null, typeof(BezierPath));
+		Activate(go);
+		return go.GetComponent<BezierPath>();
 	}
 
 	private static GameObject MakePlayer(Transform _parent)
@@ -208,6 +225,7 @@ public static class GameStart
 		GameObject go = new GameObject(_name);
 		if (_parent != null) go.transform.SetParent(_parent, false);
 		else go.SetActive(false);
+		Place(go);
 		foreach (Type type in _components)
 			Add(go, type);
 		return go;
@@ -263,6 +281,26 @@ public static class GameStart
 		JsonElement e;
 		if (doc == null || !doc.RootElement.TryGetProperty(_component, out e)) return null;
 		return e.GetRawText();
+	}
+
+	/// <summary>
+	/// The object's own scene settings, under "GameObject": {"tag", "layer", "transform":
+	/// {"localPosition", "localEulerAngles", "localScale"}}.
+	/// </summary>
+	private static void Place(GameObject _go)
+	{
+		string json = SceneSettings(_go.name, "GameObject");
+		if (json == null) return;
+		using (JsonDocument doc = JsonDocument.Parse(json))
+		{
+			JsonElement root = doc.RootElement, e, t;
+			if (root.TryGetProperty("tag", out e)) _go.tag = e.GetString();
+			if (root.TryGetProperty("layer", out e)) _go.layer = e.GetInt32();
+			if (!root.TryGetProperty("transform", out t)) return;
+			if (t.TryGetProperty("localPosition", out e)) _go.transform.localPosition = JsonUtility.FromJson<Vector3>(e.GetRawText());
+			if (t.TryGetProperty("localEulerAngles", out e)) _go.transform.localEulerAngles = JsonUtility.FromJson<Vector3>(e.GetRawText());
+			if (t.TryGetProperty("localScale", out e)) _go.transform.localScale = JsonUtility.FromJson<Vector3>(e.GetRawText());
+		}
 	}
 
 	private static bool Exists(string _resource)

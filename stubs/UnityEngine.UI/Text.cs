@@ -25,22 +25,21 @@ namespace UnityEngine.UI
 			}
 		}
 	}
+}
 
+namespace UnityEngine
+{
 	public struct UICharInfo
 	{
 		public Vector2 cursorPos;
 		public float charWidth;
 	}
-}
 
-namespace UnityEngine
-{
 	public class TextGenerator
 	{
-		private readonly List<UI.UICharInfo> m_Characters = new List<UI.UICharInfo>();
-		public IList<UI.UICharInfo> characters { get { return m_Characters; } }
+		private readonly List<UICharInfo> m_Characters = new List<UICharInfo>();
+		public IList<UICharInfo> characters { get { return m_Characters; } }
 		public Rect rectExtents { get; private set; }
-		public int characterCount { get { return m_Characters.Count; } }
 
 		// Left-aligned single line starting at the rect's left edge.
 		internal void Populate(string text, int fontSize, Rect extents)
@@ -50,7 +49,7 @@ namespace UnityEngine
 			float advance = fontSize * 0.5f, x = extents.xMin;
 			foreach (char c in text ?? string.Empty)
 			{
-				m_Characters.Add(new UI.UICharInfo { cursorPos = new Vector2(x, extents.yMax), charWidth = advance });
+				m_Characters.Add(new UICharInfo { cursorPos = new Vector2(x, extents.yMax), charWidth = advance });
 				x += advance;
 			}
 		}

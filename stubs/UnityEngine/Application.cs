@@ -37,10 +37,19 @@ namespace UnityEngine
 
 		public static event LogCallback logMessageReceived;
 		public static event LogCallback logMessageReceivedThreaded;
+		[ThreadStatic] static bool s_InLog;
+		// A handler's own logging is not sent round again, and its faults do not reach the logging code.
 		internal static void RaiseLog(string condition, string stackTrace, LogType type)
 		{
-			logMessageReceived?.Invoke(condition, stackTrace, type);
-			logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+			if (s_InLog) return;
+			s_InLog = true;
+			try
+			{
+				logMessageReceived?.Invoke(condition, stackTrace, type);
+				logMessageReceivedThreaded?.Invoke(condition, stackTrace, type);
+			}
+			catch (Exception e) { Console.Out.WriteLine("Exception in a log handler: " + e); }
+			finally { s_InLog = false; }
 		}
 		internal static void ResetEvents() { logMessageReceived = null; logMessageReceivedThreaded = null; }
 

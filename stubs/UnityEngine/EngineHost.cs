@@ -32,6 +32,7 @@ namespace UnityEngine
 				Directory.CreateDirectory(s_DataPath);
 				return s_DataPath;
 			}
+			set { PlayerPrefs.Flush(); s_DataPath = string.IsNullOrEmpty(value) ? null : Path.GetFullPath(value); }
 		}
 
 		/// <summary>Root of the data set that Resources.Load reads (default: Resources/ beside the program).</summary>
@@ -70,7 +71,7 @@ namespace UnityEngine
 			Resources.Reset();
 			SceneManagement.SceneManager.Reset();
 			Application.ResetEvents();
-			s_DataPath = string.IsNullOrEmpty(persistentDataPath) ? null : Path.GetFullPath(persistentDataPath);
+			DataPath = persistentDataPath;
 			QuitRequested = false;
 			Paused = false;
 			OpenedUrls.Clear();

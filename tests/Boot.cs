@@ -1,0 +1,32 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one process-wide loop: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Boots the game as the host does, on a fresh or a given data folder.</summary>
+public static class Boot
+{
+	public static string NewFolder()
+	{
+		var folder = Path.Combine(Path.GetTempPath(), "resort-tests", Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(folder);
+		return folder;
+	}
+
+	public static string Game(string folder = null)
+	{
+		folder ??= NewFolder();
+		Program.Boot(folder);
+		return folder;
+	}
+
+	/// <summary>Quits (which saves) and boots again on the same data folder.</summary>
+	public static void Restart(string folder)
+	{
+		EngineHost.Quit();
+		Program.Boot(folder);
+	}
+}
