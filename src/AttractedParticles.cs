@@ -33,6 +33,9 @@ public class AttractedParticles : MonoBehaviour
 
 	private IEnumerator Emit(int _count, Action _onArrive, Action _onLastArrive, Action _onEmit)
 	{
+		// The first one leaves on the next frame: callers first set their counter up with the
+		// count Set returns (HUD steps it on each emit).
+		yield return null;
 		for (int i = 0; i < _count; i++)
 		{
 			if (_onEmit != null)

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using File = System.IO.File;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Text.Json;
 using Mimenia.SDK;
 using Mimenia.SDK.Config;
@@ -32,21 +31,27 @@ public static class GameStart
 	/// <summary>How deep placeholders get placeholders of their own.</summary>
 	private const int PlaceholderDepth = 4;
 
-	private static readonly string[] Databases = { "Units", "Items", "Entities", "Generators", "Tasks", "Quests" };
+	/// <summary>
+	/// Scene components whose content is kept with the data set, applied after their scene settings.
+	/// </summary>
+	private static readonly Dictionary<Type, string> DataSettings = new Dictionary<Type, string>
+	{
+		{ typeof(PlayerExperience), "Data/PlayerExperience" },
+		{ typeof(Mimenia.SDK.Quests.AchievementManager), "Data/Achievements" },
+	};
 
 	/// <summary>
 	/// Builds the scene and returns the home player's object.
 	/// </summary>
 	public static GameObject Boot()
 	{
+		settings.Clear();
 		// Camera and input.
-		GameObject camera = Make("MainCamera", null, typeof(Camera), typeof(GameCamera));
-		camera.tag = "MainCamera";
-		Activate(camera);
+		Activate(Make("MainCamera", null, typeof(Camera), typeof(GameCamera)));
 		Activate(Make("EventSystem", null, typeof(EventSystem)));
 
-		// The databases, before anything that reads them.
-		Activate(MakeDataManager());
+		// The databases, before anything that reads them; the level table beside them.
+		Activate(Make("DataManager", null, typeof(PlayerExperience), typeof(DataManager)));
 
 		// The map and what lives on it; the vehicles before the player (the board quests listen
 		// to the plane in their Awake).
@@ -58,18 +63,15 @@ public static class GameStart
 		Activate(Make("TouristSpawner", null, typeof(TouristSpawner)));
 		Activate(Make("CustomerSpawner", null, typeof(CustomerSpawner)));
 		Activate(Make("AncientManager", null, typeof(AncientManager)));
+		// The vehicles' routes are objects of their own, outside the vehicles that move along them.
+		foreach (string route in new[] { "TuzemePath", "TuzemeSpeedUpPath", "BoatPath", "BoatTrainingPath", "AirplanePath" })
+			Activate(Make(route, null, typeof(BezierPath)));
 		GameObject trader = Make("Trader", null);
-		GameObject canoe = Make("Tuzeme", trader.transform);
-		Add(canoe, typeof(Tuzeme), Route("TuzemePath"), Route("TuzemeSpeedUpPath"));
-		Add(canoe, typeof(TuzemeTempController));
-		Add(trader, typeof(Trader), canoe.GetComponent<Tuzeme>());
+		Make("Tuzeme", trader.transform, typeof(BoxCollider), typeof(Tuzeme), typeof(TuzemeTempController));
+		Add(trader, typeof(Trader));
 		Activate(trader);
-		GameObject boat = Make("Boat", null);
-		Add(boat, typeof(Boat), Route("BoatPath"), Route("BoatTrainingPath"));
-		Activate(boat);
-		GameObject plane = Make("Airplane", null);
-		Add(plane, typeof(Airplane), Route("AirplanePath"));
-		Activate(plane);
+		Activate(Make("Boat", null, typeof(BoxCollider), typeof(Boat)));
+		Activate(Make("Airplane", null, typeof(BoxCollider), typeof(Airplane)));
 		Activate(Make("Path", null, typeof(Path)));
 		Activate(Make("TheRoad", null, typeof(TheRoad)));
 		Activate(Make("EntityCollectableAnimations", null, typeof(EntityCollectableAnimations)));
@@ -78,15 +80,20 @@ public static class GameStart
 		foreach (string pool in new[] { "clickers", "particles", "gui" })
 			Activate(Make(pool + "Pool", null, typeof(SpawnPool)));
 
-		// Plug-ins (turned on by PluginManager once the player has loaded), shop and bundle.
+		// Plug-ins (turned on by PluginManager once the player has loaded, each with the mask of
+		// the platforms it runs on), shop and bundle.
 		GameObject plugins = Make("PluginManager", null, typeof(PluginManager));
 		foreach (Type plugin in new[] { typeof(TapjoyMimenia), typeof(PushNotifications), typeof(Statistics), typeof(Polo), typeof(RemoteConfig), typeof(RemoteLogger) })
-			Make(plugin.Name, plugins.transform, plugin);
+			Make(plugin.Name, plugins.transform, typeof(Plugin), plugin);
 		Activate(plugins);
 		Activate(Make("BundleManager", null, typeof(BundleManager)));
 		Activate(Make("BankBundles", null, typeof(BankBundles)));
 		Activate(Make("SpecialOffers", null, typeof(SpecialOffers)));
 		Activate(Make("IAP", null, typeof(IAPUnityWrapper)));
+		// What a new version of the game gives or changes on a player's first load after it.
+		Activate(Make("VersionUpdates", null, typeof(VCGiveItems).Assembly.GetTypes()
+			.Where(t => !t.IsAbstract && t.BaseType != null && t.BaseType.IsGenericType && t.BaseType.GetGenericTypeDefinition() == typeof(VCReactor<>))
+			.OrderBy(t => t.Name, StringComparer.Ordinal).ToArray()));
 
 		// The home player: its stored parts sit configured on the folders Player looks for.
 		GameObject players = Make("Players", null);
@@ -94,81 +101,58 @@ public static class GameStart
 		Activate(players);
 		Add(players, typeof(Players));
 
-		// Scene objects kept as files: the tutorials.
-		foreach (string file in new[] { "Data/Tutorials", SceneFolder + "Tutorials" })
-		{
-			if (!Exists(file)) continue;
-			GameObject source = Resources.Load<GameObject>(file);
-			GameObject copy = Object.Instantiate(source);
-			copy.name = source.name;
-			break;
-		}
+		// The tutorials, kept with the data set.
+		GameObject tutorials = Resources.Load<GameObject>("Data/Tutorials");
+		Object.Instantiate(tutorials).name = tutorials.name;
 
 		// The GUI, once the player exists (the main interface reads it in Awake).
 		Activate(MakeGUI());
-		Activate(Make("DropContainer", null, typeof(RectTransform), typeof(DropContainer)));
 
 		return player;
 	}
 
 	#region Scene objects
 
-	private static GameObject MakeDataManager()
+	/// <summary>
+	/// The home player, and as its PlayerPrefab the same player as a prefab: the copy a friend's
+	/// profile is loaded into.
+	/// </summary>
+	private static GameObject MakePlayer(Transform _parent)
 	{
-		GameObject go = Make("DataManager", null);
-		DataManager manager = go.AddComponent<DataManager>();
-		FieldInfo[] fields = typeof(DataManager).GetFields(BindingFlags.Instance | BindingFlags.NonPublic);
-		foreach (string name in Databases)
-		{
-			FieldInfo field = fields.First(f => f.Name == "_" + name.ToLowerInvariant());
-			field.SetValue(manager, Resources.Load("Data/" + name, field.FieldType));
-		}
-		Configure(go, manager);
-		FieldInfo levels = fields.First(f => f.FieldType == typeof(PlayerExperience));
-		if ((Object)levels.GetValue(manager) == null)
-		{
-			PlayerExperience experience = go.AddComponent<PlayerExperience>();
-			string text = Resources.Load<TextAsset>("Data/PlayerExperience").text;
-			if (!string.IsNullOrEmpty(text)) JsonUtility.FromJsonOverwrite(text, experience);
-			levels.SetValue(manager, experience);
-		}
+		GameObject prefab = EngineHost.NewPrefab("Player");
+		AddStoredParts(prefab);
+		Add(prefab, typeof(Player));
+		GameObject go = Make("Player", _parent);
+		AddStoredParts(go);
+		Add(go, typeof(Player));
+		go.GetComponent<Player>().PlayerPrefab = prefab;
 		return go;
 	}
 
 	/// <summary>
-	/// A vehicle's route: a path object of its own (its nodes are its children), outside the
-	/// vehicle that moves along it.
+	/// Player.OnValidate adds the parts it does not find on its folders; the configured ones are
+	/// put there first, on folders named as Player names them.
 	/// </summary>
-	private static BezierPath Route(string _name)
+	private static void AddStoredParts(GameObject _player)
 	{
-		GameObject go = Make(_name, null, typeof(BezierPath));
-		Activate(go);
-		return go.GetComponent<BezierPath>();
-	}
-
-	private static GameObject MakePlayer(Transform _parent)
-	{
-		GameObject go = Make("Player", _parent);
-		// Player.OnValidate adds the parts it does not find on its folders; the configured ones
-		// are put there first, on folders named as Player names them.
 		foreach (Type type in StoredTypes())
 		{
 			string folder = (string)type.GetField("NameFull", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy).GetValue(null);
-			Transform t = go.transform.Find(folder);
-			GameObject child = t != null ? t.gameObject : Make(folder, go.transform);
-			Add(child, type);
+			Transform t = _player.transform.Find(folder);
+			Add(t != null ? t.gameObject : Make(folder, _player.transform), type);
 		}
-		Add(go, typeof(Player));
-		return go;
 	}
 
 	/// <summary>
-	/// The PlayerStored parts every player gets (the optional ones are left to the code).
+	/// The PlayerStored parts every player gets: the ones not optional, and those Player links.
 	/// </summary>
 	private static IEnumerable<Type> StoredTypes()
 	{
+		IEnumerable<Type> linked = typeof(Player).GetFields(BindingFlags.Instance | BindingFlags.Public).Select(f => f.FieldType);
 		return typeof(PlayerStored).Assembly.GetTypes()
 			.Where(t => !t.IsAbstract && typeof(PlayerStored).IsAssignableFrom(t) && !typeof(PlayerStoredOptional).IsAssignableFrom(t))
+			.Concat(linked.Where(t => !t.IsAbstract && typeof(PlayerStored).IsAssignableFrom(t)))
+			.Distinct()
 			.Where(t => t.GetField("NameFull", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.FlattenHierarchy) != null)
 			.OrderBy(t => t.FullName, StringComparer.Ordinal);
 	}
@@ -188,6 +172,7 @@ public static class GameStart
 		Make("UIAncientButton", root, typeof(RectTransform), typeof(UIAncientButton));
 		Make("ResourceDropController", root, typeof(RectTransform), typeof(ResourceDropController));
 		Make("ScreenMessage", root, typeof(RectTransform), typeof(ScreenMessage));
+		Make("DropContainer", root, typeof(RectTransform), typeof(DropContainer));
 
 		// GUIManager wakes after the parts above and finds its windows already there.
 		GameObject windows = Make("Windows", root, typeof(RectTransform));
@@ -232,18 +217,12 @@ public static class GameStart
 	}
 
 	/// <summary>
-	/// Adds and configures a component; _links are scene objects it refers to, each put in the
-	/// first blank serialized field of its type.
+	/// Adds and configures a component.
 	/// </summary>
-	private static Component Add(GameObject _go, Type _type, params Object[] _links)
+	private static Component Add(GameObject _go, Type _type)
 	{
 		if (typeof(Transform).IsAssignableFrom(_type)) return _go.AddComponent(_type);
 		Component c = _go.GetComponent(_type) ?? _go.AddComponent(_type);
-		foreach (Object link in _links)
-		{
-			FieldInfo field = SerializedFields(_type).FirstOrDefault(f => f.FieldType.IsInstanceOfType(link) && f.GetValue(c) as Object == null);
-			if (field != null) field.SetValue(c, link);
-		}
 		Configure(_go, c);
 		return c;
 	}
@@ -254,10 +233,56 @@ public static class GameStart
 	private static void Configure(GameObject _go, Component _component)
 	{
 		string json = SceneSettings(_go.name, _component.GetType().Name);
-		if (json != null) JsonUtility.FromJsonOverwrite(json, _component);
+		string data;
+		if (DataSettings.TryGetValue(_component.GetType(), out data) && Exists(data))
+			data = Resources.Load<TextAsset>(data).text;
+		else data = null;
+		List<GameObject> made = new List<GameObject>();
+		blanks.Clear();
+		foreach (string text in new[] { json, data })
+		{
+			if (text == null) continue;
+			HashSet<GameObject> before = new HashSet<GameObject>(Resources.FindObjectsOfTypeAll<GameObject>());
+			JsonUtility.FromJsonOverwrite(text, _component);
+			made.AddRange(Resources.FindObjectsOfTypeAll<GameObject>().Where(g => !before.Contains(g)));
+			using (JsonDocument doc = JsonDocument.Parse(text, JsonOptions))
+				FindBlanks(doc.RootElement, _component.GetType().Name);
+		}
 		// The player links its parts itself (and a blank PlayerPrefab means none).
-		if (!(_component is Player)) Fill(_component, _component.GetType(), _go, 0);
+		if (_component is Player) return;
+		Fill(_component, _component.GetType(), _go, 0);
+		// The objects the settings made (children, prefabs) get their blank parts too.
+		foreach (GameObject go in made)
+			foreach (Component c in go.GetComponents<Component>())
+				if (!(c is Transform)) Fill(c, c.GetType(), go, 1);
 	}
+
+	/// <summary>
+	/// "Type.field" of the references the settings leave blank on purpose (given as null), which
+	/// get no placeholder.
+	/// </summary>
+	private static readonly HashSet<string> blanks = new HashSet<string>();
+
+	private static void FindBlanks(JsonElement _e, string _type)
+	{
+		if (_e.ValueKind == JsonValueKind.Array)
+		{
+			foreach (JsonElement item in _e.EnumerateArray())
+				FindBlanks(item, null);
+			return;
+		}
+		if (_e.ValueKind != JsonValueKind.Object) return;
+		JsonElement t;
+		if (_e.TryGetProperty("$type", out t) && t.ValueKind == JsonValueKind.String)
+			_type = t.GetString();
+		foreach (JsonProperty p in _e.EnumerateObject())
+		{
+			if (p.Value.ValueKind == JsonValueKind.Null && _type != null) blanks.Add(_type + "." + p.Name);
+			else FindBlanks(p.Value, null);
+		}
+	}
+
+	private static readonly JsonDocumentOptions JsonOptions = new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip };
 
 	private static readonly Dictionary<string, JsonDocument> settings = new Dictionary<string, JsonDocument>();
 
@@ -274,7 +299,7 @@ public static class GameStart
 			if (Exists(path))
 			{
 				string text = Resources.Load<TextAsset>(path).text;
-				doc = JsonDocument.Parse(text, new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip });
+				doc = JsonDocument.Parse(text, JsonOptions);
 			}
 			settings[path] = doc;
 		}
@@ -285,22 +310,45 @@ public static class GameStart
 
 	/// <summary>
 	/// The object's own scene settings, under "GameObject": {"tag", "layer", "transform":
-	/// {"localPosition", "localEulerAngles", "localScale"}}.
+	/// {"localPosition", "localEulerAngles", "localScale"}, "children": [GameObjects]}; the
+	/// children are made before its components, so their settings may refer to them by name.
 	/// </summary>
 	private static void Place(GameObject _go)
 	{
 		string json = SceneSettings(_go.name, "GameObject");
 		if (json == null) return;
-		using (JsonDocument doc = JsonDocument.Parse(json))
+		using (JsonDocument doc = JsonDocument.Parse(json, JsonOptions))
 		{
 			JsonElement root = doc.RootElement, e, t;
 			if (root.TryGetProperty("tag", out e)) _go.tag = e.GetString();
 			if (root.TryGetProperty("layer", out e)) _go.layer = e.GetInt32();
-			if (!root.TryGetProperty("transform", out t)) return;
-			if (t.TryGetProperty("localPosition", out e)) _go.transform.localPosition = JsonUtility.FromJson<Vector3>(e.GetRawText());
-			if (t.TryGetProperty("localEulerAngles", out e)) _go.transform.localEulerAngles = JsonUtility.FromJson<Vector3>(e.GetRawText());
-			if (t.TryGetProperty("localScale", out e)) _go.transform.localScale = JsonUtility.FromJson<Vector3>(e.GetRawText());
+			if (root.TryGetProperty("transform", out t))
+			{
+				if (t.TryGetProperty("localPosition", out e)) _go.transform.localPosition = JsonUtility.FromJson<Vector3>(e.GetRawText());
+				if (t.TryGetProperty("localEulerAngles", out e)) _go.transform.localEulerAngles = JsonUtility.FromJson<Vector3>(e.GetRawText());
+				if (t.TryGetProperty("localScale", out e)) _go.transform.localScale = JsonUtility.FromJson<Vector3>(e.GetRawText());
+			}
+			if (root.TryGetProperty("children", out e))
+			{
+				// The engine's reader makes them as children of the object it fills.
+				Children holder = _go.AddComponent<Children>();
+				JsonUtility.FromJsonOverwrite("{\"children\":" + e.GetRawText() + "}", holder);
+				List<GameObject> made = holder.children;
+				Object.DestroyImmediate(holder);
+				foreach (GameObject child in made)
+					foreach (GameObject go in child.GetComponentsInChildren<Transform>(true).Select(x => x.gameObject))
+						foreach (Component c in go.GetComponents<Component>())
+							if (!(c is Transform)) Fill(c, c.GetType(), go, 1);
+			}
 		}
+	}
+
+	/// <summary>
+	/// Takes the children an object's settings list.
+	/// </summary>
+	private sealed class Children : MonoBehaviour
+	{
+		public List<GameObject> children = new List<GameObject>();
 	}
 
 	private static bool Exists(string _resource)
@@ -330,8 +378,9 @@ public static class GameStart
 			object value = field.GetValue(_target);
 			if (IsPart(type))
 			{
-				// Hidden references are the code's to set.
-				if (value as Object == null && _depth < PlaceholderDepth && !field.IsDefined(typeof(HideInInspector), false))
+				// Hidden references are the code's to set; some the settings keep blank.
+				if (value as Object == null && _depth < PlaceholderDepth && !field.IsDefined(typeof(HideInInspector), false)
+					&& !blanks.Contains(_target.GetType().Name + "." + field.Name))
 					field.SetValue(_target, Placeholder(_host, field.Name, type, _depth, true));
 			}
 			else if (ElementType(type) != null)
@@ -350,8 +399,12 @@ public static class GameStart
 						if (list[i] as Object == null && _depth < PlaceholderDepth)
 							list[i] = Placeholder(_host, field.Name + i, element, _depth, false);
 					}
-					else if (IsNested(element) && list[i] != null && _depth < PlaceholderDepth)
+					else if (IsNested(element) && _depth < PlaceholderDepth)
+					{
+						// The engine's serializer never leaves an element of a nested class blank.
+						if (list[i] == null) list[i] = Activator.CreateInstance(element, true);
 						Fill(list[i], element, _host, _depth + 1);
+					}
 				}
 			}
 			else if (IsNested(type) && _depth < PlaceholderDepth)
@@ -390,8 +443,18 @@ public static class GameStart
 		}
 		else
 		{
+			// A part sits in a holder of its own, as parts do in a scene (code switches a label's
+			// parent on and off as its badge).
+			Transform parent = _host.transform;
+			if (component)
+			{
+				GameObject holder = new GameObject(_name + "Holder");
+				holder.transform.SetParent(parent, false);
+				if (parent is RectTransform) holder.AddComponent<RectTransform>();
+				parent = holder.transform;
+			}
 			go = new GameObject(_name);
-			go.transform.SetParent(_host.transform, false);
+			go.transform.SetParent(parent, false);
 		}
 		if (_host.transform is RectTransform || typeof(RectTransform).IsAssignableFrom(type) || typeof(Graphic).IsAssignableFrom(type))
 			go.AddComponent<RectTransform>();
@@ -428,7 +491,7 @@ public static class GameStart
 	private static bool IsNested(Type _type)
 	{
 		return _type.IsClass && !typeof(Object).IsAssignableFrom(_type) && _type != typeof(string)
-			&& (_type.Attributes & TypeAttributes.Serializable) != 0 && !typeof(Delegate).IsAssignableFrom(_type)
+			&& _type.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(_type)
 			&& !_type.IsAbstract && !_type.ContainsGenericParameters
 			&& (_type.Namespace == null || !_type.Namespace.StartsWith("System"));
 	}
@@ -449,7 +512,7 @@ public static class GameStart
 		{
 			foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 			{
-				if (f.IsNotSerialized || f.IsInitOnly) continue;
+				if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) continue;
 				if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) continue;
 				yield return f;
 			}

@@ -65,7 +65,8 @@ public class zipLoader
 			entry = s.GetNextEntry ();
 		}
 		source.Dispose();
-		return true;
+		// Data that is no zip gives no entries: that is no save.
+		return loaded.Count > 0;
 	}
 	
 	

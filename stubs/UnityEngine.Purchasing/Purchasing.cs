@@ -75,10 +75,21 @@ namespace UnityEngine.Purchasing
 			return instance;
 		}
 
-		/// <summary>No store is installed here.</summary>
+		/// <summary>The platform's own store, as the module picks it: Google Play on Android, the Apple
+		/// stores on iOS, tvOS and macOS; none on other platforms.</summary>
 		public AppStore appStore
 		{
-			get { return AppStore.NotSpecified; }
+			get
+			{
+				switch (Application.platform)
+				{
+					case RuntimePlatform.Android: return AppStore.GooglePlay;
+					case RuntimePlatform.IPhonePlayer:
+					case RuntimePlatform.tvOS: return AppStore.AppleAppStore;
+					case RuntimePlatform.OSXPlayer: return AppStore.MacAppStore;
+					default: return AppStore.NotSpecified;
+				}
+			}
 		}
 	}
 

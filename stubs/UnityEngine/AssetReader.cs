@@ -9,7 +9,9 @@
 //                                          no file gives Resources.Load's blank placeholder
 //   {"instanceID":n} | "path"              a live object by id | Resources.Load(path)
 // References are resolved once the whole file is read; then OnAfterDeserialize and the new
-// ScriptableObjects' Awake/OnEnable run.
+// ScriptableObjects' Awake/OnEnable run. JsonUtility.FromJsonOverwrite on a component: the GameObjects
+// its JSON creates become children of that component's object (live with it, waking with it), and a
+// "#name" not made by that JSON names a scene object (active or not).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -45,22 +47,6 @@ namespace UnityEngine
 			return r;
 		}
 
-		// A live copy of a GameObject file, read afresh, put into the scene (Awake/OnEnable run).
-		internal static GameObject LoadToScene(string path)
-		{
-			var file = FilePath(path);
-			if (file == null) { Debug.LogError("LoadToScene: no file Resources/" + path + ".json"); return null; }
-			var r = new AssetReader(path);
-			r.ReadFile(System.IO.File.ReadAllText(file), typeof(GameObject));
-			var go = r.Root as GameObject ?? (r.Root as Component)?.gameObject;
-			if (go is null) return null;
-			foreach (var g in go.SelfAndDescendants(true)) g.m_IsAsset = false;
-			Engine.AssetRoots.Remove(go.m_Transform);
-			Engine.Roots.Add(go.m_Transform);
-			Engine.RefreshTree(go);
-			return go;
-		}
-
 		readonly string m_Path;
 		internal Object Root;
 		bool m_Done;
@@ -68,6 +54,8 @@ namespace UnityEngine
 		readonly List<(string reference, Type type, Action<Object> set)> m_Refs = new List<(string, Type, Action<Object>)>();
 		readonly List<ISerializationCallbackReceiver> m_Receivers = new List<ISerializationCallbackReceiver>();
 		readonly List<ScriptableObject> m_NewAssets = new List<ScriptableObject>();
+		readonly List<GameObject> m_NewRoots = new List<GameObject>();
+		Transform m_Owner;
 
 		internal AssetReader(string path) { m_Path = path; }
 
@@ -79,7 +67,7 @@ namespace UnityEngine
 			using (var doc = Parse(json))
 			{
 				var e = doc.RootElement;
-				Root = Create(e, asked);
+				Root = Create(e, asked, null);
 			}
 			Finish();
 		}
@@ -87,7 +75,7 @@ namespace UnityEngine
 		// JsonUtility.FromJson / FromJsonOverwrite.
 		internal static object Overwrite(string json, object target, Type t)
 		{
-			var r = new AssetReader(null);
+			var r = new AssetReader(null) { m_Owner = (target as Component)?.transform };
 			using (var doc = Parse(json)) target = r.ReadInto(doc.RootElement, target, t);
 			r.Finish();
 			return target;
@@ -104,6 +92,14 @@ namespace UnityEngine
 			m_Done = true;
 			foreach (var r in m_Receivers) Engine.Try(r.OnAfterDeserialize);
 			foreach (var so in m_NewAssets) if (so) so.Wake();
+			if (m_Owner is null) return;
+			foreach (var go in m_NewRoots)
+			{
+				if (!go || go.m_Transform.m_Parent is not null) continue;
+				go.m_Transform.SetParentRaw(m_Owner, false);
+				foreach (var g in go.SelfAndDescendants(true)) g.m_IsAsset = false;
+				Engine.RefreshTree(go);
+			}
 		}
 
 		// ---- references ----
@@ -138,8 +134,20 @@ namespace UnityEngine
 				file.m_Refs.Add((name == null ? "" : "#" + name, type, set));
 				return null;
 			}
+			if (o is null && file == this && m_Path == null && name != null) o = SceneFind(name);
 			if (o is null) Debug.LogWarning("Unresolved reference '" + reference + "'" + (m_Path != null ? " in Resources/" + m_Path + ".json" : ""));
 			return Coerce(o, type);
+		}
+
+		static Object SceneFind(string name)
+		{
+			var all = Engine.Roots.ToArray().SelectMany(r => r.m_GameObject.SelfAndDescendants(true)).ToList();
+			var go = all.FirstOrDefault(g => g.name == name);
+			if (go is not null) return go;
+			int slash = name.LastIndexOf('/');
+			if (slash <= 0) return null;
+			go = all.FirstOrDefault(g => g.name == name.Substring(0, slash));
+			return go?.GetComponent(name.Substring(slash + 1));
 		}
 
 		// ---- objects ----
@@ -152,8 +160,8 @@ namespace UnityEngine
 			}
 		}
 
-		// A new engine object described inline (or a file's root).
-		Object Create(JsonElement e, Type declared)
+		// A new engine object described inline (or a file's root); a component's new object is named after the field.
+		Object Create(JsonElement e, Type declared, string fieldName)
 		{
 			Type t = declared;
 			if (e.TryGetProperty("$type", out var tn))
@@ -161,14 +169,17 @@ namespace UnityEngine
 				t = Engine.FindType(tn.GetString(), typeof(Object));
 				if (t is null) { Debug.LogWarning("Unknown $type '" + tn.GetString() + "'"); return null; }
 			}
+			else if (e.TryGetProperty("components", out _) || e.TryGetProperty("children", out _) || e.TryGetProperty("transform", out _))
+				t = typeof(GameObject);
 			if (t == typeof(Object)) t = typeof(GameObject);
 			if (t.IsAbstract) { Debug.LogWarning("An object of abstract type " + t.Name + " needs a $type"); return null; }
 			Object o;
-			if (t == typeof(GameObject)) o = ReadGameObject(e, null);
-			else if (typeof(Transform).IsAssignableFrom(t)) o = ReadGameObject(e, null).transform;
+			if (t == typeof(GameObject)) m_NewRoots.Add((GameObject)(o = ReadGameObject(e, null)));
+			else if (typeof(Transform).IsAssignableFrom(t)) { var g = ReadGameObject(e, null); m_NewRoots.Add(g); o = g.transform; }
 			else if (typeof(Component).IsAssignableFrom(t))
 			{
-				var go = EngineHost.NewPrefab(t.Name);
+				var go = EngineHost.NewPrefab(fieldName ?? t.Name);
+				m_NewRoots.Add(go);
 				Name(go, e);
 				var c = go.GetComponent(t) ?? go.AddComponent(t);
 				ReadComponent(e, c);
@@ -232,7 +243,7 @@ namespace UnityEngine
 
 		void ReadTransform(JsonElement e, Transform t)
 		{
-			T Get<T>(string key, T def) => e.TryGetProperty(key, out var v) ? (T)ReadValue(v, typeof(T), def, null) : def;
+			T Get<T>(string key, T def) => e.TryGetProperty(key, out var v) ? (T)ReadValue(v, typeof(T), def, null, null) : def;
 			t.m_LocalScale = Get("localScale", t.m_LocalScale);
 			t.m_LocalRotation = Get("localRotation", t.m_LocalRotation);
 			if (e.TryGetProperty("localEulerAngles", out _)) t.m_LocalRotation = Quaternion.Euler(Get("localEulerAngles", Vector3.zero));
@@ -263,13 +274,13 @@ namespace UnityEngine
 				}
 				var field = f;
 				var box = target;
-				f.SetValue(target, ReadValue(p, f.FieldType, f.GetValue(target), o => field.SetValue(box, o)));
+				f.SetValue(target, ReadValue(p, f.FieldType, f.GetValue(target), o => field.SetValue(box, o), f.Name));
 			}
 			if (target is ISerializationCallbackReceiver r) m_Receivers.Add(r);
 			return target;
 		}
 
-		object ReadValue(JsonElement e, Type ft, object existing, Action<Object> setLater)
+		object ReadValue(JsonElement e, Type ft, object existing, Action<Object> setLater, string fieldName)
 		{
 			var k = e.ValueKind;
 			if (ft == typeof(string)) return k == JsonValueKind.String ? e.GetString() : k == JsonValueKind.Null ? null : e.GetRawText();
@@ -299,7 +310,7 @@ namespace UnityEngine
 					var o = Engine.FindById(i);
 					return ft.IsInstanceOfType(o) ? o : null;
 				}
-				return Create(e, ft);
+				return Create(e, ft, fieldName);
 			}
 			var et = SerializedData.ElementType(ft);
 			if (et is not null)
@@ -311,7 +322,7 @@ namespace UnityEngine
 				{
 					int idx = j;
 					if (!ft.IsArray) dst.Add(et.IsValueType ? Activator.CreateInstance(et) : null);
-					var v = ReadValue(elems[j], et, null, o => dst[idx] = o);
+					var v = ReadValue(elems[j], et, null, o => dst[idx] = o, fieldName);
 					if (v != null || !et.IsValueType) dst[j] = v;
 				}
 				return dst;

@@ -1,10 +1,9 @@
 // Stand-in for Unity's coroutine types (Coroutine, YieldInstruction, WaitForSeconds, WaitForEndOfFrame,
-// WaitUntil/WaitWhile, CustomYieldInstruction, AsyncOperation) and the scheduler that resumes them
-// from the frame loop (EngineHost.Step).
+// CustomYieldInstruction, AsyncOperation) and the scheduler that resumes them from the frame loop
+// (EngineHost.Step).
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -17,8 +16,6 @@ namespace UnityEngine
 	}
 
 	public sealed class WaitForEndOfFrame : YieldInstruction { }
-	public sealed class WaitForFixedUpdate : YieldInstruction { }
-
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -27,56 +24,16 @@ namespace UnityEngine
 		public virtual void Reset() { }
 	}
 
-	public class WaitForSecondsRealtime : CustomYieldInstruction
-	{
-		double m_Until;
-		public WaitForSecondsRealtime(float time) { waitTime = time; }
-		public float waitTime { get; set; }
-		public override bool keepWaiting
-		{
-			get
-			{
-				if (m_Until == 0) m_Until = Time.s_Unscaled + waitTime;
-				if (Time.s_Unscaled + Engine.Eps < m_Until) return true;
-				m_Until = 0;
-				return false;
-			}
-		}
-	}
-
-	public sealed class WaitUntil : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitUntil(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting => !m_Predicate();
-	}
-
-	public sealed class WaitWhile : CustomYieldInstruction
-	{
-		readonly Func<bool> m_Predicate;
-		public WaitWhile(Func<bool> predicate) { m_Predicate = predicate; }
-		public override bool keepWaiting => m_Predicate();
-	}
-
-	// Scene loads and other background work complete at once here.
+	// Scene loads complete at once here: a coroutine yielding one goes on next frame.
 	public class AsyncOperation : YieldInstruction
 	{
-		public virtual bool isDone => true;
-		public virtual float progress => isDone ? 1f : 0f;
 		public int priority { get; set; }
 		public bool allowSceneActivation { get; set; } = true;
-		public event Action<AsyncOperation> completed
-		{
-			add { if (isDone) value?.Invoke(this); else m_Completed += value; }
-			remove { m_Completed -= value; }
-		}
-		Action<AsyncOperation> m_Completed;
-		protected void InvokeCompletionEvent() { var c = m_Completed; m_Completed = null; c?.Invoke(this); }
 	}
 
 	public sealed class Coroutine : YieldInstruction
 	{
-		enum Wait { None, NextFrame, Seconds, EndOfFrame, Until, Coroutine }
+		enum Wait { None, NextFrame, Seconds, EndOfFrame, Coroutine }
 
 		internal MonoBehaviour m_Owner;
 		internal IEnumerator m_Root;
@@ -87,7 +44,6 @@ namespace UnityEngine
 		Wait m_Wait;
 		int m_Frame;
 		double m_Until;
-		Func<bool> m_Ready;
 
 		internal static readonly List<Coroutine> Running = new List<Coroutine>();
 
@@ -98,7 +54,7 @@ namespace UnityEngine
 			if (routine is null) { Debug.LogError("StartCoroutine: routine is null"); return null; }
 			if (!owner || !owner.m_GameObject.LiveInScene)
 			{
-				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner?.name + "' is inactive!");
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + owner?.name + "' is " + (owner ? "inactive!" : "destroyed!"));
 				return null;
 			}
 			var c = new Coroutine { m_Owner = owner, m_Root = routine, m_MethodName = methodName };
@@ -148,25 +104,11 @@ namespace UnityEngine
 					case Coroutine co:
 						if (co.m_Done) { m_Wait = Wait.NextFrame; return; }
 						m_Wait = Wait.Coroutine; co.m_Waiters.Add(this); return;
+					// A nested routine (also a CustomYieldInstruction such as WWW, waiting while keepWaiting) runs in place.
 					case IEnumerator nested: m_Stack.Push(nested); continue;
-					case AsyncOperation op: m_Wait = Wait.Until; m_Ready = () => op.isDone; return;
-					default:
-						m_Ready = ReadyProbe(y);
-						m_Wait = m_Ready is null ? Wait.NextFrame : Wait.Until;
-						return;
+					default: m_Wait = Wait.NextFrame; return;
 				}
 			}
-		}
-
-		// Any yielded object with an isDone or keepWaiting notion waits until done.
-		static Func<bool> ReadyProbe(object y)
-		{
-			var t = y.GetType();
-			var p = t.GetProperty("isDone", BindingFlags.Public | BindingFlags.Instance);
-			if (p is not null && p.PropertyType == typeof(bool)) return () => (bool)p.GetValue(y);
-			p = t.GetProperty("keepWaiting", BindingFlags.Public | BindingFlags.Instance);
-			if (p is not null && p.PropertyType == typeof(bool)) return () => !(bool)p.GetValue(y);
-			return null;
 		}
 
 		// Called by the frame loop after Update (endOfFrame false) and at the frame's end (true).
@@ -184,10 +126,6 @@ namespace UnityEngine
 					{
 						case Wait.NextFrame: go = c.m_Frame < Time.s_FrameCount; break;
 						case Wait.Seconds: go = c.m_Frame < Time.s_FrameCount && Time.s_Time + Engine.Eps >= c.m_Until; break;
-						case Wait.Until:
-							try { go = c.m_Frame < Time.s_FrameCount && c.m_Ready(); }
-							catch (Exception ex) { Debug.LogException(ex, c.m_Owner); c.Stop(); go = false; }
-							break;
 						default: go = false; break;
 					}
 				}

@@ -8,16 +8,17 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Reflection.Emit;
 
 namespace UnityEngine
 {
 	public static class EngineHost
 	{
 		static string s_DataPath;
-		static bool s_StartupDone;
+		static bool s_StartupDone, s_SessionRan;
 
 		/// <summary>Game time one frame advances (seconds).</summary>
-		public static float FrameStep { get; set; } = 1f / 30f;
+		public const float FrameStep = 1f / 30f;
 
 		/// <summary>Application.persistentDataPath: GAME_DATA_PATH, else a folder under the temp dir; set by Reset.</summary>
 		public static string DataPath
@@ -32,31 +33,18 @@ namespace UnityEngine
 				Directory.CreateDirectory(s_DataPath);
 				return s_DataPath;
 			}
-			set { PlayerPrefs.Flush(); s_DataPath = string.IsNullOrEmpty(value) ? null : Path.GetFullPath(value); }
+			private set { PlayerPrefs.Flush(); s_DataPath = string.IsNullOrEmpty(value) ? null : Path.GetFullPath(value); }
 		}
 
 		/// <summary>Root of the data set that Resources.Load reads (default: Resources/ beside the program).</summary>
 		public static string ResourcesPath { get; set; } = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-		// Settings reported through Application.
+		/// <summary>Application.platform and Application.systemLanguage: GAME_PLATFORM / GAME_LANGUAGE (enum names), else LinuxPlayer / English.</summary>
 		public static RuntimePlatform Platform { get; set; } = ParseEnv("GAME_PLATFORM", RuntimePlatform.LinuxPlayer);
 		public static SystemLanguage Language { get; set; } = ParseEnv("GAME_LANGUAGE", SystemLanguage.English);
-		public static NetworkReachability Reachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
-		public static string Version { get; set; } = "1.0";
-		public static string Identifier { get; set; } = "com.example.islandresort";
-		public static string ProductName { get; set; } = "Island Resort";
-		public static string CompanyName { get; set; } = "Example";
-		public static List<string> BuildTags { get; } = new List<string>();
 
-		// What the game asked of the application.
+		/// <summary>Set by Application.Quit and Quit().</summary>
 		public static bool QuitRequested { get; set; }
-		public static bool Paused { get; private set; }
-		public static List<string> OpenedUrls { get; } = new List<string>();
-		/// <summary>Exceptions logged through Debug.LogException since the last Reset.</summary>
-		public static int ExceptionCount { get; internal set; }
-
-		/// <summary>Raised at the start of every frame (before Start/Update) and at its very end.</summary>
-		public static event Action FrameStarted, FrameEnded;
 
 		static T ParseEnv<T>(string name, T fallback) where T : struct =>
 			Enum.TryParse(Environment.GetEnvironmentVariable(name), true, out T v) ? v : fallback;
@@ -66,6 +54,8 @@ namespace UnityEngine
 		{
 			PlayerPrefs.Flush();
 			Engine.DestroyAll();
+			// Before the first session the statics are fresh already.
+			if (s_SessionRan) ReloadStatics();
 			Time.Reset();
 			PlayerPrefs.Reset();
 			Resources.Reset();
@@ -73,51 +63,70 @@ namespace UnityEngine
 			Application.ResetEvents();
 			DataPath = persistentDataPath;
 			QuitRequested = false;
-			Paused = false;
-			OpenedUrls.Clear();
-			ExceptionCount = 0;
 			s_StartupDone = false;
 		}
+
+		/// <summary>Unity starts each play session in a fresh domain: the statics of the game and the plug-ins
+		/// begin again from their initializers. Here the process lives on, so Reset puts every static field of
+		/// those types back to its default and runs their static constructors again.</summary>
+		static void ReloadStatics()
+		{
+			var stubs = typeof(Object).Assembly;
+			var types = Engine.GameAssemblies().Where(a => a != stubs && a.GetTypes().Any(typeof(Object).IsAssignableFrom))
+				.SelectMany(Engine.TypesOf).Concat(Engine.TypesOf(stubs).Where(x => !(x.Namespace ?? "").StartsWith("UnityEngine") && x.Namespace != "GameServer"))
+				.SelectMany(x => { var chain = new List<Type>(); for (var b = x; b != null && b.Assembly != typeof(object).Assembly; b = b.BaseType) chain.Add(b); return chain; })
+				.Where(x => !x.ContainsGenericParameters && !x.IsEnum && !x.IsInterface).Distinct().ToList();
+			foreach (var x in types) Engine.Try(() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(x.TypeHandle));
+			foreach (var f in types.SelectMany(x => x.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)))
+				if (!f.IsLiteral && !f.IsInitOnly) Engine.Try(() => f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null));
+			s_Deferred.Clear();
+			foreach (var x in types.Where(x => x.TypeInitializer != null))
+			{
+				var rerun = new DynamicMethod("cctor", null, Type.EmptyTypes, x.Module, true);
+				var il = rerun.GetILGenerator();
+				il.Emit(OpCodes.Call, x.TypeInitializer);
+				il.Emit(OpCodes.Ret);
+				// A static constructor that needs the session (the current player, say) runs on first use in
+				// Unity, long after the start: such a one runs again on the first frame.
+				try { rerun.Invoke(null, null); }
+				catch (TargetInvocationException) { s_Deferred.Add(rerun); }
+			}
+		}
+
+		static readonly List<DynamicMethod> s_Deferred = new List<DynamicMethod>();
 
 		/// <summary>Runs every [RuntimeInitializeOnLoadMethod] static method of the loaded game assemblies, once per Reset.</summary>
 		public static void Startup()
 		{
 			if (s_StartupDone) return;
-			s_StartupDone = true;
-			var order = new[] { RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
-				RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad, RuntimeInitializeLoadType.AfterSceneLoad };
+			s_StartupDone = s_SessionRan = true;
 			var methods = Engine.GameAssemblies().SelectMany(Engine.TypesOf)
 				.SelectMany(t => t.GetMethods(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				.Select(m => (m, a: m.GetCustomAttribute<RuntimeInitializeOnLoadMethodAttribute>()))
-				.Where(x => x.a != null && x.m.GetParameters().Length == 0 && !x.m.ContainsGenericParameters)
-				.OrderBy(x => Array.IndexOf(order, x.a.loadType)).ThenBy(x => x.m.DeclaringType.FullName, StringComparer.Ordinal).ThenBy(x => x.m.Name, StringComparer.Ordinal)
+				.Where(m => m.IsDefined(typeof(RuntimeInitializeOnLoadMethodAttribute), false) && m.GetParameters().Length == 0 && !m.ContainsGenericParameters)
+				.OrderBy(m => m.DeclaringType.FullName, StringComparer.Ordinal).ThenBy(m => m.Name, StringComparer.Ordinal)
 				.ToList();
-			foreach (var (m, _) in methods) Engine.Try(() => m.Invoke(null, null));
+			foreach (var m in methods) Engine.Try(() => m.Invoke(null, null));
 		}
 
 		/// <summary>A prefab: a GameObject outside the scene (no messages, not found by Find) to Instantiate from.</summary>
 		public static GameObject NewPrefab(string name, params Type[] components) => new GameObject(name, true, components);
 
-		/// <summary>A live copy of the GameObject described by Resources/path.json, put into the scene (Awake/OnEnable run).</summary>
-		public static GameObject LoadToScene(string path) => AssetReader.LoadToScene(path.Replace('\\', '/').Trim('/'));
-
-		/// <summary>One frame: Start for new behaviours, Update, coroutines, invokes, LateUpdate, end-of-frame
+		/// <summary>One frame: Start for new behaviours, Update, coroutines, LateUpdate, end-of-frame
 		/// coroutines, end-of-frame Destroy; time advances by FrameStep first.</summary>
 		public static void Step()
 		{
 			Time.Advance(FrameStep);
-			Engine.Try(() => FrameStarted?.Invoke());
+			foreach (var rerun in s_Deferred) Engine.Try(() => rerun.Invoke(null, null));
+			s_Deferred.Clear();
 			Engine.RunStarts();
 			Engine.Broadcast("Update");
 			Coroutine.ResumeAll(false);
-			Engine.RunInvokes();
 			Engine.Broadcast("LateUpdate");
 			Engine.InEndOfFrame = true;
 			try { Coroutine.ResumeAll(true); } finally { Engine.InEndOfFrame = false; }
 			Engine.ProcessDestroys();
 			PlayerPrefs.Flush();
 			Engine.Compact();
-			Engine.Try(() => FrameEnded?.Invoke());
 		}
 
 		public static void Run(int frames)
@@ -125,17 +134,16 @@ namespace UnityEngine
 			for (int i = 0; i < frames; i++) Step();
 		}
 
-		/// <summary>Runs frames until that many seconds of unscaled game time have passed (at least one frame).</summary>
+		/// <summary>Runs frames until that many seconds of game time have passed (at least one frame).</summary>
 		public static void Wait(float seconds)
 		{
-			double until = Time.s_Unscaled + seconds;
-			do Step(); while (Time.s_Unscaled + Engine.Eps < until);
+			double until = Time.s_Time + seconds;
+			do Step(); while (Time.s_Time + Engine.Eps < until);
 		}
 
 		/// <summary>OnApplicationPause(paused) and OnApplicationFocus(!paused) to every active behaviour.</summary>
 		public static void Pause(bool paused)
 		{
-			Paused = paused;
 			foreach (var mb in Engine.ActiveScripts()) Engine.SendMessageTo(mb, "OnApplicationPause", paused);
 			foreach (var mb in Engine.ActiveScripts()) Engine.SendMessageTo(mb, "OnApplicationFocus", !paused);
 		}
@@ -202,9 +210,6 @@ namespace UnityEngine
 				yield return o;
 			}
 		}
-
-		internal static IEnumerable<GameObject> SceneObjects() =>
-			Roots.ToArray().SelectMany(r => r.m_GameObject.SelfAndDescendants(true));
 
 		internal static IEnumerable<MonoBehaviour> ActiveScripts()
 		{
@@ -315,29 +320,6 @@ namespace UnityEngine
 				if (b.m_Live && b.m_Started && !b.m_Destroyed) Message(b, message);
 		}
 
-		// ---- invokes ----
-		class Invocation { public MonoBehaviour Owner; public string Name; public double Due; public float Rate; }
-		static readonly List<Invocation> s_Invokes = new List<Invocation>();
-
-		internal static void AddInvoke(MonoBehaviour mb, string name, float time, float rate) =>
-			s_Invokes.Add(new Invocation { Owner = mb, Name = name, Due = Time.s_Time + time, Rate = rate });
-		internal static void CancelInvoke(MonoBehaviour mb, string name) =>
-			s_Invokes.RemoveAll(i => ReferenceEquals(i.Owner, mb) && (name == null || i.Name == name));
-		internal static bool IsInvoking(MonoBehaviour mb, string name) =>
-			s_Invokes.Any(i => ReferenceEquals(i.Owner, mb) && (name == null || i.Name == name));
-
-		internal static void RunInvokes()
-		{
-			foreach (var i in s_Invokes.ToArray())
-			{
-				if (!i.Owner) { s_Invokes.Remove(i); continue; }
-				if (Time.s_Time + Eps < i.Due) continue;
-				if (i.Rate > 0f) i.Due += Math.Max(i.Rate, 1e-3); else s_Invokes.Remove(i);
-				if (!Message(i.Owner, i.Name))
-					Debug.LogError("Trying to Invoke method: " + i.Owner.GetType().Name + "." + i.Name + " couldn't be called.");
-			}
-		}
-
 		// ---- destruction ----
 		internal static void ScheduleDestroy(Object obj, float t)
 		{
@@ -359,7 +341,14 @@ namespace UnityEngine
 
 		internal static void DestroyNow(Object obj)
 		{
-			if (!Object.IsAlive(obj) || obj.m_Destroying) return;
+			if (!Object.IsAlive(obj)) return;
+			if (obj.m_Destroying)
+			{
+				// Destroyed again from an OnDestroy while its hierarchy goes: it leaves its parent at once,
+				// so loops over the parent's children end.
+				if (obj is GameObject g && g.m_Transform.m_Parent is not null) { g.m_Transform.m_Parent.m_Children.Remove(g.m_Transform); g.m_Transform.m_Parent = null; }
+				return;
+			}
 			switch (obj)
 			{
 				case GameObject go: DestroyGameObject(go); break;
@@ -381,7 +370,7 @@ namespace UnityEngine
 
 		static void Finish(Component c)
 		{
-			if (c is MonoBehaviour mb) { mb.StopAllCoroutines(); CancelInvoke(mb, null); }
+			if (c is MonoBehaviour mb) mb.StopAllCoroutines();
 			Unregister(c);
 		}
 
@@ -427,7 +416,7 @@ namespace UnityEngine
 			foreach (var o in Snapshot()) Unregister(o);
 			lock (s_Lock) { All.Clear(); Behaviours.Clear(); s_ById.Clear(); }
 			Roots.Clear(); AssetRoots.Clear();
-			s_Pending.Clear(); s_Delayed.Clear(); s_Invokes.Clear();
+			s_Pending.Clear(); s_Delayed.Clear();
 			Coroutine.Running.Clear();
 		}
 

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 
 namespace UnityEngine
 {
@@ -18,8 +17,7 @@ namespace UnityEngine
 		string m_Tag = "Untagged";
 
 		public GameObject() : this("New Game Object") { }
-		public GameObject(string name) : this(name, Type.EmptyTypes) { }
-		public GameObject(string name, params Type[] components) : this(name, false, components) { }
+		public GameObject(string name) : this(name, false) { }
 
 		internal GameObject(string name, bool asset, params Type[] components)
 		{
@@ -37,7 +35,6 @@ namespace UnityEngine
 		public Transform transform => m_Transform;
 		public GameObject gameObject => this;
 		public int layer { get; set; }
-		public bool isStatic { get; set; }
 		public string tag { get => m_Tag; set => m_Tag = value ?? "Untagged"; }
 		public bool CompareTag(string tag) => m_Tag == tag;
 		public SceneManagement.Scene scene => SceneManagement.SceneManager.GetActiveScene();
@@ -45,8 +42,6 @@ namespace UnityEngine
 		// ---- activation ----
 		public bool activeSelf => m_ActiveSelf;
 		public bool activeInHierarchy => ActiveChain;
-		[Obsolete("GameObject.active is obsolete. Use GameObject.SetActive(), GameObject.activeSelf or GameObject.activeInHierarchy.")]
-		public bool active { get => ActiveChain; set => SetActive(value); }
 
 		internal bool ActiveChain
 		{
@@ -70,6 +65,7 @@ namespace UnityEngine
 		// ---- components ----
 		public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
+		// Components named by [RequireComponent] are added first, as the engine does.
 		public Component AddComponent(Type componentType)
 		{
 			if (componentType is null || !typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
@@ -100,16 +96,13 @@ namespace UnityEngine
 			foreach (var c in m_Components) if (type.IsInstanceOfType(c)) return c;
 			return null;
 		}
-		public Component GetComponent(string type)
+		internal Component GetComponent(string type)
 		{
 			foreach (var c in m_Components) if (c.GetType().Name == type || c.GetType().FullName == type) return c;
 			return null;
 		}
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-
 		public T[] GetComponents<T>() => m_Components.Where(c => c is T).Cast<T>().ToArray();
-		public Component[] GetComponents(Type type) => m_Components.Where(type.IsInstanceOfType).ToArray();
-		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
+		internal Component[] GetComponents(Type type) => m_Components.Where(type.IsInstanceOfType).ToArray();
 
 		internal IEnumerable<GameObject> SelfAndDescendants(bool includeInactive)
 		{
@@ -124,48 +117,26 @@ namespace UnityEngine
 				if (includeInactive || t.m_GameObject.ActiveChain) yield return t.m_GameObject;
 		}
 
-		public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-		public T GetComponentInChildren<T>(bool includeInactive) => (T)(object)GetComponentInChildren(typeof(T), includeInactive);
-		public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-		public Component GetComponentInChildren(Type type, bool includeInactive)
+		public T GetComponentInChildren<T>(bool includeInactive = false)
 		{
-			foreach (var g in SelfAndDescendants(includeInactive)) { var c = g.GetComponent(type); if (c is not null) return c; }
-			return null;
+			foreach (var g in SelfAndDescendants(includeInactive)) { var c = g.GetComponent(typeof(T)); if (c is not null) return (T)(object)c; }
+			return default;
 		}
-		public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-		public T[] GetComponentsInChildren<T>(bool includeInactive) => SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-		public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-		public Component[] GetComponentsInChildren(Type type) => GetComponentsInChildren(type, false);
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) => SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
 		public Component[] GetComponentsInChildren(Type type, bool includeInactive) => SelfAndDescendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
 
-		public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-		public T GetComponentInParent<T>(bool includeInactive) => (T)(object)GetComponentInParent(typeof(T), includeInactive);
-		public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
+		public T GetComponentInParent<T>() => (T)(object)GetComponentInParent(typeof(T), false);
 		public Component GetComponentInParent(Type type, bool includeInactive)
 		{
 			foreach (var g in SelfAndAncestors(includeInactive)) { var c = g.GetComponent(type); if (c is not null) return c; }
 			return null;
 		}
-		public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
 		public T[] GetComponentsInParent<T>(bool includeInactive) => SelfAndAncestors(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-		public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInParent<T>(includeInactive)); }
-		public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => SelfAndAncestors(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
 
-		// ---- messages ----
-		public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-		public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
+		// ---- messages: every script on the object (or its active subtree) with a method of that name ----
+		public void SendMessage(string methodName, SendMessageOptions options) => Deliver(new[] { this }, methodName, null, options);
 		public void SendMessage(string methodName, object value, SendMessageOptions options) => Deliver(new[] { this }, methodName, value, options);
-
-		public void SendMessageUpwards(string methodName) => SendMessageUpwards(methodName, null, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, object value) => SendMessageUpwards(methodName, value, SendMessageOptions.RequireReceiver);
-		public void SendMessageUpwards(string methodName, SendMessageOptions options) => SendMessageUpwards(methodName, null, options);
-		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options) => Deliver(SelfAndAncestors(false).ToArray(), methodName, value, options);
-
-		public void BroadcastMessage(string methodName) => BroadcastMessage(methodName, null, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, object parameter) => BroadcastMessage(methodName, parameter, SendMessageOptions.RequireReceiver);
-		public void BroadcastMessage(string methodName, SendMessageOptions options) => BroadcastMessage(methodName, null, options);
+		public void BroadcastMessage(string methodName, SendMessageOptions options) => Deliver(SelfAndDescendants(false).ToArray(), methodName, null, options);
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options) => Deliver(SelfAndDescendants(false).ToArray(), methodName, parameter, options);
 
 		static void Deliver(GameObject[] targets, string methodName, object value, SendMessageOptions options)
@@ -181,29 +152,6 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 
-		// ---- finding ----
-		public static GameObject Find(string name)
-		{
-			if (name == null) return null;
-			if (name.Contains('/'))
-			{
-				var parts = name.TrimStart('/');
-				int i = parts.IndexOf('/');
-				string rootName = i < 0 ? parts : parts.Substring(0, i);
-				foreach (var r in Engine.Roots.ToArray())
-				{
-					if (r.name != rootName) continue;
-					var t = i < 0 ? r : r.Find(parts.Substring(i + 1));
-					if (t is not null && t.m_GameObject.LiveInScene) return t.m_GameObject;
-				}
-				return null;
-			}
-			return Engine.SceneObjects().FirstOrDefault(g => g.name == name && g.LiveInScene);
-		}
-		public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
-		public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
-		public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.SceneObjects().Where(g => g.m_Tag == tag && g.LiveInScene).ToArray();
-
 		// ---- cloning (used by Object.Instantiate) ----
 		internal static GameObject CloneHierarchy(GameObject src, Dictionary<Object, Object> map)
 		{
@@ -212,7 +160,6 @@ namespace UnityEngine
 			go.m_ActiveSelf = src.m_ActiveSelf;
 			go.m_Tag = src.m_Tag;
 			go.layer = src.layer;
-			go.isStatic = src.isStatic;
 			go.hideFlags = src.hideFlags;
 			map[src] = go;
 			map[st] = go.m_Transform;

@@ -1,42 +1,25 @@
 // Stand-in for UnityEngine.JsonUtility (Unity engine JSON of serialized fields), on System.Text.Json,
 // and the engine's serialized-field rules that Object.Instantiate also clones by: public or
 // [SerializeField] fields, not [NonSerialized]; [Serializable] nested classes; arrays and List<T>;
-// enums as ints (names are read too); engine objects by reference (written {"instanceID":n}; read as
-// AssetReader.cs describes).
+// enums as ints (names are read too); engine objects by reference (read as AssetReader.cs describes).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Globalization;
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Text;
-using System.Text.Json;
-using UnityEngine.Serialization;
 
 namespace UnityEngine
 {
 	public static class JsonUtility
 	{
-		public static string ToJson(object obj) => ToJson(obj, false);
-		public static string ToJson(object obj, bool prettyPrint)
+		public static T FromJson<T>(string json)
 		{
-			if (obj is null) return "";
-			using var ms = new MemoryStream();
-			using (var w = new Utf8JsonWriter(ms, new JsonWriterOptions { Indented = prettyPrint, Encoder = System.Text.Encodings.Web.JavaScriptEncoder.UnsafeRelaxedJsonEscaping }))
-				SerializedData.WriteObject(w, obj, obj.GetType(), 0);
-			return Encoding.UTF8.GetString(ms.ToArray());
-		}
-
-		public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
-		public static object FromJson(string json, Type type)
-		{
-			if (typeof(Object).IsAssignableFrom(type))
-				throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-			if (string.IsNullOrEmpty(json)) return null;
-			return AssetReader.Overwrite(json, SerializedData.New(type), type);
+			if (typeof(Object).IsAssignableFrom(typeof(T)))
+				throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + typeof(T).Name + ".'");
+			if (string.IsNullOrEmpty(json)) return default;
+			return (T)AssetReader.Overwrite(json, SerializedData.New(typeof(T)), typeof(T));
 		}
 
 		public static void FromJsonOverwrite(string json, object objectToOverwrite)
@@ -63,7 +46,7 @@ namespace UnityEngine
 			for (var x = t; x is not null && !IsEngineBase(x); x = x.BaseType) chain.Insert(0, x);
 			bool all = IsEngineStruct(t);
 			return chain.SelectMany(x => x.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-				.Where(f => !f.IsInitOnly && !f.IsNotSerialized && (all || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType))
+				.Where(f => !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute), false) && (all || f.IsPublic || f.IsDefined(typeof(SerializeField), false)) && IsSerializable(f.FieldType))
 				.ToArray();
 		});
 
@@ -83,13 +66,21 @@ namespace UnityEngine
 			if (e is not null) return ElementType(e) is null && IsSerializable(e);
 			if (t.IsArray || t.IsAbstract || t.IsInterface || t.IsPointer || t.ContainsGenericParameters || typeof(Delegate).IsAssignableFrom(t)) return false;
 			if (t.Namespace != null && (t.Namespace.StartsWith("System") || t.Namespace.StartsWith("Microsoft"))) return false;
-			return (t.Attributes & TypeAttributes.Serializable) != 0;
+			return t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		internal static object New(Type t)
 		{
 			try { return Activator.CreateInstance(t, true); }
-			catch (MissingMethodException) { return RuntimeHelpers.GetUninitializedObject(t); }
+			catch (MissingMethodException)
+			{
+				// No parameterless constructor: the simplest one with default arguments, so the class's
+				// field initializers still run as they do under the engine's serializer.
+				var ctor = t.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic).OrderBy(c => c.GetParameters().Length).FirstOrDefault();
+				try { if (ctor != null) return ctor.Invoke(ctor.GetParameters().Select(p => p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null).ToArray()); }
+				catch (Exception) { }
+				return RuntimeHelpers.GetUninitializedObject(t);
+			}
 		}
 
 		// ---- cloning (Instantiate) ----
@@ -127,51 +118,6 @@ namespace UnityEngine
 			foreach (var f in Fields(ft)) f.SetValue(to, Clone(f.GetValue(from), f.FieldType, map, depth + 1));
 			if (to is ISerializationCallbackReceiver d) Engine.Try(d.OnAfterDeserialize);
 			return to;
-		}
-
-		// ---- writing ----
-		internal static void WriteObject(Utf8JsonWriter w, object obj, Type t, int depth)
-		{
-			if (obj is ISerializationCallbackReceiver r) r.OnBeforeSerialize();
-			w.WriteStartObject();
-			foreach (var f in Fields(t))
-			{
-				w.WritePropertyName(f.Name);
-				WriteValue(w, f.GetValue(obj), f.FieldType, depth + 1);
-			}
-			w.WriteEndObject();
-		}
-
-		static void WriteValue(Utf8JsonWriter w, object v, Type ft, int depth)
-		{
-			if (ft == typeof(string)) { w.WriteStringValue((string)v ?? ""); return; }
-			if (ft == typeof(bool)) { w.WriteBooleanValue((bool)v); return; }
-			if (ft == typeof(float) || ft == typeof(double))
-			{
-				double d = Convert.ToDouble(v);
-				if (double.IsNaN(d) || double.IsInfinity(d)) w.WriteStringValue(d.ToString(CultureInfo.InvariantCulture));
-				else if (ft == typeof(float)) w.WriteNumberValue((float)v); else w.WriteNumberValue(d);
-				return;
-			}
-			if (ft == typeof(ulong)) { w.WriteNumberValue((ulong)v); return; }
-			if (ft.IsPrimitive || ft.IsEnum) { w.WriteNumberValue(Convert.ToInt64(v)); return; }
-			if (typeof(Object).IsAssignableFrom(ft))
-			{
-				w.WriteStartObject();
-				w.WriteNumber("instanceID", v is Object o && o ? o.m_InstanceID : 0);
-				w.WriteEndObject();
-				return;
-			}
-			var et = ElementType(ft);
-			if (et is not null)
-			{
-				w.WriteStartArray();
-				if (v is IList list) foreach (var item in list) WriteValue(w, item, et, depth + 1);
-				w.WriteEndArray();
-				return;
-			}
-			if (depth > MaxDepth) { w.WriteStartObject(); w.WriteEndObject(); return; }
-			WriteObject(w, v ?? New(ft), ft, depth);
 		}
 	}
 }

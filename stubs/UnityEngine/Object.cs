@@ -34,8 +34,6 @@ namespace UnityEngine
 
 		public HideFlags hideFlags { get; set; }
 
-		public int GetInstanceID() => m_InstanceID;
-
 		public override string ToString() => name + " (" + GetType().FullName + ")";
 		public override bool Equals(object other) => other is Object o ? this == o : (other is null && !IsAlive(this));
 		public override int GetHashCode() => m_InstanceID;
@@ -62,29 +60,20 @@ namespace UnityEngine
 		public static void DestroyImmediate(Object obj, bool allowDestroyingAssets) => Engine.DestroyNow(obj);
 		[Obsolete("use Object.Destroy instead.")]
 		public static void DestroyObject(Object obj) => Destroy(obj, 0f);
-		[Obsolete("use Object.Destroy instead.")]
-		public static void DestroyObject(Object obj, float t) => Destroy(obj, t);
 		public static void DontDestroyOnLoad(Object target) { }
 
 		// ---- finding ----
 		public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 		public static Object FindObjectOfType(Type type) => Engine.FindObjects(type, false).FirstOrDefault();
 		public static T[] FindObjectsOfType<T>() where T : Object => Engine.FindObjects(typeof(T), false).Cast<T>().ToArray();
-		public static Object[] FindObjectsOfType(Type type) => Engine.FindObjects(type, false).ToArray();
 
 		// ---- cloning ----
-		public static Object Instantiate(Object original) => Clone(original, null, false, null, null);
-		public static Object Instantiate(Object original, Transform parent) => Clone(original, parent, false, null, null);
-		public static Object Instantiate(Object original, Transform parent, bool instantiateInWorldSpace) => Clone(original, parent, instantiateInWorldSpace, null, null);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation) => Clone(original, null, true, position, rotation);
-		public static Object Instantiate(Object original, Vector3 position, Quaternion rotation, Transform parent) => Clone(original, parent, true, position, rotation);
-		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null, false, null, null);
-		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent, false, null, null);
-		public static T Instantiate<T>(T original, Transform parent, bool worldPositionStays) where T : Object => (T)Clone(original, parent, worldPositionStays, null, null);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object => (T)Clone(original, null, true, position, rotation);
-		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object => (T)Clone(original, parent, true, position, rotation);
+		public static T Instantiate<T>(T original) where T : Object => (T)Clone(original, null);
+		public static T Instantiate<T>(T original, Transform parent) where T : Object => (T)Clone(original, parent);
+		public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+			=> (T)Clone(original, null, position, rotation);
 
-		static Object Clone(Object original, Transform parent, bool worldStays, Vector3? pos, Quaternion? rot)
+		static Object Clone(Object original, Transform parent, Vector3? position = null, Quaternion? rotation = null)
 		{
 			if (!IsAlive(original)) throw new ArgumentException("The Object you want to instantiate is null.");
 			GameObject srcGo = original as GameObject ?? (original as Component)?.m_GameObject;
@@ -112,8 +101,7 @@ namespace UnityEngine
 			go.name = srcGo.name + "(Clone)";
 			Transform t = go.transform;
 			if (parent is not null) t.SetParentRaw(parent, false);
-			if (pos.HasValue) { t.position = pos.Value; t.rotation = rot.Value; }
-			else if (parent is not null && worldStays) { t.position = srcGo.transform.position; t.rotation = srcGo.transform.rotation; }
+			if (position.HasValue) { t.position = position.Value; t.rotation = rotation.Value; }
 			foreach (var pair in map)
 				if (pair.Key is Component c) SerializedData.CopyFields(c, pair.Value, map);
 			Engine.RefreshTree(go);

@@ -8,25 +8,15 @@ using System.Text.Json;
 
 namespace UnityEngine
 {
-	public class PlayerPrefsException : Exception
-	{
-		public PlayerPrefsException(string error) : base(error) { }
-	}
-
 	public static class PlayerPrefs
 	{
 		class Store
 		{
 			public Dictionary<string, int> Int { get; set; } = new Dictionary<string, int>();
-			public Dictionary<string, float> Float { get; set; } = new Dictionary<string, float>();
 			public Dictionary<string, string> String { get; set; } = new Dictionary<string, string>();
 		}
 
-		static readonly JsonSerializerOptions s_Options = new JsonSerializerOptions
-		{
-			WriteIndented = true,
-			NumberHandling = System.Text.Json.Serialization.JsonNumberHandling.AllowNamedFloatingPointLiterals
-		};
+		static readonly JsonSerializerOptions s_Options = new JsonSerializerOptions { WriteIndented = true };
 		static Store s_Store;
 		static string s_Path;
 		static bool s_Dirty;
@@ -47,21 +37,18 @@ namespace UnityEngine
 			}
 		}
 
-		static void Remove(string key) { var d = Data; d.Int.Remove(key); d.Float.Remove(key); d.String.Remove(key); }
+		static void Remove(string key) { var d = Data; d.Int.Remove(key); d.String.Remove(key); }
 		static void Changed() { s_Dirty = true; }
 
 		public static void SetInt(string key, int value) { Remove(key); Data.Int[key] = value; Changed(); }
-		public static void SetFloat(string key, float value) { Remove(key); Data.Float[key] = value; Changed(); }
 		public static void SetString(string key, string value) { Remove(key); Data.String[key] = value ?? ""; Changed(); }
 
 		public static int GetInt(string key) => GetInt(key, 0);
 		public static int GetInt(string key, int defaultValue) => Data.Int.TryGetValue(key, out var v) ? v : defaultValue;
-		public static float GetFloat(string key) => GetFloat(key, 0f);
-		public static float GetFloat(string key, float defaultValue) => Data.Float.TryGetValue(key, out var v) ? v : defaultValue;
 		public static string GetString(string key) => GetString(key, "");
 		public static string GetString(string key, string defaultValue) => Data.String.TryGetValue(key, out var v) ? v : defaultValue;
 
-		public static bool HasKey(string key) { var d = Data; return d.Int.ContainsKey(key) || d.Float.ContainsKey(key) || d.String.ContainsKey(key); }
+		public static bool HasKey(string key) { var d = Data; return d.Int.ContainsKey(key) || d.String.ContainsKey(key); }
 		public static void DeleteKey(string key) { if (HasKey(key)) { Remove(key); Changed(); } }
 		public static void DeleteAll() { s_Store = new Store(); s_Path = FilePath; Changed(); }
 

@@ -5,7 +5,6 @@ namespace UnityEngine
 	public sealed class RectTransform : Transform
 	{
 		public enum Axis { Horizontal = 0, Vertical = 1 }
-		public enum Edge { Left = 0, Right = 1, Top = 2, Bottom = 3 }
 
 		Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
 		Vector2 m_AnchoredPosition, m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
@@ -34,40 +33,14 @@ namespace UnityEngine
 		public override Vector3 localPosition
 		{
 			get { var r = AnchorReference; return new Vector3(r.x + m_AnchoredPosition.x, r.y + m_AnchoredPosition.y, m_LocalPosition.z); }
-			set { var r = AnchorReference; m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y); m_LocalPosition = value; hasChanged = true; }
+			set { var r = AnchorReference; m_AnchoredPosition = new Vector2(value.x - r.x, value.y - r.y); m_LocalPosition = value; }
 		}
 
-		public Vector2 anchoredPosition { get => m_AnchoredPosition; set { m_AnchoredPosition = value; hasChanged = true; } }
-		public Vector3 anchoredPosition3D
-		{
-			get => new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, m_LocalPosition.z);
-			set { m_AnchoredPosition = new Vector2(value.x, value.y); m_LocalPosition.z = value.z; hasChanged = true; }
-		}
-		public Vector2 anchorMin { get => m_AnchorMin; set { m_AnchorMin = value; hasChanged = true; } }
-		public Vector2 anchorMax { get => m_AnchorMax; set { m_AnchorMax = value; hasChanged = true; } }
-		public Vector2 sizeDelta { get => m_SizeDelta; set { m_SizeDelta = value; hasChanged = true; } }
-		public Vector2 pivot { get => m_Pivot; set { m_Pivot = value; hasChanged = true; } }
-
-		public Vector2 offsetMin
-		{
-			get => m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
-			set
-			{
-				Vector2 d = value - offsetMin;
-				m_SizeDelta -= d;
-				m_AnchoredPosition += Vector2.Scale(d, Vector2.one - m_Pivot);
-			}
-		}
-		public Vector2 offsetMax
-		{
-			get => m_AnchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
-			set
-			{
-				Vector2 d = value - offsetMax;
-				m_SizeDelta += d;
-				m_AnchoredPosition += Vector2.Scale(d, m_Pivot);
-			}
-		}
+		public Vector2 anchoredPosition { get => m_AnchoredPosition; set => m_AnchoredPosition = value; }
+		public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
+		public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
+		public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
+		public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
 
 		public Rect rect
 		{
@@ -89,35 +62,5 @@ namespace UnityEngine
 			sd[i] = size - parentSize * (m_AnchorMax[i] - m_AnchorMin[i]);
 			sizeDelta = sd;
 		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int i = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			float a = end ? 1f : 0f;
-			var min = m_AnchorMin; min[i] = a; m_AnchorMin = min;
-			var max = m_AnchorMax; max[i] = a; m_AnchorMax = max;
-			var sd = m_SizeDelta; sd[i] = size; m_SizeDelta = sd;
-			var ap = m_AnchoredPosition;
-			ap[i] = end ? -inset - size * (1f - m_Pivot[i]) : inset + size * m_Pivot[i];
-			anchoredPosition = ap;
-		}
-
-		public void GetLocalCorners(Vector3[] fourCornersArray)
-		{
-			Rect r = rect;
-			fourCornersArray[0] = new Vector3(r.xMin, r.yMin, 0f);
-			fourCornersArray[1] = new Vector3(r.xMin, r.yMax, 0f);
-			fourCornersArray[2] = new Vector3(r.xMax, r.yMax, 0f);
-			fourCornersArray[3] = new Vector3(r.xMax, r.yMin, 0f);
-		}
-
-		public void GetWorldCorners(Vector3[] fourCornersArray)
-		{
-			GetLocalCorners(fourCornersArray);
-			for (int i = 0; i < 4; i++) fourCornersArray[i] = TransformPoint(fourCornersArray[i]);
-		}
-
-		public void ForceUpdateRectTransforms() { }
 	}
 }

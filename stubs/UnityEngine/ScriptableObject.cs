@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.ScriptableObject (Unity engine data asset): CreateInstance runs Awake and
 // OnEnable as the engine does; Destroy runs OnDisable and OnDestroy.
 using System;
-using System.Linq;
 
 namespace UnityEngine
 {
@@ -10,13 +9,6 @@ namespace UnityEngine
 		internal bool m_Live;
 
 		public static T CreateInstance<T>() where T : ScriptableObject => (T)CreateInstance(typeof(T));
-		public static ScriptableObject CreateInstance(string className)
-		{
-			var t = AppDomain.CurrentDomain.GetAssemblies().Select(a => { try { return a.GetTypes(); } catch { return new Type[0]; } })
-				.SelectMany(x => x).FirstOrDefault(x => (x.Name == className || x.FullName == className) && typeof(ScriptableObject).IsAssignableFrom(x));
-			if (t is null) { Debug.LogError("Instance of " + className + " couldn't be created because there is no script with that name."); return null; }
-			return CreateInstance(t);
-		}
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			var so = CreateRaw(type);
@@ -41,7 +33,5 @@ namespace UnityEngine
 			m_Live = true;
 			Engine.Message(this, "OnEnable");
 		}
-
-		public void SetDirty() { }
 	}
 }

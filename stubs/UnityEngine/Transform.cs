@@ -18,8 +18,6 @@ namespace UnityEngine
 
 		internal Transform() { }
 
-		public bool hasChanged { get; set; } = true;
-
 		// ---- hierarchy ----
 		public Transform parent { get => m_Parent; set => SetParent(value, true); }
 		internal Transform rootRaw { get { var t = this; while (t.m_Parent is not null) t = t.m_Parent; return t; } }
@@ -42,8 +40,6 @@ namespace UnityEngine
 			}
 			return t;
 		}
-		[Obsolete("FindChild has been deprecated. Use Find instead")]
-		public Transform FindChild(string n) => Find(n);
 
 		public bool IsChildOf(Transform p)
 		{
@@ -76,7 +72,6 @@ namespace UnityEngine
 				Vector3 ps = p is null ? Vector3.one : p.lossyScale;
 				m_LocalScale = new Vector3(Div(ls.x, ps.x), Div(ls.y, ps.y), Div(ls.z, ps.z));
 			}
-			hasChanged = true;
 		}
 		static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
@@ -91,10 +86,6 @@ namespace UnityEngine
 		}
 		public void SetAsFirstSibling() => SetSiblingIndex(0);
 		public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-		public void DetachChildren()
-		{
-			foreach (var c in m_Children.ToArray()) c.SetParent(null, true);
-		}
 
 		internal void CopyLocal(Transform src)
 		{
@@ -122,9 +113,9 @@ namespace UnityEngine
 		}
 
 		// ---- placement ----
-		public virtual Vector3 localPosition { get => m_LocalPosition; set { m_LocalPosition = value; hasChanged = true; } }
-		public Quaternion localRotation { get => m_LocalRotation; set { m_LocalRotation = value; hasChanged = true; } }
-		public Vector3 localScale { get => m_LocalScale; set { m_LocalScale = value; hasChanged = true; } }
+		public virtual Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
+		public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = value; }
+		public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
 
 		public Vector3 position
 		{
@@ -140,13 +131,11 @@ namespace UnityEngine
 		public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
 		public Vector3 lossyScale => m_Parent is null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
-		public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
-		public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
-		public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+		public Vector3 right => rotation * Vector3.right;
+		public Vector3 up => rotation * Vector3.up;
+		public Vector3 forward => rotation * Vector3.forward;
 
-		public void SetPositionAndRotation(Vector3 p, Quaternion r) { position = p; rotation = r; }
-
-		public Matrix4x4 localToWorldMatrix
+		Matrix4x4 localToWorldMatrix
 		{
 			get
 			{
@@ -161,23 +150,12 @@ namespace UnityEngine
 			var v = localPosition + m_LocalRotation * Vector3.Scale(m_LocalScale, p);
 			return m_Parent is null ? v : m_Parent.TransformPoint(v);
 		}
-		public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
 		public Vector3 InverseTransformPoint(Vector3 p)
 		{
 			var v = m_Parent is null ? p : m_Parent.InverseTransformPoint(p);
 			return InvScale(Quaternion.Inverse(m_LocalRotation) * (v - localPosition));
 		}
-		public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
 		public Vector3 TransformDirection(Vector3 d) => rotation * d;
-		public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
-		public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
-		public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
-		public Vector3 TransformVector(Vector3 v)
-		{
-			var r = m_LocalRotation * Vector3.Scale(m_LocalScale, v);
-			return m_Parent is null ? r : m_Parent.TransformVector(r);
-		}
-		public Vector3 TransformVector(float x, float y, float z) => TransformVector(new Vector3(x, y, z));
 		public Vector3 InverseTransformVector(Vector3 v)
 		{
 			var r = m_Parent is null ? v : m_Parent.InverseTransformVector(v);
@@ -185,43 +163,16 @@ namespace UnityEngine
 		}
 		Vector3 InvScale(Vector3 v) => new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
 
-		public void Translate(Vector3 translation) => Translate(translation, Space.Self);
-		public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
-		public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
-		public void Translate(float x, float y, float z, Space relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
-		public void Translate(Vector3 translation, Transform relativeTo) => position += relativeTo is not null ? relativeTo.TransformDirection(translation) : translation;
-		public void Translate(float x, float y, float z, Transform relativeTo) => Translate(new Vector3(x, y, z), relativeTo);
+		public void Translate(Vector3 translation, Space relativeTo = Space.Self) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
+		public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
 
-		public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
-		public void Rotate(Vector3 eulers, Space relativeTo)
+		public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
 		{
 			var q = Quaternion.Euler(eulers);
 			if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
 			else rotation = q * rotation;
 		}
-		public void Rotate(float x, float y, float z) => Rotate(new Vector3(x, y, z), Space.Self);
-		public void Rotate(float x, float y, float z, Space relativeTo) => Rotate(new Vector3(x, y, z), relativeTo);
-		public void Rotate(Vector3 axis, float angle) => Rotate(axis, angle, Space.Self);
-		public void Rotate(Vector3 axis, float angle, Space relativeTo)
-		{
-			var q = Quaternion.AngleAxis(angle, axis);
-			if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
-			else rotation = q * rotation;
-		}
-		public void RotateAround(Vector3 point, Vector3 axis, float angle)
-		{
-			var q = Quaternion.AngleAxis(angle, axis);
-			position = point + q * (position - point);
-			rotation = q * rotation;
-		}
-
-		public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
-		public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
-		public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
-		public void LookAt(Vector3 worldPosition, Vector3 worldUp)
-		{
-			var d = worldPosition - position;
-			if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp);
-		}
+		public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
+		public void Rotate(Vector3 axis, float angle) => localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
 	}
 }

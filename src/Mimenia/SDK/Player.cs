@@ -635,6 +635,7 @@ namespace Mimenia.SDK
       string errorMessages = string.Empty;
       
       bool gotProfile = false;
+      bool fromBackup = false;
 
       if (_userID != null)
       {
@@ -690,6 +691,7 @@ namespace Mimenia.SDK
             }
             if (isSuccess) break;
             Debug.LogError("Failed to load Profile #" + i);
+            fromBackup = true;
           }
         }
       }
@@ -849,9 +851,9 @@ namespace Mimenia.SDK
 
         // Backup rotation runs only after a load with no errors: data_0 is copied to data_1, then
         // data_1 to data_2, starting from the top so no slot is overwritten before it has been
-        // copied. A load that failed returns earlier, so a corrupt data_0 never spreads into the
-        // backups.
-        for (int i = SavesCount - 2; i >= 0; --i)
+        // copied. A load that failed returns earlier, and a load that fell back to a backup
+        // skips it, so a corrupt data_0 never spreads into the backups.
+        for (int i = SavesCount - 2; i >= 0 && !fromBackup; --i)
         {
           if (PlayerPrefs.HasKey("data_" + i))
             PlayerPrefs.SetString("data_" + (i + 1), PlayerPrefs.GetString("data_" + i));

@@ -606,7 +606,7 @@ namespace Mimenia.SDK.Entities
 
 		protected virtual void ViewObjectDestructor()
 		{
-			Destroy(ViewObject.gameObject);
+			UnityEngine.Object.Destroy(ViewObject.gameObject);
 		}
 
 		protected virtual void OnViewDisable()

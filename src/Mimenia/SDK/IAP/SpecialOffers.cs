@@ -195,7 +195,7 @@ namespace Mimenia.SDK.IAP
 					}
 					if (Offer != null && Offer.LevelStart > level)
 						Offer = null;
-					else if (Offer != null && timeout > 0 && Offer.Cooldown - Clocks.time < timeout)
+					else if (Offer != null && timeout > 0 && Offer.Cooldown + Clocks.time < timeout)
 						Offer = null;
 					else if (Offer != null)
 						break;

@@ -637,7 +637,10 @@ namespace Mimenia.SDK.Quests
             // This runs before AddQuest so that the restored state (Active or Complete) is already
             // set. AddQuest only promotes None or Pending.
             quest.Deserialize(_questData);
+            // AddQuest clears the timer; a saved cooldown is put back.
+            long time = quest.time;
             AddQuest(quest);
+            quest.time = time;
             return quest;
         }
     }

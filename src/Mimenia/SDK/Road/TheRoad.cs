@@ -201,7 +201,8 @@ public class TheRoad : RoadBase
     /// </summary>
     protected override int GetPrice()
     {
-        return RoadBuilder != null && RoadBuilder.Pack != null ? UnconfirmedPoints.Count * RoadBuilder.Pack.price : 0;
+        // The builder is destroyed once it has laid its first tile; its pack still prices the tiles.
+        return !ReferenceEquals(RoadBuilder, null) && RoadBuilder.Pack != null ? UnconfirmedPoints.Count * RoadBuilder.Pack.price : 0;
     }
 
     protected override void EditModeOn()
@@ -244,7 +245,7 @@ public class TheRoad : RoadBase
     public override void ConfirmChanges(bool forced = false)
     {
         int tiles = UnconfirmedPoints.Count;
-        if (!forced && tiles > 0 && RoadBuilder != null &&
+        if (!forced && tiles > 0 && !ReferenceEquals(RoadBuilder, null) &&
             !RoadBuilder.TakeMoney(tiles, () => ConfirmChanges(true), CancelChanges))
         {
             return;

@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.Linq;
+using Mimenia.SDK;
+using Mimenia.SDK.Items;
+using Mimenia.SDK.Plugins;
+using UnityEngine;
+using Xunit;
+
+/// <summary>
+/// The start: the game booted as the host does, on a fresh data folder and again on the same one.
+/// </summary>
+public class StartTests
+{
+	static int Count(string item) => Player.Current.Items.ItemCount(item);
+
+	static List<string> Entities() =>
+		Player.Current.Entities.GetEntities().Select(e => e.EntityData.name).OrderBy(n => n).ToList();
+
+	[Fact]
+	public void NewProfileBoots()
+	{
+		Boot.Game();
+
+		Assert.True(Player.Current.Loaded);
+		Assert.True(Player.Current.IsNewProfile);
+		Assert.Equal(200, Count("coins"));
+		Assert.Equal(10, Count("gems"));
+		Assert.Contains("Warehouse", Entities());
+		Assert.Contains("Field", Entities());
+		Assert.True(Player.Current.Quests.QuestPending != null || Player.Current.Quests.QuestsStory.GetCurrents().Count > 0);
+		Assert.Contains("window UITutorialInterface", Program.Screen());
+	}
+
+	[Fact]
+	public void ProgressSurvivesRestart()
+	{
+		var folder = Boot.Game();
+		var items = Player.Current.Items;
+		items.AddItem(items.GetItem("wood").id, 7, null, StatisticTag.DEBUG);
+		items.AddItem(items.Experience.id, PlayerExperience.maxExp, null, StatisticTag.DEBUG);
+		int wood = Count("wood"), level = Player.Current.level;
+		var entities = Entities();
+
+		Boot.Restart(folder);
+		Assert.False(Player.Current.IsNewProfile);
+		Assert.Equal(wood, Count("wood"));
+		Assert.Equal(level, Player.Current.level);
+		Assert.Equal(entities, Entities());
+
+		EngineHost.Quit();
+		PlayerPrefs.SetString("data_0", "broken");
+		PlayerPrefs.Save();
+		Program.Boot(folder);
+		Assert.True(Player.Current.Loaded);
+		Assert.Equal(wood, Count("wood"));
+		Assert.Equal(level, Player.Current.level);
+	}
+}
