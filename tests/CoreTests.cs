@@ -199,6 +199,7 @@ public class CoreTests
 		Assert.Equal(7, Player.Active.level);
 		Assert.Equal(1, Player.Current.level);
 
+		Wait(1);
 		Program.Command("click ShopButton/ButtonHolder/Button");   // the shop button turns into "go home" while visiting
 		WaitFor(() => ReferenceEquals(home, Player.Active));
 		Assert.Same(home, Player.Active);
