@@ -23,6 +23,19 @@ public static class Boot
 		return folder;
 	}
 
+	/// <summary>Lets game time pass, as the host's "wait" command does.</summary>
+	public static void Wait(float seconds) => Program.Command("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
+
+	/// <summary>Runs frames until the condition holds (the server stand-in answers in real time), for a bounded time.</summary>
+	public static void WaitFor(Func<bool> done)
+	{
+		for (int i = 0; i < 200 && !done(); i++)
+		{
+			Wait(0.1f);
+			System.Threading.Thread.Sleep(10);
+		}
+	}
+
 	/// <summary>Quits (which saves) and boots again on the same data folder.</summary>
 	public static void Restart(string folder)
 	{

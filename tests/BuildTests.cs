@@ -8,6 +8,7 @@ using Mimenia.SDK.Plugins;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
+using static Boot;
 
 /// <summary>
 /// Building on the island: buying and placing buildings and roads, production, farms, plants,
@@ -33,8 +34,6 @@ public class BuildTests
 		Player.Current.Entities.GetEntities().FirstOrDefault(e => e.EntityData.name == name && !before.Contains(e)) as T;
 
 	static System.Collections.Generic.List<EntityBase> Entities() => Player.Current.Entities.GetEntities().ToList();
-
-	static void Wait(float seconds) => Program.Command("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
 	/// <summary>The camera's tap on the entity's view, as the host's "tap" gives it.</summary>
 	static void Tap(EntityBase entity)

@@ -11,6 +11,7 @@ using Mimenia.SDK.Plugins;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Boot;
 
 /// <summary>
 /// The core jobs (player, save and load, friends, items, storage, levels, remote tuning,
@@ -27,18 +28,6 @@ public class CoreTests
 	static int Id(string item) => ItemDatabase.instance.GetItemDataByName(item).id;
 
 	static void Add(string item, int count) => Items.AddItem(Id(item), count, null, StatisticTag.DEBUG);
-
-	static void Wait(float seconds) => Program.Command("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
-
-	/// <summary>Lets frames run until the condition holds (replies from the server take real time).</summary>
-	static void WaitFor(Func<bool> done)
-	{
-		for (int i = 0; i < 200 && !done(); i++)
-		{
-			Wait(0.1f);
-			System.Threading.Thread.Sleep(10);
-		}
-	}
 
 	/// <summary>Uploads a profile to the server stand-in as its owner's game does (SAVE under the owner's id).</summary>
 	static void Upload(string id, Dictionary<string, string> data, int level)

@@ -5,6 +5,7 @@ using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
 using Xunit;
+using static Boot;
 
 /// <summary>
 /// The windows as the player uses them, on a booted game: clicks, taps and drags go through
@@ -15,8 +16,6 @@ public class GuiTests
 	static T Window<T>() where T : WindowBase => GUIManager.Instance.GetWindow<T>();
 
 	static void Do(string line) => Program.Command(line);
-
-	static void Wait(float seconds) => Program.Command("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
 
 	static int Count(string item) => Player.Current.Items.ItemCount(item);
 

@@ -11,6 +11,7 @@ using UnityEngine.Purchasing;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.BannerRouter;
 using Xunit;
+using static Boot;
 
 /// <summary>
 /// Bank, offers, social, the game server and the plug-ins, on a booted game.
@@ -20,18 +21,6 @@ public class PluginTests : IDisposable
 	static T Window<T>() where T : WindowBase => GUIManager.Instance.GetWindow<T>();
 
 	static void Click(string path) => Program.Command("click " + path);
-
-	static void Wait(float seconds) => Program.Command("wait " + seconds.ToString(System.Globalization.CultureInfo.InvariantCulture));
-
-	/// <summary>Runs frames until the condition holds (the server stand-in answers in real time).</summary>
-	static void WaitFor(Func<bool> done)
-	{
-		for (int i = 0; i < 200 && !done(); i++)
-		{
-			Wait(0.1f);
-			System.Threading.Thread.Sleep(10);
-		}
-	}
 
 	static string ServerFolder => ((GameServer.LocalServer)typeof(Program).GetField("server", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).DataFolder;
 

@@ -279,11 +279,7 @@ public class QuestTests
 		UploadProfile("friend7", new zipLoader().loadFromPref("ParadiseDayFile", "data_0"));
 
 		Players.LoadFriend("friend7", "Friend");
-		for (int i = 0; i < 200 && (ReferenceEquals(home, Player.Active) || !Player.Active.Loaded); i++)
-		{
-			EngineHost.Wait(0.1f);
-			System.Threading.Thread.Sleep(10);
-		}
+		Boot.WaitFor(() => !ReferenceEquals(home, Player.Active) && Player.Active.Loaded);
 		EngineHost.Wait(2f);
 		ClickerObject gift = Object.FindObjectsOfType<ClickerObject>().First(c => c.ClickableForOtherPlayer);
 		int coins = Count(Coins);
@@ -304,10 +300,6 @@ public class QuestTests
 			done = true;
 		}
 		P.StartCoroutine(Send());
-		for (int i = 0; i < 200 && !done; i++)
-		{
-			EngineHost.Wait(0.1f);
-			System.Threading.Thread.Sleep(10);
-		}
+		Boot.WaitFor(() => done);
 	}
 }
