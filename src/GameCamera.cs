@@ -518,10 +518,11 @@ public class GameCamera : MonoBehaviour
 			lastPointer = pointer;
 		}
 
+		// A press that began over the UI belongs to the UI: its release taps no map object.
 		if (pressed && Input.GetMouseButtonUp(0))
 		{
 			pressed = false;
-			if (!panning && !longPressed)
+			if (!panning && !longPressed && !pressOverUI)
 			{
 				Tap(pointer);
 			}

@@ -1,5 +1,5 @@
-// Stands in for the Android local-notification plug-in (class LocalNotification): nothing is shown
-// here; it records what is scheduled and what is cancelled, so a run can be checked.
+// Stands in for the Android local-notification plug-in (class LocalNotification): it prints each
+// notification it schedules or cancels, as the device would show it, and records them.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -52,11 +52,12 @@ public class LocalNotification
 		};
 		Pending[id] = n;
 		Sent.Add(n);
+		System.Console.WriteLine("notification " + id + " in " + delay + " s: " + title + ": " + message);
 	}
 
 	public static void CancelNotification(int id)
 	{
-		Pending.Remove(id);
 		Cancelled.Add(id);
+		if (Pending.Remove(id)) System.Console.WriteLine("notification " + id + " cancelled");
 	}
 }

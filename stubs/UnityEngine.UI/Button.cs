@@ -18,7 +18,7 @@ namespace UnityEngine.UI
 
 	public class Button : Selectable, IPointerClickHandler
 	{
-		public class ButtonClickedEvent : UnityEvent { }
+		[System.Serializable] public class ButtonClickedEvent : UnityEvent { }
 
 		[SerializeField] private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }

@@ -8,7 +8,7 @@ namespace UnityEngine.UI
 	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
 		public enum MovementType { Unrestricted, Elastic, Clamped }
-		public class ScrollRectEvent : UnityEvent<Vector2> { }
+		[System.Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
 
 		[SerializeField] private RectTransform m_Content;
 		[SerializeField] private RectTransform m_Viewport;

@@ -111,14 +111,16 @@ namespace UnityEngine
 		/// <summary>A prefab: a GameObject outside the scene (no messages, not found by Find) to Instantiate from.</summary>
 		public static GameObject NewPrefab(string name, params Type[] components) => new GameObject(name, true, components);
 
-		/// <summary>One frame: Start for new behaviours, Update, coroutines, LateUpdate, end-of-frame
-		/// coroutines, end-of-frame Destroy; time advances by FrameStep first.</summary>
-		public static void Step()
+		/// <summary>One frame: Start for new behaviours, the input events (as the EventSystem delivers them
+		/// before the scripts' Update), Update, coroutines, LateUpdate, end-of-frame coroutines, end-of-frame
+		/// Destroy; time advances by FrameStep first.</summary>
+		public static void Step(Action input = null)
 		{
 			Time.Advance(FrameStep);
 			foreach (var rerun in s_Deferred) Engine.Try(() => rerun.Invoke(null, null));
 			s_Deferred.Clear();
 			Engine.RunStarts();
+			if (input != null) Engine.Try(input);
 			Engine.Broadcast("Update");
 			Coroutine.ResumeAll(false);
 			Engine.Broadcast("LateUpdate");
