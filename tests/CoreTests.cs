@@ -70,14 +70,6 @@ public class CoreTests
 		Program.Boot(folder);
 	}
 
-	/// <summary>Presses the active button that shows the given text (pool buttons share one name, so no click path tells them apart).</summary>
-	static void ClickButton(string label)
-	{
-		UnityEngine.Object.FindObjectsOfType<Button>()
-			.First(b => b.GetComponentsInChildren<Text>().Any(t => t.text == label)).onClick.Invoke();
-		EngineHost.Run(2);
-	}
-
 	[Fact]
 	public void Save_RunsEveryThreeMinutesAndOnPause_UnlessVetoed()
 	{
@@ -116,7 +108,8 @@ public class CoreTests
 		Assert.True(Opened<UIDialog>());
 		Assert.Contains("Your progress could not be loaded.", Program.Screen());
 
-		ClickButton(Language.Get("fix"));
+		Assert.Contains("buttons: ButtonPrefab(Clone)#1, ButtonPrefab(Clone)#2", Program.Screen());
+		Program.Command("click ButtonPrefab(Clone)#2");   // "Repair"
 		Wait(1);
 		Assert.Equal(wood, Count("wood"));
 		Assert.True(Player.Current.Loaded);

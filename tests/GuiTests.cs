@@ -54,9 +54,7 @@ public class GuiTests
 		Wait(1);
 		Assert.Contains("title: Bakery", Program.Screen());
 
-		var shop = Window<ShopWindow>();
-		shop.GetComponentInChildren<GroupLayoutPool>().getElement(2).name = "PensTab";
-		Do("click PensTab");
+		Do("click TabPrefab(Clone)#3");
 		Wait(1);
 		Assert.Contains("titleText: Pens", Program.Screen());
 		Assert.Contains("title: Chicken coop", Program.Screen());
@@ -66,13 +64,16 @@ public class GuiTests
 		Assert.Contains("title: Chicken", Program.Screen());
 		Assert.DoesNotContain("title: Chicken coop", Program.Screen());
 
-		shop.GetComponentInChildren<GroupLayoutPool>().getElement(0).name = "FactoriesTab";
-		Do("click FactoriesTab");
+		Do("click TabPrefab(Clone)#5");
 		Wait(1);
-		Do("drag ShopItemPrefab Warehouse");
+		Assert.Contains("titleText: Roads", Program.Screen());
+		Do("click TabPrefab(Clone)#1");
+		Wait(1);
+		Do("drag ShopItemPrefab @12,1");
 		Wait(0.5f);
-		Assert.Equal("Bakery", Map.instance.DraggedObject.name);
-		Assert.False(shop.IsOpened);
+		Assert.False(Window<ShopWindow>().IsOpened);
+		Assert.Contains("Bakery", Program.Screen().Split("map\n")[1]);   // placed where it was dropped, and paid for
+		Assert.Contains("coinsCountText: 100", Program.Screen());
 	}
 
 	[Fact]

@@ -264,13 +264,11 @@ public class PluginTests : IDisposable
 		EngineHost.Platform = RuntimePlatform.Android;
 		Boot.Game();
 
-		EngineHost.Pause(true);
-		Assert.Equal("Your island misses you!", LocalNotification.Pending[6].message);
-		Assert.Equal(86400, LocalNotification.Pending[6].delaySeconds);
-		Assert.Equal(2 * 86400, LocalNotification.Pending[7].delaySeconds);
+		var shown = Output(() => Program.Command("pause"));
+		Assert.Contains("notification 6 in 86400 s: Island Resort: Your island misses you!", shown);
+		Assert.Contains("notification 7 in 172800 s:", shown);
 
-		EngineHost.Pause(false);
-		Assert.Empty(LocalNotification.Pending);
+		Assert.Contains("notification 6 cancelled", Output(() => Program.Command("resume")));
 	}
 
 	[Fact]

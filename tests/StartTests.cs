@@ -28,7 +28,10 @@ public class StartTests
 		Assert.Contains("Warehouse", Entities());
 		Assert.Contains("Field", Entities());
 		Assert.True(Player.Current.Quests.QuestPending != null || Player.Current.Quests.QuestsStory.GetCurrents().Count > 0);
-		Assert.Contains("window UITutorialInterface", Program.Screen());
+		var screen = Program.Screen();
+		Assert.Contains("window UITutorialInterface", screen);
+		Assert.Contains("nextButton", screen);   // its buttons, by the name a click takes
+		Assert.Matches("map\n .*Rock, .*Desk_plane, Warehouse, Field", screen);   // what a tap reaches
 	}
 
 	[Fact]
