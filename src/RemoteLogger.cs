@@ -7,7 +7,7 @@ public class RemoteLogger : MonoBehaviour
 {
 	public static RemoteLogger instance;
 	public bool LogInEditor;
-	public string url = Mimenia.SDK.Networking.ServerConfig.Local("https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec");
+	public string url = "https://script.google.com/macros/s/YOUR_SCRIPT_ID/exec";
 	
 	string UrlEncode(string instring)
 	{

@@ -22,7 +22,7 @@ public class PluginTests : IDisposable
 
 	static void Click(string path) => Program.Command("click " + path);
 
-	static string ServerFolder => ((GameServer.LocalServer)typeof(Program).GetField("server", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).DataFolder;
+	static string ServerFolder => GameServer.LocalServer.Current.DataFolder;
 
 	static int Gems => Player.Current.Items.ItemCount("gems");
 
@@ -54,6 +54,9 @@ public class PluginTests : IDisposable
 		return file;
 	}
 
+	/// <summary>A file the game's servers answer with, as text.</summary>
+	static string ServerFile(string path, string content) => ServerFile(path, System.Text.Encoding.UTF8.GetBytes(content));
+
 	/// <summary>A new data folder whose Facebook settings file signs in as that user, with those friends.</summary>
 	static string FacebookFolder(string id, string name, params string[] friends)
 	{
@@ -67,46 +70,47 @@ public class PluginTests : IDisposable
 	static string UploadedProfile(string id, string name, params string[] friends)
 	{
 		var folder = Boot.Game(FacebookFolder(id, name, friends));
-		SocialManager.FacebookLogin();
-		Wait(1);
+		SignIn();
 		Boot.Restart(folder);
 		WaitFor(() => File.Exists(Path.Combine(ServerFolder, "profiles", id + ".zip")));
 		return folder;
 	}
 
+	/// <summary>Signs in from the friends window; waits for that friend's tile (their pictures come from the server).</summary>
+	static void SignIn(string friend = null)
+	{
+		Click("friendsButton");
+		Click("facebookButton");
+		WaitFor(() => SocialManager.player != null && (friend == null || Program.Screen().Contains("name: " + friend)));
+	}
+
+	static void Gain(int item, int count) => Player.Current.Items.AddItem(item, count, null, StatisticTag.DEBUG);
+
 	static void LevelUpTo(int level)
 	{
-		var items = Player.Current.Items;
 		GUIManager.Instance.CloseAllWindows(true);
-		items.AddItem(items.Experience.id, Player.Current.ExpNeedToLevel(level), null, Mimenia.SDK.Plugins.StatisticTag.DEBUG);
+		Gain(Player.Current.Items.Experience.id, Player.Current.ExpNeedToLevel(level));
 		Wait(3);
 		GUIManager.Instance.CloseAllWindows(true);
 	}
 
-	/// <summary>The packs the bank lists, after its list has filled in.</summary>
-	static BankItem[] BankItems()
-	{
-		Wait(1.5f);
-		return Window<UIBank>().GetComponentsInChildren<BankItem>();
-	}
-
 	[Fact]
-	public void Bank_BuyingAPack_GrantsOnlyWhenPaid()
+	public void Bank_APacksClick_IsAnsweredUnpaid_AndGrantsOnlyWhenPaid()
 	{
 		Boot.Game();
 		int gems = Gems;
 		Click("addDiamondButton");
-		var packs = BankItems();
-		Assert.True(Window<UIBank>().IsOpened);
-		Assert.Equal(2, packs.Length);
+		Wait(1.5f);
+		Assert.Contains("countText: 50", Program.Screen());
 
-		packs[0].OnClick();
+		Click("BankItemPrefab(Clone)#1");
 		Wait(0.1f);
 		Assert.Equal(gems, Gems);
 		Assert.Equal(string.Empty, BankBundles.Buyed());
+		Assert.True(Window<UIBank>().IsOpened);
 
 		StandardPurchasingModule.TestPaid = true;
-		packs[0].OnClick();
+		Click("BankItemPrefab(Clone)#1");
 		Wait(0.1f);
 		Assert.Equal(gems + 10, Gems);
 		Assert.False(Window<UIBank>().IsOpened);
@@ -146,7 +150,7 @@ public class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void SpecialOffer_ShowsAfterLevelUp_AndBuyingItEndsIt()
+	public void SpecialOffer_ShowsAfterLevelUp_BuyingItIsAnsweredUnpaid_APaidOneEndsIt()
 	{
 		Boot.Game();
 		LevelUpTo(2);
@@ -158,7 +162,14 @@ public class PluginTests : IDisposable
 		Wait(1);
 		Assert.True(Window<UISuperOfferInterface>().IsOpened);
 		int gems = Gems;
+		Click("buyNowButton");
+		Wait(1);
+		Assert.Equal(gems, Gems);
+		Assert.True(button.activeInHierarchy);
+
 		StandardPurchasingModule.TestPaid = true;
+		Click("SpecialOfferButton");
+		Wait(1);
 		Click("buyNowButton");
 		Wait(1);
 
@@ -183,10 +194,7 @@ public class PluginTests : IDisposable
 	public void Facebook_LoginFromTheFriendsWindow_ListsTheFriends_AndSettingsLogsOut()
 	{
 		Boot.Game(FacebookFolder("100", "Ann", "101:Bob"));
-		GUIManager.Instance.CloseAllWindows(true);
-		Click("friendsButton");
-		Click("facebookButton");
-		Wait(1);
+		SignIn("Bob");
 
 		Assert.True(SocialManager.facebookLoggedIn);
 		Assert.Equal("Ann", SocialManager.player.name);
@@ -216,10 +224,7 @@ public class PluginTests : IDisposable
 		UploadedProfile("301", "Dan");
 
 		Boot.Game(FacebookFolder("300", "Eve", "301:Dan"));
-		GUIManager.Instance.CloseAllWindows(true);
-		Click("friendsButton");
-		Click("facebookButton");
-		Wait(1);
+		SignIn("Dan");
 		Click("inviteButton");
 		WaitFor(() => Player.Active.UserId == "301" && Player.Active.Loaded);
 
@@ -231,15 +236,15 @@ public class PluginTests : IDisposable
 	[Fact]
 	public void LocalSave_IsAPasswordZipInBase64_ThatOnlyTheGameReads()
 	{
-		Boot.Game();
-		Player.Current.Save(true);
+		var folder = Boot.Game();
+		int coins = Player.Current.Items.ItemCount("coins");
+		Boot.Restart(folder);
 
 		var bytes = Convert.FromBase64String(PlayerPrefs.GetString("data_0"));
 		Assert.Equal("PK", System.Text.Encoding.ASCII.GetString(bytes, 0, 2));
 		Assert.ThrowsAny<Exception>(() => new zipLoader().LoadZip(bytes, "someone else"));
-		var sole = (string)typeof(Player).GetField("Sole", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
-		Assert.True(ServerDataTransfer.getDataFromPref(sole, "data_0"));
-		Assert.Equal(Player.Current.level.ToString(), ServerDataTransfer.getCachedString(sole, "lvl"));
+		Assert.False(Player.Current.IsNewProfile);
+		Assert.Equal(coins, Player.Current.Items.ItemCount("coins"));
 	}
 
 	[Fact]
@@ -283,39 +288,109 @@ public class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void Tapjoy_ConnectedWithNoBalanceAndNoOffers_CreditsNothing()
+	public void TapJoyButton_WithNoOfferReady_OpensNothing_AndCreditsNothing()
 	{
 		Boot.Game();
 		int gems = Gems;
+		var before = Program.Screen();
 
-		Assert.False(TapjoyMimenia.OffersCached);
-		TapjoyMimenia.ShowOffers();
+		Click("TapJoyButton");
 		EngineHost.Pause(true);
 		EngineHost.Pause(false);
 		Wait(3);
 
+		Assert.False(TapjoyMimenia.OffersCached);
+		Assert.Equal(before.Split("window ").Length, Program.Screen().Split("window ").Length);
 		Assert.Equal(gems, Gems);
 	}
 
 	[Fact]
-	public void Polo_ThePrizeTheRouletteStopsOn_IsPaidOnce()
+	public void FacebookStages_GiveTheirGems_OnceSignedIn()
 	{
-		Boot.Game();
-		Assert.Equal(PoloState.none, Polo.state);
-		var wood = Player.Current.Items.GetItem("wood");
-		int count = (int)wood.Count;
+		Boot.Game(FacebookFolder("600", "Ida", Enumerable.Range(1, 7).Select(i => 600 + i + ":F" + i).ToArray()));
+		int gems = Gems;
+		Click("fbButton");
+		Assert.Contains("FBStage3Text: Have 7 friends in the game: 10 gems", Program.Screen());
 
-		Polo.SetBonus(new Mimenia.SDK.Items.Item(wood.id, 3));
-		Assert.Equal(PoloState.getprize, Polo.state);
-		Polo.AddItems();
-		Polo.AddItems();
+		Click("FBStage1");
+		Assert.True(SocialManager.facebookLoggedIn);
+		Assert.Equal(gems, Gems);
 
-		Assert.Equal(count + 3, Player.Current.Items.ItemCount("wood"));
-		Assert.Equal(PoloState.none, Polo.state);
+		Click("FBStage1");
+		Assert.Equal(gems + 3, Gems);
+		Assert.Contains("OpenURL: http://127.0.0.1/forum/", Output(() => Click("FBStage2")));
+		Assert.Equal(gems + 3 + 5, Gems);
+		Click("FBStage3");
+		Assert.Equal(gems + 3 + 5 + 10, Gems);
+		Assert.False(UIMainInterface.MainInterface.transform.Find("fbButtonHolder/fbButton").gameObject.activeSelf);
 	}
 
 	[Fact]
-	public void QuitWindow_ShowsTheDownloadedBanner_WhichIsCached_AndQuitEndsTheGame()
+	public void FacebookStages_OutOfTurnDoNothing_TooFewFriendsAskForMoreWithoutGems()
+	{
+		Boot.Game(FacebookFolder("610", "Jo", "611:Kim"));
+		int gems = Gems;
+		Click("fbButton");
+		Click("FBStage2");
+		Assert.Equal(gems, Gems);
+		Click("FBStage1");
+		Click("FBStage1");
+		Click("FBStage2");
+
+		Click("FBStage3");
+		Assert.Equal(gems + 3 + 5, Gems);
+		Assert.Equal(2, UISuperFriendly.QuestStage);
+		Assert.False(Window<UISuperFriendly>().IsOpened);
+	}
+
+	[Fact]
+	public void Roulette_AfterAVisitHome_SpinsAndPaysThePrizeOfTheSectorItStopsOn()
+	{
+		var check = ServerFile("polo/check.php", "[{\"event\":\"install\",\"amount\":\"1\",\"parthner\":\"com.example.farm\"}]");
+		try
+		{
+			UploadedProfile("401", "Fay");
+			Boot.Game(FacebookFolder("400", "Gus", "401:Fay"));
+			SignIn("Fay");
+			Click("inviteButton");
+			WaitFor(() => Player.Active.UserId == "401" && Player.Active.Loaded);
+			Wait(1);
+			// Home again: the load after the first, where Polo reads its state and asks its server.
+			Click("ShopButton/ButtonHolder/Button");
+			WaitFor(() => Polo.state == PoloState.roll);
+
+			Click("PoloButton");
+			Assert.Contains("rollButton2Label: Spin!", Program.Screen());
+			Click("rollButton");
+			WaitFor(() => Polo.state == PoloState.getprize);
+			Assert.Contains("rollButton2Label: Take the prize", Program.Screen());
+			var prize = UIRouletteSector.LastCollided.myItem;
+			var count = Player.Current.Items.ItemCount(prize.id);
+
+			Click("rollButton");
+			Wait(1);
+			Assert.Equal(count + (int)prize.Count, Player.Current.Items.ItemCount(prize.id));
+			Assert.Equal(PoloState.none, Polo.state);
+			Assert.False(Window<UIRoulette>().IsOpened);
+		}
+		finally { File.Delete(check); }
+	}
+
+	[Fact]
+	public void RemoteLog_AnErrorTheGameLogs_ReachesTheServersLog()
+	{
+		Boot.Game(FacebookFolder("700", "Lea", "799:Max"));
+		SignIn("Max");
+		// Max never played: his island is not on the server, and the game logs that as an error.
+		Click("inviteButton");
+
+		var log = Path.Combine(ServerFolder, "remotelog.txt");
+		WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("ID 799"));
+		Assert.Contains("macros/s/YOUR_SCRIPT_ID/exec l=Failed to load profile with ID 799 s= t=Error p=None", File.ReadAllText(log));
+	}
+
+	[Fact]
+	public void QuitButton_ShowsTheQuitWindowWithTheDownloadedBanner_WhichIsCached_AndQuitEndsTheGame()
 	{
 		var folder = Boot.Game();
 		var list = ServerFile("content/twist/list.txt", System.Text.Encoding.UTF8.GetBytes("[{\"n\":\"farm\",\"t\":1,\"c\":\"farm\",\"l\":\"https://example.com/farm\",\"p6\":\"Try Farm Town!\"}]"));
@@ -331,10 +406,13 @@ public class PluginTests : IDisposable
 			File.Delete(picture);
 			Boot.Restart(folder);
 			WaitFor(() => BannerRouter.Banners != null);
-			QuitWindow.Show(true);
+			Click("settingsButton");
+			Click("ExitButton");
 			Wait(1);
-			Assert.Contains("Try Farm Town!", Program.Screen());
+			Assert.Contains("ExitTitle: Leaving the island already?", Program.Screen());
+			Assert.Contains("bannerText: Try Farm Town!", Program.Screen());
 			Assert.Contains("OpenURL: https://example.com/farm", Output(() => Click("bannerButton")));
+			Assert.False(EngineHost.QuitRequested);
 
 			Click("QuitButton");
 			Assert.True(EngineHost.QuitRequested);
@@ -343,29 +421,42 @@ public class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void QuitWindow_WithNoBanners_QuitsAtOnce()
+	public void QuitButton_WithNoBanners_QuitsAtOnce()
 	{
 		Boot.Game();
-		QuitWindow.Show(true);
+		Click("settingsButton");
+		Click("ExitButton");
 
 		Assert.True(EngineHost.QuitRequested);
-		Assert.False(Window<QuitWindow>().IsOpened);
+	}
+
+	/// <summary>Level 6, then a gain with 20 experience: the vote window asks, 5 s later.</summary>
+	static void VoteAsked()
+	{
+		Boot.Game();
+		LevelUpTo(6);
+		Gain(Player.Current.Items.Experience.id, 30);
+		Wait(6);
 	}
 
 	[Fact]
-	public void Vote_OpensTheStorePage_AndHelpWritesAMailWithTheSave()
+	public void Vote_AtLevelSix_ShowsItsTexts_RateOpensTheStorePage()
 	{
-		Boot.Game();
-		GUIManager.Instance.CloseAllWindows(true);
-		bool voted = false;
+		VoteAsked();
+		Assert.Contains("voteTitle: Do you like the island?", Program.Screen());
+		Assert.Contains("voteButtonLabel: Rate", Program.Screen());
 
-		UIVoteInterface.Show(() => voted = true);
 		Assert.Contains("OpenURL: " + Mimenia.SDK.Config.BundleManager.AppLink(), Output(() => Click("voteButton")));
-		Assert.True(voted);
+		Assert.False(Window<UIVoteInterface>().IsOpened);
+	}
 
-		UIVoteInterface.Show(null);
+	[Fact]
+	public void Vote_Help_WritesAMailWithTheSave()
+	{
+		VoteAsked();
 		var mail = Output(() => Click("reportButton"));
-		Assert.Contains("OpenURL: mailto:", mail);
+
+		Assert.Contains("OpenURL: mailto:support@example.com", mail);
 		Assert.Contains(Uri.EscapeDataString(PlayerPrefs.GetString("data_0")), mail);
 	}
 }

@@ -1,6 +1,7 @@
 // Stand-in for the game's servers (the profile server behind ServerConfig.uServer, the banner
 // server, the Polo server and the remote log): a small HTTP server on 127.0.0.1 that keeps
-// everything under one data folder.
+// everything under one data folder. The engine's WWW sends it every request for another host,
+// with its path and query, so the paths are the game's own.
 //   POST with a "mode" field (ServerDataTransfer / zipLoader):
 //     SAVE (Id, file)  stores the uploaded profile under its Id                -> "ok"
 //     LOAD (PLAYER)    the stored profile's bytes, or "-" when there is none
@@ -8,7 +9,8 @@
 //     KILL (PLAYER)    deletes the stored profile                              -> "ok"
 //     GETLINK (PLAYER) the URL the stored profile can be fetched from, or ""
 //   any other POST (banner events, remote config reports) is appended to reports.txt -> "ok"
-//   GET: the file at the same path under the data folder (banner list and pictures,
+//   GET .../exec (the remote log's script): its fields, one line appended to remotelog.txt -> "ok"
+//   any other GET: the file at the same path under the data folder (banner list and pictures,
 //   polo/check.php, ...), or 404.
 // The request signature ("code") is not checked: every request is accepted.
 using System;
@@ -40,6 +42,11 @@ namespace GameServer
         public string DataFolder { get; private set; }
 
         /// <summary>
+        /// The server this process started last, or null.
+        /// </summary>
+        public static LocalServer Current { get; private set; }
+
+        /// <summary>
         /// Starts answering on 127.0.0.1:port (0 picks a free port) from the given folder.
         /// </summary>
         public static LocalServer Start(int port, string dataFolder)
@@ -60,6 +67,7 @@ namespace GameServer
             server.listener.Start();
             server.thread = new Thread(server.Run) { IsBackground = true, Name = "GameServer" };
             server.thread.Start();
+            Current = server;
             return server;
         }
 
@@ -125,14 +133,16 @@ namespace GameServer
                 }
                 else
                 {
-                    StringBuilder line = new StringBuilder(path);
-                    foreach (KeyValuePair<string, byte[]> field in fields)
-                    {
-                        line.Append(' ').Append(field.Key).Append('=').Append(Encoding.UTF8.GetString(field.Value));
-                    }
-                    File.AppendAllText(Path.Combine(DataFolder, "reports.txt"), line.Append('\n').ToString());
+                    Record("reports.txt", path, fields);
                     Answer(response, 200, Text("ok"));
                 }
+                return;
+            }
+
+            if (path.EndsWith("/exec", StringComparison.Ordinal))
+            {
+                Record("remotelog.txt", path, Form.Parse(null, Encoding.UTF8.GetBytes(request.Url.Query.TrimStart('?'))));
+                Answer(response, 200, Text("ok"));
                 return;
             }
 
@@ -145,6 +155,19 @@ namespace GameServer
             {
                 Answer(response, 404, Text("not found"));
             }
+        }
+
+        /// <summary>
+        /// Appends one line to the file: the path and the fields (line breaks written as \n).
+        /// </summary>
+        private void Record(string _file, string _path, Dictionary<string, byte[]> _fields)
+        {
+            StringBuilder line = new StringBuilder(_path);
+            foreach (KeyValuePair<string, byte[]> field in _fields)
+            {
+                line.Append(' ').Append(field.Key).Append('=').Append(Encoding.UTF8.GetString(field.Value).Replace("\r", "").Replace("\n", "\\n"));
+            }
+            File.AppendAllText(Path.Combine(DataFolder, _file), line.Append('\n').ToString());
         }
 
         private byte[] Profile(Dictionary<string, byte[]> _fields)

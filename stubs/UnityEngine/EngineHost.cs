@@ -119,6 +119,7 @@ namespace UnityEngine
 			Time.Advance(FrameStep);
 			foreach (var rerun in s_Deferred) Engine.Try(() => rerun.Invoke(null, null));
 			s_Deferred.Clear();
+			Physics2D.Simulate();
 			Engine.RunStarts();
 			if (input != null) Engine.Try(input);
 			Engine.Broadcast("Update");

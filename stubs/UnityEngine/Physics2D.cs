@@ -1,7 +1,12 @@
-// Stand-in for UnityEngine.Rigidbody2D, HingeJoint2D, JointMotor2D and Collision2D (Unity engine 2D
-// physics): a body's spin is integrated from the game clock when read, in fixed physics steps (a
-// hinge motor drives it, angular drag slows it, the Transform turns with it).
+// Stand-in for UnityEngine.Rigidbody2D, HingeJoint2D, JointMotor2D, Collider2D, CircleCollider2D and
+// Collision2D (Unity engine 2D physics): a body's spin is integrated from the game clock, in fixed
+// physics steps (a hinge motor drives it, angular drag slows it, the Transform turns with it). Each
+// frame (Physics2D.Simulate) the bodies are stepped up to now and, after every step, two colliders of
+// different bodies (one may have none) that come to overlap get OnCollisionEnter2D, and ones that part
+// OnCollisionExit2D, on their objects and their bodies' objects.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -32,9 +37,10 @@ namespace UnityEngine
 		}
 
 		// brings the body up to the current game time
-		internal void Step()
+		internal void Step() { Step(Time.s_Time); }
+
+		internal void Step(double now)
 		{
-			double now = Time.time;
 			if (m_SteppedTo < 0 || now < m_SteppedTo) { m_SteppedTo = now; return; }
 			float dt = Time.fixedDeltaTime;
 			while (now - m_SteppedTo >= dt)
@@ -61,6 +67,70 @@ namespace UnityEngine
 		public JointMotor2D motor { get => m_Motor; set { GetComponent<Rigidbody2D>()?.Step(); m_Motor = value; } }
 	}
 
-	// what OnCollisionExit2D receives
+	// what OnCollisionEnter2D and OnCollisionExit2D receive
 	public class Collision2D { }
+
+	// a collider takes the body on its object or its nearest parent's
+	public abstract class Collider2D : Behaviour
+	{
+		[SerializeField] Vector2 m_Offset;
+
+		public Vector2 offset { get => m_Offset; set => m_Offset = value; }
+		public Rigidbody2D attachedRigidbody => GetComponentInParent<Rigidbody2D>();
+
+		internal abstract bool Overlaps(Collider2D other);
+		internal Vector2 Center => transform.TransformPoint(m_Offset);
+	}
+
+	public class CircleCollider2D : Collider2D
+	{
+		[SerializeField] float m_Radius = 0.5f;
+
+		public float radius { get => m_Radius; set => m_Radius = value; }
+		internal float WorldRadius { get { Vector3 s = transform.lossyScale; return m_Radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.y)); } }
+
+		internal override bool Overlaps(Collider2D other)
+		{
+			var c = (CircleCollider2D)other;
+			return (Center - c.Center).magnitude < WorldRadius + c.WorldRadius;
+		}
+	}
+
+	public static class Physics2D
+	{
+		static readonly HashSet<(Collider2D, Collider2D)> s_Contacts = new HashSet<(Collider2D, Collider2D)>();
+		static double s_SteppedTo;
+
+		// one frame of 2D physics, run by the frame loop before Update; contacts of a collider that is
+		// gone or inactive end without a message
+		internal static void Simulate()
+		{
+			double now = Time.s_Time;
+			if (now < s_SteppedTo) { s_SteppedTo = 0; s_Contacts.Clear(); }
+			var colliders = Object.FindObjectsOfType<Collider2D>().Where(c => c.isActiveAndEnabled).ToList();
+			s_Contacts.RemoveWhere(p => !colliders.Contains(p.Item1) || !colliders.Contains(p.Item2));
+			var bodies = colliders.Select(c => c.attachedRigidbody).Where(b => b != null).Distinct().ToList();
+			for (double t = s_SteppedTo + Time.fixedDeltaTime; t <= now + Engine.Eps; t += Time.fixedDeltaTime)
+			{
+				foreach (var b in bodies) b.Step(t);
+				for (int i = 0; i < colliders.Count; i++)
+					for (int j = i + 1; j < colliders.Count; j++)
+						Contact(colliders[i], colliders[j]);
+				s_SteppedTo = t;
+			}
+		}
+
+		static void Contact(Collider2D a, Collider2D b)
+		{
+			Rigidbody2D ba = a.attachedRigidbody, bb = b.attachedRigidbody;
+			if (ba == bb) return;
+			bool touching = a.Overlaps(b);
+			if (touching == s_Contacts.Contains((a, b))) return;
+			if (touching) s_Contacts.Add((a, b)); else s_Contacts.Remove((a, b));
+			string message = touching ? "OnCollisionEnter2D" : "OnCollisionExit2D";
+			var receivers = new[] { a.gameObject, b.gameObject, ba?.gameObject, bb?.gameObject }.Where(g => g != null).Distinct();
+			foreach (var go in receivers.ToList())
+				go.SendMessage(message, new Collision2D(), SendMessageOptions.DontRequireReceiver);
+		}
+	}
 }

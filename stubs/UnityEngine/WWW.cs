@@ -1,6 +1,8 @@
 // Stand-in for Unity's legacy networking: WWW, WWWForm, Network.TestConnection, ConnectionTesterStatus.
 // WWW does real HTTP (System.Net.Http) in the background; a coroutine yielding it waits until it is done.
-// Only this machine is reachable: a request to any other host fails at once with "host not reachable".
+// Only this machine is reachable: a request for any other host goes, with its path and query, to the
+// server at GAME_SERVER_URL (the game's servers' stand-in); with no such setting it fails at once with
+// "host not reachable". Network.TestConnection tells whether that server takes a connection.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -31,8 +33,25 @@ namespace UnityEngine
 			if (!Uri.TryCreate(url, UriKind.Absolute, out uri)) { Finish(null, "malformed URL"); return; }
 			if (uri.IsFile) { ReadFile(uri); return; }
 			if (uri.Scheme != Uri.UriSchemeHttp && uri.Scheme != Uri.UriSchemeHttps) { Finish(null, "unsupported protocol"); return; }
-			if (Array.IndexOf(s_LocalHosts, uri.Host.ToLowerInvariant()) < 0) { Finish(null, "host not reachable"); return; }
+			if (!IsLocal(uri)) uri = ToGameServer(uri);
+			if (uri == null || !IsLocal(uri)) { Finish(null, "host not reachable"); return; }
 			Task.Run(() => Send(uri, postData, headers));
+		}
+
+		internal static bool IsLocal(Uri uri) { return Array.IndexOf(s_LocalHosts, uri.Host.ToLowerInvariant()) >= 0; }
+
+		/// <summary>The server at GAME_SERVER_URL, or null when the setting is missing.</summary>
+		internal static Uri GameServer()
+		{
+			Uri server;
+			return Uri.TryCreate(Environment.GetEnvironmentVariable("GAME_SERVER_URL"), UriKind.Absolute, out server) ? server : null;
+		}
+
+		// The same path and query on the game server: "https://host/a/b?c" gives GAME_SERVER_URL + "a/b?c".
+		private static Uri ToGameServer(Uri uri)
+		{
+			Uri server = GameServer();
+			return server == null ? null : new Uri(server.GetLeftPart(UriPartial.Path).TrimEnd('/') + uri.PathAndQuery);
 		}
 
 		private void ReadFile(Uri uri)
@@ -166,11 +185,22 @@ namespace UnityEngine
 		}
 	}
 
-	public enum ConnectionTesterStatus { Error = -2, Undetermined = -1 }
+	public enum ConnectionTesterStatus { Error = -2, Undetermined = -1, PublicIPIsConnectable = 2 }
 
 	public class Network
 	{
-		// The test needs an outside connection tester; no host but this machine is reachable here.
-		public static ConnectionTesterStatus TestConnection(bool forceTest) { return ConnectionTesterStatus.Error; }
+		// The game's servers answer at GAME_SERVER_URL: connectable when a connection to it is taken.
+		public static ConnectionTesterStatus TestConnection(bool forceTest)
+		{
+			Uri server = WWW.GameServer();
+			if (server == null || !WWW.IsLocal(server)) return ConnectionTesterStatus.Error;
+			try
+			{
+				using (var client = new System.Net.Sockets.TcpClient())
+					return client.ConnectAsync(server.Host.Trim('[', ']'), server.Port).Wait(1000) && client.Connected
+						? ConnectionTesterStatus.PublicIPIsConnectable : ConnectionTesterStatus.Error;
+			}
+			catch (Exception) { return ConnectionTesterStatus.Error; }
+		}
 	}
 }

@@ -5,7 +5,7 @@ namespace Mimenia.SDK.BannerRouter
 	/// </summary>
 	public static class BannerRouterConfig
 	{
-		public static readonly string serverURL = Networking.ServerConfig.Local("http://banners.example/content/");
+		public static readonly string serverURL = "http://banners.example/content/";
 		public static readonly string folderName = "twist";
 	}
 }

@@ -16,34 +16,6 @@ namespace Mimenia.SDK.Networking
 			}
 		}
 
-		/// <summary>
-		/// Every server address of the game points at this machine: the server stand-in answers at
-		/// the environment variable GAME_SERVER_URL, or at http://127.0.0.1:8580/ when it is unset.
-		/// </summary>
-		public static readonly string localServer = LocalServerURL();
-
-		static ServerConfig()
-		{
-			uServer = Local(uServer);
-			contentURL = Local(contentURL);
-		}
-
-		static string LocalServerURL()
-		{
-			string url = System.Environment.GetEnvironmentVariable("GAME_SERVER_URL");
-			if (string.IsNullOrEmpty(url))
-				url = "http://127.0.0.1:8580/";
-			return url.EndsWith("/") ? url : url + "/";
-		}
-
-		/// <summary>
-		/// The same path on the local server: "http://host/a/b" gives localServer + "a/b".
-		/// </summary>
-		public static string Local(string pURL)
-		{
-			return localServer + new System.Uri(pURL).PathAndQuery.TrimStart('/');
-		}
-
 		public static string uServer = "http://game-server.example/resort2/";
 
 		public static string uProfile = "profiles/";

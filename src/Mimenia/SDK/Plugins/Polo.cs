@@ -113,7 +113,7 @@ namespace Mimenia.SDK.Plugins
 		static IEnumerator BonusReader()
 		{
 			yield return null;
-			WWW www = new WWW(Networking.ServerConfig.Local("https://api.game.example/polo/check.php")+"?fid="+WWW.EscapeURL(Config.CurrentBundle.identifier)+"&UUID="+WWW.EscapeURL(NativeTools.IMEI));
+			WWW www = new WWW("https://api.game.example/polo/check.php?fid="+WWW.EscapeURL(Config.CurrentBundle.identifier)+"&UUID="+WWW.EscapeURL(NativeTools.IMEI));
 			yield return www;
 			if(!string.IsNullOrEmpty(www.error))
 			{
