@@ -295,8 +295,8 @@ public class PluginTests : IDisposable
 		var before = Program.Screen();
 
 		Click("TapJoyButton");
-		EngineHost.Pause(true);
-		EngineHost.Pause(false);
+		Program.Command("pause");
+		Program.Command("resume");
 		Wait(3);
 
 		Assert.False(TapjoyMimenia.OffersCached);
