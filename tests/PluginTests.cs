@@ -322,7 +322,7 @@ public class PluginTests : IDisposable
 		Assert.Equal(gems + 3 + 5, Gems);
 		Click("FBStage3");
 		Assert.Equal(gems + 3 + 5 + 10, Gems);
-		Assert.False(UIMainInterface.MainInterface.transform.Find("fbButtonHolder/fbButton").gameObject.activeSelf);
+		Assert.DoesNotContain("fbButton", Program.Screen());
 	}
 
 	[Fact]
