@@ -34,6 +34,7 @@ public class EntityYard : EntityBase
 		}
 		MaxUnits = FilterValues.GetValue(EntityData, "max", 0);
 		Map = GetData<ComponentMapObjectData>();
+		Map.OnSelectSecond += _b => UIFeedAnimalInterface.Show(this);
 		YardSize = new Vector2(Map.MapSize.x, Map.MapSize.z);
 	}
 

@@ -147,8 +147,7 @@ public class UIFeedAnimalInterface : SowOrHarwestInterface
 	}
     public static void Show(EntityBase entity)
     {
-        GUIManager.Instanse.GetWindow<UIFeedAnimalInterface>().Open();
-        GUIManager.Instanse.GetWindow<UIFeedAnimalInterface>().Init(entity);
+        GUIManager.Instanse.GetWindow<UIFeedAnimalInterface>().Open(entity);
     }
 
 	public void OnDisable()

@@ -128,7 +128,6 @@ public class UIGarbageInterface : UIFeedBase
 
     public static void Show(EntityBase entity)
     {
-        GUIManager.Instanse.GetWindow<UIGarbageInterface>().Open();
-        GUIManager.Instanse.GetWindow<UIGarbageInterface>().Init(entity);
+        GUIManager.Instanse.GetWindow<UIGarbageInterface>().Open(entity);
     }
 }

@@ -134,8 +134,7 @@ public class UIPlantsInterface : UIFeedBase
 
     public static void Show(EntityBase entity)
     {
-        // Opened before Init so the window exists and is active when it is filled.
-        GUIManager.Instanse.GetWindow<UIPlantsInterface>().Open();
-        GUIManager.Instanse.GetWindow<UIPlantsInterface>().Init(entity);
+        // The window fills itself for the entity as it opens.
+        GUIManager.Instanse.GetWindow<UIPlantsInterface>().Open(entity);
     }
 }

@@ -222,8 +222,7 @@ public class UISowingInterface : SowOrHarwestInterface
 
     public static void Show(EntityBase entity)
     {
-        GUIManager.Instanse.GetWindow<UISowingInterface>().Open();
-        CurrentFeedWindow.Init(entity);
+        GUIManager.Instanse.GetWindow<UISowingInterface>().Open(entity);
     }
 
     public override void OnShow()

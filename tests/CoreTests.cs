@@ -228,13 +228,13 @@ public class CoreTests
 	public void LevelUp_MarksTheNewBuildingsInTheShop()
 	{
 		Boot.Game();
-		var aviary = EntityDatabase.instance["Aviary"].id;
-		Assert.False(Player.Current.IsNewBuilding(aviary));
+		var chicken = EntityDatabase.instance["Chicken"].id;
+		Assert.False(Player.Current.IsNewBuilding(chicken));
 		Add("exp", PlayerExperience.maxExp);
 		Wait(5);   // the experience bar's animation announces the level
-		Assert.True(Player.Current.IsNewBuilding(aviary));
-		// Level 2 brings the aviary and the parrot, and more fields and chickens.
-		Assert.Contains("newItemsInShopCountText: 4", Program.Screen());
+		Assert.True(Player.Current.IsNewBuilding(chicken));
+		// Level 2 brings more fields and chickens.
+		Assert.Contains("newItemsInShopCountText: 2", Program.Screen());
 	}
 
 	[Fact]

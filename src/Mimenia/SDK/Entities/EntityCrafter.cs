@@ -45,8 +45,9 @@ namespace Mimenia.SDK.Entities
                 var map = GetData<ComponentMapObjectData>();
                 if (map != null)
                 {
-                    // Taps on the map object collect output; other selections are ignored.
+                    // A tap collects output; a tap that collects nothing opens the factory window.
                     map.OnSelectFirst += (_b) => OnClick(jobs, _b);
+                    map.OnSelectSecond += (_b) => Mimenia.SDK.GUI.GUIManager.Instance.GetWindow<FactoryInterface>().Open(this);
                 }
                 var anim = GetData<ComponentAnimatorData>(); // анимация
                 if (anim != null)

@@ -15,6 +15,8 @@ namespace Mimenia.SDK.Entities
         {
             base.Init();
             GetData<ComponentMapObjectData>().IsDraggable = false;
+            // Litter opens the garbage window; a clicker (also EntityGarbage) takes its taps itself.
+            if (!(this is EntityClicker)) GetData<ComponentMapObjectData>().OnSelectSecond += _b => UIGarbageInterface.Show(this);
         }
 
         protected override void OnViewEnable()
@@ -142,6 +144,7 @@ public class EntityFarm : EntityBase
 		anims = GetData<ComponentAnimatorData>();
 		jobs.OnProduceUpdate += OnGrowUpdate;
 		jobs.OnDropClaimed += OnHarvest;
+		GetData<ComponentMapObjectData>().OnSelectSecond += _b => UISowingInterface.Show(this);
 	}
 
 	protected virtual void OnGrowUpdate(ComponentJobQueueData d, EntityJob jobData)

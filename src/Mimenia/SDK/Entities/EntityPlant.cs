@@ -36,6 +36,7 @@ namespace Mimenia.SDK.Entities {
 
 				return false;
 			};
+			map.OnSelectSecond += _b => UIPlantsInterface.Show(this);
 
 			jobs.OnProduceFinish += (_data, _job) => {
 				OnStateChanged(EntityState.IDLE);
