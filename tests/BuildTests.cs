@@ -343,4 +343,73 @@ public class BuildTests
 		Do("tap @-12,8");
 		Assert.Null(Map.instance.SelectedObject);
 	}
+
+	[Fact]
+	public void HighwayLaidExtendedPaidForAndAStretchRemoved_IsKept()
+	{
+		var folder = Boot.Game();
+		var road = Mimenia.SDK.Road.TheRoad.Instance;
+		Buy(5, 1, "@-2,-8");
+		Tap("BubbleCustomButton(Clone)");
+		Assert.Contains("PaymentText: 5", Screen());
+		Do("click WindowBackground@2,-8");
+		Wait(1);
+		Do("click WindowBackground@2,-4");
+		Wait(1);
+		Assert.Contains("PaymentText: 25", Screen());   // 5 tiles at 5
+		Do("click ConfirmButton");
+		Wait(1);
+		Assert.Equal(175, Count("coins"));
+		Assert.Equal(5, road.Points.Count);
+
+		// The straight stretch up to the corner goes; the corner and the rest stay.
+		Tap("@2,-6");
+		Tap("RoadDeleteBubble");
+		Assert.Contains("Question: Remove this stretch of road?", Screen());
+		Do("click ConfirmButton");
+		Wait(1);
+		Assert.Equal(3, road.Points.Count);
+
+		Boot.Restart(folder);
+		Assert.Equal(3, Mimenia.SDK.Road.TheRoad.Instance.Points.Count);
+	}
+
+	[Fact]
+	public void PathLaidExtendedAndPaidFor_IsKept()
+	{
+		var folder = Boot.Game();
+		Buy(5, 2, "@3.5,-7.5");
+		Tap("BubbleCustomButton(Clone)");
+		Do("click WindowBackground@3.5,-4.5");
+		Wait(1);
+		Assert.Contains("PaymentText: 8", Screen());   // 4 tiles at 2
+		Do("click ConfirmButton");
+		Assert.Equal(192, Count("coins"));
+
+		Boot.Restart(folder);
+		Assert.Equal(4, Mimenia.SDK.Road.Path.Instance.Points.Count);
+	}
+
+	[Fact]
+	public void OldSaveMigratedByEveryPack_ItsPalmSoldByTappingTheSeller()
+	{
+		var folder = Boot.Game();
+		int coins = Count("coins"), gems = Count("gems");
+		CoreTests.RestartWith(folder, data => data["ver"] = "0.9");
+		Wait(2);
+
+		Assert.Equal(gems + 5, Count("gems"));   // the items pack
+		Assert.True(Player.Current.Quests.QuestsStory.IsComplete(QuestDatabase.Instance[1]));   // the tutorial played
+		Assert.True(Player.Current.Entities.GetEntities<EntityBuilder>().Single().IsComplete);   // the field packed into its tent
+		Assert.Null(Find<EntityBase>("Palm"));
+		Assert.Contains("Seller", Screen().Split("map\n")[1]);
+
+		Tap("Seller");
+		Assert.Equal(coins + 50, Count("coins"));
+		Assert.Null(Find<EntitySeller>("Seller"));
+
+		Boot.Restart(folder);
+		Assert.Null(Find<EntityBase>("Palm"));
+		Assert.Equal(coins + 50, Count("coins"));
+	}
 }

@@ -60,7 +60,7 @@ public class CoreTests
 	}
 
 	/// <summary>Quits (which saves), changes data_0 as the test says, and starts again.</summary>
-	static void RestartWith(string folder, Action<Dictionary<string, string>> edit)
+	internal static void RestartWith(string folder, Action<Dictionary<string, string>> edit)
 	{
 		EngineHost.Quit();
 		var data = Slot();
