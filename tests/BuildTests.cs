@@ -117,6 +117,26 @@ public class BuildTests
 	}
 
 	[Fact]
+	public void BakeryReopenedWhileItsWindowCloses_OneClickSpeedsUpOneJob()
+	{
+		Boot.Game();
+		Bakery();
+		Tap("Bakery");
+		Do("drag RecipeItem(Clone) Bakery");
+		Do("click buyResourcesButton");
+		Tap("Bakery");   // the factory window is still closing
+		Do("drag RecipeItem(Clone) Bakery");
+		Do("click buyResourcesButton");
+		Assert.Equal(2, Jobs("Bakery").GetJobs().Count);
+
+		// One click speeds up one job.
+		Tap("Bakery");
+		Do("click speedUpButton");
+		Assert.Equal(1, Jobs("Bakery").GetJobs().Count);
+		Assert.Equal(7, Count("gems"));
+	}
+
+	[Fact]
 	public void BakerySlotBoughtForGems_ThenTooFewGemsOpensTheBank()
 	{
 		Boot.Game();

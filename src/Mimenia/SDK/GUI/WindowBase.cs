@@ -162,7 +162,10 @@ namespace Mimenia.SDK.GUI
 
             // A window still closing has not left Opened, so opening it again announces nothing.
             bool wasOpened = Opened.Contains(this);
-            // A close still running is given up: the window stays on.
+            // A close still running is given up: the window stays on, and its OnHide runs so that
+            // the OnShow below follows one.
+            if (isClosing)
+                OnHide();
             isClosing = false;
             closeCount++;
 
