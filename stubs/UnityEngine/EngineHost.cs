@@ -54,9 +54,10 @@ namespace UnityEngine
 		{
 			PlayerPrefs.Flush();
 			Engine.DestroyAll();
-			// Before the first session the statics are fresh already.
-			if (s_SessionRan) ReloadStatics();
+			// The clock starts again before the statics do, as their initializers may read it. Before the
+			// first session the statics are fresh already.
 			Time.Reset();
+			if (s_SessionRan) ReloadStatics();
 			PlayerPrefs.Reset();
 			Resources.Reset();
 			SceneManagement.SceneManager.Reset();
