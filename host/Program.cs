@@ -1,6 +1,8 @@
 // The start: plays the engine's part. It boots the game through GameStart, runs frames, and reads
 // typed lines as the engine's input (the README's table says each):
-//   tap NAME | tap @X,Z            the camera's tap on a map object, or on the ground at map point (X,Z)
+//   tap NAME | tap @X,Z            the camera's tap on a map object, or at map point (X,Z) (on the
+//                                  windows' backdrop while it shows)
+//   hold NAME | hold @X,Z          a long press there
 //   click PATH | click PATH@X,Z    a pointer click on a UI object (with the pointer over that map point)
 //   drag FROM TO | drag FROM @X,Z  a pointer drag from one object onto another, or onto a map point
 //   wait SECONDS                   lets game time pass
@@ -75,6 +77,7 @@ public static class Program
 		{
 			case "tap": Tap(words[1]); break;
 			case "click": Click(words[1]); break;
+			case "hold": Hold(words[1]); break;
 			case "drag": Drag(words[1], words[2]); break;
 			case "wait": EngineHost.Wait(float.Parse(words[1], CultureInfo.InvariantCulture)); break;
 			case "pause": EngineHost.Pause(true); break;
@@ -90,6 +93,11 @@ public static class Program
 	/// <summary>A map object: the camera's tap on it. A map point: the finger pressed and lifted there.</summary>
 	static void Tap(string target)
 	{
+		if (target.StartsWith("@") && Backdrop() != null)
+		{
+			Click("WindowBackground" + target);
+			return;
+		}
 		if (target.StartsWith("@"))
 		{
 			var point = MapPoint(target);
@@ -102,6 +110,22 @@ public static class Program
 		var go = Find(target);
 		Input.SetMouse(ScreenPoint(go), false);
 		EngineHost.Step(() => GameCamera.instance.TapObject(go));
+	}
+
+	/// <summary>A long press: the finger held on the map object or map point for the camera's long-press
+	/// time, then lifted.</summary>
+	static void Hold(string target)
+	{
+		var point = target.StartsWith("@") ? MapPoint(target) : ScreenPoint(Find(target));
+		Under(Backdrop());
+		try
+		{
+			Input.SetMouse(point, true);
+			EngineHost.Wait(GameCamera.instance.LongPressTime + 0.1f);
+			Input.SetMouse(point, false);
+			EngineHost.Step();
+		}
+		finally { Under(null); }
 	}
 
 	/// <summary>The UI object under the pointer, tapped through the camera (which hands UI taps to the UI).</summary>
@@ -126,7 +150,7 @@ public static class Program
 		bool ui = source.transform is RectTransform;
 		var data = new PointerEventData(EventSystem.current) { position = start, pressPosition = start };
 		data.pointerPressRaycast = data.pointerCurrentRaycast = new RaycastResult { gameObject = source, screenPosition = start };
-		Under(ui ? source : null);
+		Under(ui ? source : Backdrop());
 		try
 		{
 			Input.SetMouse(start, true);
@@ -164,6 +188,13 @@ public static class Program
 			});
 		}
 		finally { Under(null); }
+	}
+
+	/// <summary>The windows' backdrop while it shows: the UI under the pointer wherever no other UI is.</summary>
+	static GameObject Backdrop()
+	{
+		var backdrop = WindowBackground.Instance;
+		return backdrop != null && backdrop.isActiveAndEnabled && backdrop.GetComponent<Image>().enabled ? backdrop.gameObject : null;
 	}
 
 	/// <summary>Makes that UI object (or none) the one under the pointer.</summary>
@@ -221,6 +252,7 @@ public static class Program
 		}
 		foreach (var window in GUIManager.GetOpened())
 			parts.Add(("window " + window.GetType().Name, Tree(window.gameObject)));
+		if (Backdrop() != null) parts.Add(("backdrop (under the windows, over the map)", new[] { Backdrop() }));
 		var all = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(t => Tree(t.gameObject)).ToList();
 		parts.Add(("map", all.Where(g => !(g.transform is RectTransform) && g.GetComponents<Collider>().Any(c => c.enabled))));
 		parts.Add((null, all));

@@ -351,12 +351,12 @@ public class BuildTests
 		var palm = Find<EntityBase>("Palm").GetData<ComponentMapObjectData>().mapObject;
 		var rock = Find<EntityBase>("Rock").GetData<ComponentMapObjectData>().mapObject;
 
-		Do("tap Palm");
+		Do("click nextButton");   // the tutorial's greeting, over the map
+		Tap("Palm");
 		Assert.Same(palm, Map.instance.SelectedObject);
 
 		// A long press selects only what may be moved; litter may not.
-		GameCamera.instance.TapObject(rock.gameObject, true);
-		EngineHost.Run(2);
+		Do("hold Rock");
 		Assert.Same(palm, Map.instance.SelectedObject);
 
 		// A tap on bare ground clears the selection.
@@ -400,14 +400,14 @@ public class BuildTests
 		var folder = Boot.Game();
 		Buy(5, 2, "@3.5,-7.5");
 		Tap("BubbleCustomButton(Clone)");
-		Do("click WindowBackground@3.5,-4.5");
+		Do("drag PathFlag @3.5,-3.5");   // the flag lays a tile each half cell the finger moves
 		Wait(1);
-		Assert.Contains("PaymentText: 8", Screen());   // 4 tiles at 2
+		Assert.Contains("PaymentText: 10", Screen());   // 5 tiles at 2
 		Do("click ConfirmButton");
-		Assert.Equal(192, Count("coins"));
+		Assert.Equal(190, Count("coins"));
 
 		Boot.Restart(folder);
-		Assert.Equal(4, Mimenia.SDK.Road.Path.Instance.Points.Count);
+		Assert.Equal(5, Mimenia.SDK.Road.Path.Instance.Points.Count);
 	}
 
 	[Fact]
