@@ -85,6 +85,7 @@ public class EntityDaily : EntityBase
 
 				return true;
 			};
+			data.OnSelectSecond += (_b) => GUIManager.Instanse.OpenWindow<UIDailyBonus>();
 		}
 
 		anim = GetData<ComponentAnimatorData>();

@@ -144,6 +144,7 @@ public abstract class EntityNPC : EntityBase {
 		map = GetData<ComponentMapObjectData>();
 		map.IsDynamic = true;
 		map.IsDraggable = false;
+		map.OnSelectSecond += _b => { if( Quest != null ) UIShopInTouristZoneInterface.Show(this); };
 
 		 
 		// Raised after the map data is set up, so listeners see a citizen that is already dynamic

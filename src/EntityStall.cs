@@ -52,6 +52,7 @@ public class EntityStall : EntityBase, ITouristTarget
         }
 
         Map = GetData<ComponentMapObjectData>();
+        Map.OnSelectSecond += _b => Mimenia.SDK.GUI.GUIManager.Instanse.GetWindow<UIKiosk>().Open(this);
 
         // The reset window starts at creation; Deserialize overwrites it for saved stalls.
         NextResetTime = DateTime.Now + new TimeSpan(3, 0, 0, 0);

@@ -240,7 +240,7 @@ public class ZooRewards : PlayerStored {
         if (IsRewardAvailable()) {
             OnRewardAvailable.Execute(this);
             if (TargetObject != null) {
-                Bubbles.ShowCustom(TargetObject.BubbleNode, "rew", Bubbles.BShiningIcon(GiftIcon));
+                Bubbles.ShowCustom(TargetObject.BubbleNode, "rew", Bubbles.BShiningIcon(GiftIcon, () => Mimenia.SDK.GUI.GUIManager.Instanse.OpenWindow<UIHotelInterface>()));
                 if (!notificationTweener)
                     SetupNotificationTweener();
                 notificationTweener.PlayForward();

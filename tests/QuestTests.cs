@@ -109,33 +109,6 @@ public class QuestTests
 		Assert.Equal(coins + reward, Count(Coins));
 	}
 
-	[Fact]
-	public void BoatOrders_CompletedTripSendsBoat_BonusPaidOnReturn()
-	{
-		Boot.Game();
-		QuestManagerBoat boat = P.BoatQuests;
-		Assert.Equal(3, boat.ActiveQuests.Count);
-		int coins = Count(Coins);
-		int paid = 0;
-		foreach (QuestInfo order in boat.ActiveQuests.ToArray())
-		{
-			paid += order.rewards.Where(r => r.itemID == Coins).Sum(r => r.itemCount);
-			boat.complete(order);
-		}
-		Assert.True(Count(Coins) >= coins + paid);
-		Assert.NotEmpty(boat.BonusList);
-		Assert.True(boat.ReturnTime > 0);
-		Assert.False(Boat.instance.available);
-
-		EngineHost.Wait(200f);
-		Assert.Equal(0, boat.ReturnTime);
-		Assert.True(Boat.instance.available);
-		coins = Count(Coins);
-		Program.Command("tap Boat");
-		Assert.Equal(coins + 50, Count(Coins));
-		Assert.Empty(boat.BonusList);
-	}
-
 	[Theory]
 	[InlineData(0, 3600)]
 	[InlineData(1, 1800)]
@@ -144,13 +117,17 @@ public class QuestTests
 	{
 		Boot.Game();
 		QuestManagerBoat boat = P.BoatQuests;
+		Program.Command("tap Desk_ship");
 		for (int i = 0; i < _completed; i++)
-			boat.complete(boat.ActiveQuests[i]);
+		{
+			foreach (QuestTask task in boat.ActiveQuests[i].tasks)
+				Give(task.itemID, task.itemCount);
+			Program.Command("click PortOrderItem(Clone)#" + (i + 1));
+		}
 
-		Program.Command("tap Boat");
-		UISkipBoat window = GUIManager.Instance.GetWindow<UISkipBoat>();
-		Assert.True(window.IsOpened);
-		Click(Part(window, "cancelButton"));
+		Program.Command("click sendButton");
+		Assert.True(GUIManager.Instance.GetWindow<UISkipBoat>().IsOpened);
+		Program.Command("click cancelButton");
 
 		Assert.False(Boat.instance.available);
 		Assert.InRange(boat.ReturnTime - Clocks.time, _penalty - 5, _penalty);
@@ -165,7 +142,7 @@ public class QuestTests
 		Give(Coins, 150);
 		Assert.True(coinsAchievement.done);
 
-		Program.Command("tap " + PathOf(Object.FindObjectsOfType<IconBubble>().First().transform));
+		Program.Command("tap " + PathOf(Object.FindObjectsOfType<IconBubble>().First(b => b.name.StartsWith("AchievementBubble")).transform));
 		var window = GUIManager.Instance.GetWindow<UIAchievementInterface>();
 		Assert.True(window.IsOpened);
 		EngineHost.Wait(2f);

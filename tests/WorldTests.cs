@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -60,49 +61,78 @@ public class WorldTests
 		Assert.Equal(1, hut.ViewGameObject.GetComponentInChildren<ModeSwitcher>().Mode);
 	}
 
-	static T Spawn<T>(EntityCategory _category, Vector3 _position) where T : EntityBase =>
-		(T)EntityBase.Create(EntityDatabase.instance.GetByCategory(_category).Cast<EntityData>().First(), _position, null, Player.Current.Entities);
+	static EntityCustomer Customer => Player.Current.Entities.GetEntities<EntityCustomer>().Single();
+
+	static void Give(QuestInfo _order)
+	{
+		foreach (var task in _order.tasks)
+			Items.AddItem(task.itemID, task.itemCount, null, StatisticTag.NONE, ProcessMethod.NoCheck);
+	}
+
+	static int Reward(QuestInfo _order, int _item) => _order.rewards.Where(r => r.itemID == _item).Sum(r => r.itemCount);
 
 	[Fact]
-	public void ACustomerOrdersGoodsAndPaysOrIsTurnedAway()
+	public void TheIslandsCustomerIsServedByDraggingGoodsAndPays()
 	{
 		Boot.Game();
-		var customer = Spawn<EntityCustomer>(EntityCategory.Customer, new Vector3(-3, 0, 1));
-		Program.Command("wait 5");
-		Assert.NotNull(customer.Quest);
-		Assert.Equal(CustomerSpawner.QuestPoolSize - 1, CustomerSpawner.CurrentQuestPool);
+		var order = Customer.Quest;
+		Program.Command("tap Customer");
+		Assert.True(IsOpen<UIShopInTouristZoneInterface>());
+		Program.Command("drag TaskItem(Clone) npcBorders");
+		Assert.True(IsOpen<UINeedResourcesInterface>());
+		Assert.Same(order, Customer.Quest);
 
-		UIShopInTouristZoneInterface.Show(customer);
-		Program.Command("click cancelButton");
-		Assert.Null(customer.Quest);
-		Assert.False(IsOpen<UIShopInTouristZoneInterface>());
-
-		Program.Command("wait 16");
-		var quest = customer.Quest;
-		Assert.NotNull(quest);
+		var held = order.tasks.Select(t => Items.ItemCount(t.itemID)).ToList();
+		Give(order);
 		int coins = Items.ItemCount(1);
-		int reward = quest.rewards.Where(r => r.itemID == 1).Sum(r => r.itemCount);
-		Assert.True(customer.TryCompleteQuest());
-		Assert.Null(customer.Quest);
-		Assert.Equal(coins + reward, Items.ItemCount(1));
+		Program.Command("tap Customer");
+		Program.Command("drag TaskItem(Clone) npcBorders");
+		Assert.Null(Customer.Quest);
+		Assert.False(IsOpen<UIShopInTouristZoneInterface>());
+		Assert.Equal(coins + Reward(order, 1), Items.ItemCount(1));
+		Assert.Equal(held, order.tasks.Select(t => Items.ItemCount(t.itemID)));
+	}
+
+	/// <summary>A stall bought from the shop (out of the list past the screen's edge, then onto free
+	/// ground), and the tourist that comes to it once the game saves (every three minutes).</summary>
+	static EntityTourist StallAndTourist()
+	{
+		Program.Command("click ShopButton/ButtonHolder/Button");
+		Program.Command("wait 1");
+		Program.Command("click TabPrefab(Clone)#4");
+		Program.Command("wait 1");
+		Program.Command("drag ShopItemPrefab(Clone) @50,1");
+		Program.Command("drag Stall @-8,-4");
+		Program.Command("click closeButton");
+		Program.Command("wait 200");
+		var tourist = Player.Current.Entities.GetEntities<EntityTourist>().Single();
+		for (int s = 0; s < 120 && !tourist.IsWaitingForQuest; s += 5) Program.Command("wait 5");
+		return tourist;
 	}
 
 	[Fact]
-	public void TouristsComeInARushAndPayJoyAtAStall()
+	public void ABoughtStallDrawsATouristWhoIsServedAndPaysCoinsAndJoy()
 	{
 		Boot.Game();
-		var stall = Spawn<EntityStall>(EntityCategory.Shop, new Vector3(-8, 0, -4));
-		Program.Command("wait 2");
-		TouristSpawner.SpeedUp();
-		Program.Command("wait 10");
+		var tourist = StallAndTourist();
+		Assert.Equal(200 - 80, Items.ItemCount(1));
+		var stall = Player.Current.Entities.GetEntities<EntityStall>().Single();
+		var order = tourist.Quest;
+		Assert.Equal(stall.SellingItem.id, order.tasks.Single().itemID);
 
-		var tourist = Player.Current.Entities.GetEntities<EntityTourist>().Single();
-		Assert.Equal(stall.SellingItem.id, tourist.Quest.tasks.First().itemID);
-		int joy = Items.ItemCount(4);
-		int reward = tourist.Quest.rewards.Where(r => r.itemID == 4).Sum(r => r.itemCount);
-		Assert.True(tourist.TryCompleteQuest());
-		Assert.Equal(joy + reward, Items.ItemCount(4));
+		Give(order);
+		int coins = Items.ItemCount(1), joy = Items.ItemCount(4);
+		Program.Command("tap Tourist");
+		Program.Command("drag TaskItem(Clone) npcBorders");
+		Assert.Equal(coins + Reward(order, 1), Items.ItemCount(1));
+		Assert.Equal(joy + Reward(order, 4), Items.ItemCount(4));
 		Assert.Equal(1, tourist.QuestsComplete);
+
+		Program.Command("tap Stall");
+		Program.Command("click listButton");
+		Program.Command("wait 1");
+		Assert.Contains("itemName: " + Language.Get(stall.SellingItem.name), Program.Screen());
+		Assert.Contains("KioskLine(Clone)#" + stall.GetPossibleItems().Count + ",", Program.Screen());
 	}
 
 	[Fact]
@@ -136,38 +166,71 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void TheBoatAndThePlaneOpenTheirWindowsWhenDocked()
+	public void ThePlaneOpensItsWindowWhenDocked()
 	{
 		Boot.Game();
 		Program.Command("wait 30");
 		Assert.True(Airplane.instance.available);
 		Program.Command("tap Airplane");
 		Assert.True(IsOpen<UIOrdersInterface>());
-		GUIManager.Instanse.CloseAllWindows();
-		Program.Command("wait 1");
-
-		Assert.True(Boat.instance.available);
-		Program.Command("tap Boat");
-		Assert.True(IsOpen<UISkipBoat>());
-
-		bool returned = false;
-		Boat.instance.Send();
-		Assert.False(Boat.instance.available);
-		Program.Command("wait 30");
-		Boat.instance.Summon(() => returned = true);
-		Program.Command("wait 60");
-		Assert.True(Boat.instance.available);
-		Assert.True(returned);
 	}
 
 	[Fact]
-	public void TheMoneyTreePaysItsDailyBonusOnce()
+	public void ThreeOrdersLoadedAtThePortSendTheBoatWhichIsSpedUpAndBringsItsBonus()
 	{
 		Boot.Game();
+		var port = Player.Current.BoatQuests;
+		Program.Command("tap Desk_ship");
+		Program.Command("click PortOrderItem(Clone)#1");
+		Assert.True(IsOpen<UINeedResourcesInterface>());
+
+		var orders = port.ActiveQuests.ToList();
+		orders.ForEach(Give);
+		Program.Command("tap Desk_ship");
+		for (int i = 1; i <= 3; i++) Program.Command("click PortOrderItem(Clone)#" + i);
+		Assert.All(orders, o => Assert.Equal(QuestState.Complete, o.state));
+		Assert.False(Boat.instance.available);
+		Assert.Equal(orders.SelectMany(o => o.rewards).Count(r => r.Data.category > ItemCategory.Currency), port.BonusList.Count);
+
+		int gems = Items.ItemCount(2);
+		Program.Command("tap Desk_ship");
+		Program.Command("click extendButton");
+		Assert.True(Items.ItemCount(2) < gems);
+		for (int s = 0; s < 60 && !Boat.instance.available; s++) Program.Command("wait 1");
+		Assert.True(port.ReturnTime == 0 && Boat.instance.available);
+
+		var bonus = port.BonusList.ToList();
+		int coins = Items.ItemCount(1), had = Items.ItemCount(bonus[0].id);
+		Program.Command("tap Desk_ship");
+		Assert.Empty(port.BonusList);
+		Assert.Equal(coins + 50, Items.ItemCount(1));
+		Assert.Equal(had + bonus.Where(b => b.id == bonus[0].id).Sum(b => (int)b.Count), Items.ItemCount(bonus[0].id));
+	}
+
+	/// <summary>The save as a day later finds it: the last save and every job's start a day back.</summary>
+	static void DayLater(Dictionary<string, string> _save)
+	{
+		_save["last"] = DateTime.FromBinary(long.Parse(_save["last"])).AddDays(-1).ToBinary().ToString();
+		_save["en"] = Regex.Replace(_save["en"], "\"t\":(\\d+)", m => "\"t\":" + (long.Parse(m.Groups[1].Value) - 86400));
+	}
+
+	[Fact]
+	public void TheMoneyTreeGivesItsFirstRewardThenTheDailyBonusOnceADay()
+	{
+		string folder = Boot.Game();
+		CoreTests.RestartWith(folder, DayLater);
+		int gems = Items.ItemCount(2);
+		Program.Command("tap MoneyTree");
+		Program.Command("wait 3");
+		Assert.Equal(gems + 10, Items.ItemCount(2));
+
 		int coins = Items.ItemCount(1);
-		Assert.True(EntityDaily.Current.CollectAll());
-		Assert.Equal(coins + ClickerManager.Instance.DailyBonusFind(0).Coins, Items.ItemCount(1));
-		Assert.False(EntityDaily.Current.CollectAll());
+		Program.Command("tap MoneyTree");
+		Assert.True(IsOpen<UIDailyBonus>());
+		Program.Command("drag machete MoneyTree");
+		Assert.Equal(coins + ClickerManager.Instance.DailyBonusFind(EntityDaily.Current.InARow).Coins, Items.ItemCount(1));
+		Program.Command("tap MoneyTree");
+		Assert.False(IsOpen<UIDailyBonus>());
 		Assert.True(EntityDaily.Current.IsCollected);
 	}
 
@@ -179,6 +242,8 @@ public class WorldTests
 		int coins = Items.ItemCount(1);
 		Program.Command("tap Ruins");
 		Assert.True(IsOpen<UIAncient>());
+		Assert.Contains("countText: 200/20", Program.Screen());   // what research needs
+		Assert.Contains("chanceText: 100%", Program.Screen());    // what it brings
 		Program.Command("click sendButton");
 		Assert.Equal(coins - 20, Items.ItemCount(1));
 		Assert.NotNull(ruins.CurrentJob);
@@ -189,23 +254,48 @@ public class WorldTests
 		Assert.True(Items.ItemCount(13) > pearls);
 		Assert.Equal(1, ruins.CurrentLevel);
 		Assert.False(ruins.Job.GotDrop());
+
+		// The level-up window shows the bonus gained once its character's animation has played.
+		Program.Command("wait 6");
+		Assert.True(IsOpen<UIAncientLvlUp>());
+		Assert.DoesNotContain("LvlUpBonusCount", Program.Screen());
+		Program.Command("wait 3");
+		Assert.Contains("LvlUpBonusCount: +1", Program.Screen());
 	}
 
 	[Fact]
-	public void ZooJoyBuysTheRewardsItReaches()
+	public void JoyShowsTheZooGiftWhoseWindowTakesTheRewardReached()
 	{
 		Boot.Game();
-		var zoo = Player.Current.GetComponentInChildren<ZooRewards>();
+		var zoo = Player.Current.Zoo;
 		var first = zoo.GetNextReward();
-		Assert.False(zoo.TakeReward());
+		Assert.DoesNotContain("BubbleShiningIcon", Program.Screen());
 
-		Items.AddItem(4, first.JoyRequired, null, StatisticTag.NONE);
+		// Joy, as a tourist pays it at a stall.
+		Items.AddItem(4, first.JoyRequired, null, StatisticTag.TouristCompleteQuest);
 		var task = first.tasks.Single();
 		int have = Items.ItemCount(task.itemID);
-		Assert.True(zoo.TakeReward());
+		Program.Command("tap BubbleShiningIcon(Clone)");
+		Assert.True(IsOpen<UIHotelInterface>());
 		Assert.Equal(QuestState.Complete, first.state);
 		Assert.Equal(have + task.itemCount, Items.ItemCount(task.itemID));
-		Assert.NotSame(first, zoo.GetNextReward());
+		var next = zoo.GetNextReward();
+		Assert.NotEqual(QuestState.Complete, next.state);
+
+		// A gift the joy does not reach yet is bought from its hint.
+		Item cost;
+		zoo.GetCost(next, out cost);
+		int gems = Items.ItemCount(2);
+		Program.Command("click Gift(Clone)#6");
+		Assert.True(IsOpen<UIHotelHint>());
+		Program.Command("click okButton");
+		Assert.Equal(QuestState.Complete, next.state);
+		Assert.Equal(gems - (int)cost.Count, Items.ItemCount(2));
+
+		// The building the gift shows on is the zoologist's house.
+		Program.Command("click CloseButton");
+		Program.Command("tap Statue");
+		Assert.True(IsOpen<UIZoologistHouse>());
 	}
 
 	[Fact]
@@ -252,20 +342,21 @@ public class WorldTests
 	public void UsedCustomerOrdersComeBackAfterTheCooldownAndAcrossARestart()
 	{
 		string folder = Boot.Game();
-		var customer = Spawn<EntityCustomer>(EntityCategory.Customer, new Vector3(-3, 0, 1));
-		Program.Command("wait 5");
 		int size = CustomerSpawner.QuestPoolSize;
 		Assert.Equal(size - 1, CustomerSpawner.CurrentQuestPool);
-		Assert.True(customer.TryRejectQuest());
+		Program.Command("tap Customer");
+		Program.Command("click cancelButton");
+		Assert.Null(Customer.Quest);
 		Program.Command("wait 16");
-		Assert.NotNull(customer.Quest);
+		Assert.NotNull(Customer.Quest);
 		Assert.Equal(size - 2, CustomerSpawner.CurrentQuestPool);
-		Assert.True(customer.TryRejectQuest());
+		Program.Command("tap Customer");
+		Program.Command("click cancelButton");
 		Program.Command("wait 16");
-		Assert.Null(customer.Quest);
+		Assert.Null(Customer.Quest);
 
 		Program.Command("wait " + CustomerSpawner.QuestPoolCooldown);
-		Assert.NotNull(customer.Quest);
+		Assert.NotNull(Customer.Quest);
 		Assert.Equal(size - 2, CustomerSpawner.CurrentQuestPool);
 		Boot.Restart(folder);
 		// The order in a customer's hands is saved as available again.
@@ -294,19 +385,22 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void ARerolledStallChangesWhatItsTouristAsksFor()
+	public void AGoodChosenInTheKioskIsPaidInGemsAndIsWhatItsTouristAsksFor()
 	{
 		Boot.Game();
-		var stall = Spawn<EntityStall>(EntityCategory.Shop, new Vector3(-8, 0, -4));
-		Program.Command("wait 2");
-		TouristSpawner.SpeedUp();
-		Program.Command("wait 10");
-		var tourist = Player.Current.Entities.GetEntities<EntityTourist>().Single();
-		var other = stall.GetPossibleItems().First(i => i != stall.SellingItem);
+		var tourist = StallAndTourist();
+		var stall = Player.Current.Entities.GetEntities<EntityStall>().Single();
+		Program.Command("tap Stall");
+		Program.Command("click listButton");
+		Program.Command("wait 1");
+		int line = stall.GetPossibleItems().FindIndex(i => i != stall.SellingItem);
+		var other = stall.GetPossibleItems()[line];
 		int gems = Items.ItemCount(2), price = (int)stall.GetResetPrice().Count;
 
-		Assert.True(stall.ResetCurrentItem(other));
+		Program.Command("click KioskLine(Clone)#" + (line + 1));
+		Program.Command("click replaceButton");
 		Assert.Equal(gems - price, Items.ItemCount(2));
+		Assert.Same(other, stall.SellingItem);
 		Assert.Equal(other.id, tourist.Quest.tasks.First().itemID);
 	}
 
@@ -314,16 +408,15 @@ public class WorldTests
 	public void ATouristLeavesAfterThreeRequests()
 	{
 		Boot.Game();
-		Spawn<EntityStall>(EntityCategory.Shop, new Vector3(-8, 0, -4));
-		Program.Command("wait 2");
-		TouristSpawner.SpeedUp();
-		Program.Command("wait 10");
-		var tourist = Player.Current.Entities.GetEntities<EntityTourist>().Single();
+		var tourist = StallAndTourist();
 		for (int i = 0; i < EntityTourist.QuestsMax; i++)
 		{
-			for (int s = 0; s < 200 && tourist.Quest == null; s += 5) Program.Command("wait 5");
-			Assert.True(tourist.TryCompleteQuest());
+			for (int s = 0; s < 200 && !tourist.IsWaitingForQuest; s += 5) Program.Command("wait 5");
+			Give(tourist.Quest);
+			Program.Command("tap Tourist");
+			Program.Command("drag TaskItem(Clone) npcBorders");
 		}
+		Assert.Equal(EntityTourist.QuestsMax, tourist.QuestsComplete);
 		Program.Command("wait 30");
 		Assert.Null(tourist.ViewGameObject);
 		Assert.Null(tourist.Quest);

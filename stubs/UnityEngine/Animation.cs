@@ -1,7 +1,10 @@
 // Stand-in for Unity's animation types (Animator, AnimatorStateInfo, AnimatorControllerParameter,
-// RuntimeAnimatorController, legacy Animation, AnimationState, AnimationClip).
-// Nothing is sampled: an Animator holds its parameters and the current state, and since there are no
-// clips a state change completes at once; an Animation state runs for its clip's length in game time.
+// RuntimeAnimatorController, legacy Animation, AnimationState, AnimationClip, AnimationEvent).
+// Nothing is sampled: an Animator holds its parameters and the current state. A state its controller
+// lists runs for that state's length in game time, and its events are sent (SendMessage to the
+// animator's object) once the state's time reaches theirs, as a clip's events are; a state the
+// controller lacks, or any state without a controller, completes at once. An Animation state runs for
+// its clip's length in game time and sends the clip's events the same way.
 using System.Collections;
 using System.Collections.Generic;
 using System.Text;
@@ -20,7 +23,45 @@ namespace UnityEngine
 		public int nameHash { get { return Animator.StringToHash(name); } }
 	}
 
-	public class RuntimeAnimatorController : Object { }
+	// A clip's event: the method sent to the animated object when the clip's time reaches time.
+	[System.Serializable]
+	public class AnimationEvent
+	{
+		public string functionName;
+		public float time;
+	}
+
+	// The controller's states, as the data set lists them: each with its length and events.
+	public class RuntimeAnimatorController : Object
+	{
+		[System.Serializable]
+		public class State
+		{
+			public string name;
+			public float length;
+			public AnimationEvent[] events = new AnimationEvent[0];
+		}
+
+		public State[] states = new State[0];
+
+		internal State Find(int hash)
+		{
+			foreach (var st in states) if (st != null && Animator.StringToHash(st.name) == hash) return st;
+			return null;
+		}
+	}
+
+	internal static class AnimationEvents
+	{
+		// Sends the events whose time lies in (from, to], or [from, to] for a state just begun.
+		internal static void Send(GameObject go, AnimationEvent[] events, float from, float to, bool begun)
+		{
+			if (events == null || go == null) return;
+			foreach (var e in events)
+				if (e != null && !string.IsNullOrEmpty(e.functionName) && e.time <= to && (e.time > from || begun && e.time >= from))
+					go.SendMessage(e.functionName, SendMessageOptions.DontRequireReceiver);
+		}
+	}
 
 	public struct AnimatorStateInfo
 	{
@@ -71,6 +112,9 @@ namespace UnityEngine
 		private readonly Dictionary<int, Param> m_Params = new Dictionary<int, Param>();
 		private readonly HashSet<int> m_VisitedStates = new HashSet<int>();
 		private int m_State;
+		// The time in the current state, and whether it has been stepped since it began.
+		private float m_StateTime;
+		private bool m_Stepped;
 
 		public RuntimeAnimatorController runtimeAnimatorController;
 		public float speed = 1f;
@@ -113,12 +157,19 @@ namespace UnityEngine
 		public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
 		public float GetFloat(int id) { Param p; return m_Params.TryGetValue(id, out p) ? p.f : 0f; }
 
-		// With no clips the new state is entered and finished at once.
+		// The state begins from its start; one the controller does not list is finished at once.
 		public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity) { Play(StringToHash(stateName), layer, normalizedTime); }
 		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity)
 		{
 			m_State = stateNameHash;
 			m_VisitedStates.Add(stateNameHash);
+			m_StateTime = 0f;
+			m_Stepped = false;
+		}
+
+		private RuntimeAnimatorController.State Current
+		{
+			get { return runtimeAnimatorController != null ? runtimeAnimatorController.Find(m_State) : null; }
 		}
 
 		public void CrossFade(string stateName, float transitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { Play(stateName, layer); }
@@ -129,16 +180,32 @@ namespace UnityEngine
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
-			return new AnimatorStateInfo { m_Name = m_State, m_NormalizedTime = 1f, m_Length = 0f };
+			var state = Current;
+			if (state == null || state.length <= 0f) return new AnimatorStateInfo { m_Name = m_State, m_NormalizedTime = 1f, m_Length = 0f };
+			return new AnimatorStateInfo { m_Name = m_State, m_NormalizedTime = m_StateTime / state.length, m_Length = state.length };
 		}
 
-		// Plays and parameter changes already take effect when made: a manual step has nothing left to apply.
-		public void Update(float deltaTime) { }
+		// Steps the current state by deltaTime: the events it passes are sent. Parameter changes already
+		// took effect when made.
+		public void Update(float deltaTime)
+		{
+			var state = Current;
+			if (state == null) return;
+			float from = m_StateTime;
+			bool begun = !m_Stepped;
+			m_Stepped = true;
+			m_StateTime = Mathf.Min(state.length, m_StateTime + deltaTime * speed);
+			if (m_StateTime > from || begun) AnimationEvents.Send(gameObject, state.events, from, m_StateTime, begun);
+		}
+
+		// The engine steps an enabled animator once a frame.
+		private void Update() { Update(Time.deltaTime); }
 
 		// Back to the entry state with every parameter at its default.
 		public void Rebind()
 		{
 			m_State = 0;
+			m_StateTime = 0f;
 			foreach (var p in m_Params.Values) { p.f = 0f; p.i = 0; p.b = false; }
 		}
 	}
@@ -146,13 +213,16 @@ namespace UnityEngine
 	public class AnimationClip : Object
 	{
 		public float length;
+		public AnimationEvent[] events = new AnimationEvent[0];
 	}
 
-	// A state plays its clip once in game time; time is read lazily, so no frame hook is needed.
+	// A state plays its clip once in game time; time is read lazily, and the events it passes wait for
+	// the Animation's next frame to be sent.
 	public class AnimationState
 	{
 		private float m_Time, m_Stamp;
 		private bool m_Enabled;
+		internal readonly List<string> m_Passed = new List<string>();
 
 		public string name;
 		public AnimationClip clip;
@@ -160,12 +230,17 @@ namespace UnityEngine
 
 		public float length { get { return clip != null ? clip.length : 0f; } }
 
-		private void Advance()
+		internal void Advance()
 		{
 			float now = Time.time;
 			if (m_Enabled)
 			{
+				float from = m_Time;
 				m_Time += (now - m_Stamp) * speed;
+				if (clip != null && clip.events != null && speed > 0f)
+					foreach (var e in clip.events)
+						if (e != null && e.time <= Mathf.Min(m_Time, length) && (e.time > from || from == 0f && e.time == 0f && m_Time > 0f))
+							m_Passed.Add(e.functionName);
 				// At its end the clip stops and rewinds.
 				if (speed != 0f && (m_Time >= length || m_Time < 0f)) { m_Enabled = false; m_Time = 0f; }
 			}
@@ -197,13 +272,31 @@ namespace UnityEngine
 
 		public AnimationClip clip;
 		public bool playAutomatically = true;
+		// The clips the data set gives it, each a state of its name.
+		[SerializeField] private AnimationClip[] m_Animations = new AnimationClip[0];
 
 		public AnimationState this[string name]
 		{
 			get
 			{
 				foreach (var s in m_States) if (s.name == name) return s;
+				if (m_Animations != null)
+					foreach (var c in m_Animations)
+						if (c != null && c.name == name) { var state = new AnimationState { name = name, clip = c }; m_States.Add(state); return state; }
 				return null;
+			}
+		}
+
+		// Sends the events the playing states have passed since the last frame.
+		private void Update()
+		{
+			foreach (var s in m_States.ToArray())
+			{
+				s.Advance();
+				var passed = s.m_Passed.ToArray();
+				s.m_Passed.Clear();
+				foreach (var name in passed)
+					if (!string.IsNullOrEmpty(name)) gameObject.SendMessage(name, SendMessageOptions.DontRequireReceiver);
 			}
 		}
 

@@ -9,7 +9,8 @@ namespace Mimenia.SDK.GUI
     /// <summary>
     /// A window of the GUI: an inactive child of GUIManager that Open shows and Close hides again.
     /// Open asks CanOpen, closes the other windows unless NoCloseallOnOpen, plays the show state,
-    /// puts the backdrop behind it unless HideDarkBack, raises the opened events and then OnShow.
+    /// puts the backdrop behind it unless HideDarkBack, raises GUIManager's opened event, runs
+    /// OnShow and then raises OnThisOpened.
     /// Close may be refused by TryClose (unless forced); it plays the hide state and, once that has
     /// run (AnimationTime, or at once without an animator), AnimatorFinish turns the window off,
     /// runs OnHide and raises the closed events.
@@ -178,12 +179,11 @@ namespace Mimenia.SDK.GUI
 
             MarkOpened();
             if (!wasOpened)
-            {
-                if (OnThisOpened != null)
-                    OnThisOpened();
                 GUIManager.RaiseWindowOpened(this);
-            }
             OnShow();
+            // After OnShow, which may subscribe to it.
+            if (!wasOpened && OnThisOpened != null)
+                OnThisOpened();
         }
 
         /// <summary>
