@@ -49,6 +49,9 @@ public static class GameStart
 		// Camera and input.
 		Activate(Make("MainCamera", null, typeof(Camera), typeof(GameCamera)));
 		Activate(Make("EventSystem", null, typeof(EventSystem)));
+		// Sound, with the player's sound and music settings.
+		Activate(Make("AudioController", null, typeof(AudioController)));
+		SoundManager.Apply();
 
 		// The databases, before anything that reads them; the level table beside them.
 		Activate(Make("DataManager", null, typeof(PlayerExperience), typeof(DataManager)));
@@ -76,8 +79,8 @@ public static class GameStart
 		Activate(Make("TheRoad", null, typeof(TheRoad)));
 		Activate(Make("EntityCollectableAnimations", null, typeof(EntityCollectableAnimations)));
 
-		// Pools: "Mobs" is made on demand by the code.
-		foreach (string pool in new[] { "clickers", "particles", "gui" })
+		// Pools: "Mobs" is made on demand by the code; "gui" sits on the canvas.
+		foreach (string pool in new[] { "clickers", "particles" })
 			Activate(Make(pool + "Pool", null, typeof(SpawnPool)));
 
 		// Plug-ins (turned on by PluginManager once the player has loaded, each with the mask of
@@ -104,6 +107,9 @@ public static class GameStart
 		// The tutorials, kept with the data set.
 		GameObject tutorials = Resources.Load<GameObject>("Data/Tutorials");
 		Object.Instantiate(tutorials).name = tutorials.name;
+
+		// The fonts each language swaps in, before the texts that swap them.
+		Activate(Make("LanguageFontSwapperSettings", null, typeof(LanguageFontSwapperSettings)));
 
 		// The GUI, once the player exists (the main interface reads it in Awake).
 		Activate(MakeGUI());
@@ -161,7 +167,7 @@ public static class GameStart
 	{
 		GameObject canvas = Make("Canvas", null, typeof(RectTransform), typeof(Canvas));
 		Transform root = canvas.transform;
-		Make("MainInterface", root, typeof(RectTransform), typeof(UIMainInterface));
+		Make("MainInterface", root, typeof(RectTransform), typeof(UIMainInterface), typeof(LanguageFontSwapper));
 		Make("HUD", root, typeof(RectTransform), typeof(HUD));
 		Make("SoaringText", root, typeof(RectTransform), typeof(SoaringText));
 		Make("FloatingGUI", root, typeof(RectTransform), typeof(FloatingGUI));
@@ -173,6 +179,8 @@ public static class GameStart
 		Make("ResourceDropController", root, typeof(RectTransform), typeof(ResourceDropController));
 		Make("ScreenMessage", root, typeof(RectTransform), typeof(ScreenMessage));
 		Make("DropContainer", root, typeof(RectTransform), typeof(DropContainer));
+		// The tutorial's arrow and hand are placed in the canvas's space.
+		Make("guiPool", root, typeof(RectTransform), typeof(SpawnPool));
 
 		// GUIManager wakes after the parts above and finds its windows already there.
 		GameObject windows = Make("Windows", root, typeof(RectTransform));

@@ -1,8 +1,9 @@
 using UnityEngine;
 
 /// <summary>
-/// Whether sound effects and music are on. Both settings are kept in PlayerPrefs; ForceMute silences
-/// the effects for a while without touching the setting.
+/// Whether sound effects and music are on. Both settings are kept in PlayerPrefs and reach the
+/// AudioController as the volumes of its effects and music categories; ForceMute silences the
+/// effects for a while without touching the setting.
 /// </summary>
 public static class SoundManager
 {
@@ -28,12 +29,14 @@ public static class SoundManager
 	{
 		PlayerPrefs.SetInt(sfxKey, _on ? 1 : 0);
 		PlayerPrefs.Save();
+		Apply();
 	}
 
 	public static void ToggleMusic(bool _on)
 	{
 		PlayerPrefs.SetInt(musicKey, _on ? 1 : 0);
 		PlayerPrefs.Save();
+		Apply();
 	}
 
 	/// <summary>
@@ -42,5 +45,16 @@ public static class SoundManager
 	public static void ForceMute(bool _mute)
 	{
 		muted = _mute;
+		Apply();
+	}
+
+	/// <summary>
+	/// Gives the audio categories the volumes the settings ask for; called once the AudioController
+	/// exists, and on every change.
+	/// </summary>
+	public static void Apply()
+	{
+		AudioController.SetCategoryVolume(Hash.sfxCategory, sfx ? 1f : 0f);
+		AudioController.SetCategoryVolume(Hash.musicCategory, music ? 1f : 0f);
 	}
 }

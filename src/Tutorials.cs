@@ -1,18 +1,22 @@
 using System;
 using System.Collections.Generic;
+using Mimenia.SDK;
 using Mimenia.SDK.Tutorial;
+using Prime31;
 using UnityEngine;
 
 /// <summary>
-/// Bookkeeping of tutorials: which are running, how often each was played (kept locally in
-/// PlayerPrefs under its SavegameKey), and the per-frame update the stages listen to. While a
-/// tutorial that is not weak runs, saving is vetoed.
+/// Bookkeeping of tutorials: which are running, how often each was played (by SavegameKey, kept
+/// in the home player's save, so a count stays unsaved with the rest while its tutorial vetoes
+/// saving), and the per-frame update the stages listen to. While a tutorial that is not weak runs,
+/// saving is vetoed.
 /// </summary>
 public static class Tutorials
 {
-    private const string PlayCountKey = "tutorial_";
+    private const string SaveKey = "tut";
 
     private static readonly List<Tutorial> playing = new List<Tutorial>();
+    private static readonly Dictionary<string, int> playCounts = new Dictionary<string, int>();
 
     public static event Action<Tutorial, int> OnBegin;
     public static event Action<Tutorial, int> OnEnd;
@@ -60,13 +64,13 @@ public static class Tutorials
     }
 
     /// <summary>
-    /// _save writes the play counts to disk at once.
+    /// _save saves the player at once, with the play count and what the tutorial gave.
     /// </summary>
     public static void Stop(Tutorial _tutorial, bool _save)
     {
         if (!playing.Remove(_tutorial)) return;
 
-        if (_save) PlayerPrefs.Save();
+        if (_save) Player.Current.Save();
         OnEnd.Execute(_tutorial, PlayCount(_tutorial));
     }
 
@@ -92,12 +96,44 @@ public static class Tutorials
 
     public static int PlayCount(string _key)
     {
-        return PlayerPrefs.GetInt(PlayCountKey + _key, 0);
+        int count;
+        return playCounts.TryGetValue(_key, out count) ? count : 0;
     }
 
     public static void PlayeCountSet(Tutorial _tutorial, int _count)
     {
-        PlayerPrefs.SetInt(PlayCountKey + _tutorial.SavegameKey, _count);
+        playCounts[_tutorial.SavegameKey] = _count;
+    }
+
+    [RuntimeInitializeOnLoadMethod]
+    private static void InitSave()
+    {
+        PlayerData.SerializationSubscribe<JsonObject>(SaveKey, OnSerialize, OnDeserialize);
+    }
+
+    private static JsonObject OnSerialize(Player _player)
+    {
+        JsonObject data = new JsonObject();
+        foreach (KeyValuePair<string, int> count in playCounts)
+        {
+            data[count.Key] = count.Value;
+        }
+        return data;
+    }
+
+    /// <summary>
+    /// Only the home player's counts are kept: a friend's profile starts no tutorial.
+    /// </summary>
+    private static void OnDeserialize(Player _player, JsonObject _data)
+    {
+        if (!_player.IsCurrent()) return;
+
+        playCounts.Clear();
+        if (_data == null) return;
+        foreach (KeyValuePair<string, object> count in _data)
+        {
+            playCounts[count.Key] = count.Value.Cast<int>();
+        }
     }
 
     private static void OnCanSave(ref bool _canSave)

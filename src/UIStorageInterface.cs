@@ -205,7 +205,7 @@ public class UIStorageInterface : WindowBase
             if (catMatches) {
                 TabItem ti = tabs.getElement(tabsWidgetN, true, false).GetComponent<TabItem>();
                 ti.gameObject.SetActive(true);
-                ti.Init(c.Icon, c.Name, tabImageMid, tabN == pTabNo, tabN, OnTabClick);
+                ti.Init(c.Icon, c.Name.Localize(), tabImageMid, tabN == pTabNo, tabN, OnTabClick);
                 tabsWidgetN = tabsWidgetN + 1;
             }
             tabN ++;

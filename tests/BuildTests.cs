@@ -62,6 +62,7 @@ public class BuildTests
 	public void BuyAndPlaceBuilding()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Buy(1, 1, "@12,1");
 		var tent = Player.Current.Entities.GetEntities<EntityBuilder>().Single();
 		Assert.Equal(100, Count("coins"));
@@ -80,6 +81,7 @@ public class BuildTests
 	public void BakeryMakesBreadFromARecipeDraggedOntoIt()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Bakery();
 		Tap("Bakery");
 		Assert.Contains("titleText: Bakery", Screen());
@@ -103,6 +105,7 @@ public class BuildTests
 	public void BakeryJobSpedUpForAGem()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Bakery();
 		Tap("Bakery");
 		Do("drag RecipeItem(Clone) Bakery");
@@ -120,6 +123,7 @@ public class BuildTests
 	public void BakeryReopenedWhileItsWindowCloses_OneClickSpeedsUpOneJob()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Bakery();
 		Tap("Bakery");
 		Do("drag RecipeItem(Clone) Bakery");
@@ -140,6 +144,7 @@ public class BuildTests
 	public void BakerySlotBoughtForGems_ThenTooFewGemsOpensTheBank()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Bakery();
 		Tap("Bakery");
 		Wait(1);
@@ -159,6 +164,7 @@ public class BuildTests
 	public void FieldSownWithSeedsAndHarvestedWithTheBasket()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		int wheat = Count("wheat");
 		Tap("Field");
 		Do("drag SowItem(Clone) Field");
@@ -176,6 +182,7 @@ public class BuildTests
 	public void AppleTreePlantedAndHarvested()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Buy(4, 1, "@12,1");
 		Assert.Equal(170, Count("coins"));
 
@@ -189,6 +196,7 @@ public class BuildTests
 	public void ChickensFedInTheirCoopLayEggs()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Buy(3, 1, "@12,1");
 		Buy(3, 1, "@13,2", true);
 		Assert.Equal(115, Count("coins"));
@@ -208,6 +216,7 @@ public class BuildTests
 	public void AviaryJoyRisesWhenItsAnimalsMeet()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Buy(3, 2, "@12,1");
 		Buy(3, 2, "@12,1", true);
 		Wait(5);
@@ -224,6 +233,7 @@ public class BuildTests
 	public void AxeDraggedOverTheRockTakesALifeAndDropsWood_WithoutAnAxeItIsOffered()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		int wood = Count("wood");
 		for (int life = 2; life >= 1; life--)
 		{
@@ -248,13 +258,15 @@ public class BuildTests
 	public void ShellTapDropsAShellOrPearl()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		// A shell still popping in takes no taps: until its collider is on, the map does not list it.
 		for (int i = 0; i < 20 && !Screen().Contains("BeachShell(Clone)"); i++) Wait(0.5f);
 		var group = ClickerManager.Instance.FindGroup<ClickerManager.PrefabGroup>(2);
+		int found = Count("shell") + Count("pearl"), exp = Count("exp");
 
 		Do("tap BeachShell(Clone)");
-		Assert.Equal(1, Count("shell") + Count("pearl"));
-		Assert.Equal(1, Count("exp"));
+		Assert.Equal(found + 1, Count("shell") + Count("pearl"));
+		Assert.Equal(exp + 1, Count("exp"));
 		Assert.Equal(1, Player.Current.Clickers.GetClicks(group));
 
 		// Saved counts come back less one restored click at least: two clicks load as one.
@@ -269,6 +281,7 @@ public class BuildTests
 	public void AppleTreeRegrowsUntilDead_ThenTheAxeClearsIt()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Buy(4, 1, "@12,1");
 		for (int crop = 0; crop < 3; crop++)
 		{
@@ -291,6 +304,7 @@ public class BuildTests
 	public void BuildingShortOfCoinsAsksForGems(bool accept)
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Buy(4, 2, "@-4,3");
 		Buy(1, 1, "@12,1");
 		Assert.Equal(20, Count("coins"));
@@ -310,6 +324,7 @@ public class BuildTests
 	public void CollectIntoFullStorageOffersMoreRoom()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 
 		Bakery();
 		Tap("Bakery");
@@ -329,6 +344,7 @@ public class BuildTests
 	public void IslandSurvivesRestart()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		Buy(1, 1, "@12,1");
 		Buy(2, 1, "@12,6");
 		int count = Player.Current.Entities.GetEntities().Count;
@@ -348,6 +364,7 @@ public class BuildTests
 	public void MapObjectsSelectOnTap()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var palm = Find<EntityBase>("Palm").GetData<ComponentMapObjectData>().mapObject;
 		var rock = Find<EntityBase>("Rock").GetData<ComponentMapObjectData>().mapObject;
 
@@ -368,6 +385,7 @@ public class BuildTests
 	public void HighwayLaidExtendedPaidForAndAStretchRemoved_IsKept()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		var road = Mimenia.SDK.Road.TheRoad.Instance;
 		Buy(5, 1, "@-2,-8");
 		Tap("BubbleCustomButton(Clone)");
@@ -398,6 +416,7 @@ public class BuildTests
 	public void PathLaidExtendedAndPaidFor_IsKept()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		Buy(5, 2, "@3.5,-7.5");
 		Tap("BubbleCustomButton(Clone)");
 		Do("drag PathFlag @3.5,-3.5");   // the flag lays a tile each half cell the finger moves
@@ -414,6 +433,7 @@ public class BuildTests
 	public void OldSaveMigratedByEveryPack_ItsPalmSoldByTappingTheSeller()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		int coins = Count("coins"), gems = Count("gems");
 		CoreTests.RestartWith(folder, data => data["ver"] = "0.9");
 		Wait(2);

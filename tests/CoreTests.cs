@@ -74,6 +74,7 @@ public class CoreTests
 	public void Save_RunsEveryThreeMinutesAndOnPause_UnlessVetoed()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Add("wood", 3);
 		Wait(181);
 		Assert.Equal(Count("wood"), Saved("wood"));
@@ -100,6 +101,7 @@ public class CoreTests
 	public void BrokenSave_ReportDialogRepairLoadsTheBackup()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		Add("wood", 4);
 		Boot.Restart(folder);   // the clean load copies data_0 into data_1
 		int wood = Count("wood");
@@ -169,6 +171,7 @@ public class CoreTests
 	public void VisitFriend_ShowsTheirIsland_ThenGoHome()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Player.Current.Save(true);
 		var friend = Slot();
 		friend["lvl"] = "7";
@@ -241,6 +244,7 @@ public class CoreTests
 	public void CustomData_SurvivesARestart()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		PlayerData.Set("visits", 3);
 		Boot.Restart(folder);
 		Assert.Equal(3, PlayerData.Get<int>("visits"));
@@ -274,6 +278,7 @@ public class CoreTests
 	public void ExtendStorage_FromTheWindow_PaysAndGrows()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var storage = Items.GetStorage(Id("wood"));
 		int size = storage.Size, coins = Count("coins"), wood = Count("wood");
 		var price = storage.UpgradePrice();
@@ -321,6 +326,7 @@ public class CoreTests
 	public void SwitchLanguage_FromSettings_ChangesTextsAndIsKept()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		string english = Language.Get("Error");
 		UISettingsInterface.Show();
 		Program.Command("click LanguageRU");

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
@@ -21,12 +22,11 @@ public class GuiTests
 
 	static int Id(string item) => ItemDatabase.instance.GetIDByName(item);
 
-	/// <summary>A fresh game with the first tutorial's speech closed, so no window is open.</summary>
+	/// <summary>A fresh game with the first tutorial played through, so no window is open.</summary>
 	static string Start()
 	{
 		string folder = Boot.Game();
-		UITutorialInterface.Hide();
-		Wait(1);
+		FirstSteps.Play();
 		return folder;
 	}
 
@@ -166,25 +166,95 @@ public class GuiTests
 		Assert.Equal(10, Count("gems"));
 	}
 
+	/// <summary>The sounds the AudioController plays now (each lives as long as its sound).</summary>
+	static string[] Playing() => UnityEngine.Object.FindObjectsOfType<AudioObject>().Select(a => a.audioID).ToArray();
+
 	[Fact]
-	public void Settings_SoundStaysOffAfterARestart_LanguageSwitches()
+	public void Settings_SoundOffSilencesAShellTap_MusicOffItsCategory_KeptAfterARestart()
 	{
 		string folder = Start();
 		Do("click settingsButton");
-		Wait(1);
 		Do("click soundButton");
-		Assert.False(SoundManager.sfx);
-
-		Do("click LanguageRU");
-		Assert.Equal(LanguageCode.RU, Language.CurrentLanguage);
+		Do("click musicButton");
+		Do("click WindowBackground");
+		int exp = Count("exp");
+		Do("tap BeachShell(Clone)");
+		Assert.Equal(exp + 1, Count("exp"));
+		Assert.Empty(Playing());
+		Assert.Equal(0, AudioController.GetCategoryVolume("Music"));
 
 		Boot.Restart(folder);
-		Assert.False(SoundManager.sfx);
-		Assert.Equal(LanguageCode.RU, Language.CurrentLanguage);
+		Assert.Equal(0, AudioController.GetCategoryVolume("Music"));
+		Do("click settingsButton");
+		Do("click soundButton");
+		Do("click WindowBackground");
+		WaitFor(() => Program.Screen().Contains("BeachShell(Clone)"));
+		exp = Count("exp");
+		Do("tap BeachShell(Clone)#1");
+		Assert.Equal(exp + 1, Count("exp"));
+		Assert.Equal(new[] { "shell" }, Playing());
 	}
 
 	[Fact]
-	public void LevelUp_WindowWaitsUntilTheOpenWindowCloses()
+	public void Russian_ShowsRussianTextsInItsFont_AndStaysAfterARestart()
+	{
+		string folder = Start();
+		Do("click settingsButton");
+		Do("click LanguageRU");
+		Do("click WindowBackground");
+		Do("tap Warehouse");
+		Assert.Contains("storeName: Амбар", Program.Screen());
+		Assert.Contains("nameText: Товары", Program.Screen());
+		Assert.Equal("MainCyrillic", Program.Find("coinsCountText").GetComponent<UnityEngine.UI.Text>().font.name);
+
+		Boot.Restart(folder);
+		Do("tap Warehouse");
+		Assert.Contains("storeName: Амбар", Program.Screen());
+		Assert.Equal("MainCyrillic", Program.Find("coinsCountText").GetComponent<UnityEngine.UI.Text>().font.name);
+	}
+
+	[Theory]
+	[InlineData("LanguageEN")]
+	[InlineData("LanguageRU")]
+	public void Screens_OfTheJobs_MissNoText(string language)
+	{
+		Boot.Game();
+		string seen = Program.Screen();
+		FirstSteps.Play();
+		Do("click settingsButton");
+		Do("click " + language);
+		seen += Program.Screen();
+		Do("click WindowBackground");
+		foreach (string line in new[] { "tap Warehouse", "tap OldHut", "tap Desk_plane", "tap Boat", "click ShopButton/ButtonHolder/Button" })
+		{
+			Do(line);
+			Wait(1);
+			seen += Program.Screen();
+			GUIManager.Instance.CloseAllWindows(true);
+			Wait(1);
+		}
+		Assert.DoesNotContain(Language.MissingMark, seen);
+	}
+
+	[Fact]
+	public void Notifications_OnAPause_SayWhatKindOfJobEndsLast()
+	{
+		var platform = EngineHost.Platform;
+		EngineHost.Platform = RuntimePlatform.Android;
+		try
+		{
+			Start();
+			Do("pause");
+			Assert.Contains(LocalNotification.Pending.Values, n => n.id == 1 && n.message == "Something on your island is ready!");
+		}
+		finally
+		{
+			EngineHost.Platform = platform;
+		}
+	}
+
+	[Fact]
+	public void LevelUp_WindowWaitsUntilTheOpenWindowCloses_ANewItemsClickOpensItsHint()
 	{
 		Start();
 		Window<SampleWindow>().Open();
@@ -198,6 +268,11 @@ public class GuiTests
 		Wait(2);
 		Assert.True(Window<UILevelUpInterface>().IsOpened);
 		Assert.Contains("You have reached level 2!", Program.Screen());
+
+		Do("click NewItemPrefab(Clone)#1");
+		Assert.True(Window<UIQuestHint>().IsOpened);
+		Assert.True(Window<UILevelUpInterface>().IsOpened);
+		Assert.Contains("window UIQuestHint\n  titleText: Field", Program.Screen());
 	}
 
 	[Theory]

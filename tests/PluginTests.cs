@@ -70,6 +70,7 @@ public class PluginTests : IDisposable
 	static string UploadedProfile(string id, string name, params string[] friends)
 	{
 		var folder = Boot.Game(FacebookFolder(id, name, friends));
+		FirstSteps.Play();
 		SignIn();
 		Boot.Restart(folder);
 		WaitFor(() => File.Exists(Path.Combine(ServerFolder, "profiles", id + ".zip")));
@@ -98,6 +99,7 @@ public class PluginTests : IDisposable
 	public void Bank_APacksClick_IsAnsweredUnpaid_AndGrantsOnlyWhenPaid()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		int gems = Gems;
 		Click("addDiamondButton");
 		Wait(1.5f);
@@ -136,6 +138,7 @@ public class PluginTests : IDisposable
 	public void PurchaseHistory_CountsAndSumsThePacksBought_AcrossRestarts()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		int gems = Gems;
 		StandardPurchasingModule.TestPaid = true;
 		IAPWrapper.Purchase(BankBundles.getByTag("gems_small").tag);
@@ -153,6 +156,7 @@ public class PluginTests : IDisposable
 	public void SpecialOffer_ShowsAfterLevelUp_BuyingItIsAnsweredUnpaid_APaidOneEndsIt()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		LevelUpTo(2);
 		Wait(27);
 		var button = UIMainInterface.MainInterface.SpecialOfferButton.gameObject;
@@ -194,6 +198,7 @@ public class PluginTests : IDisposable
 	public void Facebook_LoginFromTheFriendsWindow_ListsTheFriends_AndSettingsLogsOut()
 	{
 		Boot.Game(FacebookFolder("100", "Ann", "101:Bob"));
+		FirstSteps.Play();
 		SignIn("Bob");
 
 		Assert.True(SocialManager.facebookLoggedIn);
@@ -224,6 +229,7 @@ public class PluginTests : IDisposable
 		UploadedProfile("301", "Dan");
 
 		Boot.Game(FacebookFolder("300", "Eve", "301:Dan"));
+		FirstSteps.Play();
 		SignIn("Dan");
 		Click("inviteButton");
 		WaitFor(() => Player.Active.UserId == "301" && Player.Active.Loaded);
@@ -237,6 +243,7 @@ public class PluginTests : IDisposable
 	public void LocalSave_IsAPasswordZipInBase64_ThatOnlyTheGameReads()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		int coins = Player.Current.Items.ItemCount("coins");
 		Boot.Restart(folder);
 
@@ -308,6 +315,7 @@ public class PluginTests : IDisposable
 	public void FacebookStages_GiveTheirGems_OnceSignedIn()
 	{
 		Boot.Game(FacebookFolder("600", "Ida", Enumerable.Range(1, 7).Select(i => 600 + i + ":F" + i).ToArray()));
+		FirstSteps.Play();
 		int gems = Gems;
 		Click("fbButton");
 		Assert.Contains("FBStage3Text: Have 7 friends in the game: 10 gems", Program.Screen());
@@ -329,6 +337,7 @@ public class PluginTests : IDisposable
 	public void FacebookStages_OutOfTurnDoNothing_TooFewFriendsAskForMoreWithoutGems()
 	{
 		Boot.Game(FacebookFolder("610", "Jo", "611:Kim"));
+		FirstSteps.Play();
 		int gems = Gems;
 		Click("fbButton");
 		Click("FBStage2");
@@ -351,6 +360,7 @@ public class PluginTests : IDisposable
 		{
 			UploadedProfile("401", "Fay");
 			Boot.Game(FacebookFolder("400", "Gus", "401:Fay"));
+			FirstSteps.Play();
 			SignIn("Fay");
 			Click("inviteButton");
 			WaitFor(() => Player.Active.UserId == "401" && Player.Active.Loaded);
@@ -380,6 +390,7 @@ public class PluginTests : IDisposable
 	public void RemoteLog_AnErrorTheGameLogs_ReachesTheServersLog()
 	{
 		Boot.Game(FacebookFolder("700", "Lea", "799:Max"));
+		FirstSteps.Play();
 		SignIn("Max");
 		// Max never played: his island is not on the server, and the game logs that as an error.
 		Click("inviteButton");
@@ -393,6 +404,7 @@ public class PluginTests : IDisposable
 	public void QuitButton_ShowsTheQuitWindowWithTheDownloadedBanner_WhichIsCached_AndQuitEndsTheGame()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		var list = ServerFile("content/twist/list.txt", System.Text.Encoding.UTF8.GetBytes("[{\"n\":\"farm\",\"t\":1,\"c\":\"farm\",\"l\":\"https://example.com/farm\",\"p6\":\"Try Farm Town!\"}]"));
 		var picture = ServerFile("content/twist/farm.png", new Texture2D(4, 4).EncodeToPNG());
 		try
@@ -424,6 +436,7 @@ public class PluginTests : IDisposable
 	public void QuitButton_WithNoBanners_QuitsAtOnce()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Click("settingsButton");
 		Click("ExitButton");
 
@@ -434,6 +447,7 @@ public class PluginTests : IDisposable
 	static void VoteAsked()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		LevelUpTo(6);
 		Gain(Player.Current.Items.Experience.id, 30);
 		Wait(6);

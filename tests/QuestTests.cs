@@ -16,23 +16,18 @@ using Object = UnityEngine.Object;
 /// </summary>
 public class QuestTests
 {
-	const int Coins = 1, Gems = 2, Exp = 3, Wheat = 5;
+	const int Coins = 1, Gems = 2, Exp = 3, Wheat = 5, Pearl = 13;
 
 	static Player P { get { return Player.Current; } }
 
 	static int Count(int _id) { return P.Items.ItemCount(_id); }
 
+	static Mimenia.SDK.Entities.EntityBase Entity(string _name) { return P.Entities.GetEntities().First(e => e.EntityData.name == _name); }
+
 	static void Give(int _id, int _count)
 	{
 		P.Items.AddItem(_id, _count, null, StatisticTag.DEBUG, ProcessMethod.NoCheck);
 		EngineHost.Run(2);
-	}
-
-	/// <summary>The player closes the welcome dialog the first tutorial leaves open.</summary>
-	static void CloseWelcome()
-	{
-		Click(Part(GUIManager.Instance.GetWindow<UITutorialInterface>(), "nextButton"));
-		EngineHost.Wait(1f);
 	}
 
 	static void Click(Component _part)
@@ -53,36 +48,46 @@ public class QuestTests
 	}
 
 	[Fact]
-	public void StoryQuest_AcceptedFromNotification_CollectsAndPaysReward()
+	public void StoryQuest_CountsTheHarvest_PaysItsReward_AndTheNextQuestComes()
 	{
 		Boot.Game();
-		CloseWelcome();
-		QuestData quest = P.Quests.QuestPending;
-		Assert.Equal("q_first", quest.name);
+		FirstSteps.Play();
+		Assert.Equal("q_first", P.Quests.QuestPending.name);
 		Assert.True(UIQuestNotification.IsVisible);
 
 		Program.Command("click UIQuestNotification");
-		QuestActionsOrder order = P.Quests.GetActive(quest);
-		Assert.NotNull(order);
-
-		Give(Wheat, 10);
-		Assert.Contains(order, P.Quests.GetRewardsPending());
+		Harvest();
+		Program.Command("click QuestButton(Clone)");
+		Assert.Contains("itemProgress: 2/2", Program.Screen());
 
 		int coins = Count(Coins), exp = Count(Exp);
-		Click(Resources.FindObjectsOfTypeAll<UiActiveQuestButton>().First(b => b.QuestActionsOrder == order));
-		Assert.True(GUIManager.Instance.GetWindow<UIQuestInterface>().IsOpened);
-		Click(Part(GUIManager.Instance.GetWindow<UIQuestInterface>(), "takeRewardButton"));
-		EngineHost.Wait(2f);
-
+		Program.Command("click takeRewardButton");
+		Boot.Wait(2);
 		Assert.Equal(coins + 100, Count(Coins));
 		Assert.Equal(exp + 20, Count(Exp));
-		Assert.True(P.Quests.IsComplete(quest));
+		Assert.Equal("q_board", P.Quests.QuestPending.name);
+
+		Program.Command("click UIQuestNotification");
+		Program.Command("click QuestButton(Clone)");
+		Assert.Contains("itemDescription: Complete quests: Plane orders x 1", Program.Screen());
+	}
+
+	/// <summary>The player sows a seed on the field and harvests it with the basket: two wheat.</summary>
+	static void Harvest()
+	{
+		Program.Command("tap Field");
+		Program.Command("drag SowItem(Clone) Field");
+		Boot.Wait(32);
+		Program.Command("tap Field");
+		Program.Command("drag SowItem(Clone) Field");
+		Boot.Wait(1);
 	}
 
 	[Fact]
 	public void BoardOrder_SentByPlane_PaysWhenPlaneReturns()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		QuestManagerBoard board = P.BoardQuests;
 		Assert.Equal(2, board.ActiveQuests.Count);
 		QuestInfo order = board.ActiveQuests[0];
@@ -116,6 +121,7 @@ public class QuestTests
 	public void BoatOrders_SentUnfinished_ReturnsAfterThePenalty(int _completed, int _penalty)
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		QuestManagerBoat boat = P.BoatQuests;
 		Program.Command("tap Desk_ship");
 		for (int i = 0; i < _completed; i++)
@@ -138,6 +144,7 @@ public class QuestTests
 	public void Achievement_GoalReached_RewardTakenFromItsWindow()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Achievement coinsAchievement = P.Achievements.achivements[0];
 		Give(Coins, 150);
 		Assert.True(coinsAchievement.done);
@@ -156,46 +163,77 @@ public class QuestTests
 	}
 
 	[Fact]
-	public void Tutorial_StartsOnceOnNewProfile_NotAgainAfterRestart()
+	public void Tutorial_WaitsForEachStep_PointsAtTheField_PaysForTheShell()
+	{
+		Boot.Game();
+		Program.Command("tap Field");
+		Assert.Contains("window UITutorialInterface", Program.Screen());
+		Assert.Null(Object.FindObjectOfType<TutorialArrow>());
+
+		Program.Command("click nextButton");
+		Assert.Same(Entity("Field").ViewObjectTransform, Object.FindObjectOfType<TutorialArrow>().Target);
+		Program.Command("tap Warehouse");
+		Assert.False(GUIManager.Instance.GetWindow<UIStorageInterface>().IsOpened);
+		Assert.DoesNotMatch(@"\bshell\b", Program.Screen());
+
+		Program.Command("tap Field");
+		Assert.Null(Object.FindObjectOfType<TutorialArrow>());
+		Assert.Matches(@"\bshell\b", Program.Screen());
+		Assert.Equal(5, Count(Wheat));
+
+		Program.Command("tap shell");
+		Assert.Equal(10, Count(Wheat));
+		Assert.Contains("window ItemDropInterface", Program.Screen());
+		Assert.Equal(1, Count(Pearl));
+		Assert.False(Tutorials.IsPlaying("first_steps"));
+	}
+
+	[Fact]
+	public void Tutorial_LeftMidway_StartsAgainAfterARestart_AndOnceFinishedNoMore()
 	{
 		string folder = Boot.Game();
-		Assert.Equal(1, Tutorials.PlayCount("first_steps"));
+		Program.Command("click nextButton");
+		Program.Command("tap Field");
+
+		Boot.Restart(folder);
+		Assert.Contains("window UITutorialInterface", Program.Screen());
+		Assert.Equal(5, Count(Wheat));
+		FirstSteps.Play();
 		Assert.Equal(10, Count(Wheat));
 
 		Boot.Restart(folder);
-		Assert.Equal(1, Tutorials.PlayCount("first_steps"));
+		Assert.DoesNotContain("window UITutorialInterface", Program.Screen());
 		Assert.Equal(10, Count(Wheat));
+		Assert.Equal(1, Tutorials.PlayCount("first_steps"));
 	}
 
-	[Theory]
-	[InlineData(false)]
-	[InlineData(true)]
-	public void Tutorial_WhileRunning_VetoesSavingUnlessWeak(bool _weak)
+	[Fact]
+	public void Tutorial_TurnedWeakMidway_NoLongerVetoesTheSave_NorCountsAsPlayed()
 	{
 		string folder = Boot.Game();
-		var tutorial = Object.FindObjectsOfType<Mimenia.SDK.Tutorial.Tutorial>().First(t => t.SavegameKey == "wait_coins");
-		tutorial.IsWeak = _weak;
-		tutorial.Begin();
-		Assert.True(Tutorials.IsPlaying("wait_coins"));
-		Assert.Equal(_weak ? 0 : 1, Tutorials.PlayCount("wait_coins"));
+		Program.Command("click nextButton");
+		Object.FindObjectOfType<Mimenia.SDK.Tutorial.Tutorial>().IsWeak = true;
+		Assert.Equal(0, Tutorials.PlayCount("first_steps"));
 		Give(Gems, 7);
 
 		Boot.Restart(folder);
-		Assert.Equal(_weak ? 17 : 10, Count(Gems));
+		Assert.Equal(17, Count(Gems));
+		Assert.True(Tutorials.IsPlaying("first_steps"));
 	}
 
 	[Fact]
 	public void StoryQuest_ProgressSurvivesRestart_ResumesWithoutPrompt()
 	{
 		string folder = Boot.Game();
+		FirstSteps.Play();
 		Program.Command("click UIQuestNotification");
-		Give(Wheat, 6);
+		Give(Wheat, 1);
 
 		Boot.Restart(folder);
 		Assert.Null(P.Quests.QuestPending);
 		QuestActionsOrder order = P.Quests.GetActive(QuestDatabase.Instance[1]);
-		Assert.Equal(6, order.Active.GetObjectives()[0].Progress);
-		Give(Wheat, 4);
+		Assert.Equal(1, order.Active.GetObjectives()[0].Progress);
+		Give(Wheat, 1);
 		Assert.Contains(order, P.Quests.GetRewardsPending());
 	}
 
@@ -203,6 +241,7 @@ public class QuestTests
 	public void BoardOrder_Rejected_KeepsItsCooldownAcrossRestart_GemsSkipIt()
 	{
 		string folder = Boot.Game();
+		FirstSteps.Play();
 		Program.Command("tap Desk_plane");
 		UIOrdersInterface window = GUIManager.Instance.GetWindow<UIOrdersInterface>();
 		EngineHost.Wait(2f);
@@ -213,6 +252,8 @@ public class QuestTests
 		Boot.Restart(folder);
 		Assert.Equal(2, P.BoardQuests.ActiveQuests.Count);
 		Assert.True(P.BoardQuests.ActiveQuests[0].time > Clocks.time);
+		// The clock starts again from the device's time, behind the game time the first session ran.
+		Boot.Wait(5);
 
 		int gems = Count(Gems);
 		Program.Command("tap Desk_plane");
@@ -225,23 +266,25 @@ public class QuestTests
 	}
 
 	[Fact]
-	public void QuestObjectives_BoardOrderAndClickerTap_CompleteTheSecondQuest()
+	public void QuestObjectives_APlaneOrderAndAShellTap_CompleteTheSecondQuest()
 	{
 		Boot.Game();
-		CloseWelcome();
+		FirstSteps.Play();
 		Program.Command("click UIQuestNotification");
-		Give(Wheat, 10);
-		P.Quests.GetReward(P.Quests.GetActive(QuestDatabase.Instance[1]));
-		EngineHost.Wait(2f);
-		QuestData next = P.Quests.QuestPending;
-		Assert.Equal("q_board", next.name);
-
+		Give(Wheat, 2);
+		Program.Command("click QuestButton(Clone)");
+		Program.Command("click takeRewardButton");
+		Boot.Wait(2);
 		Program.Command("click UIQuestNotification");
-		QuestActionsOrder order = P.Quests.GetActive(next);
+		QuestActionsOrder order = P.Quests.GetActive(QuestDatabase.Instance[2]);
 		Assert.All(order.Active.GetObjectives(), o => Assert.Equal(0, o.Progress));
-		P.BoardQuests.complete(P.BoardQuests.ActiveQuests[0]);
-		EngineHost.Wait(2f);
-		Program.Command("tap " + PathOf(Object.FindObjectsOfType<ClickerObject>().First(c => c.Group != null).transform));
+
+		Program.Command("tap Desk_plane");
+		Boot.Wait(2);
+		Program.Command("click sendButton");
+		Program.Command("click buyResourcesButton");
+		Boot.Wait(2);
+		Program.Command("tap BeachShell(Clone)");
 
 		Assert.All(order.Active.GetObjectives(), o => Assert.True(o.IsComplete));
 		Assert.Contains(order, P.Quests.GetRewardsPending());
@@ -251,6 +294,7 @@ public class QuestTests
 	public void FriendVisit_GiftOnTheirIsland_PaysTheVisitor()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Player home = P;
 		home.Save(true);
 		UploadProfile("friend7", new zipLoader().loadFromPref("ParadiseDayFile", "data_0"));

@@ -38,6 +38,7 @@ public class StartTests
 	public void ProgressSurvivesRestart()
 	{
 		var folder = Boot.Game();
+		FirstSteps.Play();
 		var items = Player.Current.Items;
 		items.AddItem(items.GetItem("wood").id, 7, null, StatisticTag.DEBUG);
 		items.AddItem(items.Experience.id, PlayerExperience.maxExp, null, StatisticTag.DEBUG);

@@ -1,9 +1,10 @@
-// Stands in for ClockStone's Audio Toolkit (AudioController, AudioObject): nothing is heard here.
-// AudioController holds the audio items (an ID and a length in seconds); Play makes an AudioObject
-// that "plays" for that length, then raises completelyPlayedDelegate and is destroyed. Stop ends
-// it earlier (after an optional fade-out), also raising completelyPlayedDelegate.
+// Stands in for ClockStone's Audio Toolkit (AudioController, AudioCategory, AudioObject): nothing is
+// heard here. AudioController holds its audio categories, each with a volume and its audio items (an
+// ID and a length in seconds); Play makes an AudioObject that "plays" for that length, then raises
+// completelyPlayedDelegate and is destroyed. Stop ends it earlier (after an optional fade-out), also
+// raising completelyPlayedDelegate. As in Audio Toolkit with PlayWithZeroVolume off, an item whose
+// category's volume is 0 is not played at all.
 using System;
-using System.Collections.Generic;
 using UnityEngine;
 
 [Serializable]
@@ -14,9 +15,21 @@ public class AudioItem
 	public float length;
 }
 
+[Serializable]
+public class AudioCategory
+{
+	public string Name;
+	/// <summary>0 to 1; 0 silences the category's items.</summary>
+	public float Volume = 1f;
+	public AudioItem[] AudioItems = new AudioItem[0];
+}
+
 public class AudioController : MonoBehaviour
 {
-	public List<AudioItem> AudioItems = new List<AudioItem>();
+	public AudioCategory[] AudioCategories = new AudioCategory[0];
+
+	/// <summary>When false (as by default), items whose category volume is 0 are not played.</summary>
+	public bool PlayWithZeroVolume;
 
 	static AudioController instance;
 
@@ -43,7 +56,7 @@ public class AudioController : MonoBehaviour
 	}
 
 	/// <summary>Plays the audio item at the controller; null (with a warning) when the ID is
-	/// unknown or there is no AudioController.</summary>
+	/// unknown or there is no AudioController, null when its category is silent.</summary>
 	public static AudioObject Play(string audioID)
 	{
 		return Play(audioID, null);
@@ -58,12 +71,15 @@ public class AudioController : MonoBehaviour
 			Debug.LogWarning("No AudioController: cannot play '" + audioID + "'");
 			return null;
 		}
-		AudioItem item = controller.AudioItems.Find(i => i != null && i.Name == audioID);
-		if (item == null)
+		AudioCategory category = Array.Find(controller.AudioCategories, c => c != null && Array.Exists(c.AudioItems, i => i != null && i.Name == audioID));
+		if (category == null)
 		{
 			Debug.LogWarning("Audio item with name '" + audioID + "' does not exist");
 			return null;
 		}
+		if (category.Volume <= 0f && !controller.PlayWithZeroVolume)
+			return null;
+		AudioItem item = Array.Find(category.AudioItems, i => i != null && i.Name == audioID);
 
 		var go = new GameObject("AudioObject:" + audioID);
 		go.transform.SetParent(parentObj != null ? parentObj : controller.transform, false);
@@ -71,6 +87,30 @@ public class AudioController : MonoBehaviour
 		obj.audioID = audioID;
 		obj.clipLength = item.length;
 		return obj;
+	}
+
+	/// <summary>Sets the volume of the named category (a warning when there is none).</summary>
+	public static void SetCategoryVolume(string name, float volume)
+	{
+		AudioCategory category = GetCategory(name);
+		if (category == null)
+		{
+			Debug.LogWarning("No audio category '" + name + "'");
+			return;
+		}
+		category.Volume = volume;
+	}
+
+	public static float GetCategoryVolume(string name)
+	{
+		AudioCategory category = GetCategory(name);
+		return category != null ? category.Volume : 0f;
+	}
+
+	static AudioCategory GetCategory(string name)
+	{
+		AudioController controller = Instance;
+		return controller != null ? Array.Find(controller.AudioCategories, c => c != null && c.Name == name) : null;
 	}
 }
 
