@@ -368,7 +368,6 @@ public class BuildTests
 		var palm = Find<EntityBase>("Palm").GetData<ComponentMapObjectData>().mapObject;
 		var rock = Find<EntityBase>("Rock").GetData<ComponentMapObjectData>().mapObject;
 
-		Do("click nextButton");   // the tutorial's greeting, over the map
 		Tap("Palm");
 		Assert.Same(palm, Map.instance.SelectedObject);
 

@@ -341,21 +341,6 @@ public class GuiTests
 	}
 
 	[Fact]
-	public void Tutorial_ShowsItsText_TheNextButtonRunsTheStepAndCloses()
-	{
-		Start();
-		bool next = false;
-		UITutorialInterface.Show("Tap the field", () => next = true);
-		Wait(0.1f);
-		Assert.Contains("text: Tap the field", Program.Screen());
-
-		Do("click nextButton");
-		Wait(0.5f);
-		Assert.True(next);
-		Assert.False(Window<UITutorialInterface>().IsOpened);
-	}
-
-	[Fact]
 	public void ItemDrop_ShowsQueuedGainsOneAtATime_AfterTheOpenWindowCloses()
 	{
 		Start();

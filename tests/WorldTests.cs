@@ -22,6 +22,7 @@ public class WorldTests
 	public void BuyingAnAreaUnlocksItAndSurvivesARestart()
 	{
 		string folder = Boot.Game();
+		FirstSteps.Play();
 		Items.AddItem(1, 200, null, StatisticTag.NONE);
 		int coins = Items.ItemCount(1);
 
@@ -43,6 +44,7 @@ public class WorldTests
 	public void RepairingABuildingRunsAJobAndTheTapClaimsIt()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var hut = Player.Current.Entities.GetEntities<EntityRepairable>().Single();
 		int wood = Items.ItemCount(9);
 
@@ -75,6 +77,7 @@ public class WorldTests
 	public void TheIslandsCustomerIsServedByDraggingGoodsAndPays()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var order = Customer.Quest;
 		Program.Command("tap Customer");
 		Assert.True(IsOpen<UIShopInTouristZoneInterface>());
@@ -114,6 +117,7 @@ public class WorldTests
 	public void ABoughtStallDrawsATouristWhoIsServedAndPaysCoinsAndJoy()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var tourist = StallAndTourist();
 		Assert.Equal(200 - 80, Items.ItemCount(1));
 		var stall = Player.Current.Entities.GetEntities<EntityStall>().Single();
@@ -139,6 +143,7 @@ public class WorldTests
 	public void TheCanoeSellsBuysAndBringsTheSaleMoneyBack()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var trader = Trader.Current;
 		Program.Command("wait 40");
 		Assert.True(trader.IsAvailable);
@@ -169,6 +174,7 @@ public class WorldTests
 	public void ThePlaneOpensItsWindowWhenDocked()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		Program.Command("wait 30");
 		Assert.True(Airplane.instance.available);
 		Program.Command("tap Airplane");
@@ -179,6 +185,7 @@ public class WorldTests
 	public void ThreeOrdersLoadedAtThePortSendTheBoatWhichIsSpedUpAndBringsItsBonus()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var port = Player.Current.BoatQuests;
 		Program.Command("tap Desk_ship");
 		Program.Command("click PortOrderItem(Clone)#1");
@@ -218,6 +225,7 @@ public class WorldTests
 	public void TheMoneyTreeGivesItsFirstRewardThenTheDailyBonusOnceADay()
 	{
 		string folder = Boot.Game();
+		FirstSteps.Play();
 		CoreTests.RestartWith(folder, DayLater);
 		int gems = Items.ItemCount(2);
 		Program.Command("tap MoneyTree");
@@ -238,6 +246,7 @@ public class WorldTests
 	public void ResearchingRuinsRunsAJobAndTheTapCollectsTheBonus()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var ruins = Player.Current.Entities.GetEntities<EntityAncient>().Single();
 		int coins = Items.ItemCount(1);
 		Program.Command("tap Ruins");
@@ -267,6 +276,7 @@ public class WorldTests
 	public void JoyShowsTheZooGiftWhoseWindowTakesTheRewardReached()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var zoo = Player.Current.Zoo;
 		var first = zoo.GetNextReward();
 		Assert.DoesNotContain("BubbleShiningIcon", Program.Screen());
@@ -302,6 +312,7 @@ public class WorldTests
 	public void AnItemLyingOnTheMapIsSavedAndPickedUpByTap()
 	{
 		string folder = Boot.Game();
+		FirstSteps.Play();
 		ItemObject.Create(new Item(9, 3), new Vector3(2, 0, 2));
 		Boot.Restart(folder);
 		Assert.Equal(9, ItemObject.Items.Single().Item.id);
@@ -321,6 +332,7 @@ public class WorldTests
 	public void AnAreaIsBoughtWithCoinsOrGemsOrStaysLocked(int _extraCoins, int _extraGems, bool _unlocked)
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		if (_extraCoins > 0) Items.AddItem(1, _extraCoins, null, StatisticTag.NONE);
 		if (_extraGems < 0) Items.RemoveItem(new Item(2, -_extraGems), null, StatisticTag.NONE);
 		int coins = Items.ItemCount(1), gems = Items.ItemCount(2);
@@ -342,6 +354,7 @@ public class WorldTests
 	public void UsedCustomerOrdersComeBackAfterTheCooldownAndAcrossARestart()
 	{
 		string folder = Boot.Game();
+		FirstSteps.Play();
 		int size = CustomerSpawner.QuestPoolSize;
 		Assert.Equal(size - 1, CustomerSpawner.CurrentQuestPool);
 		Program.Command("tap Customer");
@@ -367,6 +380,7 @@ public class WorldTests
 	public void TheCanoeAsksBeforeTakingTheLastSeedsAndRefusesGoodsNotHeld()
 	{
 		string folder = Boot.Game();
+		FirstSteps.Play();
 		var trader = Trader.Current;
 		Program.Command("wait 40");
 		Assert.False(trader.Sell(new List<Item> { new Item(9, 99) }));
@@ -388,6 +402,7 @@ public class WorldTests
 	public void AGoodChosenInTheKioskIsPaidInGemsAndIsWhatItsTouristAsksFor()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var tourist = StallAndTourist();
 		var stall = Player.Current.Entities.GetEntities<EntityStall>().Single();
 		Program.Command("tap Stall");
@@ -408,6 +423,7 @@ public class WorldTests
 	public void ATouristLeavesAfterThreeRequests()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		var tourist = StallAndTourist();
 		for (int i = 0; i < EntityTourist.QuestsMax; i++)
 		{
