@@ -225,9 +225,12 @@ public class GuiTests
 		Do("click " + language);
 		seen += Program.Screen();
 		Do("click WindowBackground");
-		foreach (string line in new[] { "tap Warehouse", "tap OldHut", "tap Desk_plane", "tap Boat", "click ShopButton/ButtonHolder/Button" })
+		foreach (string lines in new[] { "tap Warehouse;click StorageItemPrefab(Clone)", "tap Warehouse;click rightButton;click StorageItemPrefab(Clone)#2",
+			"tap Warehouse;click rightButton;click TabPrefab(Clone)#2;click StorageItemPrefab(Clone)", "tap Field", "tap OldHut", "tap Desk_plane",
+			"tap Desk_ship", "tap Boat", "click ShopButton/ButtonHolder/Button" })
 		{
-			Do(line);
+			foreach (string line in lines.Split(';'))
+				Do(line);
 			Wait(1);
 			seen += Program.Screen();
 			GUIManager.Instance.CloseAllWindows(true);
