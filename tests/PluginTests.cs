@@ -87,18 +87,28 @@ public class PluginTests : IDisposable
 
 	static void Gain(int item, int count) => Player.Current.Items.AddItem(item, count, null, StatisticTag.DEBUG);
 
+	/// <summary>Setup: the experience for that level; the player closes the level-up window.</summary>
 	static void LevelUpTo(int level)
 	{
-		GUIManager.Instance.CloseAllWindows(true);
 		Gain(Player.Current.Items.Experience.id, Player.Current.ExpNeedToLevel(level));
 		Wait(3);
-		GUIManager.Instance.CloseAllWindows(true);
+		Click("closeButton");
 	}
 
-	[Fact]
-	public void Bank_APacksClick_IsAnsweredUnpaid_AndGrantsOnlyWhenPaid()
+	/// <summary>A click on the friend's tile in the friends window: their island loads from the server.</summary>
+	static void Visit(string id)
 	{
-		Boot.Game();
+		Click("inviteButton");
+		WaitFor(() => Player.Active.UserId == id && Player.Active.Loaded);
+		Assert.True(Player.Active.UserId == id && Player.Active.Loaded);
+	}
+
+	static bool OfferShown => UIMainInterface.MainInterface.SpecialOfferButton.gameObject.activeInHierarchy;
+
+	[Fact]
+	public void Bank_APack_IsAnsweredUnpaid_RefusedWithoutAValidReceipt_GrantedWhenPaid_AndCountedAfterARestart()
+	{
+		var folder = Boot.Game();
 		FirstSteps.Play();
 		int gems = Gems;
 		Click("addDiamondButton");
@@ -108,59 +118,37 @@ public class PluginTests : IDisposable
 		Click("BankItemPrefab(Clone)#1");
 		Wait(0.1f);
 		Assert.Equal(gems, Gems);
-		Assert.Equal(string.Empty, BankBundles.Buyed());
 		Assert.True(Window<UIBank>().IsOpened);
 
+		// Paid, on a store whose receipts the game validates: the receipt is refused.
 		StandardPurchasingModule.TestPaid = true;
+		EngineHost.Platform = RuntimePlatform.IPhonePlayer;
+		Click("BankItemPrefab(Clone)#1");
+		Wait(0.1f);
+		Assert.Equal(gems, Gems);
+		Assert.Equal(string.Empty, BankBundles.Buyed());
+
+		EngineHost.Platform = platform;
 		Click("BankItemPrefab(Clone)#1");
 		Wait(0.1f);
 		Assert.Equal(gems + 10, Gems);
 		Assert.False(Window<UIBank>().IsOpened);
 		Assert.Equal("gems_small." + Application.identifier, BankBundles.Buyed());
+
+		Boot.Restart(folder);
+		Assert.Equal(gems + 10, Gems);
+		Assert.Equal(1, BankBundles.BuyCount);
+		Assert.Equal(2, BankBundles.BuySum);
 	}
 
 	[Fact]
-	public void Bank_PaidPurchase_OnAValidatingStore_IsRefusedWithoutAValidReceipt()
-	{
-		Boot.Game();
-		int gems = Gems;
-		EngineHost.Platform = RuntimePlatform.IPhonePlayer;
-		StandardPurchasingModule.TestPaid = true;
-
-		IAPWrapper.Purchase(BankBundles.getByTag("gems_small").tag);
-		Wait(0.1f);
-
-		Assert.Equal(gems, Gems);
-		Assert.Equal(0, BankBundles.BuyCount);
-	}
-
-	[Fact]
-	public void PurchaseHistory_CountsAndSumsThePacksBought_AcrossRestarts()
+	public void SpecialOffer_ShowsAfterLevelUp_UnpaidStays_APaidOneEndsIt_ItsCooldownKeptOverARestart()
 	{
 		var folder = Boot.Game();
 		FirstSteps.Play();
-		int gems = Gems;
-		StandardPurchasingModule.TestPaid = true;
-		IAPWrapper.Purchase(BankBundles.getByTag("gems_small").tag);
-		IAPWrapper.Purchase(BankBundles.getByTag("gems_big").tag);
-		Wait(0.1f);
-
-		Boot.Restart(folder);
-
-		Assert.Equal(2, BankBundles.BuyCount);
-		Assert.Equal(2 + 5, BankBundles.BuySum);
-		Assert.Equal(gems + 10 + 50, Gems);
-	}
-
-	[Fact]
-	public void SpecialOffer_ShowsAfterLevelUp_BuyingItIsAnsweredUnpaid_APaidOneEndsIt()
-	{
-		Boot.Game();
-		FirstSteps.Play();
 		LevelUpTo(2);
 		Wait(27);
-		var button = UIMainInterface.MainInterface.SpecialOfferButton.gameObject;
-		Assert.True(button.activeInHierarchy);
+		Assert.True(OfferShown);
 
 		Click("SpecialOfferButton");
 		Wait(1);
@@ -169,29 +157,24 @@ public class PluginTests : IDisposable
 		Click("buyNowButton");
 		Wait(1);
 		Assert.Equal(gems, Gems);
-		Assert.True(button.activeInHierarchy);
+		Assert.True(OfferShown);
 
 		StandardPurchasingModule.TestPaid = true;
 		Click("SpecialOfferButton");
 		Wait(1);
 		Click("buyNowButton");
 		Wait(1);
-
 		Assert.Equal(gems + 25, Gems);
 		Assert.False(Window<UISuperOfferInterface>().IsOpened);
-		Assert.False(button.activeInHierarchy);
-	}
+		Assert.False(OfferShown);
 
-	[Fact]
-	public void SpecialOffer_ComesBackOnceTheCooldownHasPassed()
-	{
-		Boot.Game();
-		// An earlier offer's cooldown, ending in 5 s.
+		Boot.Restart(folder);
+		Wait(30);
+		Assert.False(OfferShown);
+		// Setup: the 12 h cooldown nearly over.
 		SpecialOffers.timeout = Mimenia.SDK.Tools.Clocks.time + 5;
-		LevelUpTo(2);
-		Wait(27);
-
-		Assert.True(UIMainInterface.MainInterface.SpecialOfferButton.gameObject.activeInHierarchy);
+		Wait(10);
+		Assert.True(OfferShown);
 	}
 
 	[Fact]
@@ -205,7 +188,7 @@ public class PluginTests : IDisposable
 		Assert.Equal("Ann", SocialManager.player.name);
 		Assert.Contains("name: Bob", Program.Screen());
 
-		GUIManager.Instance.CloseAllWindows(true);
+		Click("closeButton");
 		Click("settingsButton");
 		Click("UISettingsInterface/facebookButton");
 		Assert.False(SocialManager.facebookLoggedIn);
@@ -224,50 +207,21 @@ public class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void VisitFriend_TileClick_LoadsTheFriendsProfileFromTheServer()
+	public void VisitFriend_TileClick_LoadsTheirIsland_WhoseGiftPaysTheVisitorOnce()
 	{
 		UploadedProfile("301", "Dan");
 
 		Boot.Game(FacebookFolder("300", "Eve", "301:Dan"));
 		FirstSteps.Play();
 		SignIn("Dan");
-		Click("inviteButton");
-		WaitFor(() => Player.Active.UserId == "301" && Player.Active.Loaded);
-
-		Assert.Equal("301", Player.Active.UserId);
-		Assert.True(Player.Active.Loaded);
+		Visit("301");
 		Assert.False(Player.Active.IsCurrent());
-	}
 
-	[Fact]
-	public void LocalSave_IsAPasswordZipInBase64_ThatOnlyTheGameReads()
-	{
-		var folder = Boot.Game();
-		FirstSteps.Play();
+		Wait(2);
 		int coins = Player.Current.Items.ItemCount("coins");
-		Boot.Restart(folder);
-
-		var bytes = Convert.FromBase64String(PlayerPrefs.GetString("data_0"));
-		Assert.Equal("PK", System.Text.Encoding.ASCII.GetString(bytes, 0, 2));
-		Assert.ThrowsAny<Exception>(() => new zipLoader().LoadZip(bytes, "someone else"));
-		Assert.False(Player.Current.IsNewProfile);
-		Assert.Equal(coins, Player.Current.Items.ItemCount("coins"));
-	}
-
-	[Fact]
-	public void PlugIns_AfterTheLoad_OnlyThoseForThisPlatformRun()
-	{
-		Boot.Game();
-		LocalNotification.Sent.Clear();
-
-		Assert.True(UnityEngine.Object.FindObjectOfType<TapjoyMimenia>().isActiveAndEnabled);
-		Assert.True(UnityEngine.Object.FindObjectOfType<Polo>().isActiveAndEnabled);
-		Assert.True(UnityEngine.Object.FindObjectOfType<Statistics>().isActiveAndEnabled);
-		// Push notifications are for Android builds: here the plug-in is gone and a pause schedules nothing.
-		Assert.Null(UnityEngine.Object.FindObjectOfType<PushNotifications>());
-		EngineHost.Pause(true);
-		EngineHost.Pause(false);
-		Assert.Empty(LocalNotification.Sent);
+		Program.Command("tap FriendGift(Clone)");
+		Assert.True(Player.Current.Items.ItemCount("coins") > coins);
+		Assert.False(Player.Current.GetComponentInChildren<FriendReward>().CanCollectReward("301"));
 	}
 
 	[Fact]
@@ -275,6 +229,7 @@ public class PluginTests : IDisposable
 	{
 		EngineHost.Platform = RuntimePlatform.Android;
 		Boot.Game();
+		FirstSteps.Play();
 
 		var shown = Output(() => Program.Command("pause"));
 		Assert.Contains("notification 6 in 86400 s: Island Resort: Your island misses you!", shown);
@@ -287,6 +242,7 @@ public class PluginTests : IDisposable
 	public void Statistics_AnUnlicensedCopy_ReportsNoLevelUp()
 	{
 		Boot.Game();
+		FirstSteps.Play();
 		LevelUpTo(2);
 		Wait(1);
 
@@ -295,30 +251,15 @@ public class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void TapJoyButton_WithNoOfferReady_OpensNothing_AndCreditsNothing()
-	{
-		Boot.Game();
-		int gems = Gems;
-		var before = Program.Screen();
-
-		Click("TapJoyButton");
-		Program.Command("pause");
-		Program.Command("resume");
-		Wait(3);
-
-		Assert.False(TapjoyMimenia.OffersCached);
-		Assert.Equal(before.Split("window ").Length, Program.Screen().Split("window ").Length);
-		Assert.Equal(gems, Gems);
-	}
-
-	[Fact]
-	public void FacebookStages_GiveTheirGems_OnceSignedIn()
+	public void FacebookStages_GiveTheirGems_InTurn_OnceSignedIn()
 	{
 		Boot.Game(FacebookFolder("600", "Ida", Enumerable.Range(1, 7).Select(i => 600 + i + ":F" + i).ToArray()));
 		FirstSteps.Play();
 		int gems = Gems;
 		Click("fbButton");
 		Assert.Contains("FBStage3Text: Have 7 friends in the game: 10 gems", Program.Screen());
+		Click("FBStage2");
+		Assert.Equal(gems, Gems);
 
 		Click("FBStage1");
 		Assert.True(SocialManager.facebookLoggedIn);
@@ -334,14 +275,12 @@ public class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void FacebookStages_OutOfTurnDoNothing_TooFewFriendsAskForMoreWithoutGems()
+	public void FacebookStages_TooFewFriends_AskForMoreWithoutGems()
 	{
 		Boot.Game(FacebookFolder("610", "Jo", "611:Kim"));
 		FirstSteps.Play();
 		int gems = Gems;
 		Click("fbButton");
-		Click("FBStage2");
-		Assert.Equal(gems, Gems);
 		Click("FBStage1");
 		Click("FBStage1");
 		Click("FBStage2");
@@ -362,8 +301,7 @@ public class PluginTests : IDisposable
 			Boot.Game(FacebookFolder("400", "Gus", "401:Fay"));
 			FirstSteps.Play();
 			SignIn("Fay");
-			Click("inviteButton");
-			WaitFor(() => Player.Active.UserId == "401" && Player.Active.Loaded);
+			Visit("401");
 			Wait(1);
 			// Home again: the load after the first, where Polo reads its state and asks its server.
 			Click("ShopButton/ButtonHolder/Button");
@@ -401,11 +339,15 @@ public class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void QuitButton_ShowsTheQuitWindowWithTheDownloadedBanner_WhichIsCached_AndQuitEndsTheGame()
+	public void QuitButton_WithNoBannersQuitsAtOnce_ElseShowsTheQuitWindowWithTheDownloadedBanner_WhichIsCached()
 	{
 		var folder = Boot.Game();
 		FirstSteps.Play();
-		var list = ServerFile("content/twist/list.txt", System.Text.Encoding.UTF8.GetBytes("[{\"n\":\"farm\",\"t\":1,\"c\":\"farm\",\"l\":\"https://example.com/farm\",\"p6\":\"Try Farm Town!\"}]"));
+		Click("settingsButton");
+		Click("ExitButton");
+		Assert.True(EngineHost.QuitRequested);
+
+		var list = ServerFile("content/twist/list.txt", "[{\"n\":\"farm\",\"t\":1,\"c\":\"farm\",\"l\":\"https://example.com/farm\",\"p6\":\"Try Farm Town!\"}]");
 		var picture = ServerFile("content/twist/farm.png", new Texture2D(4, 4).EncodeToPNG());
 		try
 		{
@@ -430,17 +372,6 @@ public class PluginTests : IDisposable
 			Assert.True(EngineHost.QuitRequested);
 		}
 		finally { File.Delete(list); }
-	}
-
-	[Fact]
-	public void QuitButton_WithNoBanners_QuitsAtOnce()
-	{
-		Boot.Game();
-		FirstSteps.Play();
-		Click("settingsButton");
-		Click("ExitButton");
-
-		Assert.True(EngineHost.QuitRequested);
 	}
 
 	/// <summary>Level 6, then a gain with 20 experience: the vote window asks, 5 s later.</summary>

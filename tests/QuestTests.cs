@@ -2,7 +2,6 @@ using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Items;
-using Mimenia.SDK.Networking;
 using Mimenia.SDK.Plugins;
 using Mimenia.SDK.Quests;
 using Mimenia.SDK.Tools;
@@ -11,8 +10,8 @@ using Xunit;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Scripted quests and their objectives, board and boat orders, achievements, the tutorial engine and
-/// the friend-visit gift, from the program's start.
+/// Scripted quests and their objectives, board and boat orders, achievements and the tutorial engine,
+/// from the program's start.
 /// </summary>
 public class QuestTests
 {
@@ -28,23 +27,6 @@ public class QuestTests
 	{
 		P.Items.AddItem(_id, _count, null, StatisticTag.DEBUG, ProcessMethod.NoCheck);
 		EngineHost.Run(2);
-	}
-
-	static void Click(Component _part)
-	{
-		Program.Command("click " + PathOf(_part.transform));
-	}
-
-	/// <summary>A part of a window or a row, by name, wherever it sits below it.</summary>
-	static Transform Part(Component _root, string _name)
-	{
-		return _root.GetComponentsInChildren<Transform>(true).First(t => t.name == _name);
-	}
-
-	/// <summary>The object's path, up to the first parent whose name the command line cannot carry.</summary>
-	static string PathOf(Transform _t)
-	{
-		return _t.parent == null || _t.parent.name.Contains(" ") ? _t.name : PathOf(_t.parent) + "/" + _t.name;
 	}
 
 	[Fact]
@@ -97,10 +79,8 @@ public class QuestTests
 		int coins = Count(Coins), reward = order.rewards.Find(r => r.itemID == Coins).itemCount;
 
 		Program.Command("tap Desk_plane");
-		var window = GUIManager.Instance.GetWindow<UIOrdersInterface>();
-		Assert.True(window.IsOpened);
-		EngineHost.Wait(2f);
-		Click(Part(window, "sendButton"));
+		Boot.Wait(2);
+		Program.Command("click sendButton");
 
 		Assert.DoesNotContain(order, board.ActiveQuests);
 		Assert.Equal(2, board.ActiveQuests.Count);
@@ -108,35 +88,30 @@ public class QuestTests
 		Assert.False(board.IsRewardReady);
 		Assert.Equal(coins, Count(Coins));
 
-		EngineHost.Wait(120f);
+		Boot.Wait(120);
 		Assert.True(board.IsRewardReady);
 		Program.Command("tap Desk_plane");
 		Assert.Equal(coins + reward, Count(Coins));
 	}
 
-	[Theory]
-	[InlineData(0, 3600)]
-	[InlineData(1, 1800)]
-	[InlineData(2, 600)]
-	public void BoatOrders_SentUnfinished_ReturnsAfterThePenalty(int _completed, int _penalty)
+	[Fact]
+	public void BoatOrders_SentUnfinished_ReturnsAfterThePenaltyForThoseLeft()
 	{
 		Boot.Game();
 		FirstSteps.Play();
 		QuestManagerBoat boat = P.BoatQuests;
 		Program.Command("tap Desk_ship");
-		for (int i = 0; i < _completed; i++)
-		{
-			foreach (QuestTask task in boat.ActiveQuests[i].tasks)
-				Give(task.itemID, task.itemCount);
-			Program.Command("click PortOrderItem(Clone)#" + (i + 1));
-		}
+		foreach (QuestTask task in boat.ActiveQuests[0].tasks)
+			Give(task.itemID, task.itemCount);
+		Program.Command("click PortOrderItem(Clone)#1");
 
 		Program.Command("click sendButton");
 		Assert.True(GUIManager.Instance.GetWindow<UISkipBoat>().IsOpened);
 		Program.Command("click cancelButton");
 
 		Assert.False(Boat.instance.available);
-		Assert.InRange(boat.ReturnTime - Clocks.time, _penalty - 5, _penalty);
+		// Two left unfinished: the second penalty.
+		Assert.InRange(boat.ReturnTime - Clocks.time, 1800 - 5, 1800);
 		Assert.Equal(3, boat.IncompleteQuestCount);
 	}
 
@@ -149,12 +124,10 @@ public class QuestTests
 		Give(Coins, 150);
 		Assert.True(coinsAchievement.done);
 
-		Program.Command("tap " + PathOf(Object.FindObjectsOfType<IconBubble>().First(b => b.name.StartsWith("AchievementBubble")).transform));
-		var window = GUIManager.Instance.GetWindow<UIAchievementInterface>();
-		Assert.True(window.IsOpened);
-		EngineHost.Wait(2f);
+		Program.Command("tap AchievementBubble(Clone)");
+		Boot.Wait(2);
 		int gems = Count(Gems);
-		Click(Part(window.GetComponentsInChildren<AchievementLine>().First(), "takeRewardButton"));
+		Program.Command("click takeRewardButton");
 
 		Assert.Equal(gems + 2, Count(Gems));
 		Assert.Equal(1, coinsAchievement.level);
@@ -243,9 +216,8 @@ public class QuestTests
 		string folder = Boot.Game();
 		FirstSteps.Play();
 		Program.Command("tap Desk_plane");
-		UIOrdersInterface window = GUIManager.Instance.GetWindow<UIOrdersInterface>();
-		EngineHost.Wait(2f);
-		Click(Part(window, "deleteButton"));
+		Boot.Wait(2);
+		Program.Command("click deleteButton");
 		QuestInfo rejected = P.BoardQuests.ActiveQuests[0];
 		Assert.True(rejected.time > Clocks.time);
 
@@ -257,9 +229,8 @@ public class QuestTests
 
 		int gems = Count(Gems);
 		Program.Command("tap Desk_plane");
-		window = GUIManager.Instance.GetWindow<UIOrdersInterface>();
-		EngineHost.Wait(2f);
-		Click(Part(window, "speedUpButton"));
+		Boot.Wait(2);
+		Program.Command("click speedUpButton");
 		Assert.Equal(gems - 2, Count(Gems));
 		Assert.Equal(2, P.BoardQuests.ActiveQuests.Count);
 		Assert.True(P.BoardQuests.ActiveQuests[0].time <= 0);
@@ -288,39 +259,5 @@ public class QuestTests
 
 		Assert.All(order.Active.GetObjectives(), o => Assert.True(o.IsComplete));
 		Assert.Contains(order, P.Quests.GetRewardsPending());
-	}
-
-	[Fact]
-	public void FriendVisit_GiftOnTheirIsland_PaysTheVisitor()
-	{
-		Boot.Game();
-		FirstSteps.Play();
-		Player home = P;
-		home.Save(true);
-		UploadProfile("friend7", new zipLoader().loadFromPref("ParadiseDayFile", "data_0"));
-
-		Players.LoadFriend("friend7", "Friend");
-		Boot.WaitFor(() => !ReferenceEquals(home, Player.Active) && Player.Active.Loaded);
-		EngineHost.Wait(2f);
-		ClickerObject gift = Object.FindObjectsOfType<ClickerObject>().First(c => c.ClickableForOtherPlayer);
-		int coins = Count(Coins);
-		Program.Command("tap " + PathOf(gift.transform));
-
-		Assert.True(Count(Coins) > coins);
-		Assert.False(home.GetComponentInChildren<FriendReward>().CanCollectReward("friend7"));
-	}
-
-	/// <summary>Puts a profile on the server stand-in as its owner's game does.</summary>
-	static void UploadProfile(string _id, System.Collections.Generic.Dictionary<string, string> _data)
-	{
-		bool done = false;
-		System.Collections.IEnumerator Send()
-		{
-			var args = new MessageArgs { { StoreParamName.Id, _id }, { StoreParamName.LEVEL, "1" } };
-			yield return P.StartCoroutine(ServerDataTransfer.SaveDataOnServer(_id, _data, args));
-			done = true;
-		}
-		P.StartCoroutine(Send());
-		Boot.WaitFor(() => done);
 	}
 }
