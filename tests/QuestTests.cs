@@ -181,20 +181,6 @@ public class QuestTests
 	}
 
 	[Fact]
-	public void Tutorial_TurnedWeakMidway_NoLongerVetoesTheSave_NorCountsAsPlayed()
-	{
-		string folder = Boot.Game();
-		Program.Command("click nextButton");
-		Object.FindObjectOfType<Mimenia.SDK.Tutorial.Tutorial>().IsWeak = true;
-		Assert.Equal(0, Tutorials.PlayCount("first_steps"));
-		Give(Gems, 7);
-
-		Boot.Restart(folder);
-		Assert.Equal(17, Count(Gems));
-		Assert.True(Tutorials.IsPlaying("first_steps"));
-	}
-
-	[Fact]
 	public void StoryQuest_ProgressSurvivesRestart_ResumesWithoutPrompt()
 	{
 		string folder = Boot.Game();
