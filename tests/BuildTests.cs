@@ -102,25 +102,7 @@ public class BuildTests
 	}
 
 	[Fact]
-	public void BakeryJobSpedUpForAGem()
-	{
-		Boot.Game();
-		FirstSteps.Play();
-		Bakery();
-		Tap("Bakery");
-		Do("drag RecipeItem(Clone) Bakery");
-		Do("click buyResourcesButton");
-		Tap("Bakery");
-		Wait(1);
-		Assert.Contains("JobPriceText: 1", Screen());
-
-		Do("click speedUpButton");
-		Assert.Equal(8, Count("gems"));
-		Assert.True(Jobs("Bakery").GotDrop());
-	}
-
-	[Fact]
-	public void BakeryReopenedWhileItsWindowCloses_OneClickSpeedsUpOneJob()
+	public void BakeryJobSpedUpForAGem_OneClickOneJob_AlsoWhenReopenedWhileItsWindowCloses()
 	{
 		Boot.Game();
 		FirstSteps.Play();
@@ -133,10 +115,12 @@ public class BuildTests
 		Do("click buyResourcesButton");
 		Assert.Equal(2, Jobs("Bakery").GetJobs().Count);
 
-		// One click speeds up one job.
 		Tap("Bakery");
+		Wait(1);
+		Assert.Contains("JobPriceText: 1", Screen());
 		Do("click speedUpButton");
-		Assert.Equal(1, Jobs("Bakery").GetJobs().Count);
+		Assert.Single(Jobs("Bakery").GetJobs());
+		Assert.True(Jobs("Bakery").GotDrop());
 		Assert.Equal(7, Count("gems"));
 	}
 
@@ -179,17 +163,26 @@ public class BuildTests
 	}
 
 	[Fact]
-	public void AppleTreePlantedAndHarvested()
+	public void AppleTreePlantedAndHarvestedUntilDead_ThenTheAxeClearsIt()
 	{
 		Boot.Game();
 		FirstSteps.Play();
 		Buy(4, 1, "@12,1");
 		Assert.Equal(170, Count("coins"));
+		for (int crop = 1; crop <= 3; crop++)
+		{
+			Wait(47);
+			for (int i = 0; i < 3; i++) Tap("AppleTree");
+			Assert.Equal(3 * crop, Count("apple"));
+			if (crop == 1) Assert.Equal(1, Find<EntityPlant>("AppleTree").Lives);   // the next crop has taken one
+		}
+		Assert.True(Find<EntityPlant>("AppleTree").IsDead);
 
-		Wait(47);
-		for (int i = 0; i < 3; i++) Tap("AppleTree");
-		Assert.Equal(3, Count("apple"));
-		Assert.Equal(1, Find<EntityPlant>("AppleTree").Lives);   // the next crop has taken one
+		Tap("AppleTree");
+		Do("drag SowItem(Clone) AppleTree");
+		Wait(2);
+		Assert.Null(Find<EntityPlant>("AppleTree"));
+		Assert.Equal(1, Count("axe"));
 	}
 
 	[Fact]
@@ -278,89 +271,6 @@ public class BuildTests
 	}
 
 	[Fact]
-	public void AppleTreeRegrowsUntilDead_ThenTheAxeClearsIt()
-	{
-		Boot.Game();
-		FirstSteps.Play();
-		Buy(4, 1, "@12,1");
-		for (int crop = 0; crop < 3; crop++)
-		{
-			Wait(47);
-			for (int i = 0; i < 3; i++) Tap("AppleTree");
-		}
-		Assert.Equal(9, Count("apple"));
-		Assert.True(Find<EntityPlant>("AppleTree").IsDead);
-
-		Tap("AppleTree");
-		Do("drag SowItem(Clone) AppleTree");
-		Wait(2);
-		Assert.Null(Find<EntityPlant>("AppleTree"));
-		Assert.Equal(1, Count("axe"));
-	}
-
-	[Theory]
-	[InlineData(false)]
-	[InlineData(true)]
-	public void BuildingShortOfCoinsAsksForGems(bool accept)
-	{
-		Boot.Game();
-		FirstSteps.Play();
-		Buy(4, 2, "@-4,3");
-		Buy(1, 1, "@12,1");
-		Assert.Equal(20, Count("coins"));
-
-		// The coop costs 60: the 40 missing coins are offered for a gem.
-		Buy(3, 1, "@12,6");
-		Assert.Contains("window UINeedResourcesInterface\n  countText: 40\n  priceText: 1", Screen());
-		Do(accept ? "click buyResourcesButton" : "click closeButton");
-		Wait(1);
-
-		Assert.Equal(accept, Find<EntityYard>("ChickenCoop") != null);
-		Assert.Equal(accept ? 0 : 20, Count("coins"));
-		Assert.Equal(accept ? 9 : 10, Count("gems"));
-	}
-
-	[Fact]
-	public void CollectIntoFullStorageOffersMoreRoom()
-	{
-		Boot.Game();
-		FirstSteps.Play();
-
-		Bakery();
-		Tap("Bakery");
-		Do("drag RecipeItem(Clone) Bakery");
-		Do("click buyResourcesButton");
-		Wait(62);
-		var items = Player.Current.Items;
-		while (items.CanAddItem(items.GetItem("wood").id, 1, ProcessMethod.Reject)) items.AddItem(items.GetItem("wood").id, 1, null, StatisticTag.DEBUG, ProcessMethod.ForceAdd);
-
-		Tap("Bakery");
-		Assert.True(Opened<UIExtendStorageInterface>());
-		Assert.Equal(0, Count("bread"));
-		Assert.True(Jobs("Bakery").GotDrop());
-	}
-
-	[Fact]
-	public void IslandSurvivesRestart()
-	{
-		var folder = Boot.Game();
-		FirstSteps.Play();
-		Buy(1, 1, "@12,1");
-		Buy(2, 1, "@12,6");
-		int count = Player.Current.Entities.GetEntities().Count;
-
-		Boot.Restart(folder);
-		Assert.Equal(count, Player.Current.Entities.GetEntities().Count);
-		Assert.Contains(Player.Current.Entities.GetEntities(), e => e is EntityFarm && e.ViewGameObject.transform.position == new Vector3(12, 0, 6));
-
-		// The tent keeps its building and finishes it. (The save's clock is the device's, which
-		// game waits here do not move, so how much is left after loading varies.)
-		var tent = Player.Current.Entities.GetEntities<EntityBuilder>().Single();
-		for (int i = 0; i < 40 && !tent.IsComplete; i++) Wait(1);
-		Assert.True(tent.IsComplete);
-	}
-
-	[Fact]
 	public void MapObjectsSelectOnTap()
 	{
 		Boot.Game();
@@ -426,6 +336,73 @@ public class BuildTests
 
 		Boot.Restart(folder);
 		Assert.Equal(5, Mimenia.SDK.Road.Path.Instance.Points.Count);
+	}
+
+	// Rules and error paths the jobs rest on.
+
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void BuildingShortOfCoinsAsksForGems(bool accept)
+	{
+		Boot.Game();
+		FirstSteps.Play();
+		Buy(4, 2, "@-4,3");
+		Buy(1, 1, "@12,1");
+		Assert.Equal(20, Count("coins"));
+
+		// The coop costs 60: the 40 missing coins are offered for a gem.
+		Buy(3, 1, "@12,6");
+		Assert.Contains("window UINeedResourcesInterface\n  countText: 40\n  priceText: 1", Screen());
+		Do(accept ? "click buyResourcesButton" : "click closeButton");
+		Wait(1);
+
+		Assert.Equal(accept, Find<EntityYard>("ChickenCoop") != null);
+		Assert.Equal(accept ? 0 : 20, Count("coins"));
+		Assert.Equal(accept ? 9 : 10, Count("gems"));
+	}
+
+	[Fact]
+	public void HarvestIntoAFullStorage_AddsNothingAndOffersMoreRoom()
+	{
+		Boot.Game();
+		FirstSteps.Play();
+		Tap("Field");
+		Do("drag SowItem(Clone) Field");
+		Wait(32);
+		var items = Player.Current.Items;
+		var barn = items.GetStorage(items.GetItem("wheat").id);
+		items.AddItem(items.GetItem("wood").id, barn.Size - barn.CurrentAmount, null, StatisticTag.DEBUG, ProcessMethod.ForceAdd);
+		int wheat = Count("wheat"), exp = Count("exp");
+
+		Tap("Field");
+		Do("drag SowItem(Clone) Field");
+		Assert.Contains("window UIExtendStorageInterface", Screen());
+		Assert.Contains("text: Upgrade the storage to 80 places", Screen());
+		// Nothing of the harvest is given, not even the experience, and the field keeps it.
+		Assert.Equal((wheat, exp), (Count("wheat"), Count("exp")));
+		Assert.Equal(barn.Size, barn.CurrentAmount);
+		Assert.True(Jobs("Field").GotDrop());
+	}
+
+	[Fact]
+	public void IslandSurvivesRestart()
+	{
+		var folder = Boot.Game();
+		FirstSteps.Play();
+		Buy(1, 1, "@12,1");
+		Buy(2, 1, "@12,6");
+		int count = Player.Current.Entities.GetEntities().Count;
+
+		Boot.Restart(folder);
+		Assert.Equal(count, Player.Current.Entities.GetEntities().Count);
+		Assert.Contains(Player.Current.Entities.GetEntities(), e => e is EntityFarm && e.ViewGameObject.transform.position == new Vector3(12, 0, 6));
+
+		// The tent keeps its building and finishes it. (The save's clock is the device's, which
+		// game waits here do not move, so how much is left after loading varies.)
+		var tent = Player.Current.Entities.GetEntities<EntityBuilder>().Single();
+		for (int i = 0; i < 40 && !tent.IsComplete; i++) Wait(1);
+		Assert.True(tent.IsComplete);
 	}
 
 	[Fact]

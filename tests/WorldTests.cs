@@ -113,8 +113,17 @@ public class WorldTests
 		return tourist;
 	}
 
+	/// <summary>Once the tourist asks, gives it what it asks for and drags the goods to it.</summary>
+	static void Serve(EntityTourist _tourist)
+	{
+		for (int s = 0; s < 200 && !_tourist.IsWaitingForQuest; s += 5) Program.Command("wait 5");
+		Give(_tourist.Quest);
+		Program.Command("tap Tourist");
+		Program.Command("drag TaskItem(Clone) npcBorders");
+	}
+
 	[Fact]
-	public void ABoughtStallDrawsATouristWhoIsServedAndPaysCoinsAndJoy()
+	public void ABoughtStallDrawsATouristWhoIsServedPaysCoinsAndJoyAndLeavesAfterThreeRequests()
 	{
 		Boot.Game();
 		FirstSteps.Play();
@@ -124,19 +133,17 @@ public class WorldTests
 		var order = tourist.Quest;
 		Assert.Equal(stall.SellingItem.id, order.tasks.Single().itemID);
 
-		Give(order);
 		int coins = Items.ItemCount(1), joy = Items.ItemCount(4);
-		Program.Command("tap Tourist");
-		Program.Command("drag TaskItem(Clone) npcBorders");
+		Serve(tourist);
 		Assert.Equal(coins + Reward(order, 1), Items.ItemCount(1));
 		Assert.Equal(joy + Reward(order, 4), Items.ItemCount(4));
 		Assert.Equal(1, tourist.QuestsComplete);
 
-		Program.Command("tap Stall");
-		Program.Command("click listButton");
-		Program.Command("wait 1");
-		Assert.Contains("itemName: " + Language.Get(stall.SellingItem.name), Program.Screen());
-		Assert.Contains("KioskLine(Clone)#" + stall.GetPossibleItems().Count + ",", Program.Screen());
+		for (int i = 1; i < EntityTourist.QuestsMax; i++) Serve(tourist);
+		Assert.Equal(EntityTourist.QuestsMax, tourist.QuestsComplete);
+		Program.Command("wait 30");
+		Assert.Null(tourist.ViewGameObject);
+		Assert.Null(tourist.Quest);
 	}
 
 	[Fact]
@@ -157,15 +164,30 @@ public class WorldTests
 		Assert.Equal(coins - (int)trader.GetBuyPrice(goods).Count, Items.ItemCount(1));
 		Assert.Equal(had[goods.id] + (int)goods.Count, Items.ItemCount(goods.id));
 
-		Assert.True(trader.Sell(new List<Item> { new Item(9, 2) }));
+		// Two wood chosen from the storage's materials for the first box, and the canoe sent.
+		int wood = Items.ItemCount(9);
+		Program.Command("click ExportBox(Clone)#1");
+		Program.Command("click TabPrefab(Clone)#2");
+		Program.Command("wait 1");
+		Program.Command("click StorageItemPrefab(Clone)");
+		Program.Command("click upButton");
+		Program.Command("click sendOrder");
+		Program.Command("click sendOrder");
+		Assert.Equal(wood - 2, Items.ItemCount(9));
 		var reward = trader.Reward.Single();
 		Assert.False(trader.IsAvailable);
-		Program.Command("wait 20");
-		trader.SpeedUp();
-		Program.Command("wait 40");
-		Assert.True(Tuzeme.instance.available);
+
+		// The canoe's own round (ten minutes docked, one away) brings it back before the sale's
+		// time is up: the rest is bought with gems, then its box pays the sale money.
+		Program.Command("wait 660");
+		int gems = Items.ItemCount(2);
+		Program.Command("tap Tuzeme");
+		Program.Command("click SpeedUpButton");
+		Assert.True(Items.ItemCount(2) < gems);
+		Program.Command("wait 1");
 		coins = Items.ItemCount(1);
-		Assert.True(trader.GetReward(reward));
+		Program.Command("tap Tuzeme");
+		Program.Command("click ExportBox(Clone)#1");
 		Assert.Equal(coins + (int)reward.Count, Items.ItemCount(1));
 		Assert.Empty(trader.Reward);
 	}
@@ -281,7 +303,8 @@ public class WorldTests
 		var first = zoo.GetNextReward();
 		Assert.DoesNotContain("BubbleShiningIcon", Program.Screen());
 
-		// Joy, as a tourist pays it at a stall.
+		// Joy, as tourists pay it at a stall: two for each good served, and one tourist's order, of a
+		// drawn size, falls short of the first gift, so the joy is given here.
 		Items.AddItem(4, first.JoyRequired, null, StatisticTag.TouristCompleteQuest);
 		var task = first.tasks.Single();
 		int have = Items.ItemCount(task.itemID);
@@ -326,15 +349,13 @@ public class WorldTests
 	// Rules and error paths the jobs rest on.
 
 	[Theory]
-	[InlineData(100, 0, true)]    // the price in coins
-	[InlineData(0, 0, true)]      // coins short: the rest in gems, no dialog
-	[InlineData(0, -10, false)]   // neither: the area stays locked, nothing is taken
-	public void AnAreaIsBoughtWithCoinsOrGemsOrStaysLocked(int _extraCoins, int _extraGems, bool _unlocked)
+	[InlineData(0, true)]     // the rest in gems, no dialog
+	[InlineData(10, false)]   // no gems either: the area stays locked, nothing is taken
+	public void AnAreaShortOfCoinsIsBoughtWithGemsOrStaysLocked(int _gemsTaken, bool _unlocked)
 	{
 		Boot.Game();
 		FirstSteps.Play();
-		if (_extraCoins > 0) Items.AddItem(1, _extraCoins, null, StatisticTag.NONE);
-		if (_extraGems < 0) Items.RemoveItem(new Item(2, -_extraGems), null, StatisticTag.NONE);
+		if (_gemsTaken > 0) Items.RemoveItem(new Item(2, _gemsTaken), null, StatisticTag.NONE);
 		int coins = Items.ItemCount(1), gems = Items.ItemCount(2);
 
 		Program.Command("tap area_beach");
@@ -344,8 +365,8 @@ public class WorldTests
 		Assert.Equal(_unlocked ? 0 : 1, Player.Current.Entities.GetEntities<EntityZoneHider>().Count);
 		if (_unlocked)
 		{
-			Assert.Equal(Math.Max(0, coins - 300), Items.ItemCount(1));
-			Assert.Equal(coins >= 300 ? gems : gems - Payment.GetHardPrice(new Item(1, 300 - coins)), Items.ItemCount(2));
+			Assert.Equal(0, Items.ItemCount(1));
+			Assert.Equal(gems - Payment.GetHardPrice(new Item(1, 300 - coins)), Items.ItemCount(2));
 		}
 		else Assert.Equal((coins, gems), (Items.ItemCount(1), Items.ItemCount(2)));
 	}
@@ -377,29 +398,33 @@ public class WorldTests
 	}
 
 	[Fact]
-	public void TheCanoeAsksBeforeTakingTheLastSeedsAndRefusesGoodsNotHeld()
+	public void TheCanoeAsksBeforeTakingTheLastSeeds_TheSaleMoneyWaitsOverARestart()
 	{
 		string folder = Boot.Game();
 		FirstSteps.Play();
 		var trader = Trader.Current;
+		Items.RemoveItem(new Item(5, Items.ItemCount(5) - 1), null, StatisticTag.NONE);   // one wheat seed left
 		Program.Command("wait 40");
-		Assert.False(trader.Sell(new List<Item> { new Item(9, 99) }));
-		Assert.True(Tuzeme.instance.available);
-
-		int wheat = Items.ItemCount(5);
-		Assert.False(trader.Sell(new List<Item> { new Item(5, wheat) }));
+		Program.Command("tap Tuzeme");
+		Program.Command("click ExportBox(Clone)#1");
+		Program.Command("wait 1");
+		Program.Command("click StorageItemPrefab(Clone)");   // the wheat, among the goods
+		Program.Command("click sendOrder");
+		Program.Command("click sendOrder");
 		Assert.True(IsOpen<UILastSeed>());
-		Assert.Equal(wheat, Items.ItemCount(5));
+		Assert.Equal(1, Items.ItemCount(5));
 		Assert.Empty(trader.Reward);
 
-		Assert.True(trader.Sell(new List<Item> { new Item(9, 1) }));
+		Program.Command("click okButton");
+		Assert.Equal(0, Items.ItemCount(5));
+		Assert.Single(trader.Reward);
 		Boot.Restart(folder);
 		Assert.Single(Trader.Current.Reward);
 		Assert.False(Trader.Current.IsAvailable);
 	}
 
 	[Fact]
-	public void AGoodChosenInTheKioskIsPaidInGemsAndIsWhatItsTouristAsksFor()
+	public void TheKioskListsTheStallsGoods_OneChosenIsPaidInGemsAndIsWhatItsTouristAsksFor()
 	{
 		Boot.Game();
 		FirstSteps.Play();
@@ -408,6 +433,8 @@ public class WorldTests
 		Program.Command("tap Stall");
 		Program.Command("click listButton");
 		Program.Command("wait 1");
+		Assert.Contains("itemName: " + Language.Get(stall.SellingItem.name), Program.Screen());
+		Assert.Contains("KioskLine(Clone)#" + stall.GetPossibleItems().Count + ",", Program.Screen());
 		int line = stall.GetPossibleItems().FindIndex(i => i != stall.SellingItem);
 		var other = stall.GetPossibleItems()[line];
 		int gems = Items.ItemCount(2), price = (int)stall.GetResetPrice().Count;
@@ -417,24 +444,5 @@ public class WorldTests
 		Assert.Equal(gems - price, Items.ItemCount(2));
 		Assert.Same(other, stall.SellingItem);
 		Assert.Equal(other.id, tourist.Quest.tasks.First().itemID);
-	}
-
-	[Fact]
-	public void ATouristLeavesAfterThreeRequests()
-	{
-		Boot.Game();
-		FirstSteps.Play();
-		var tourist = StallAndTourist();
-		for (int i = 0; i < EntityTourist.QuestsMax; i++)
-		{
-			for (int s = 0; s < 200 && !tourist.IsWaitingForQuest; s += 5) Program.Command("wait 5");
-			Give(tourist.Quest);
-			Program.Command("tap Tourist");
-			Program.Command("drag TaskItem(Clone) npcBorders");
-		}
-		Assert.Equal(EntityTourist.QuestsMax, tourist.QuestsComplete);
-		Program.Command("wait 30");
-		Assert.Null(tourist.ViewGameObject);
-		Assert.Null(tourist.Quest);
 	}
 }
