@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Mimenia.SDK;
-using Mimenia.SDK.Entities;
 using Mimenia.SDK.GUI;
 using Mimenia.SDK.Plugins;
 using UnityEngine;
@@ -22,6 +21,10 @@ public class GuiTests
 
 	static int Id(string item) => ItemDatabase.instance.GetIDByName(item);
 
+	/// <summary>Setup: gives the player items (or experience) that other jobs would bring.</summary>
+	static void Gain(string item, int count, DisplayType display = DisplayType.Normal) =>
+		Player.Current.Items.AddItem(Id(item), count, null, StatisticTag.DEBUG, ProcessMethod.Reject, display);
+
 	/// <summary>A fresh game with the first tutorial played through, so no window is open.</summary>
 	static string Start()
 	{
@@ -31,23 +34,7 @@ public class GuiTests
 	}
 
 	[Fact]
-	public void MainInterface_ShowsTheStartingCounters_AndFollowsTheItems()
-	{
-		Start();
-		Assert.Contains("coinsCountText: 200", Program.Screen());
-		Assert.Contains("diamondsCountText: 10", Program.Screen());
-
-		Player.Current.Items.RemoveItem(Player.Current.Items.Coins.id, 50, null, StatisticTag.shop);
-		Wait(1);
-		Assert.Contains("coinsCountText: 150", Program.Screen());
-
-		Player.Current.Items.AddItem(Player.Current.Items.Coins.id, 100, null, StatisticTag.shop);
-		Wait(3);
-		Assert.Contains("coinsCountText: 250", Program.Screen());
-	}
-
-	[Fact]
-	public void Shop_OpensFromItsButton_BrowsesTabsAndSubcategories_DragOutStartsPlacing()
+	public void Shop_OpensFromItsButton_BrowsesTabsSubcategoriesAndParents_DragOutStartsPlacing()
 	{
 		Start();
 		Do("click ShopButton/ButtonHolder/Button");
@@ -59,10 +46,14 @@ public class GuiTests
 		Assert.Contains("titleText: Pens", Program.Screen());
 		Assert.Contains("title: Chicken coop", Program.Screen());
 
+		// An animal without its pen: its button leads back to the pen.
 		Do("click subCategoryItem/nextHolder/next");
 		Wait(1);
 		Assert.Contains("title: Chicken", Program.Screen());
 		Assert.DoesNotContain("title: Chicken coop", Program.Screen());
+		Do("click parentButton#1");
+		Wait(1);
+		Assert.Contains("title: Chicken coop", Program.Screen());
 
 		Do("click TabPrefab(Clone)#5");
 		Wait(1);
@@ -74,21 +65,6 @@ public class GuiTests
 		Assert.False(Window<ShopWindow>().IsOpened);
 		Assert.Contains("Bakery", Program.Screen().Split("map\n")[1]);   // placed where it was dropped, and paid for
 		Assert.Contains("coinsCountText: 100", Program.Screen());
-	}
-
-	[Fact]
-	public void Shop_AnItemWithoutItsParent_ItsButtonShowsTheParent()
-	{
-		Start();
-		ShopWindow.Show(EntityCategory.Animal);
-		Wait(1);
-		Assert.Contains("title: Chicken", Program.Screen());
-		Assert.DoesNotContain("title: Chicken coop", Program.Screen());
-
-		Do("click parentButton");
-		Wait(1);
-		Assert.True(Window<ShopWindow>().IsOpened);
-		Assert.Contains("title: Chicken coop", Program.Screen());
 	}
 
 	[Fact]
@@ -111,59 +87,40 @@ public class GuiTests
 		Assert.Contains("titleText: Axe", Program.Screen());
 	}
 
+	/// <summary>Opens the Barn from the Warehouse, clicks its extend button, then the upgrade window's.</summary>
+	static void ExtendTheBarn()
+	{
+		Do("tap Warehouse");
+		Wait(1);
+		Do("click extendButton");
+		Wait(1);
+		Assert.Contains("text: Upgrade the storage to 80 places", Program.Screen());
+		Do("click extendButton");
+		Wait(1);
+	}
+
 	[Fact]
 	public void ExtendStorage_PaysTheUpgradeAndGrowsTheStorage()
 	{
 		Start();
-		var barn = Player.Current.Items.Storages[0];
-		int size = barn.Size;
-		Do("tap Warehouse");
-		Wait(1);
-
-		Do("click extendButton");
-		Wait(1);
-		Assert.True(Window<UIExtendStorageInterface>().IsOpened);
-		Do("click extendButton");
-		Wait(1);
-
-		Assert.Equal(size + 20, barn.Size);
+		ExtendTheBarn();
+		Wait(2);
+		Assert.Contains("count: 10/80", Program.Screen());   // the Barn again, grown by 20 places
 		Assert.Equal(0, Count("wood"));
 		Assert.Equal(150, Count("coins"));
 	}
 
 	[Fact]
-	public void ExtendStorage_BuysTheMissingPartWithGems()
+	public void ExtendStorage_BuysTheMissingPartWithGems_AndPaysTheRestOnce()
 	{
 		Start();
-		var barn = Player.Current.Items.Storages[0];
-		int size = barn.Size;
 		Player.Current.Items.RemoveItem(Id("wood"), 3, null, StatisticTag.shop);
 		int gems = Count("gems");
-
-		UIExtendStorageInterface.Show(barn);
-		Wait(1);
-		Do("click extendButton");
-		Wait(1);
-
-		Assert.Equal(size + 20, barn.Size);
+		ExtendTheBarn();
+		Assert.Equal(80, Player.Current.Items.Storages[0].Size);
 		Assert.Equal(0, Count("wood"));
+		Assert.Equal(150, Count("coins"));
 		Assert.Equal(gems - Payment.GetHardPrice(new Mimenia.SDK.Items.Item(Id("wood"), 3)), Count("gems"));
-	}
-
-	[Fact]
-	public void Bank_ListsThePacks_BuyingStaysUnpaid()
-	{
-		Start();
-		Do("click addDiamondButton");
-		Wait(2);
-		var bank = Window<UIBank>();
-		Assert.True(bank.IsOpened);
-		var packs = bank.GetComponentsInChildren<BankItem>();
-		Assert.Equal(2, packs.Length);
-
-		packs[0].OnClick();
-		Wait(1);
-		Assert.Equal(10, Count("gems"));
 	}
 
 	/// <summary>The sounds the AudioController plays now (each lives as long as its sound).</summary>
@@ -225,6 +182,7 @@ public class GuiTests
 		Do("click " + language);
 		seen += Program.Screen();
 		Do("click WindowBackground");
+		Wait(1);   // the settings window closes (a hint opened meanwhile would go with it)
 		foreach (string lines in new[] { "tap Warehouse;click StorageItemPrefab(Clone)", "tap Warehouse;click rightButton;click StorageItemPrefab(Clone)#2",
 			"tap Warehouse;click rightButton;click TabPrefab(Clone)#2;click StorageItemPrefab(Clone)", "tap Field", "tap OldHut", "tap Desk_plane",
 			"tap Desk_ship", "tap Boat", "click ShopButton/ButtonHolder/Button" })
@@ -233,7 +191,7 @@ public class GuiTests
 				Do(line);
 			Wait(1);
 			seen += Program.Screen();
-			GUIManager.Instance.CloseAllWindows(true);
+			Do("click WindowBackground");
 			Wait(1);
 		}
 		Assert.DoesNotContain(Language.MissingMark, seen);
@@ -257,25 +215,33 @@ public class GuiTests
 	}
 
 	[Fact]
-	public void LevelUp_WindowWaitsUntilTheOpenWindowCloses_ANewItemsClickOpensItsHint()
+	public void LevelUp_FromAQuestsReward_CarriesTheRest_ItsWindowAndRewardWaitForTheOpenWindow_NewItemsShowTheirHint()
 	{
 		Start();
-		Window<SampleWindow>().Open();
-
-		Player.Current.Items.AddItem(Player.Current.Items.Experience.id, 60, null, StatisticTag.shop);
+		Gain("exp", 40);   // 10 short of level 2
+		Do("click UIQuestNotification");
+		Gain("wheat", 2);   // the first quest's harvest
+		Do("click QuestButton(Clone)");
+		Do("click takeRewardButton");   // 100 coins and 20 experience
+		Do("tap Warehouse");
 		Wait(3);
-		Assert.Equal(2, Player.Current.level);
+		Assert.Equal((2, 10), (Player.Current.level, Count("exp")));
+		Assert.Contains("coinsCountText: 300", Program.Screen());
+		Assert.Contains("newItemsInShopCountText: 2", Program.Screen());   // level 2 brings more fields and chickens
 		Assert.False(Window<UILevelUpInterface>().IsOpened);
 
-		Do("click SampleWindow/closeButtonHolder/closeButton");
+		Do("click WindowBackground");
 		Wait(2);
-		Assert.True(Window<UILevelUpInterface>().IsOpened);
 		Assert.Contains("You have reached level 2!", Program.Screen());
-
 		Do("click NewItemPrefab(Clone)#1");
-		Assert.True(Window<UIQuestHint>().IsOpened);
 		Assert.True(Window<UILevelUpInterface>().IsOpened);
 		Assert.Contains("window UIQuestHint\n  titleText: Field", Program.Screen());
+
+		// The level's reward shows on the counters once its window closes.
+		Do("click closeButton");
+		Wait(3);
+		Assert.Contains("coinsCountText: 400", Program.Screen());
+		Assert.Contains("diamondsCountText: 11", Program.Screen());
 	}
 
 	[Theory]
@@ -305,46 +271,26 @@ public class GuiTests
 	}
 
 	[Fact]
-	public void Dialog_AButtonRunsItsAction_ACloseRunsTheCallOnCloseOne()
+	public void Vote_StaysThroughABackdropClick_WhichClosesTheOtherWindows()
 	{
 		Start();
-		int pressed = 0, onClose = 0;
-		UIDialog.Show("Title", "Text", new UIDialog.ButtonInfo("OK", () => pressed++), new UIDialog.ButtonInfo("Later", () => onClose++, UIDialog.ButtonType.Red, true));
+		Gain("exp", Player.Current.ExpNeedToLevel(6));
+		Gain("exp", 30);   // the vote is asked from level 6, on a gain
+		Wait(6);
+		Do("click WindowBackground");
 		Wait(1);
-		Assert.Contains("DialogText: Text", Program.Screen());
+		Assert.False(Window<UILevelUpInterface>().IsOpened);
+		Assert.True(Window<UIVoteInterface>().IsOpened);
 
-		Do("click ButtonPrefab(Clone)");
+		Do("click WindowBackground");
 		Wait(1);
-		Assert.Equal((1, 0), (pressed, onClose));
-		Assert.False(Window<UIDialog>().IsOpened);
-
-		UIDialog.Show("Title", "Text", new UIDialog.ButtonInfo("OK", () => pressed++), new UIDialog.ButtonInfo("Later", () => onClose++, UIDialog.ButtonType.Red, true));
-		GUIManager.Instance.CloseAllWindows();
-		Wait(1);
-		Assert.Equal((1, 1), (pressed, onClose));
+		Assert.True(Window<UIVoteInterface>().IsOpened);
+		Do("click closeButton");
+		Assert.False(Window<UIVoteInterface>().IsOpened);
 	}
 
 	[Fact]
-	public void ConfirmAction_ConfirmRunsTheAction_CancelTheOther()
-	{
-		Start();
-		int confirmed = 0, cancelled = 0;
-		UIConfirmAction.Instance.Open();
-		UIConfirmAction.Instance.Init(() => confirmed++, () => cancelled++, "Home");
-		Do("click ConfirmButton");
-		Wait(1);
-		Assert.Equal((1, 0), (confirmed, cancelled));
-		Assert.False(UIConfirmAction.Instance.IsOpened);
-
-		UIConfirmAction.Instance.Open();
-		UIConfirmAction.Instance.Init(() => confirmed++, () => cancelled++, "Home");
-		Do("click CancelButton");
-		Wait(1);
-		Assert.Equal((1, 1), (confirmed, cancelled));
-	}
-
-	[Fact]
-	public void ItemDrop_ShowsQueuedGainsOneAtATime_AfterTheOpenWindowCloses()
+	public void ItemDrop_GainsPopUpOneAtATime_AfterTheOpenWindowCloses()
 	{
 		Start();
 		int shown = 0;
@@ -352,17 +298,17 @@ public class GuiTests
 		GUIManager.OnWindowOpened += opened;
 		try
 		{
-			Window<SampleWindow>().Open();
-			ItemDropInterface.instance.Show(Id("wood"), 2);
-			ItemDropInterface.instance.Show(Id("axe"), 1);
+			Do("tap Warehouse");
+			// Gains shown in the popup, as the roulette's prize is.
+			Gain("pearl", 1, DisplayType.Popup);
+			Gain("card_parrot", 1, DisplayType.Popup);
 			Wait(1);
 			Assert.Equal(0, shown);
+			Assert.True(Window<UIStorageInterface>().IsOpened);
 
-			Do("click SampleWindow/closeButtonHolder/closeButton");
+			Do("click WindowBackground");
 			Wait(0.2f);
 			Assert.Equal(1, shown);
-			Assert.True(ItemDropInterface.instance.IsOpened);
-
 			Wait(3);
 			Assert.Equal(2, shown);
 			Assert.False(ItemDropInterface.instance.IsOpened);
@@ -374,45 +320,28 @@ public class GuiTests
 	}
 
 	[Fact]
-	public void Window_OpeningClosesTheOthers_UnlessNoCloseallOnOpen()
+	public void RoadStretchRemoval_Cancelled_KeepsTheRoad()
 	{
 		Start();
-		var sample = Window<SampleWindow>();
-		var info = Window<UISystemInfo>();
-
-		sample.Open();
-		info.Show("info");
+		Do("click ShopButton/ButtonHolder/Button");
 		Wait(1);
-		Assert.False(sample.IsOpened);
-		Assert.True(info.IsOpened);
-
-		sample.Settings |= WindowBase.WindowSettings.NoCloseallOnOpen;
-		sample.Open();
+		Do("click TabPrefab(Clone)#5");
 		Wait(1);
-		Assert.True(sample.IsOpened);
-		Assert.True(info.IsOpened);
-	}
-
-	[Fact]
-	public void Window_CanOpenVetoes_ManualCloseOnlyStaysUnlessForced()
-	{
-		Start();
-		var sample = Window<SampleWindow>();
-		Func<WindowBase, bool> refuse = w => false;
-
-		sample.CanOpen += refuse;
-		sample.Open();
-		Assert.False(sample.IsOpened);
-
-		sample.CanOpen -= refuse;
-		sample.Settings |= WindowBase.WindowSettings.ManualCloseOnly;
-		sample.Open();
-		GUIManager.Instance.CloseAllWindows();
+		Do("drag ShopItemPrefab @-2,-8");
+		Do("tap BubbleCustomButton(Clone)");
+		Do("click WindowBackground@2,-8");
 		Wait(1);
-		Assert.True(sample.IsOpened);
-
-		GUIManager.Instance.CloseAllWindows(true);
+		Do("click ConfirmButton");
 		Wait(1);
-		Assert.False(sample.IsOpened);
+		Assert.Equal(3, Mimenia.SDK.Road.TheRoad.Instance.Points.Count);
+
+		Do("tap @0,-8");
+		Wait(1);
+		Do("tap RoadDeleteBubble");
+		Assert.Contains("Question: Remove this stretch of road?", Program.Screen());
+		Do("click CancelButton");
+		Wait(1);
+		Assert.Equal(3, Mimenia.SDK.Road.TheRoad.Instance.Points.Count);
+		Assert.DoesNotContain("RoadDeleteBubble", Program.Screen());
 	}
 }

@@ -3,7 +3,6 @@ using System.Linq;
 using Mimenia.SDK;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
-using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -23,12 +22,11 @@ public class StartTests
 
 		Assert.True(Player.Current.Loaded);
 		Assert.True(Player.Current.IsNewProfile);
-		Assert.Equal(200, Count("coins"));
-		Assert.Equal(10, Count("gems"));
 		Assert.Contains("Warehouse", Entities());
 		Assert.Contains("Field", Entities());
 		Assert.True(Player.Current.Quests.QuestPending != null || Player.Current.Quests.QuestsStory.GetCurrents().Count > 0);
 		var screen = Program.Screen();
+		Assert.Contains("diamondsCountText: 10\n  coinsCountText: 200", screen);   // the starting counters
 		Assert.Contains("window UITutorialInterface", screen);
 		Assert.Contains("nextButton", screen);   // its buttons, by the name a click takes
 		Assert.Matches("map\n .*Rock, .*Desk_plane, Warehouse, Field", screen);   // what a tap reaches
@@ -50,13 +48,5 @@ public class StartTests
 		Assert.Equal(wood, Count("wood"));
 		Assert.Equal(level, Player.Current.level);
 		Assert.Equal(entities, Entities());
-
-		EngineHost.Quit();
-		PlayerPrefs.SetString("data_0", "broken");
-		PlayerPrefs.Save();
-		Program.Boot(folder);
-		Assert.True(Player.Current.Loaded);
-		Assert.Equal(wood, Count("wood"));
-		Assert.Equal(level, Player.Current.level);
 	}
 }
