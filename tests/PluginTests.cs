@@ -294,10 +294,10 @@ public class PluginTests : IDisposable
 	[Fact]
 	public void Roulette_AfterAVisitHome_SpinsAndPaysThePrizeOfTheSectorItStopsOn()
 	{
+		UploadedProfile("401", "Fay");
 		var check = ServerFile("polo/check.php", "[{\"event\":\"install\",\"amount\":\"1\",\"parthner\":\"com.example.farm\"}]");
 		try
 		{
-			UploadedProfile("401", "Fay");
 			Boot.Game(FacebookFolder("400", "Gus", "401:Fay"));
 			FirstSteps.Play();
 			SignIn("Fay");
@@ -347,7 +347,7 @@ public class PluginTests : IDisposable
 		Click("ExitButton");
 		Assert.True(EngineHost.QuitRequested);
 
-		var list = ServerFile("content/twist/list.txt", "[{\"n\":\"farm\",\"t\":1,\"c\":\"farm\",\"l\":\"https://example.com/farm\",\"p6\":\"Try Farm Town!\"}]");
+		var list = ServerFile("content/twist/list.txt", "[{\"n\":\"farm\",\"t\":1,\"c\":\"farm\",\"l\":\"https://example.com/farm\",\"p6\":\"Try our farm game!\"}]");
 		var picture = ServerFile("content/twist/farm.png", new Texture2D(4, 4).EncodeToPNG());
 		try
 		{
@@ -364,7 +364,7 @@ public class PluginTests : IDisposable
 			Click("ExitButton");
 			Wait(1);
 			Assert.Contains("ExitTitle: Leaving the island already?", Program.Screen());
-			Assert.Contains("bannerText: Try Farm Town!", Program.Screen());
+			Assert.Contains("bannerText: Try our farm game!", Program.Screen());
 			Assert.Contains("OpenURL: https://example.com/farm", Output(() => Click("bannerButton")));
 			Assert.False(EngineHost.QuitRequested);
 
