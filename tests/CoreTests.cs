@@ -52,14 +52,20 @@ public class CoreTests
 		Assert.Equal(wood + 2, Count("wood"));
 	}
 
-	[Fact]
-	public void BrokenSave_ReportDialogRepairLoadsTheBackup()
+	/// <summary>A profile given wood and started again: the clean load copies data_0 into data_1.</summary>
+	static (string folder, int wood) SavedWithABackup()
 	{
 		var folder = Boot.Game();
 		FirstSteps.Play();
 		Add("wood", 4);
-		Boot.Restart(folder);   // the clean load copies data_0 into data_1
-		int wood = Count("wood");
+		Boot.Restart(folder);
+		return (folder, Count("wood"));
+	}
+
+	[Fact]
+	public void BrokenSave_ReportDialogRepairLoadsTheBackup()
+	{
+		var (folder, wood) = SavedWithABackup();
 
 		RestartWith(folder, data => data["it"] = "{\"st\":[1]}");
 		Assert.Contains("Your progress could not be loaded.", Program.Screen());
@@ -73,11 +79,7 @@ public class CoreTests
 	[Fact]
 	public void BrokenData0_FallsBack_WithoutSpreadingIntoTheBackups()
 	{
-		var folder = Boot.Game();
-		FirstSteps.Play();
-		Add("wood", 4);
-		Boot.Restart(folder);   // the clean load copies data_0 into data_1
-		int wood = Count("wood");
+		var (folder, wood) = SavedWithABackup();
 
 		EngineHost.Quit();
 		PlayerPrefs.SetString("data_0", "broken");
