@@ -257,6 +257,8 @@ public class WorldTests
 		int coins = Items.ItemCount(1);
 		Program.Command("tap MoneyTree");
 		Assert.True(IsOpen<UIDailyBonus>());
+		Program.Command("wait 3");
+		Assert.Contains("dayText: Day 2\n  countText: 35", Program.Screen());   // the days between prevButton and nextButton
 		Program.Command("drag machete MoneyTree");
 		Assert.Equal(coins + ClickerManager.Instance.DailyBonusFind(EntityDaily.Current.InARow).Coins, Items.ItemCount(1));
 		Program.Command("tap MoneyTree");
