@@ -433,6 +433,10 @@ public class WorldTests
 		var tourist = StallAndTourist();
 		var stall = Player.Current.Entities.GetEntities<EntityStall>().Single();
 		Program.Command("tap Stall");
+		Program.Command("click closeButton");
+		Program.Command("wait 1");
+		Program.Command("tap Stall");   // reopened: the list shows on the first click
+		Program.Command("wait 1");
 		Program.Command("click listButton");
 		Program.Command("wait 1");
 		Assert.Contains("itemName: " + Language.Get(stall.SellingItem.name), Program.Screen());

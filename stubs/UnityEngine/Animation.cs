@@ -250,7 +250,8 @@ namespace UnityEngine
 		public bool enabled
 		{
 			get { Advance(); return m_Enabled; }
-			set { Advance(); m_Enabled = value; }
+			// A state stopped drops the events it passed and has not yet sent.
+			set { Advance(); m_Enabled = value; if (!value) m_Passed.Clear(); }
 		}
 
 		public float time
