@@ -277,6 +277,11 @@ public class WorldTests
 		Assert.True(IsOpen<UIAncient>());
 		Assert.Contains("countText: 200/20", Program.Screen());   // what research needs
 		Assert.Contains("chanceText: 100%", Program.Screen());    // what it brings
+		Program.Command("click infoButton");
+		Assert.Contains("countText: +1", Program.Screen());   // the hint: the next level's bonus
+		Program.Command("click MobItem(Clone)");
+		Assert.Contains("titleText: Customer", Program.Screen());   // the character's hint
+		Program.Command("click UIQuestHint");
 		Program.Command("click sendButton");
 		Assert.Equal(coins - 20, Items.ItemCount(1));
 		Assert.NotNull(ruins.CurrentJob);
