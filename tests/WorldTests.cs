@@ -223,6 +223,7 @@ public class WorldTests
 
 		int gems = Items.ItemCount(2);
 		Program.Command("tap Desk_ship");
+		Assert.Matches(@"timeText: \d+:\d+\n  gemCount: \d+\n  buttons: NextOrderItem\(Clone\)", Program.Screen());   // time, price, the bonus coming
 		Program.Command("click extendButton");
 		Assert.True(Items.ItemCount(2) < gems);
 		for (int s = 0; s < 60 && !Boat.instance.available; s++) Program.Command("wait 1");
