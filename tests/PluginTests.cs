@@ -320,6 +320,9 @@ public class PluginTests : IDisposable
 			Assert.Equal(count + (int)prize.Count, Player.Current.Items.ItemCount(prize.id));
 			Assert.Equal(PoloState.none, Polo.state);
 			Assert.False(Window<UIRoulette>().IsOpened);
+			Click("PoloButton");
+			Click("rollButton");
+			Assert.Contains("soaringText: No offers right now", Program.Screen());   // no spin left
 		}
 		finally { File.Delete(check); }
 	}
