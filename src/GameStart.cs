@@ -86,9 +86,11 @@ public static class GameStart
 		// Plug-ins (turned on by PluginManager once the player has loaded, each with the mask of
 		// the platforms it runs on), shop and bundle.
 		GameObject plugins = Make("PluginManager", null, typeof(PluginManager));
-		foreach (Type plugin in new[] { typeof(TapjoyMimenia), typeof(PushNotifications), typeof(Statistics), typeof(Polo), typeof(RemoteConfig), typeof(RemoteLogger) })
+		foreach (Type plugin in new[] { typeof(TapjoyMimenia), typeof(PushNotifications), typeof(Statistics), typeof(RemoteConfig), typeof(RemoteLogger) })
 			Make(plugin.Name, plugins.transform, typeof(Plugin), plugin);
 		Activate(plugins);
+		// Polo sits outside them: it reads its save data from the first load on.
+		Activate(Make("Polo", null, typeof(Plugin), typeof(Polo)));
 		Activate(Make("BundleManager", null, typeof(BundleManager)));
 		Activate(Make("BankBundles", null, typeof(BankBundles)));
 		Activate(Make("SpecialOffers", null, typeof(SpecialOffers)));

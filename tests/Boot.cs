@@ -36,6 +36,17 @@ public static class Boot
 		}
 	}
 
+	/// <summary>What the game printed (Application.OpenURL prints the address it would open).</summary>
+	public static string Output(Action action)
+	{
+		var console = Console.Out;
+		var output = new StringWriter();
+		Console.SetOut(output);
+		try { action(); }
+		finally { Console.SetOut(console); }
+		return output.ToString();
+	}
+
 	/// <summary>Quits (which saves) and boots again on the same data folder.</summary>
 	public static void Restart(string folder)
 	{

@@ -240,7 +240,7 @@ public class BuildTests
 
 		Tap("Rock");
 		Do("drag SowItem(Clone) Rock");
-		Assert.Contains("window UINeedResourcesInterface\n  countText: 1\n  priceText: 1", Screen());
+		Assert.Contains("window UINeedResourcesInterface\n  needResourcesTitle: Not enough resources\n  countText: 1\n  descriptionLabel: Buy what is missing for gems?\n  priceText: 1", Screen());
 		Do("click buyResourcesButton");
 		Wait(2);
 		Assert.Null(Find<EntityGarbage>("Rock"));
@@ -353,7 +353,7 @@ public class BuildTests
 
 		// The coop costs 60: the 40 missing coins are offered for a gem.
 		Buy(3, 1, "@12,6");
-		Assert.Contains("window UINeedResourcesInterface\n  countText: 40\n  priceText: 1", Screen());
+		Assert.Contains("window UINeedResourcesInterface\n  needResourcesTitle: Not enough resources\n  countText: 40\n  descriptionLabel: Buy what is missing for gems?\n  priceText: 1", Screen());
 		Do(accept ? "click buyResourcesButton" : "click closeButton");
 		Wait(1);
 

@@ -81,7 +81,7 @@ public class GuiTests
 		Assert.Contains("storeName: Toolshed", Program.Screen());
 		Assert.Contains("countText: 2", Program.Screen());
 
-		Do("click StorageItemPrefab(Clone)");
+		Assert.DoesNotContain("not found!", Output(() => Do("click StorageItemPrefab(Clone)")));
 		Wait(1);
 		Assert.True(Window<UIItemHint>().IsOpened);
 		Assert.Contains("titleText: Axe", Program.Screen());

@@ -34,17 +34,6 @@ public class PluginTests : IDisposable
 		EngineHost.Platform = platform;
 	}
 
-	/// <summary>What the game printed (Application.OpenURL prints the address it would open).</summary>
-	static string Output(Action action)
-	{
-		var console = Console.Out;
-		var output = new StringWriter();
-		Console.SetOut(output);
-		try { action(); }
-		finally { Console.SetOut(console); }
-		return output.ToString();
-	}
-
 	/// <summary>A file the game's servers answer with, in the server stand-in's folder.</summary>
 	static string ServerFile(string path, byte[] content)
 	{
@@ -182,7 +171,7 @@ public class PluginTests : IDisposable
 	{
 		Boot.Game(FacebookFolder("100", "Ann", "101:Bob"));
 		FirstSteps.Play();
-		SignIn("Bob");
+		Assert.DoesNotContain("is not specified", Output(() => SignIn("Bob")));
 
 		Assert.True(SocialManager.facebookLoggedIn);
 		Assert.Equal("Ann", SocialManager.player.name);
@@ -253,6 +242,7 @@ public class PluginTests : IDisposable
 	[Fact]
 	public void FacebookStages_GiveTheirGems_InTurn_OnceSignedIn()
 	{
+		EngineHost.Platform = RuntimePlatform.Android;
 		Boot.Game(FacebookFolder("600", "Ida", Enumerable.Range(1, 7).Select(i => 600 + i + ":F" + i).ToArray()));
 		FirstSteps.Play();
 		int gems = Gems;
@@ -300,10 +290,13 @@ public class PluginTests : IDisposable
 		{
 			Boot.Game(FacebookFolder("400", "Gus", "401:Fay"));
 			FirstSteps.Play();
+			// Polo reads its state and asks its server from the first load on.
+			WaitFor(() => Polo.state == PoloState.roll);
+			Assert.Equal(PoloState.roll, Polo.state);
 			SignIn("Fay");
 			Visit("401");
 			Wait(1);
-			// Home again: the load after the first, where Polo reads its state and asks its server.
+			// Home again: Polo reads its state and asks its server once more.
 			Click("ShopButton/ButtonHolder/Button");
 			WaitFor(() => Polo.state == PoloState.roll);
 

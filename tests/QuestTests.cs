@@ -61,7 +61,7 @@ public class QuestTests
 		Program.Command("drag SowItem(Clone) Field");
 		Boot.Wait(32);
 		Program.Command("tap Field");
-		Program.Command("drag SowItem(Clone) Field");
+		Assert.DoesNotContain("Exception", Boot.Output(() => Program.Command("drag SowItem(Clone) Field")));
 		Boot.Wait(1);
 	}
 
@@ -153,6 +153,8 @@ public class QuestTests
 		Assert.Null(Object.FindObjectOfType<TutorialArrow>());
 		Assert.Matches(@"\bshell\b", Program.Screen());
 		Assert.Equal(5, Count(Wheat));
+		Program.Command("tap Warehouse");
+		Assert.False(GUIManager.Instance.GetWindow<UIStorageInterface>().IsOpened);
 
 		Program.Command("tap shell");
 		Assert.Equal(10, Count(Wheat));
