@@ -190,7 +190,8 @@ public static class GameStart
 			window.SetActive(false);
 			Add(window, type);
 		}
-		Make("WindowBackground", windows.transform, typeof(RectTransform), typeof(Image), typeof(TweenAlpha), typeof(WindowBackground));
+		// Hidden, as whenever no window shows.
+		Make("WindowBackground", windows.transform, typeof(RectTransform), typeof(Image), typeof(TweenAlpha), typeof(WindowBackground)).GetComponent<Image>().enabled = false;
 		Add(windows, typeof(GUIManager));
 		return canvas;
 	}

@@ -395,6 +395,7 @@ public class BuildTests
 		int count = Player.Current.Entities.GetEntities().Count;
 
 		Boot.Restart(folder);
+		Assert.DoesNotContain("backdrop", Screen());   // no window, no backdrop
 		Assert.Equal(count, Player.Current.Entities.GetEntities().Count);
 		Assert.Contains(Player.Current.Entities.GetEntities(), e => e is EntityFarm && e.ViewGameObject.transform.position == new Vector3(12, 0, 6));
 
