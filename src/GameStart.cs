@@ -248,6 +248,8 @@ public static class GameStart
 		else data = null;
 		List<GameObject> made = new List<GameObject>();
 		blanks.Clear();
+		// A unit's Trans is the code's: left blank, it is the unit's own transform.
+		blanks.UnionWith(new[] { "TownUnit.Trans", "YardUnit.Trans" });
 		foreach (string text in new[] { json, data })
 		{
 			if (text == null) continue;

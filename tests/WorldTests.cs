@@ -125,11 +125,12 @@ public class WorldTests
 	[Fact]
 	public void ABoughtStallDrawsATouristWhoIsServedPaysCoinsAndJoyAndLeavesAfterThreeRequests()
 	{
-		Boot.Game();
+		string folder = Boot.Game();
 		FirstSteps.Play();
 		var tourist = StallAndTourist();
 		Assert.Equal(200 - 80, Items.ItemCount(1));
 		var stall = Player.Current.Entities.GetEntities<EntityStall>().Single();
+		Assert.True(Vector3.Distance(stall.GetTargetPosition(), tourist.ViewObjectWorldPosition) < 1f);   // it walked there
 		var order = tourist.Quest;
 		Assert.Equal(stall.SellingItem.id, order.tasks.Single().itemID);
 
