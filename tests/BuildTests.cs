@@ -199,7 +199,9 @@ public class BuildTests
 		Do("drag SowItem(Clone)#2 Chicken");
 		Assert.Equal(wheat - 1, Count("wheat"));
 
-		Wait(42);
+		// Tapped again while it works, its speed-up finishes the job.
+		Tap("ChickenCoop");
+		Do("click speedUpButton");
 		Tap("ChickenCoop");
 		Do("drag SowItem(Clone)#1 Chicken");
 		Assert.Equal(1, Count("egg"));

@@ -11,9 +11,9 @@ namespace Mimenia.SDK.GUI
     /// Open asks CanOpen, closes the other windows unless NoCloseallOnOpen, plays the show state,
     /// puts the backdrop behind it unless HideDarkBack, raises GUIManager's opened event, runs
     /// OnShow and then raises OnThisOpened.
-    /// Close may be refused by TryClose (unless forced); it plays the hide state and, once that has
-    /// run (AnimationTime, or at once without an animator), AnimatorFinish turns the window off,
-    /// runs OnHide and raises the closed events.
+    /// Close may be refused by TryClose (unless forced); it runs OnHide and plays the hide state
+    /// and, once that has run (AnimationTime, or at once without an animator), AnimatorFinish turns
+    /// the window off and raises the closed events.
     /// </summary>
     public class WindowBase : GUIElement<WindowBase>
     {
@@ -129,10 +129,13 @@ namespace Mimenia.SDK.GUI
         }
 
         /// <summary>
-        /// Turns the window on and off once, so its Awake runs while it stays closed.
+        /// Turns the window on and off once, so its Awake runs while it stays closed; an open
+        /// window stays as it is.
         /// </summary>
         public override void Init()
         {
+            if (gameObject.activeSelf)
+                return;
             gameObject.SetActive(true);
             gameObject.SetActive(false);
         }
@@ -163,10 +166,8 @@ namespace Mimenia.SDK.GUI
 
             // A window still closing has not left Opened, so opening it again announces nothing.
             bool wasOpened = Opened.Contains(this);
-            // A close still running is given up: the window stays on, and its OnHide runs so that
-            // the OnShow below follows one.
-            if (isClosing)
-                OnHide();
+            // A close still running is given up: the window stays on (its OnHide ran as the close
+            // began, so the OnShow below follows one).
             isClosing = false;
             closeCount++;
 
@@ -231,6 +232,7 @@ namespace Mimenia.SDK.GUI
             ReleaseBackdrop();
             if (Settings.IsHideMainUI() && FindOpened(w => w.Settings.IsHideMainUI()) == null)
                 UIEventManager.SetUIHidden(false);
+            OnHide();
 
             // No clip runs here: the hide state is taken to end after AnimationTime.
             if (Anim != null && AnimationTime > 0f && gameObject.activeInHierarchy)
@@ -252,8 +254,7 @@ namespace Mimenia.SDK.GUI
         }
 
         /// <summary>
-        /// The end of the hide state: the window turns off, OnHide runs and the closed events are
-        /// raised.
+        /// The end of the hide state: the window turns off and the closed events are raised.
         /// </summary>
         public virtual void AnimatorFinish()
         {
@@ -261,7 +262,6 @@ namespace Mimenia.SDK.GUI
                 return;
             isClosing = false;
             gameObject.SetActive(false);
-            OnHide();
             MarkClosed();
             if (OnThisClosed != null)
                 OnThisClosed();
@@ -276,7 +276,7 @@ namespace Mimenia.SDK.GUI
         }
 
         /// <summary>
-        /// Called when the window has turned off.
+        /// Called when the window begins to close.
         /// </summary>
         public virtual void OnHide()
         {
