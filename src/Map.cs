@@ -239,6 +239,14 @@ public class Map : MonoBehaviour
 		{
 			return false;
 		}
+		// A node has one owner; another object standing on it holds it in its Nodes.
+		foreach (MapObject other in MapObject.objectList)
+		{
+			if (other != _object && other.Nodes != null && other.Nodes.Contains(_node))
+			{
+				return false;
+			}
+		}
 		if (_node.SafetyZones != null)
 		{
 			foreach (MapObject zone in _node.SafetyZones)

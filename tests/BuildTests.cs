@@ -414,7 +414,8 @@ public class BuildTests
 		var folder = Boot.Game();
 		FirstSteps.Play();
 		int coins = Count("coins"), gems = Count("gems");
-		CoreTests.RestartWith(folder, data => data["ver"] = "0.9");
+		// The old save's field stands on the spot of 1.0's statue.
+		CoreTests.RestartWith(folder, data => { data["ver"] = "0.9"; data["en"] = data["en"].Replace("{\"eId\":27}", "{\"eId\":27,\"x\":0,\"z\":-6}"); });
 		Wait(2);
 
 		Assert.Equal(gems + 5, Count("gems"));   // the items pack
@@ -422,6 +423,7 @@ public class BuildTests
 		Assert.True(Player.Current.Entities.GetEntities<EntityBuilder>().Single().IsComplete);   // the field packed into its tent
 		Assert.Null(Find<EntityBase>("Palm"));
 		Assert.Contains("Seller", Screen().Split("map\n")[1]);
+		Assert.NotEqual(new Vector3(0, 0, -6), Find<EntityBase>("Statue").ViewObjectWorldPosition);   // moved off the field
 
 		Tap("Seller");
 		Assert.Equal(coins + 50, Count("coins"));
