@@ -433,6 +433,7 @@ public class EntityTourist : EntityNPC
             
             // With no quest and no pending wait, no view is created.
             if (Clocks.time >= nextTimer) return null;
+            StartTimer();
         }
 
         return base.ViewObjectInstantiate(_entity);

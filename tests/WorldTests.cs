@@ -116,7 +116,7 @@ public class WorldTests
 	/// <summary>Once the tourist asks, gives it what it asks for and drags the goods to it.</summary>
 	static void Serve(EntityTourist _tourist)
 	{
-		for (int s = 0; s < 200 && !_tourist.IsWaitingForQuest; s += 5) Program.Command("wait 5");
+		for (int s = 0; s < 600 && !_tourist.IsWaitingForQuest; s += 5) Program.Command("wait 5");
 		Give(_tourist.Quest);
 		Program.Command("tap Tourist");
 		Program.Command("drag TaskItem(Clone) npcBorders");
@@ -140,6 +140,9 @@ public class WorldTests
 		Assert.Equal(joy + Reward(order, 4), Items.ItemCount(4));
 		Assert.Equal(1, tourist.QuestsComplete);
 
+		// Waiting for its next request over a restart, it asks again.
+		Boot.Restart(folder);
+		tourist = Player.Current.Entities.GetEntities<EntityTourist>().Single();
 		for (int i = 1; i < EntityTourist.QuestsMax; i++) Serve(tourist);
 		Assert.Equal(EntityTourist.QuestsMax, tourist.QuestsComplete);
 		Program.Command("wait 30");
