@@ -388,6 +388,7 @@ public class WorldTests
 		Program.Command("wait 16");
 		Assert.NotNull(Customer.Quest);
 		Assert.Equal(size - 2, CustomerSpawner.CurrentQuestPool);
+		for (int s = 0; s < 60 && !Customer.IsWaitingForQuest; s++) Program.Command("wait 1");   // it walks to its place
 		Program.Command("tap Customer");
 		Program.Command("click cancelButton");
 		Program.Command("wait 16");
