@@ -192,7 +192,8 @@ public static class GameStart
 			window.SetActive(false);
 			Add(window, type);
 		}
-		Make("WindowBackground", windows.transform, typeof(RectTransform), typeof(Image), typeof(TweenAlpha), typeof(WindowBackground));
+		// Hidden, as whenever no window shows.
+		Make("WindowBackground", windows.transform, typeof(RectTransform), typeof(Image), typeof(TweenAlpha), typeof(WindowBackground)).GetComponent<Image>().enabled = false;
 		Add(windows, typeof(GUIManager));
 		return canvas;
 	}
@@ -249,6 +250,8 @@ public static class GameStart
 		else data = null;
 		List<GameObject> made = new List<GameObject>();
 		blanks.Clear();
+		// A unit's Trans is the code's: left blank, it is the unit's own transform.
+		blanks.UnionWith(new[] { "TownUnit.Trans", "YardUnit.Trans" });
 		foreach (string text in new[] { json, data })
 		{
 			if (text == null) continue;

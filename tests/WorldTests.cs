@@ -116,7 +116,7 @@ public class WorldTests
 	/// <summary>Once the tourist asks, gives it what it asks for and drags the goods to it.</summary>
 	static void Serve(EntityTourist _tourist)
 	{
-		for (int s = 0; s < 200 && !_tourist.IsWaitingForQuest; s += 5) Program.Command("wait 5");
+		for (int s = 0; s < 600 && !_tourist.IsWaitingForQuest; s += 5) Program.Command("wait 5");
 		Give(_tourist.Quest);
 		Program.Command("tap Tourist");
 		Program.Command("drag TaskItem(Clone) npcBorders");
@@ -125,11 +125,12 @@ public class WorldTests
 	[Fact]
 	public void ABoughtStallDrawsATouristWhoIsServedPaysCoinsAndJoyAndLeavesAfterThreeRequests()
 	{
-		Boot.Game();
+		string folder = Boot.Game();
 		FirstSteps.Play();
 		var tourist = StallAndTourist();
 		Assert.Equal(200 - 80, Items.ItemCount(1));
 		var stall = Player.Current.Entities.GetEntities<EntityStall>().Single();
+		Assert.True(Vector3.Distance(stall.GetTargetPosition(), tourist.ViewObjectWorldPosition) < 1f);   // it walked there
 		var order = tourist.Quest;
 		Assert.Equal(stall.SellingItem.id, order.tasks.Single().itemID);
 
@@ -139,6 +140,9 @@ public class WorldTests
 		Assert.Equal(joy + Reward(order, 4), Items.ItemCount(4));
 		Assert.Equal(1, tourist.QuestsComplete);
 
+		// Waiting for its next request over a restart, it asks again.
+		Boot.Restart(folder);
+		tourist = Player.Current.Entities.GetEntities<EntityTourist>().Single();
 		for (int i = 1; i < EntityTourist.QuestsMax; i++) Serve(tourist);
 		Assert.Equal(EntityTourist.QuestsMax, tourist.QuestsComplete);
 		Program.Command("wait 30");
@@ -392,6 +396,7 @@ public class WorldTests
 		Program.Command("wait 16");
 		Assert.NotNull(Customer.Quest);
 		Assert.Equal(size - 2, CustomerSpawner.CurrentQuestPool);
+		for (int s = 0; s < 60 && !Customer.IsWaitingForQuest; s++) Program.Command("wait 1");   // it walks to its place
 		Program.Command("tap Customer");
 		Program.Command("click cancelButton");
 		Program.Command("wait 16");
