@@ -1,14 +1,16 @@
 // The start: plays the engine's part. It boots the game through GameStart, runs frames, and reads
 // typed lines as the engine's input (the README's table says each):
-//   tap NAME | tap @X,Z            the camera's tap on a map object, or at map point (X,Z) (on the
-//                                  windows' backdrop while it shows)
+//   tap NAME | tap @X,Z            a finger pressed and lifted at a map object's screen point, or at
+//                                  map point (X,Z) (on the windows' backdrop while it shows)
 //   hold NAME | hold @X,Z          a long press there
 //   click PATH | click PATH@X,Z    a pointer click on a UI object (with the pointer over that map point)
 //   drag FROM TO | drag FROM @X,Z  a pointer drag from one object onto another, or onto a map point
 //   wait SECONDS                   lets game time pass
 //   pause | resume                 the game goes to the background and comes back
 //   screen                         prints the main interface, the open windows (texts, buttons) and the map
-//   quit                           OnApplicationQuit, which saves; the end of the input does the same
+//   quit                           OnApplicationQuit, which saves; the end of the input does the same,
+//                                  and so does the game's own quit (Application.Quit), printing
+//                                  "application quit"
 // A name may end in #n: the n-th active match, in the order "screen" lists them.
 using System;
 using System.Collections.Generic;
@@ -33,11 +35,12 @@ public static class Program
 		Boot(args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("GAME_DATA_PATH"));
 		Console.WriteLine("ready");
 		string line;
-		while ((line = Console.ReadLine()) != null && line.Trim() != "quit")
+		while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null && line.Trim() != "quit")
 		{
 			try { Command(line); }
 			catch (Exception e) { Console.WriteLine("error: " + e.Message); }
 		}
+		if (EngineHost.QuitRequested) Console.WriteLine("application quit");
 		EngineHost.Quit();
 		server?.Stop();
 		return 0;
@@ -90,26 +93,20 @@ public static class Program
 
 	#region Input
 
-	/// <summary>A map object: the camera's tap on it. A map point: the finger pressed and lifted there.</summary>
+	/// <summary>The finger pressed and lifted at the map object's screen point or at the map point; while
+	/// the windows' backdrop shows, the tap lands on it there.</summary>
 	static void Tap(string target)
 	{
-		if (target.StartsWith("@") && Backdrop() != null)
+		var point = target.StartsWith("@") ? MapPoint(target) : ScreenPoint(Find(target));
+		if (Backdrop() != null)
 		{
-			Click("WindowBackground" + target);
+			Click(Backdrop(), point);
 			return;
 		}
-		if (target.StartsWith("@"))
-		{
-			var point = MapPoint(target);
-			Input.SetMouse(point, true);
-			EngineHost.Step();
-			Input.SetMouse(point, false);
-			EngineHost.Step();
-			return;
-		}
-		var go = Find(target);
-		Input.SetMouse(ScreenPoint(go), false);
-		EngineHost.Step(() => GameCamera.instance.TapObject(go));
+		Input.SetMouse(point, true);
+		EngineHost.Step();
+		Input.SetMouse(point, false);
+		EngineHost.Step();
 	}
 
 	/// <summary>A long press: the finger held on the map object or map point for the camera's long-press
@@ -133,7 +130,11 @@ public static class Program
 	{
 		int at = target.IndexOf('@');
 		var go = Find(at < 0 ? target : target.Substring(0, at));
-		var point = at < 0 ? ScreenPoint(go) : MapPoint(target.Substring(at));
+		Click(go, at < 0 ? ScreenPoint(go) : MapPoint(target.Substring(at)));
+	}
+
+	static void Click(GameObject go, Vector3 point)
+	{
 		Input.SetMouse(point, false);
 		Under(go);
 		try { EngineHost.Step(() => GameCamera.instance.Tap(point)); }

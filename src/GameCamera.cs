@@ -12,7 +12,7 @@ using Object = UnityEngine.Object;
 /// It is also the game's tap dispatcher: a tap goes to the UI under the pointer if there is any
 /// (OnClickUI may filter the hits), otherwise to the map object under it, which gets the "OnTap"
 /// or "OnLongPress" message after OnClick and the OnClickEntity chain. Taps come from the pointer
-/// (Input) or from Tap / TapObject. Restrictions (set by Block and Allow, per owner) limit what the
+/// (Input) or from Tap. Restrictions (set by Block and Allow, per owner) limit what the
 /// player may do; while any Allow is active, everything it does not permit is restricted, except
 /// taps on its target entities and UI objects.
 /// </summary>
@@ -116,7 +116,6 @@ public class GameCamera : MonoBehaviour
 
 	private bool dispatching;
 	private Vector3 dispatchPosition;
-	private GameObject dispatchObject;
 
 	/// <summary>
 	/// The camera taps and screen points are read through; the game camera unless a tutorial sets
@@ -292,12 +291,12 @@ public class GameCamera : MonoBehaviour
 	/// </summary>
 	public void Tap(Vector3 _screenPosition, bool _longPress = false)
 	{
-		BeginDispatch(_screenPosition, null);
+		BeginDispatch(_screenPosition);
 		try
 		{
 			preClick.Execute();
 
-			if (TapUI(_screenPosition, null))
+			if (TapUI(_screenPosition))
 			{
 				return;
 			}
@@ -313,64 +312,19 @@ public class GameCamera : MonoBehaviour
 		finally
 		{
 			dispatching = false;
-			dispatchObject = null;
 		}
 	}
 
-	/// <summary>
-	/// Delivers a tap (or a long press) to the given object, the way a tap at its place would
-	/// reach it: a UI object (one with a RectTransform) is clicked, any other object is tapped as a
-	/// map object through its collider (its own or its nearest parent's), unless that collider is
-	/// disabled.
-	/// </summary>
-	public void TapObject(GameObject _object, bool _longPress = false)
-	{
-		if (_object == null)
-		{
-			return;
-		}
-		bool isUI = _object.transform is RectTransform;
-		// A real tap lands on a collider: the object's own, else the one it belongs to. A disabled
-		// collider takes no taps.
-		Collider collider = isUI ? null : _object.GetComponentInParent<Collider>();
-		if (collider != null && !collider.enabled)
-		{
-			Debug.Log("TapObject: " + _object.name + " is not clickable now");
-			return;
-		}
-		Vector3 screen = isUI ? _object.transform.position : CameraActive.WorldToScreenPoint(_object.transform.position);
-		BeginDispatch(screen, _object);
-		try
-		{
-			preClick.Execute();
-
-			if (isUI)
-			{
-				TapUI(screen, _object);
-			}
-			else
-			{
-				TapMap(collider != null ? collider.transform : _object.transform, _longPress);
-			}
-		}
-		finally
-		{
-			dispatching = false;
-			dispatchObject = null;
-		}
-	}
-
-	private void BeginDispatch(Vector3 _screenPosition, GameObject _object)
+	private void BeginDispatch(Vector3 _screenPosition)
 	{
 		dispatching = true;
 		dispatchPosition = _screenPosition;
-		dispatchObject = _object;
 	}
 
 	/// <summary>
-	/// Returns false when no UI is under the point. _object, when given, is the only hit.
+	/// Returns false when no UI is under the point.
 	/// </summary>
-	private bool TapUI(Vector3 _screenPosition, GameObject _object)
+	private bool TapUI(Vector3 _screenPosition)
 	{
 		EventSystem eventSystem = EventSystem.current;
 		var data = new PointerEventData(eventSystem)
@@ -380,11 +334,7 @@ public class GameCamera : MonoBehaviour
 			clickCount = 1,
 		};
 		var results = new List<RaycastResult>();
-		if (_object != null)
-		{
-			results.Add(new RaycastResult { gameObject = _object, screenPosition = _screenPosition, worldPosition = _object.transform.position });
-		}
-		else if (eventSystem != null)
+		if (eventSystem != null)
 		{
 			eventSystem.RaycastAll(data, results);
 		}
@@ -458,10 +408,6 @@ public class GameCamera : MonoBehaviour
 	/// </summary>
 	public GameObject GetScreenPointObject()
 	{
-		if (dispatching && dispatchObject != null)
-		{
-			return dispatchObject;
-		}
 		RaycastHit info;
 		return Physics.Raycast(CameraActive.ScreenPointToRay(PointerPosition), out info) ? info.transform.gameObject : null;
 	}

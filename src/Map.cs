@@ -379,6 +379,11 @@ public class Map : MonoBehaviour
 		{
 			foreach (GameObject hit in GameCamera.instance.GetScreenPointObjects())
 			{
+				// A press on a bubble over the object is the bubble's tap.
+				if (hit.GetComponent<Bubble>() != null)
+				{
+					break;
+				}
 				if (hit.transform.IsChildOf(dragged.transform))
 				{
 					dragHeld = true;

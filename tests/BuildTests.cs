@@ -169,16 +169,18 @@ public class BuildTests
 		FirstSteps.Play();
 		Buy(4, 1, "@12,1");
 		Assert.Equal(170, Count("coins"));
+		Do("click closeButton");
 		for (int crop = 1; crop <= 3; crop++)
 		{
 			Wait(47);
-			for (int i = 0; i < 3; i++) Tap("AppleTree");
+			// Each tap picks an apple and opens the plants window, the next one lands on its backdrop.
+			for (int i = 0; i < 5; i++) Tap("AppleTree");
 			Assert.Equal(3 * crop, Count("apple"));
 			if (crop == 1) Assert.Equal(1, Find<EntityPlant>("AppleTree").Lives);   // the next crop has taken one
 		}
 		Assert.True(Find<EntityPlant>("AppleTree").IsDead);
 
-		Tap("AppleTree");
+		// The last tap opened the dead tree's window.
 		Do("drag SowItem(Clone) AppleTree");
 		Wait(2);
 		Assert.Null(Find<EntityPlant>("AppleTree"));
@@ -194,13 +196,13 @@ public class BuildTests
 		Buy(3, 1, "@13,2", true);
 		Assert.Equal(115, Count("coins"));
 		int wheat = Count("wheat");
+		Do("click closeButton");
 
 		Tap("ChickenCoop");
 		Do("drag SowItem(Clone)#2 Chicken");
 		Assert.Equal(wheat - 1, Count("wheat"));
 
-		Wait(42);
-		Tap("ChickenCoop");
+		Wait(42);   // the feed window stays open
 		Do("drag SowItem(Clone)#1 Chicken");
 		Assert.Equal(1, Count("egg"));
 	}
@@ -420,6 +422,7 @@ public class BuildTests
 		Assert.Null(Find<EntityBase>("Palm"));
 		Assert.Contains("Seller", Screen().Split("map\n")[1]);
 
+		Tap("@6,-6");   // bare ground first: a start leaves the backdrop up
 		Tap("Seller");
 		Assert.Equal(coins + 50, Count("coins"));
 		Assert.Null(Find<EntitySeller>("Seller"));

@@ -68,6 +68,7 @@ public class CoreTests
 		var (folder, wood) = SavedWithABackup();
 
 		RestartWith(folder, data => data["it"] = "{\"st\":[1]}");
+		Program.Command("tap Warehouse");   // on the dialog's backdrop
 		Assert.Contains("Your progress could not be loaded.", Program.Screen());
 		Assert.Contains("buttons: ButtonPrefab(Clone)#1, ButtonPrefab(Clone)#2", Program.Screen());
 		Program.Command("click ButtonPrefab(Clone)#2");   // "Repair"

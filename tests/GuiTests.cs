@@ -165,6 +165,7 @@ public class GuiTests
 		Assert.Equal("MainCyrillic", Program.Find("coinsCountText").GetComponent<UnityEngine.UI.Text>().font.name);
 
 		Boot.Restart(folder);
+		Do("tap @6,-6");   // bare ground first: a start leaves the backdrop up
 		Do("tap Warehouse");
 		Assert.Contains("storeName: Амбар", Program.Screen());
 		Assert.Equal("MainCyrillic", Program.Find("coinsCountText").GetComponent<UnityEngine.UI.Text>().font.name);

@@ -214,6 +214,7 @@ public class QuestTests
 		Boot.Wait(5);
 
 		int gems = Count(Gems);
+		Program.Command("tap @6,-6");   // bare ground first: a start leaves the backdrop up
 		Program.Command("tap Desk_plane");
 		Boot.Wait(2);
 		Program.Command("click speedUpButton");

@@ -215,6 +215,7 @@ public class WorldTests
 
 		var orders = port.ActiveQuests.ToList();
 		orders.ForEach(Give);
+		Program.Command("click closeButton#1");
 		Program.Command("tap Desk_ship");
 		for (int i = 1; i <= 3; i++) Program.Command("click PortOrderItem(Clone)#" + i);
 		Assert.All(orders, o => Assert.Equal(QuestState.Complete, o.state));
@@ -230,6 +231,7 @@ public class WorldTests
 
 		var bonus = port.BonusList.ToList();
 		int coins = Items.ItemCount(1), had = Items.ItemCount(bonus[0].id);
+		Program.Command("click closeButton");   // the level-up the orders brought
 		Program.Command("tap Desk_ship");
 		Assert.Empty(port.BonusList);
 		Assert.Equal(coins + 50, Items.ItemCount(1));
@@ -250,16 +252,17 @@ public class WorldTests
 		FirstSteps.Play();
 		CoreTests.RestartWith(folder, DayLater);
 		int gems = Items.ItemCount(2);
-		Program.Command("tap MoneyTree");
+		Program.Command("tap @6,-6");   // bare ground first: a start leaves the backdrop up
+		Program.Command("tap @-3,-2");   // the tree above the coins before its foot
 		Program.Command("wait 3");
 		Assert.Equal(gems + 10, Items.ItemCount(2));
 
 		int coins = Items.ItemCount(1);
-		Program.Command("tap MoneyTree");
+		Program.Command("tap @-3,-2");
 		Assert.True(IsOpen<UIDailyBonus>());
 		Program.Command("drag machete MoneyTree");
 		Assert.Equal(coins + ClickerManager.Instance.DailyBonusFind(EntityDaily.Current.InARow).Coins, Items.ItemCount(1));
-		Program.Command("tap MoneyTree");
+		Program.Command("tap @-3,-2");
 		Assert.False(IsOpen<UIDailyBonus>());
 		Assert.True(EntityDaily.Current.IsCollected);
 	}
@@ -341,6 +344,7 @@ public class WorldTests
 		Assert.Equal(9, ItemObject.Items.Single().Item.id);
 
 		int wood = Items.ItemCount(9);
+		Program.Command("tap @6,-6");   // bare ground first: a start leaves the backdrop up
 		Program.Command("tap wood");
 		Assert.Equal(wood + 3, Items.ItemCount(9));
 		Assert.Empty(ItemObject.Items);
