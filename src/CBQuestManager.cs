@@ -812,7 +812,9 @@ public class CBQuestManager : PlayerStored
 			if (o_order != null)
 			{
 				List<QuestData> new_order = new List<QuestData>(o_order.Count);
-				for (int i = 0; i < o_order.Count; i++)
+				// The saved order is read back to front, so each load reverses the stored custom
+				// order.
+				for (int i = o_order.Count - 1; i >= 0; i--)
 				{
 					QuestData qd = QuestDatabase.Instance[o_order[i].Cast(0)];
 

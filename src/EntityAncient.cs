@@ -220,7 +220,7 @@ public class EntityAncient : Entities.EntityBase
         IEntityView[] views = ViewObject.ViewInterfaces;
         if (views != null && views.Length > 0)
         {
-            foreach (AncientView i in views.OfType<AncientView>())
+            foreach (AncientView i in views)
             {
                 if (i != null)
                 {

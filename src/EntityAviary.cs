@@ -18,7 +18,7 @@ public class EntityAviary : EntityYard, ITouristTarget
 	{
 		base.Init();
 
-		RequestedItem = Mimenia.SDK.FilterValues.GetValue<ItemData>(this.EntityData, "item", null);
+		RequestedItem = this.EntityData.GetValue<ItemData>("item", null);
 
 		if (RequestedItem == null)
 		{

@@ -82,10 +82,10 @@ public class EntityCustomer : EntityNPC
 			}
 			else Generator = quests.Entry as TaskData;
 		}
-		ShowLevel = FilterValues.GetValue<int>(EntityData, "ShowLevel", 0);
+		ShowLevel = EntityData.GetValue<int>("ShowLevel", 0);
 		// The quest level is never below the show level, so a customer never takes quests before
 		// it can be seen.
-		QuestLevel = Mathf.Max(ShowLevel, FilterValues.GetValue<int>(EntityData, "QuestLevel", 0));
+		QuestLevel = Mathf.Max(ShowLevel, EntityData.GetValue<int>("QuestLevel", 0));
 
 		Player.OnLevelUp += OnLevelUp;
 	}

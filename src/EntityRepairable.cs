@@ -136,7 +136,7 @@ public class EntityRepairable : EntityBase , TentGenerator.ITent {
 				} else {
 					WindowBase.Open <UIRepairableInterface>()
 						.Open(RepairInfo.Components , () => TryRepair(true),
-							ViewGameObject, StatisticTag.REPAIR, EntityData.name, EntityData.name + "_info"
+							ViewGameObject, StatisticTag.REPAIR, ""
 						);
 				}
 				return true;

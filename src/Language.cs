@@ -79,7 +79,7 @@ public static class Language
 	/// </summary>
 	public static string Get( string _tag, params object[] _args )
 	{
-		if( _tag == null ) return string.Empty;
+		if( string.IsNullOrEmpty( _tag ) ) return string.Empty;
 		if( current == null ) CheckLanguageSettings();
 		string text;
 		if( current.strings == null || !current.strings.TryGetValue( _tag, out text ) )

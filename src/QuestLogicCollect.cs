@@ -230,7 +230,6 @@ public class QuestLogicCollect : QuestLogic
 
     public override void Deserialize(JsonObject _data)
     {
-        base.Deserialize(_data);
         progress = _data.Get("p", 0);
     }
 }

@@ -433,7 +433,7 @@ public abstract class UIFeedBase : WindowBase, ITargetedWindow {
   /// <summary>
   /// Drags still running are ended so no item stays attached to the pointer.
   /// </summary>
-  public override void Close() {
+  public virtual void Close() {
     base.Close();
     var prefabList = GetComponentsInChildren<DragItemPrefab>();
     foreach ( var item in prefabList ) {

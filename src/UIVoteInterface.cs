@@ -67,7 +67,7 @@ public class UIVoteInterface : WindowBase
         string topic = StringUtils.EscapeURL("help to " + Player.Current.UserId);
         string data = PlayerPrefs.GetString("data_0");
         // Format arguments are indexed out of order: the saved "data_0" string comes first, then
-        // the "report_not_erase" text, then "report_write".
+        // the "report_write" text, then "report_not_erase".
         string text = StringUtils.EscapeURL(string.Format(
     "{2}\r\n\r\n\r\n\r\n\r\n{1}\r\n\r\n{0}", Language.Get("report_write"), Language.Get("report_not_erase"), data));
 

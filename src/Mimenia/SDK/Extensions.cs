@@ -675,6 +675,18 @@ namespace Mimenia.SDK
 
 		#endregion
 
+		#region Entity data
+
+		/// <summary>
+		/// The entity kind's value of that name (FilterValues), or _default.
+		/// </summary>
+		public static T GetValue<T>( this EntityData _data, string _key, T _default )
+		{
+			return FilterValues.GetValue( _data, _key, _default );
+		}
+
+		#endregion
+
 		#region Producers
 
 		/// <summary>

@@ -262,7 +262,7 @@ namespace Mimenia.SDK.Quests
                 return false;
 
             if (quest is PremadeQuest)
-                completePremades.Add((quest as PremadeQuest).ComplexID);
+                completePremades.Add((int)(quest as PremadeQuest).id);
 
             forceReject(quest);
             return true;
