@@ -18,7 +18,7 @@ public static class Boot
 
 	public static string Game(string folder = null)
 	{
-		folder ??= NewFolder();
+		if (folder == null) folder = NewFolder();
 		Program.Boot(folder);
 		return folder;
 	}

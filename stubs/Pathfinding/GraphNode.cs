@@ -1,10 +1,9 @@
 // Stands in for the game's modified copy of A* Pathfinding's GraphNode: a cell of the grid graph,
 // with the stock members (position, Walkable, Tag, Penalty, NodeIndex) plus the game's own: a
 // writable area index (-1 when the node is in no area) and the map object standing on it and the
-// map objects whose safety zone covers it. In the original those two are typed MapObject, a class
-// of the game; this library cannot see the game's classes, so it keeps them here untyped and the
-// game reads them as GraphNode.mapObject / GraphNode.SafetyZones through the extension members in
-// src/GraphNodeGameMembers.cs.
+// map objects whose safety zone covers it (built with the game, which they name).
+using System.Collections.Generic;
+
 namespace Pathfinding
 {
 	public class GraphNode
@@ -15,11 +14,11 @@ namespace Pathfinding
 		/// <summary>Index of the game's area the node belongs to; -1 for none.</summary>
 		public int area = -1;
 
-		/// <summary>Backing store of the game's GraphNode.mapObject (a MapObject or null).</summary>
-		public object mapObjectValue;
+		/// <summary>The map object standing on the node, or null.</summary>
+		public MapObject mapObject;
 
-		/// <summary>Backing store of the game's GraphNode.SafetyZones (a List of MapObject or null).</summary>
-		public object safetyZonesValue;
+		/// <summary>The map objects whose safety zone covers the node, or null.</summary>
+		public List<MapObject> SafetyZones;
 
 		internal readonly int gridX;
 		internal readonly int gridZ;

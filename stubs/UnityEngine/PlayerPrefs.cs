@@ -33,7 +33,8 @@ namespace UnityEngine
 				s_Store = null;
 				try { if (File.Exists(s_Path)) s_Store = JsonSerializer.Deserialize<Store>(File.ReadAllText(s_Path), s_Options); }
 				catch (Exception e) { Debug.LogWarning("PlayerPrefs: unreadable " + s_Path + ": " + e.Message); }
-				return s_Store ??= new Store();
+				if (s_Store == null) s_Store = new Store();
+				return s_Store;
 			}
 		}
 
