@@ -302,9 +302,6 @@ public static class Program
 		if (names.Count > 0) text.Append("  ").Append(title).Append(": ").Append(string.Join(", ", names)).Append('\n');
 	}
 
-	/// <summary>The name the screen shows the object by, which tap, click and drag take.</summary>
-	public static string NameOf(GameObject go) => Label(go, Listed());
-
 	/// <summary>The object's name, with #n where other active objects answer to it.</summary>
 	static string Label(GameObject go, List<(string part, GameObject go)> listed)
 	{

@@ -61,5 +61,6 @@ namespace WhaleFinance { }
 
 // Engine namespaces named only in using lines: an empty namespace in the stand-in assembly is not
 // seen from here.
+namespace UnityEngine.Assertions { }
 namespace UnityEngine.Networking { }
 namespace UnityEngine.SocialPlatforms.Impl { }

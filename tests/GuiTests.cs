@@ -206,8 +206,7 @@ public class GuiTests
 		try
 		{
 			Start();
-			Do("pause");
-			Assert.Contains(LocalNotification.Pending.Values, n => n.id == 1 && n.message == "Something on your island is ready!");
+			Assert.Matches("notification 1 in [0-9]+ s: .*: Something on your island is ready!", PluginTests.Output(() => Do("pause")));
 		}
 		finally
 		{

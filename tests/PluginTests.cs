@@ -35,7 +35,7 @@ public class PluginTests : IDisposable
 	}
 
 	/// <summary>What the game printed (Application.OpenURL prints the address it would open).</summary>
-	static string Output(Action action)
+	internal static string Output(Action action)
 	{
 		var console = Console.Out;
 		var output = new StringWriter();

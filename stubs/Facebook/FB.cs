@@ -147,11 +147,6 @@ namespace Facebook.Unity
 			get { return impl; }
 		}
 
-		public static bool IsInitialized
-		{
-			get { return impl.Initialized; }
-		}
-
 		public static bool IsLoggedIn
 		{
 			get { return impl.LoggedIn; }

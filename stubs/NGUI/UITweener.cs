@@ -39,13 +39,6 @@ public abstract class UITweener : MonoBehaviour
 	bool started;
 	float delayLeft;
 
-	/// <summary>How far the tween is, 0 (from) to 1 (to), before easing.</summary>
-	public float tweenFactor
-	{
-		get { return factor; }
-		set { factor = Mathf.Clamp01(value); }
-	}
-
 	protected virtual void Start()
 	{
 		// The first frame already shows the starting value.

@@ -42,11 +42,5 @@ namespace Pathfinding
 
 		/// <summary>The node's index in its grid: z * width + x.</summary>
 		public int NodeIndex { get; private set; }
-
-		/// <summary>Column of the node in its grid.</summary>
-		public int XCoordinateInGrid { get { return gridX; } }
-
-		/// <summary>Row of the node in its grid.</summary>
-		public int ZCoordinateInGrid { get { return gridZ; } }
 	}
 }

@@ -33,15 +33,6 @@ namespace TapjoyUnity
 			get { return connected; }
 		}
 
-		/// <summary>Connects (again) and raises OnConnectSuccess.</summary>
-		public static void Connect()
-		{
-			connected = true;
-			OnConnectSuccessHandler h = OnConnectSuccess;
-			if (h != null)
-				h();
-		}
-
 		public static void SetUserLevel(int level)
 		{
 			UserLevel = level;

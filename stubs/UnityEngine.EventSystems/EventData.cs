@@ -19,7 +19,6 @@ namespace UnityEngine.EventSystems
 
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 
-		public GameObject pointerEnter;
 		public GameObject pointerPress;
 		public GameObject pointerDrag;
 		public RaycastResult pointerCurrentRaycast;
@@ -44,7 +43,5 @@ namespace UnityEngine.EventSystems
 		public float distance;
 		public Vector3 worldPosition;
 		public Vector2 screenPosition;
-
-		public bool isValid { get { return gameObject != null; } }
 	}
 }

@@ -17,7 +17,6 @@ namespace UnityEngine.EventSystems
 		public readonly List<GameObject> objectsUnderPointer = new List<GameObject>();
 
 		private GameObject m_CurrentSelected;
-		public GameObject currentSelectedGameObject { get { return m_CurrentSelected; } }
 
 		void OnEnable() { if (current == null) current = this; }
 		void OnDisable() { if (current == this) current = null; }

@@ -13,9 +13,7 @@ namespace UnityEngine.Store
 
 	public class UserInfo
 	{
-		public string channel;
 		public string userId;
-		public string userLoginToken;
 	}
 
 	public interface ILoginListener

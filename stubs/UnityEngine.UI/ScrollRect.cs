@@ -29,7 +29,6 @@ namespace UnityEngine.UI
 		public RectTransform viewport { get { return m_Viewport; } set { m_Viewport = value; } }
 		public ScrollRectEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
-		public void StopMovement() { m_Velocity = Vector2.zero; }
 
 		private RectTransform viewRect { get { return m_Viewport != null ? m_Viewport : (RectTransform)transform; } }
 
@@ -61,8 +60,6 @@ namespace UnityEngine.UI
 			m_Content.anchoredPosition += delta;
 		}
 
-		public float horizontalNormalizedPosition { get { return GetNormalized(0); } set { SetNormalized(value, 0); } }
-		public float verticalNormalizedPosition { get { return GetNormalized(1); } set { SetNormalized(value, 1); } }
 		public Vector2 normalizedPosition
 		{
 			get { return new Vector2(GetNormalized(0), GetNormalized(1)); }

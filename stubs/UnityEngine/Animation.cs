@@ -17,9 +17,6 @@ namespace UnityEngine
 	{
 		public string name;
 		public AnimatorControllerParameterType type;
-		public float defaultFloat;
-		public int defaultInt;
-		public bool defaultBool;
 		public int nameHash { get { return Animator.StringToHash(name); } }
 	}
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.Camera and UnityEngine.Screen (Unity engine camera and screen): the
-// screen is a fixed pixel size the host may set; a camera maps world, viewport and screen points
+// screen is a fixed pixel size (1280 x 720); a camera maps world, viewport and screen points
 // through its Transform with real orthographic or perspective math (no rendering).
 using System.Collections.Generic;
 
@@ -14,13 +14,6 @@ namespace UnityEngine
 
 		public static int width => s_Width;
 		public static int height => s_Height;
-
-		// the host (or a test) picks the screen size
-		public static void SetResolution(int width, int height, bool fullscreen)
-		{
-			s_Width = width;
-			s_Height = height;
-		}
 	}
 
 	public class Camera : Behaviour
@@ -33,7 +26,6 @@ namespace UnityEngine
 
 		public bool orthographic { get => m_Orthographic; set => m_Orthographic = value; }
 		public float orthographicSize { get => m_OrthographicSize; set => m_OrthographicSize = value; }
-		public float fieldOfView { get => m_FieldOfView; set => m_FieldOfView = value; }
 		public float nearClipPlane { get => m_NearClipPlane; set => m_NearClipPlane = value; }
 		public float farClipPlane { get => m_FarClipPlane; set => m_FarClipPlane = value; }
 		public TransparencySortMode transparencySortMode { get; set; }

@@ -102,20 +102,6 @@ namespace UnityEngine
 			return Normalize(q);
 		}
 
-		public static Quaternion FromToRotation(Vector3 from, Vector3 to)
-		{
-			Vector3 a = from.normalized, b = to.normalized;
-			float d = Vector3.Dot(a, b);
-			if (d < -0.999999f)
-			{
-				Vector3 axis = Vector3.Cross(Vector3.right, a);
-				if (axis.sqrMagnitude < 1e-6f) axis = Vector3.Cross(Vector3.up, a);
-				return AngleAxis(180f, axis);
-			}
-			Vector3 c = Vector3.Cross(a, b);
-			return Normalize(new Quaternion(c.x, c.y, c.z, 1f + d));
-		}
-
 		public static Quaternion Inverse(Quaternion q)
 		{
 			float n = Dot(q, q);
