@@ -255,7 +255,7 @@ public static class Program
 			parts.Add(("window " + window.GetType().Name, Tree(window.gameObject)));
 		if (Backdrop() != null) parts.Add(("backdrop (under the windows, over the map)", new[] { Backdrop() }));
 		var all = Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).SelectMany(t => Tree(t.gameObject)).ToList();
-		parts.Add(("map", all.Where(g => !(g.transform is RectTransform) && g.GetComponents<Collider>().Any(c => c.enabled))));
+		parts.Add(("map", all.Where(g => !(g.transform is RectTransform) && (Physics.DefaultRaycastLayers & 1 << g.layer) != 0 && g.GetComponents<Collider>().Any(c => c.enabled))));
 		parts.Add((null, all));
 		var seen = new HashSet<GameObject>();
 		return parts.SelectMany(p => p.Item2.Where(seen.Add).Select(g => (p.Item1, g))).ToList();
