@@ -169,16 +169,18 @@ public class BuildTests
 		FirstSteps.Play();
 		Buy(4, 1, "@12,1");
 		Assert.Equal(170, Count("coins"));
+		Do("click closeButton");
 		for (int crop = 1; crop <= 3; crop++)
 		{
 			Wait(47);
-			for (int i = 0; i < 3; i++) Tap("AppleTree");
+			// Each tap picks an apple and opens the plants window, the next one lands on its backdrop.
+			for (int i = 0; i < 5; i++) Tap("AppleTree");
 			Assert.Equal(3 * crop, Count("apple"));
 			if (crop == 1) Assert.Equal(1, Find<EntityPlant>("AppleTree").Lives);   // the next crop has taken one
 		}
 		Assert.True(Find<EntityPlant>("AppleTree").IsDead);
 
-		Tap("AppleTree");
+		// The last tap opened the dead tree's window.
 		Do("drag SowItem(Clone) AppleTree");
 		Wait(2);
 		Assert.Null(Find<EntityPlant>("AppleTree"));
@@ -194,15 +196,16 @@ public class BuildTests
 		Buy(3, 1, "@13,2", true);
 		Assert.Equal(115, Count("coins"));
 		int wheat = Count("wheat");
+		Do("click closeButton");
 
 		Tap("ChickenCoop");
 		Do("drag SowItem(Clone)#2 Chicken");
 		Assert.Equal(wheat - 1, Count("wheat"));
 
-		// Tapped again while it works, its speed-up finishes the job.
+		// The backdrop closes its windows; tapped again while it works, its speed-up finishes the job.
+		Tap("ChickenCoop");
 		Tap("ChickenCoop");
 		Do("click speedUpButton");
-		Tap("ChickenCoop");
 		Do("drag SowItem(Clone)#1 Chicken");
 		Assert.Equal(1, Count("egg"));
 	}

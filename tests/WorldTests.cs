@@ -88,6 +88,7 @@ public class WorldTests
 		var held = order.tasks.Select(t => Items.ItemCount(t.itemID)).ToList();
 		Give(order);
 		int coins = Items.ItemCount(1);
+		Program.Command("click closeButton");
 		Program.Command("tap Customer");
 		Program.Command("drag TaskItem(Clone) npcBorders");
 		Assert.Null(Customer.Quest);
@@ -219,6 +220,7 @@ public class WorldTests
 
 		var orders = port.ActiveQuests.ToList();
 		orders.ForEach(Give);
+		Program.Command("click closeButton#1");
 		Program.Command("tap Desk_ship");
 		for (int i = 1; i <= 3; i++) Program.Command("click PortOrderItem(Clone)#" + i);
 		Assert.All(orders, o => Assert.Equal(QuestState.Complete, o.state));
@@ -235,6 +237,7 @@ public class WorldTests
 
 		var bonus = port.BonusList.ToList();
 		int coins = Items.ItemCount(1), had = Items.ItemCount(bonus[0].id);
+		Program.Command("click closeButton");   // the level-up the orders brought
 		Program.Command("tap Desk_ship");
 		Assert.Empty(port.BonusList);
 		Assert.Equal(coins + 50, Items.ItemCount(1));
@@ -255,18 +258,18 @@ public class WorldTests
 		FirstSteps.Play();
 		CoreTests.RestartWith(folder, DayLater);
 		int gems = Items.ItemCount(2);
-		Program.Command("tap MoneyTree");
+		Program.Command("tap @-3,-2");   // the tree above the coins before its foot
 		Program.Command("wait 3");
 		Assert.Equal(gems + 10, Items.ItemCount(2));
 
 		int coins = Items.ItemCount(1);
-		Program.Command("tap MoneyTree");
+		Program.Command("tap @-3,-2");
 		Assert.True(IsOpen<UIDailyBonus>());
 		Program.Command("wait 3");
 		Assert.Contains("dayText: Day 2\n  countText: 35", Program.Screen());   // the days between prevButton and nextButton
 		Program.Command("drag machete MoneyTree");
 		Assert.Equal(coins + ClickerManager.Instance.DailyBonusFind(EntityDaily.Current.InARow).Coins, Items.ItemCount(1));
-		Program.Command("tap MoneyTree");
+		Program.Command("tap @-3,-2");
 		Assert.False(IsOpen<UIDailyBonus>());
 		Assert.True(EntityDaily.Current.IsCollected);
 	}
