@@ -206,8 +206,29 @@ public static class Program
 		if (ui != null) under.Add(ui);
 	}
 
-	static Vector3 ScreenPoint(GameObject go) =>
-		go.transform is RectTransform ? go.transform.position : GameCamera.instance.CameraActive.WorldToScreenPoint(go.transform.position);
+	/// <summary>Where a finger touches the object: a UI object at its position, a map object at its screen
+	/// point or, where another object hides that point, at a point of its collider in sight.</summary>
+	static Vector3 ScreenPoint(GameObject go)
+	{
+		if (go.transform is RectTransform) return go.transform.position;
+		var camera = GameCamera.instance.CameraActive;
+		var point = camera.WorldToScreenPoint(go.transform.position);
+		var collider = go.GetComponentInChildren<Collider>();
+		if (collider == null || InSight(point, go)) return point;
+		var bounds = collider.bounds;
+		for (int i = 0; i < 125; i++)
+		{
+			var seen = camera.WorldToScreenPoint(bounds.min + Vector3.Scale(bounds.size, new Vector3(i % 5 + 0.5f, i / 5 % 5 + 0.5f, i / 25 + 0.5f) / 5f));
+			if (InSight(seen, go)) return seen;
+		}
+		return point;
+	}
+
+	static bool InSight(Vector3 point, GameObject go)
+	{
+		RaycastHit hit;
+		return Physics.Raycast(GameCamera.instance.CameraActive.ScreenPointToRay(point), out hit) && hit.transform.IsChildOf(go.transform);
+	}
 
 	/// <summary>"@X,Z": the screen point the map point (X, 0, Z) is seen at.</summary>
 	static Vector3 MapPoint(string text)
