@@ -37,7 +37,7 @@ public class BuildTests
 
 	/// <summary>Drags a shop item (1st or 2nd on the tab, behind the subcategory arrow when next)
 	/// onto the map point.</summary>
-	static void Buy(int tab, int item, string at, bool next = false)
+	internal static void Buy(int tab, int item, string at, bool next = false)
 	{
 		if (!Opened<ShopWindow>()) Do("click ShopButton/ButtonHolder/Button");
 		Wait(1);
@@ -391,27 +391,6 @@ public class BuildTests
 	}
 
 	[Fact]
-	public void IslandSurvivesRestart()
-	{
-		var folder = Boot.Game();
-		FirstSteps.Play();
-		Buy(1, 1, "@12,1");
-		Buy(2, 1, "@12,6");
-		int count = Player.Current.Entities.GetEntities().Count;
-
-		Boot.Restart(folder);
-		Assert.DoesNotContain("backdrop", Screen());   // no window, no backdrop
-		Assert.Equal(count, Player.Current.Entities.GetEntities().Count);
-		Assert.Contains(Player.Current.Entities.GetEntities(), e => e is EntityFarm && e.ViewGameObject.transform.position == new Vector3(12, 0, 6));
-
-		// The tent keeps its building and finishes it. (The save's clock is the device's, which
-		// game waits here do not move, so how much is left after loading varies.)
-		var tent = Player.Current.Entities.GetEntities<EntityBuilder>().Single();
-		for (int i = 0; i < 40 && !tent.IsComplete; i++) Wait(1);
-		Assert.True(tent.IsComplete);
-	}
-
-	[Fact]
 	public void OldSaveMigratedByEveryPack_ItsPalmSoldByTappingTheSeller()
 	{
 		var folder = Boot.Game();
@@ -435,5 +414,6 @@ public class BuildTests
 		Boot.Restart(folder);
 		Assert.Null(Find<EntityBase>("Palm"));
 		Assert.Equal(coins + 50, Count("coins"));
+		Assert.Equal(gems + 5, Count("gems"));   // the pack given once
 	}
 }

@@ -104,19 +104,6 @@ public class CoreTests
 	}
 
 	[Fact]
-	public void VersionChange_GivesTheUpdatePack_Once()
-	{
-		var folder = Boot.Game();
-		FirstSteps.Play();
-		int gems = Count("gems");
-		RestartWith(folder, data => data["ver"] = "0.9");
-		Assert.Equal(gems + 5, Count("gems"));
-
-		Boot.Restart(folder);
-		Assert.Equal(gems + 5, Count("gems"));
-	}
-
-	[Fact]
 	public void RemoteConfig_StaysOffOutsideAStoreInstall()
 	{
 		var folder = Boot.Game();

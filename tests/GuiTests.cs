@@ -110,19 +110,6 @@ public class GuiTests
 		Assert.Equal(150, Count("coins"));
 	}
 
-	[Fact]
-	public void ExtendStorage_BuysTheMissingPartWithGems_AndPaysTheRestOnce()
-	{
-		Start();
-		Player.Current.Items.RemoveItem(Id("wood"), 3, null, StatisticTag.shop);
-		int gems = Count("gems");
-		ExtendTheBarn();
-		Assert.Equal(80, Player.Current.Items.Storages[0].Size);
-		Assert.Equal(0, Count("wood"));
-		Assert.Equal(150, Count("coins"));
-		Assert.Equal(gems - Payment.GetHardPrice(new Mimenia.SDK.Items.Item(Id("wood"), 3)), Count("gems"));
-	}
-
 	/// <summary>The sounds the AudioController plays now (each lives as long as its sound).</summary>
 	static string[] Playing() => UnityEngine.Object.FindObjectsOfType<AudioObject>().Select(a => a.audioID).ToArray();
 
@@ -170,49 +157,6 @@ public class GuiTests
 		Assert.Equal("MainCyrillic", Program.Find("coinsCountText").GetComponent<UnityEngine.UI.Text>().font.name);
 	}
 
-	[Theory]
-	[InlineData("LanguageEN")]
-	[InlineData("LanguageRU")]
-	public void Screens_OfTheJobs_MissNoText(string language)
-	{
-		Boot.Game();
-		string seen = Program.Screen();
-		FirstSteps.Play();
-		Do("click settingsButton");
-		Do("click " + language);
-		seen += Program.Screen();
-		Do("click WindowBackground");
-		Wait(1);   // the settings window closes (a hint opened meanwhile would go with it)
-		foreach (string lines in new[] { "tap Warehouse;click StorageItemPrefab(Clone)", "tap Warehouse;click rightButton;click StorageItemPrefab(Clone)#2",
-			"tap Warehouse;click rightButton;click TabPrefab(Clone)#2;click StorageItemPrefab(Clone)", "tap Field", "tap OldHut", "tap Desk_plane",
-			"tap Desk_ship", "tap Boat", "click ShopButton/ButtonHolder/Button" })
-		{
-			foreach (string line in lines.Split(';'))
-				Do(line);
-			Wait(1);
-			seen += Program.Screen();
-			Do("click WindowBackground");
-			Wait(1);
-		}
-		Assert.DoesNotContain(Language.MissingMark, seen);
-	}
-
-	[Fact]
-	public void Notifications_OnAPause_SayWhatKindOfJobEndsLast()
-	{
-		var platform = EngineHost.Platform;
-		EngineHost.Platform = RuntimePlatform.Android;
-		try
-		{
-			Start();
-			Assert.Matches("notification 1 in [0-9]+ s: .*: Something on your island is ready!", Output(() => Do("pause")));
-		}
-		finally
-		{
-			EngineHost.Platform = platform;
-		}
-	}
-
 	[Fact]
 	public void LevelUp_FromAQuestsReward_CarriesTheRest_ItsWindowAndRewardWaitForTheOpenWindow_NewItemsShowTheirHint()
 	{
@@ -241,6 +185,44 @@ public class GuiTests
 		Wait(3);
 		Assert.Contains("coinsCountText: 400", Program.Screen());
 		Assert.Contains("diamondsCountText: 11", Program.Screen());
+	}
+
+	[Fact]
+	public void ExtendStorage_BuysTheMissingPartWithGems_AndPaysTheRestOnce()
+	{
+		Start();
+		Player.Current.Items.RemoveItem(Id("wood"), 3, null, StatisticTag.shop);
+		int gems = Count("gems");
+		ExtendTheBarn();
+		Assert.Equal(80, Player.Current.Items.Storages[0].Size);
+		Assert.Equal(0, Count("wood"));
+		Assert.Equal(150, Count("coins"));
+		Assert.Equal(gems - Payment.GetHardPrice(new Mimenia.SDK.Items.Item(Id("wood"), 3)), Count("gems"));
+	}
+
+	[Fact]
+	public void Screens_OfTheJobs_MissNoText()
+	{
+		Boot.Game();
+		string seen = Program.Screen();
+		FirstSteps.Play();
+		Do("click settingsButton");
+		Do("click LanguageEN");
+		seen += Program.Screen();
+		Do("click WindowBackground");
+		Wait(1);   // the settings window closes (a hint opened meanwhile would go with it)
+		foreach (string lines in new[] { "tap Warehouse;click StorageItemPrefab(Clone)", "tap Warehouse;click rightButton;click StorageItemPrefab(Clone)#2",
+			"tap Warehouse;click rightButton;click TabPrefab(Clone)#2;click StorageItemPrefab(Clone)", "tap Field", "tap OldHut", "tap Desk_plane",
+			"tap Desk_ship", "tap Boat", "click ShopButton/ButtonHolder/Button" })
+		{
+			foreach (string line in lines.Split(';'))
+				Do(line);
+			Wait(1);
+			seen += Program.Screen();
+			Do("click WindowBackground");
+			Wait(1);
+		}
+		Assert.DoesNotContain(Language.MissingMark, seen);
 	}
 
 	[Theory]

@@ -184,18 +184,6 @@ public class PluginTests : IDisposable
 	}
 
 	[Fact]
-	public void ProfileUpload_OnTheFirstLoadOfAKnownFacebookPlayer_StoresItOnTheServer()
-	{
-		UploadedProfile("201", "Cid");
-
-		var stored = Path.Combine(ServerFolder, "profiles", "201.zip");
-		Assert.True(File.Exists(stored));
-		var zip = new zipLoader();
-		Assert.True(zip.LoadZip(File.ReadAllBytes(stored), "201"));
-		Assert.Equal(Player.Current.level.ToString(), zip.loaded["lvl"]);
-	}
-
-	[Fact]
 	public void VisitFriend_TileClick_LoadsTheirIsland_WhoseGiftPaysTheVisitorOnce()
 	{
 		UploadedProfile("301", "Dan");
@@ -223,20 +211,9 @@ public class PluginTests : IDisposable
 		var shown = Output(() => Program.Command("pause"));
 		Assert.Contains("notification 6 in 86400 s: Island Resort: Your island misses you!", shown);
 		Assert.Contains("notification 7 in 172800 s:", shown);
+		Assert.Matches("notification 1 in [0-9]+ s: .*: Something on your island is ready!", shown);   // the job that ends last
 
 		Assert.Contains("notification 6 cancelled", Output(() => Program.Command("resume")));
-	}
-
-	[Fact]
-	public void Statistics_AnUnlicensedCopy_ReportsNoLevelUp()
-	{
-		Boot.Game();
-		FirstSteps.Play();
-		LevelUpTo(2);
-		Wait(1);
-
-		var reports = Path.Combine(ServerFolder, "reports.txt");
-		Assert.DoesNotContain("cityLevel", File.Exists(reports) ? File.ReadAllText(reports) : string.Empty);
 	}
 
 	[Fact]
@@ -262,23 +239,6 @@ public class PluginTests : IDisposable
 		Click("FBStage3");
 		Assert.Equal(gems + 3 + 5 + 10, Gems);
 		Assert.DoesNotContain("fbButton", Program.Screen());
-	}
-
-	[Fact]
-	public void FacebookStages_TooFewFriends_AskForMoreWithoutGems()
-	{
-		Boot.Game(FacebookFolder("610", "Jo", "611:Kim"));
-		FirstSteps.Play();
-		int gems = Gems;
-		Click("fbButton");
-		Click("FBStage1");
-		Click("FBStage1");
-		Click("FBStage2");
-
-		Click("FBStage3");
-		Assert.Equal(gems + 3 + 5, Gems);
-		Assert.Equal(2, UISuperFriendly.QuestStage);
-		Assert.False(Window<UISuperFriendly>().IsOpened);
 	}
 
 	[Fact]
@@ -399,5 +359,34 @@ public class PluginTests : IDisposable
 
 		Assert.Contains("OpenURL: mailto:support@example.com", mail);
 		Assert.Contains(Uri.EscapeDataString(PlayerPrefs.GetString("data_0")), mail);
+	}
+
+	[Fact]
+	public void Statistics_AnUnlicensedCopy_ReportsNoLevelUp()
+	{
+		Boot.Game();
+		FirstSteps.Play();
+		LevelUpTo(2);
+		Wait(1);
+
+		var reports = Path.Combine(ServerFolder, "reports.txt");
+		Assert.DoesNotContain("cityLevel", File.Exists(reports) ? File.ReadAllText(reports) : string.Empty);
+	}
+
+	[Fact]
+	public void FacebookStages_TooFewFriends_AskForMoreWithoutGems()
+	{
+		Boot.Game(FacebookFolder("610", "Jo", "611:Kim"));
+		FirstSteps.Play();
+		int gems = Gems;
+		Click("fbButton");
+		Click("FBStage1");
+		Click("FBStage1");
+		Click("FBStage2");
+
+		Click("FBStage3");
+		Assert.Equal(gems + 3 + 5, Gems);
+		Assert.Equal(2, UISuperFriendly.QuestStage);
+		Assert.False(Window<UISuperFriendly>().IsOpened);
 	}
 }

@@ -95,27 +95,6 @@ public class QuestTests
 	}
 
 	[Fact]
-	public void BoatOrders_SentUnfinished_ReturnsAfterThePenaltyForThoseLeft()
-	{
-		Boot.Game();
-		FirstSteps.Play();
-		QuestManagerBoat boat = P.BoatQuests;
-		Program.Command("tap Desk_ship");
-		foreach (QuestTask task in boat.ActiveQuests[0].tasks)
-			Give(task.itemID, task.itemCount);
-		Program.Command("click PortOrderItem(Clone)#1");
-
-		Program.Command("click sendButton");
-		Assert.True(GUIManager.Instance.GetWindow<UISkipBoat>().IsOpened);
-		Program.Command("click cancelButton");
-
-		Assert.False(Boat.instance.available);
-		// Two left unfinished: the second penalty.
-		Assert.InRange(boat.ReturnTime - Clocks.time, 1800 - 5, 1800);
-		Assert.Equal(3, boat.IncompleteQuestCount);
-	}
-
-	[Fact]
 	public void Achievement_GoalReached_RewardTakenFromItsWindow()
 	{
 		Boot.Game();
@@ -161,6 +140,52 @@ public class QuestTests
 		Assert.Contains("window ItemDropInterface", Program.Screen());
 		Assert.Equal(1, Count(Pearl));
 		Assert.False(Tutorials.IsPlaying("first_steps"));
+	}
+
+	[Fact]
+	public void QuestObjectives_APlaneOrderAndAShellTap_CompleteTheSecondQuest()
+	{
+		Boot.Game();
+		FirstSteps.Play();
+		Program.Command("click UIQuestNotification");
+		Give(Wheat, 2);
+		Program.Command("click QuestButton(Clone)");
+		Program.Command("click takeRewardButton");
+		Boot.Wait(2);
+		Program.Command("click UIQuestNotification");
+		QuestActionsOrder order = P.Quests.GetActive(QuestDatabase.Instance[2]);
+		Assert.All(order.Active.GetObjectives(), o => Assert.Equal(0, o.Progress));
+
+		Program.Command("tap Desk_plane");
+		Boot.Wait(2);
+		Program.Command("click sendButton");
+		Program.Command("click buyResourcesButton");
+		Boot.Wait(2);
+		Program.Command("tap BeachShell(Clone)");
+
+		Assert.All(order.Active.GetObjectives(), o => Assert.True(o.IsComplete));
+		Assert.Contains(order, P.Quests.GetRewardsPending());
+	}
+
+	[Fact]
+	public void BoatOrders_SentUnfinished_ReturnsAfterThePenaltyForThoseLeft()
+	{
+		Boot.Game();
+		FirstSteps.Play();
+		QuestManagerBoat boat = P.BoatQuests;
+		Program.Command("tap Desk_ship");
+		foreach (QuestTask task in boat.ActiveQuests[0].tasks)
+			Give(task.itemID, task.itemCount);
+		Program.Command("click PortOrderItem(Clone)#1");
+
+		Program.Command("click sendButton");
+		Assert.True(GUIManager.Instance.GetWindow<UISkipBoat>().IsOpened);
+		Program.Command("click cancelButton");
+
+		Assert.False(Boat.instance.available);
+		// Two left unfinished: the second penalty.
+		Assert.InRange(boat.ReturnTime - Clocks.time, 1800 - 5, 1800);
+		Assert.Equal(3, boat.IncompleteQuestCount);
 	}
 
 	[Fact]
@@ -222,30 +247,5 @@ public class QuestTests
 		Assert.Equal(gems - 2, Count(Gems));
 		Assert.Equal(2, P.BoardQuests.ActiveQuests.Count);
 		Assert.True(P.BoardQuests.ActiveQuests[0].time <= 0);
-	}
-
-	[Fact]
-	public void QuestObjectives_APlaneOrderAndAShellTap_CompleteTheSecondQuest()
-	{
-		Boot.Game();
-		FirstSteps.Play();
-		Program.Command("click UIQuestNotification");
-		Give(Wheat, 2);
-		Program.Command("click QuestButton(Clone)");
-		Program.Command("click takeRewardButton");
-		Boot.Wait(2);
-		Program.Command("click UIQuestNotification");
-		QuestActionsOrder order = P.Quests.GetActive(QuestDatabase.Instance[2]);
-		Assert.All(order.Active.GetObjectives(), o => Assert.Equal(0, o.Progress));
-
-		Program.Command("tap Desk_plane");
-		Boot.Wait(2);
-		Program.Command("click sendButton");
-		Program.Command("click buyResourcesButton");
-		Boot.Wait(2);
-		Program.Command("tap BeachShell(Clone)");
-
-		Assert.All(order.Active.GetObjectives(), o => Assert.True(o.IsComplete));
-		Assert.Contains(order, P.Quests.GetRewardsPending());
 	}
 }

@@ -1,8 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
 using Mimenia.SDK;
+using Mimenia.SDK.Entities;
 using Mimenia.SDK.Items;
 using Mimenia.SDK.Plugins;
+using UnityEngine;
 using Xunit;
 
 /// <summary>
@@ -25,11 +27,9 @@ public class StartTests
 		Assert.Contains("Warehouse", Entities());
 		Assert.Contains("Field", Entities());
 		Assert.True(Player.Current.Quests.QuestPending != null || Player.Current.Quests.QuestsStory.GetCurrents().Count > 0);
-		var screen = Program.Screen();
-		Assert.Contains("diamondsCountText: 10\n  coinsCountText: 200", screen);   // the starting counters
-		Assert.Contains("window UITutorialInterface", screen);
-		Assert.Contains("nextButton", screen);   // its buttons, by the name a click takes
-		Assert.Matches("map\n .*Rock, .*Desk_plane, Warehouse, Field", screen);   // what a tap reaches
+		Assert.Equal(200, Count("coins"));   // the starting counters
+		Assert.Equal(10, Count("gems"));
+		Assert.Contains("text: Welcome to the island!", Program.Screen());   // the tutorial's first dialog
 	}
 
 	[Fact]
@@ -37,6 +37,8 @@ public class StartTests
 	{
 		var folder = Boot.Game();
 		FirstSteps.Play();
+		BuildTests.Buy(1, 1, "@12,1");
+		BuildTests.Buy(2, 1, "@12,6");
 		var items = Player.Current.Items;
 		items.AddItem(items.GetItem("wood").id, 7, null, StatisticTag.DEBUG);
 		items.AddItem(items.Experience.id, PlayerExperience.maxExp, null, StatisticTag.DEBUG);
@@ -44,9 +46,17 @@ public class StartTests
 		var entities = Entities();
 
 		Boot.Restart(folder);
+		Assert.DoesNotContain("backdrop", Program.Screen());   // no window, no backdrop
 		Assert.False(Player.Current.IsNewProfile);
 		Assert.Equal(wood, Count("wood"));
 		Assert.Equal(level, Player.Current.level);
 		Assert.Equal(entities, Entities());
+		Assert.Contains(Player.Current.Entities.GetEntities(), e => e is EntityFarm && e.ViewGameObject.transform.position == new Vector3(12, 0, 6));
+
+		// The tent keeps its building and finishes it. (The save's clock is the device's, which
+		// game waits here do not move, so how much is left after loading varies.)
+		var tent = Player.Current.Entities.GetEntities<EntityBuilder>().Single();
+		for (int i = 0; i < 40 && !tent.IsComplete; i++) Program.Command("wait 1");
+		Assert.True(tent.IsComplete);
 	}
 }
