@@ -73,13 +73,26 @@ public class WorldTests
 
 	static int Reward(QuestInfo _order, int _item) => _order.rewards.Where(r => r.itemID == _item).Sum(r => r.itemCount);
 
+	/// <summary>Taps the customer as a player does while it walks about (on its way a tap passes it):
+	/// again a second later, once what the tap opened instead is closed, until its window opens.</summary>
+	static void TapCustomer()
+	{
+		Program.Command("tap Customer");
+		for (int s = 0; s < 60 && !IsOpen<UIShopInTouristZoneInterface>(); s++)
+		{
+			if (Program.Screen().Contains("\nbackdrop")) Program.Command("click WindowBackground");
+			Program.Command("wait 1");
+			Program.Command("tap Customer");
+		}
+	}
+
 	[Fact]
 	public void TheIslandsCustomerIsServedByDraggingGoodsAndPays()
 	{
 		Boot.Game();
 		FirstSteps.Play();
 		var order = Customer.Quest;
-		Program.Command("tap Customer");
+		TapCustomer();
 		Assert.True(IsOpen<UIShopInTouristZoneInterface>());
 		Program.Command("drag TaskItem(Clone) npcBorders");
 		Assert.True(IsOpen<UINeedResourcesInterface>());
@@ -89,7 +102,7 @@ public class WorldTests
 		Give(order);
 		int coins = Items.ItemCount(1);
 		Program.Command("click closeButton");
-		Program.Command("tap Customer");
+		TapCustomer();
 		Program.Command("drag TaskItem(Clone) npcBorders");
 		Assert.Null(Customer.Quest);
 		Assert.False(IsOpen<UIShopInTouristZoneInterface>());
@@ -393,14 +406,13 @@ public class WorldTests
 		FirstSteps.Play();
 		int size = CustomerSpawner.QuestPoolSize;
 		Assert.Equal(size - 1, CustomerSpawner.CurrentQuestPool);
-		Program.Command("tap Customer");
+		TapCustomer();
 		Program.Command("click cancelButton");
 		Assert.Null(Customer.Quest);
 		Program.Command("wait 16");
 		Assert.NotNull(Customer.Quest);
 		Assert.Equal(size - 2, CustomerSpawner.CurrentQuestPool);
-		for (int s = 0; s < 60 && !Customer.IsWaitingForQuest; s++) Program.Command("wait 1");   // it walks to its place
-		Program.Command("tap Customer");
+		TapCustomer();
 		Program.Command("click cancelButton");
 		Program.Command("wait 16");
 		Assert.Null(Customer.Quest);
