@@ -302,6 +302,7 @@ public class WorldTests
 		Assert.Contains("countText: +1", Program.Screen());   // the hint: the next level's bonus
 		Program.Command("click MobItem(Clone)");
 		Assert.Contains("titleText: Customer", Program.Screen());   // the character's hint
+		Assert.DoesNotContain(Language.MissingMark, Program.Screen());
 		Program.Command("click UIQuestHint");
 		Program.Command("click sendButton");
 		Assert.Equal(coins - 20, Items.ItemCount(1));
