@@ -97,7 +97,7 @@ public static class Program
 	/// the windows' backdrop shows, the tap lands on it there.</summary>
 	static void Tap(string target)
 	{
-		var point = target.StartsWith("@") ? MapPoint(target) : ScreenPoint(Find(target));
+		var point = PointOf(target);
 		if (Backdrop() != null)
 		{
 			Click(Backdrop(), point);
@@ -113,7 +113,7 @@ public static class Program
 	/// time, then lifted.</summary>
 	static void Hold(string target)
 	{
-		var point = target.StartsWith("@") ? MapPoint(target) : ScreenPoint(Find(target));
+		var point = PointOf(target);
 		Under(Backdrop());
 		try
 		{
@@ -229,6 +229,9 @@ public static class Program
 		RaycastHit hit;
 		return Physics.Raycast(GameCamera.instance.CameraActive.ScreenPointToRay(point), out hit) && hit.transform.IsChildOf(go.transform);
 	}
+
+	/// <summary>The screen point a finger touches for "@X,Z" (a map point) or a named object.</summary>
+	static Vector3 PointOf(string target) => target.StartsWith("@") ? MapPoint(target) : ScreenPoint(Find(target));
 
 	/// <summary>"@X,Z": the screen point the map point (X, 0, Z) is seen at.</summary>
 	static Vector3 MapPoint(string text)

@@ -10,7 +10,7 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		static int s_Width = 1280, s_Height = 720;
+		const int s_Width = 1280, s_Height = 720;
 
 		public static int width => s_Width;
 		public static int height => s_Height;
