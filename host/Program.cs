@@ -207,31 +207,33 @@ public static class Program
 	}
 
 	/// <summary>Where a finger touches the object: a UI object at its position, a map object at its screen
-	/// point or, where another object hides that point, at a point of its collider in sight.</summary>
-	static Vector3 ScreenPoint(GameObject go)
+	/// point or, where another object hides that point, at a point of its collider in sight. With own, an
+	/// object with a collider of its own is touched where that collider, not a child's, is hit.</summary>
+	static Vector3 ScreenPoint(GameObject go, bool own = false)
 	{
 		if (go.transform is RectTransform) return go.transform.position;
 		var camera = GameCamera.instance.CameraActive;
 		var point = camera.WorldToScreenPoint(go.transform.position);
-		var collider = go.GetComponentInChildren<Collider>();
-		if (collider == null || InSight(point, go)) return point;
+		var only = own ? go.GetComponent<Collider>() : null;
+		var collider = only != null ? only : go.GetComponentInChildren<Collider>();
+		if (collider == null || InSight(point, go, only)) return point;
 		var bounds = collider.bounds;
 		for (int i = 0; i < 125; i++)
 		{
 			var seen = camera.WorldToScreenPoint(bounds.min + Vector3.Scale(bounds.size, new Vector3(i % 5 + 0.5f, i / 5 % 5 + 0.5f, i / 25 + 0.5f) / 5f));
-			if (InSight(seen, go)) return seen;
+			if (InSight(seen, go, only)) return seen;
 		}
 		return point;
 	}
 
-	static bool InSight(Vector3 point, GameObject go)
+	static bool InSight(Vector3 point, GameObject go, Collider only)
 	{
 		RaycastHit hit;
-		return Physics.Raycast(GameCamera.instance.CameraActive.ScreenPointToRay(point), out hit) && hit.transform.IsChildOf(go.transform);
+		return Physics.Raycast(GameCamera.instance.CameraActive.ScreenPointToRay(point), out hit) && hit.transform.IsChildOf(go.transform) && (only == null || hit.collider == only);
 	}
 
 	/// <summary>The screen point a finger touches for "@X,Z" (a map point) or a named object.</summary>
-	static Vector3 PointOf(string target) => target.StartsWith("@") ? MapPoint(target) : ScreenPoint(Find(target));
+	static Vector3 PointOf(string target) => target.StartsWith("@") ? MapPoint(target) : ScreenPoint(Find(target), true);
 
 	/// <summary>"@X,Z": the screen point the map point (X, 0, Z) is seen at.</summary>
 	static Vector3 MapPoint(string text)

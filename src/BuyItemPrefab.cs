@@ -48,6 +48,7 @@ public class BuyItemPrefab : ItemPrefab
 
         if (!enoughItem)
         {
+            buyItemButton.onClick.RemoveListener(BuyItem);
             buyItemButton.onClick.AddListener(BuyItem);
             // myItem becomes the shortfall. For example, need 10 and have 4 means 6 is priced.
             // Later checks compare against this count.

@@ -133,6 +133,7 @@ public class UIShopInTouristZoneInterface : WindowBase
     IEnumerator InitTask(IList<QuestTask> tasks)
     {
         rewardItems.Clear();
+        taskItems.Clear();
         int i = 0;
         needs = new List<Item>();
         foreach (QuestTask task in tasks)

@@ -193,7 +193,7 @@ public class BuildTests
 		Boot.Game();
 		FirstSteps.Play();
 		Buy(3, 1, "@12,1");
-		Buy(3, 1, "@13,2", true);
+		Assert.DoesNotContain("Audio item with name ''", Boot.Output(() => { Buy(3, 1, "@13,2", true); Wait(10); }));   // the chicken's bubble has its sound
 		Assert.Equal(115, Count("coins"));
 		int wheat = Count("wheat");
 		Do("click closeButton");

@@ -68,8 +68,10 @@ public class CoreTests
 		var (folder, wood) = SavedWithABackup();
 
 		RestartWith(folder, data => data["it"] = "{\"st\":[1]}");
-		Program.Command("tap Warehouse");   // on the dialog's backdrop
+		Program.Command("tap @-12,8");   // on the dialog's backdrop, which stays under it
+		Program.Command("tap Warehouse");
 		Assert.Contains("Your progress could not be loaded.", Program.Screen());
+		Assert.Single(Program.Screen().Split('\n'), l => l.StartsWith("window "));
 		Assert.Contains("buttons: ButtonPrefab(Clone)#1, ButtonPrefab(Clone)#2", Program.Screen());
 		Program.Command("click ButtonPrefab(Clone)#2");   // "Repair"
 		Wait(1);

@@ -46,12 +46,20 @@ public class WorldTests
 		Boot.Game();
 		FirstSteps.Play();
 		var hut = Player.Current.Entities.GetEntities<EntityRepairable>().Single();
-		int wood = Items.ItemCount(9);
+		Items.RemoveItem(new Item(9, Items.ItemCount(9) - 2), null, StatisticTag.NONE);   // 2 of the 5 wood
+		int gems = Items.ItemCount(2);
 
-		Program.Command("tap OldHut");
+		// Its window opened three times: the short wood is bought once, for one gem.
+		for (int i = 0; i < 3; i++)
+		{
+			Program.Command("tap OldHut");
+			if (i < 2) Program.Command("click WindowBackground");
+		}
 		Assert.True(IsOpen<UIRepairableInterface>());
+		Program.Command("click buyItemButton");
+		Assert.Equal((gems - 1, 5), (Items.ItemCount(2), Items.ItemCount(9)));
 		Program.Command("click UIRepairableInterface/upgradeButton");
-		Assert.Equal(wood - 5, Items.ItemCount(9));
+		Assert.Equal(0, Items.ItemCount(9));
 		Assert.True(hut.IsRepairing);
 		Assert.NotNull(hut.ViewGameObject.GetComponentInChildren<TentGenerator>());
 
@@ -147,6 +155,12 @@ public class WorldTests
 		Assert.True(Vector3.Distance(stall.GetTargetPosition(), tourist.ViewObjectWorldPosition) < 1f);   // it walked there
 		var order = tourist.Quest;
 		Assert.Equal(stall.SellingItem.id, order.tasks.Single().itemID);
+		TapCustomer();   // a window of the customer's two goods, then the tourist's shows its one
+		Program.Command("click WindowBackground");
+		Program.Command("wait 1");
+		Program.Command("tap Tourist");
+		Assert.Contains("drags: TaskItem(Clone)\n", Program.Screen());
+		Program.Command("click WindowBackground");
 
 		int coins = Items.ItemCount(1), joy = Items.ItemCount(4);
 		Serve(tourist);
@@ -243,6 +257,8 @@ public class WorldTests
 		int gems = Items.ItemCount(2);
 		Program.Command("tap Desk_ship");
 		Assert.Matches(@"timeText: \d+:\d+\n  gemCount: \d+\n  buttons: NextOrderItem\(Clone\)", Program.Screen());   // time, price, the bonus coming
+		Program.Command("click NextOrderItem(Clone)");
+		Assert.DoesNotContain("#!#", Program.Screen());   // its hint
 		Program.Command("click extendButton");
 		Assert.True(Items.ItemCount(2) < gems);
 		for (int s = 0; s < 60 && !Boat.instance.available; s++) Program.Command("wait 1");
@@ -271,18 +287,18 @@ public class WorldTests
 		FirstSteps.Play();
 		CoreTests.RestartWith(folder, DayLater);
 		int gems = Items.ItemCount(2);
-		Program.Command("tap @-3,-2");   // the tree above the coins before its foot
+		Program.Command("tap MoneyTree");
 		Program.Command("wait 3");
 		Assert.Equal(gems + 10, Items.ItemCount(2));
 
 		int coins = Items.ItemCount(1);
-		Program.Command("tap @-3,-2");
+		Program.Command("tap MoneyTree");
 		Assert.True(IsOpen<UIDailyBonus>());
 		Program.Command("wait 3");
 		Assert.Contains("dayText: Day 2\n  countText: 35", Program.Screen());   // the days between prevButton and nextButton
 		Program.Command("drag machete MoneyTree");
 		Assert.Equal(coins + ClickerManager.Instance.DailyBonusFind(EntityDaily.Current.InARow).Coins, Items.ItemCount(1));
-		Program.Command("tap @-3,-2");
+		Program.Command("tap MoneyTree");
 		Assert.False(IsOpen<UIDailyBonus>());
 		Assert.True(EntityDaily.Current.IsCollected);
 	}

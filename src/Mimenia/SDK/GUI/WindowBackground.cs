@@ -44,7 +44,6 @@ namespace Mimenia.SDK.GUI
                 if (GUIManager.Instanse.AnyWindowsOpened(false, true))
                 {
                     GUIManager.Instanse.CloseAllWindows(false);
-                    Close();
                 }
                 // Hides a backdrop still showing after all windows are closed.
                 if (GUIElement<WindowBase>.Opened.Count == 0 && backImage.enabled)
