@@ -406,6 +406,15 @@ public class BuildTests
 		Assert.Null(Find<EntityBase>("Palm"));
 		Assert.Contains("Seller", Screen().Split("map\n")[1]);
 		Assert.NotEqual(new Vector3(0, 0, -6), Find<EntityBase>("Statue").ViewObjectWorldPosition);   // moved off the field
+		var map = Screen().Split("map\n")[1];
+		Assert.Contains("Field", map);
+		Assert.DoesNotContain("Field#", map);   // no view left where the packed field stood
+		Assert.DoesNotContain("Palm", map);
+		Tap("Field");   // out of its tent
+		Tap("Field");
+		Assert.Contains("window UISowingInterface", Screen());
+		Do("click WindowBackground");
+		Wait(1);
 
 		Tap("Seller");
 		Assert.Equal(coins + 50, Count("coins"));

@@ -95,6 +95,8 @@ namespace UnityEngine
 				if (m_Done) return;
 				if (!more) { m_Stack.Pop(); continue; }
 				object y = e.Current;
+				// Unity resumes coroutines in the order they last yielded (its delayed-call queue), not the order they started.
+				if (Running.Remove(this)) Running.Add(this);
 				m_Frame = Time.s_FrameCount;
 				switch (y)
 				{
