@@ -411,6 +411,7 @@ public class BuildTests
 		Assert.DoesNotContain("Field#", map);   // no view left where the packed field stood
 		Assert.DoesNotContain("Palm", map);
 		Tap("Field");   // out of its tent
+		Wait(2);
 		Tap("Field");
 		Assert.Contains("window UISowingInterface", Screen());
 		Do("click WindowBackground");

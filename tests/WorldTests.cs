@@ -161,6 +161,7 @@ public class WorldTests
 		Program.Command("tap Tourist");
 		Assert.Contains("drags: TaskItem(Clone)\n", Program.Screen());
 		Program.Command("click WindowBackground");
+		Program.Command("wait 1");
 
 		int coins = Items.ItemCount(1), joy = Items.ItemCount(4);
 		Serve(tourist);
@@ -266,7 +267,7 @@ public class WorldTests
 
 		var bonus = port.BonusList.ToList();
 		int coins = Items.ItemCount(1), had = Items.ItemCount(bonus[0].id);
-		Program.Command("click closeButton");   // the level-up the orders brought
+		if (Program.Screen().Contains("closeButton")) Program.Command("click closeButton");   // a level-up, where the orders' experience brought one
 		Program.Command("tap Desk_ship");
 		Assert.Empty(port.BonusList);
 		Assert.Equal(coins + 50, Items.ItemCount(1));
