@@ -404,9 +404,9 @@ public class BuildTests
 		Assert.True(Player.Current.Quests.QuestsStory.IsComplete(QuestDatabase.Instance[1]));   // the tutorial played
 		Assert.True(Player.Current.Entities.GetEntities<EntityBuilder>().Single().IsComplete);   // the field packed into its tent
 		Assert.Null(Find<EntityBase>("Palm"));
-		Assert.Contains("Seller", Screen().Split("map\n")[1]);
-		Assert.NotEqual(new Vector3(0, 0, -6), Find<EntityBase>("Statue").ViewObjectWorldPosition);   // moved off the field
 		var map = Screen().Split("map\n")[1];
+		Assert.Contains("Seller", map);
+		Assert.NotEqual(new Vector3(0, 0, -6), Find<EntityBase>("Statue").ViewObjectWorldPosition);   // moved off the field
 		Assert.Contains("Field", map);
 		Assert.DoesNotContain("Field#", map);   // no view left where the packed field stood
 		Assert.DoesNotContain("Palm", map);
