@@ -197,7 +197,8 @@ public class WorldTests
 		Assert.Equal(coins - (int)trader.GetBuyPrice(goods).Count, Items.ItemCount(1));
 		Assert.Equal(had[goods.id] + (int)goods.Count, Items.ItemCount(goods.id));
 
-		// Two wood chosen from the storage's materials for the first box, and the canoe sent.
+		// Two wood chosen from the storage's materials for the first box, three wheat from its goods
+		// for the second, each box showing its coins (90 % of the base price), and the canoe sent.
 		int wood = Items.ItemCount(9);
 		Program.Command("click ExportBox(Clone)#1");
 		Program.Command("click TabPrefab(Clone)#2");
@@ -205,13 +206,20 @@ public class WorldTests
 		Program.Command("click StorageItemPrefab(Clone)");
 		Program.Command("click upButton");
 		Program.Command("click sendOrder");
+		Program.Command("click ExportBox(Clone)#2");
+		Program.Command("wait 1");
+		Program.Command("click StorageItemPrefab(Clone)");
+		Program.Command("click upButton");
+		Program.Command("click upButton");
+		Program.Command("click sendOrder");
+		Assert.Contains("priceText: 7\n  itemCountText: x2\n  priceText: 8\n  itemCountText: x3", Program.Screen());
 		Program.Command("click sendOrder");
 		Assert.Equal(wood - 2, Items.ItemCount(9));
-		var reward = trader.Reward.Single();
+		Assert.Equal(2, trader.Reward.Count);
 		Assert.False(trader.IsAvailable);
 
 		// The canoe's own round (ten minutes docked, one away) brings it back before the sale's
-		// time is up: the rest is bought with gems, then its box pays the sale money.
+		// time is up: the rest is bought with gems, then each box pays the coins it showed.
 		Program.Command("wait 660");
 		int gems = Items.ItemCount(2);
 		Program.Command("tap Tuzeme");
@@ -221,7 +229,9 @@ public class WorldTests
 		coins = Items.ItemCount(1);
 		Program.Command("tap Tuzeme");
 		Program.Command("click ExportBox(Clone)#1");
-		Assert.Equal(coins + (int)reward.Count, Items.ItemCount(1));
+		Assert.Equal(coins + 7, Items.ItemCount(1));
+		Program.Command("click ExportBox(Clone)#2");
+		Assert.Equal(coins + 7 + 8, Items.ItemCount(1));
 		Assert.Empty(trader.Reward);
 	}
 
@@ -367,6 +377,7 @@ public class WorldTests
 		int gems = Items.ItemCount(2);
 		Program.Command("click Gift(Clone)#6");
 		Assert.True(IsOpen<UIHotelHint>());
+		Assert.DoesNotMatch(@"\bGift\b(?!\()", Program.Screen());   // no blank Gift button on the hint
 		Program.Command("click okButton");
 		Assert.Equal(QuestState.Complete, next.state);
 		Assert.Equal(gems - (int)cost.Count, Items.ItemCount(2));
