@@ -62,6 +62,11 @@ public class Airplane : Vehicle
         Player.OnLoaded -= OnLoad;
     }
 
+    void OnDestroy()
+    {
+        Destroy();
+    }
+
     void OnLoad(Player _player)
     {
         // Only the load at exactly the appear level triggers a placement; higher levels are left
