@@ -138,6 +138,13 @@ public class AncientManager : MonoBehaviour
         PlayerData.SerializationSubscribe<JsonObject>("ancientResearch", Serialize, Deserialize);
         EntityAncient.OnGlobalCollect += ReleaseMob;
     }
+
+    void OnDestroy()
+    {
+        Player.OnLoaded -= PlayerOnLoaded;
+        EntityAncient.OnGlobalCollect -= ReleaseMob;
+        EntityAncient.OnGlobalCollect -= StartWaitTimer;
+    }
     
     private void Deserialize(Player _player, JsonObject _data)
     {
@@ -182,8 +189,9 @@ public class AncientManager : MonoBehaviour
             return e.Mob.Equals(mob);
         });
 
-        // Find returns null for a mob with no settings, so reading .Level then throws.
-        return (r == null && Player.Current.level >= _explorerSettings.Find(delegate (ExplorerSettings m) { return m.Mob == mob; }).Level);
+        // A mob with no settings entry has no level requirement, as MobLevel gives it -1.
+        var s = _explorerSettings.Find(delegate (ExplorerSettings m) { return m.Mob == mob; });
+        return (r == null && (s == null || Player.Current.level >= s.Level));
     }
 
     /// <summary>
