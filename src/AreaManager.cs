@@ -172,7 +172,7 @@ public class AreaManager : MonoBehaviour
 		{
 			// A click elsewhere deselects; the hit object's parent is compared because tap
 			// colliders sit on child objects of the area.
-			if (screenPointObject == null || screenPointObject.transform.parent.gameObject != selectedArea.gameObject)
+			if (screenPointObject == null || screenPointObject.transform.parent == null || screenPointObject.transform.parent.gameObject != selectedArea.gameObject)
 			{
 				Deselect();
 			}
