@@ -43,6 +43,11 @@ public class Boat : Vehicle
         Player.OnLoaded += OnLoad;
     }
 
+    void OnDestroy()
+    {
+        Player.OnLoaded -= OnLoad;
+    }
+
     protected void OnLoad(Player player, bool first)
     {
         player.BoatQuests.OnGotReward += InitBoxes;
