@@ -8,6 +8,14 @@ using UnityEngine;
 public class BubbleGroup : MonoBehaviour {
 	public Bubble[] bubbles = new Bubble[0];
 
+	// A timed hide cancelled while the group was pushed down starts again when it is shown.
+	internal float pendingHide;
+
+	void OnEnable() {
+		if(pendingHide > 0)
+			Hide(pendingHide);
+	}
+
 	/// <summary>
 	/// Removes the group after _time seconds (at once for 0), showing the one below it again.
 	/// </summary>

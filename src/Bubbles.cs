@@ -265,7 +265,7 @@ public class Bubbles : MonoBehaviour {
 		DisableGroup(node);
 		
 		var newGroup = new GameObject("__unnamed").transform;
-		BubbleSetParent(newGroup, _root);
+		BubbleSetParent(newGroup, node);
 		newGroup.SetAsFirstSibling();
 		
 		var bubbleGroup = newGroup.gameObject.AddComponent<BubbleGroup>();
@@ -434,8 +434,9 @@ public class Bubbles : MonoBehaviour {
 
 
 	/// <summary>
-	/// Empty groups are left untouched. A timed hide runs on the shared instance, so it continues
-	/// even when the group's own object is inactive.
+	/// Empty groups are left untouched. A timed hide runs on an active group itself, so pushing the
+	/// group down cancels it and showing the group again starts it anew; otherwise it runs on the
+	/// shared instance.
 	/// </summary>
 	static void HideGroup(Transform _groupTransform, float _time = 0) {
 		if(_groupTransform == null || _groupTransform.childCount == 0)
@@ -448,8 +449,14 @@ public class Bubbles : MonoBehaviour {
 			// destroyed.
 			EnableGroup(_groupTransform.parent, index + 1);
 			DestroyImmediate(_groupTransform.gameObject);
-		} else
-			instance.StartCoroutine(DestroyGroupIn(_groupTransform, _time));
+		} else {
+			var bubbleGroup = _groupTransform.GetComponent<BubbleGroup>();
+			if(bubbleGroup != null && bubbleGroup.isActiveAndEnabled) {
+				bubbleGroup.pendingHide = _time;
+				bubbleGroup.StartCoroutine(DestroyGroupIn(_groupTransform, _time));
+			} else
+				instance.StartCoroutine(DestroyGroupIn(_groupTransform, _time));
+		}
 	}
 
 
