@@ -19,6 +19,7 @@ public class BuyItemPrefab : ItemPrefab
     protected Image okImage;
 
     private Item myItem;
+    private Item needItem;
     private GameObject myObject;
     private StatisticTag myTag;
     private int gemPrice;
@@ -36,7 +37,7 @@ public class BuyItemPrefab : ItemPrefab
     }
     private void CheckEnough()
     {
-        int needCount = (int)myItem.Count;
+        int needCount = (int)needItem.Count;
         int storageCount = Player.Current.Items.ItemCount(myItem.id);
         bool enoughItem = needCount <= storageCount;
 
@@ -51,7 +52,7 @@ public class BuyItemPrefab : ItemPrefab
             buyItemButton.onClick.RemoveListener(BuyItem);
             buyItemButton.onClick.AddListener(BuyItem);
             // myItem becomes the shortfall. For example, need 10 and have 4 means 6 is priced.
-            // Later checks compare against this count.
+            // Later checks compare against the full need kept in needItem.
             myItem = new Item(myItem.id, needCount - storageCount);
             gemPrice = Payment.GetHardPrice(myItem);
             price.text = gemPrice.ToString();
@@ -73,6 +74,7 @@ public class BuyItemPrefab : ItemPrefab
         refreshParent = refresh;
 
         myItem = item;
+        needItem = item;
 
         Init(item.id);
         CheckEnough();
