@@ -831,7 +831,9 @@ public class CBQuestManager : PlayerStored
 			else customOrder = null;
 
 			active.Clear();
+			queued.Clear();
 			__savegames.Clear();
+			timer = null;
 
 			var jIncmp = JSONHelper.Get(_data, "s", (JsonArray)null);
 			if (jIncmp != null)
