@@ -169,7 +169,9 @@ public class ClickerArea : MonoBehaviour, ISerializationCallbackReceiver
 
 		if (_onlyOne)
 		{
-			TrySpawn(info.FindAll(pi => pi.Group.GroupIndex.Equals(_index)).GetRandom());
+			List<ParsedInfo> matches = info.FindAll(pi => pi.Group.GroupIndex.Equals(_index));
+			if (matches.Count > 0)
+				TrySpawn(matches.GetRandom());
 			return;
 		}
 
@@ -188,6 +190,12 @@ public class ClickerArea : MonoBehaviour, ISerializationCallbackReceiver
 	private IEnumerator activeRoutine()
 	{
 		yield return new WaitForSeconds(Random.Range(.5f, 2f));
+
+		if (info.Count == 0)
+		{
+			activationRoutine = null;
+			yield break;
+		}
 
 		for (; ;)
 			for (int i = 0; i < info.Count; i++)
@@ -312,6 +320,9 @@ public class ClickerArea : MonoBehaviour, ISerializationCallbackReceiver
 		// When an item is given, only entries whose icon name contains the item's icon name are
 		// used. The first of them is spawned regardless of MaxCount, and null is returned when
 		// nothing matches.
+		if (info == null || objects == null)
+			return result;
+
 		List<ParsedInfo> cachedInfo = new List<ParsedInfo>(info);
 		if (item != null)
 		{
