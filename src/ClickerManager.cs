@@ -739,7 +739,9 @@ public class ClickerManager : MonoBehaviour, ISerializationCallbackReceiver
         if (spawners == null || spawners.Length == 0)
             return;
 
-        spawners.GetRandom().Activate(_group.Index, true);
+        var spawner = spawners.Where(t => t != null).ToList().GetRandom();
+        if (spawner != null)
+            spawner.Activate(_group.Index, true);
     }
 
     public void ActivateAuto(ClickerGroup _group, EntityClicker _exception = null)
@@ -884,13 +886,13 @@ public class ClickerManager : MonoBehaviour, ISerializationCallbackReceiver
             _groupLinks_values.Add(groups.IndexOf(kv.Value));
         }
 
-        _tempsLinksSaved = new List<TempLinkElem>(group2Areas.Count);
-        foreach (var kv in group2Areas)
+        _tempsLinksSaved = new List<TempLinkElem>(Group2Areas.Count);
+        foreach (var kv in Group2Areas)
         {
             var areas = new int[kv.Value.Length];
             for (int i = kv.Value.Length - 1; i >= 0; i--)
             {
-                areas[i] = kv.Value[i].Index;
+                areas[i] = kv.Value[i] != null ? kv.Value[i].Index : -1;
             }
             _tempsLinksSaved.Add(new TempLinkElem(kv.Key.Index, areas));
         }
