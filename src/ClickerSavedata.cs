@@ -91,6 +91,8 @@ public class ClickerSavedata : PlayerStored
 			{
 				_changed = true;
 				_info.FreeClick();
+				// A restore speed of 0 never moves the deadline; the loop stops once nothing is left to free.
+				if (_info.Clicks == 0) break;
 			}
 
 			if (!_changed) continue;
