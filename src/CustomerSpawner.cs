@@ -232,6 +232,11 @@ public class CustomerSpawner : MonoBehaviour
         OnQuestPoolChanged += StartCooldown;
     }
 
+    private void OnDestroy()
+    {
+        OnQuestPoolChanged -= StartCooldown;
+    }
+
     private void StartCooldown(int _i)
     {
         // No cooldown is needed when available orders plus busy slots already fill the pool.
