@@ -30,7 +30,7 @@ public class DropContainer : MonoBehaviour
             if (_type == DisplayType.Default && settings != null) {
                 switch (settings.DropEffect) {
                     case DisplayType.Default:
-                        _type = _isFirst ? settings.DropEffect : DisplayType.DoNotShow;
+                        _type = _isFirst ? DisplayType.Popup : DisplayType.DoNotShow;
                         break;
                     default:
                         _type = settings.DropEffect;
