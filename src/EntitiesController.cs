@@ -625,6 +625,7 @@ public class EntitiesController : PlayerStored
         }
         
         entities.Clear();
+        entitiesInStorage.Clear();
         removed.Clear();
         freeIDs.Clear();
         entitiesToStart.Clear();
