@@ -264,7 +264,7 @@ public class EntityAncient : Entities.EntityBase
                     return false;
                 }
 
-                if (_job.GetCurrentJob() == null && !CanResearch)
+                if (_job.GetCurrentJob() == null && _prevEntryData != null && !CanResearch)
                 {
                     EntityBase ent = Player.Entities.GetEntity(_prevEntryData);
                     SoaringText.instance.Init("research".Localize() + " " + ent.EntityData.name.Localize());
