@@ -46,7 +46,7 @@ public class EntityAviary : EntityYard, ITouristTarget
 
 	public override void UnitAdd(EntityAnimal _unit, bool _asNewUnit = true)
 	{
-		base.UnitAdd(_unit);
+		base.UnitAdd(_unit, _asNewUnit);
 
 		_unit.PassAllClicksToYard = true;
 
