@@ -45,7 +45,7 @@ public class EntityData : DatabaseEntry
 		EntityDatabase.CategorySettings catSettings = EntityDatabase.instance.categorySettings.Find(_c => _c.category == category);
 		if (IndividualBehaviour != null) return IndividualBehaviour;
         
-		Type output = catSettings.CustomBehaviour == null ? EntityDatabase.instance.DefaultBehaviour : catSettings.CustomBehaviour;
+		Type output = catSettings == null || catSettings.CustomBehaviour == null ? EntityDatabase.instance.DefaultBehaviour : catSettings.CustomBehaviour;
 		return output;
 	}
 
