@@ -210,7 +210,7 @@ public class EntityDatabase : Database
 
 		public static implicit operator EntityData(ProducerInfo _info)
 		{
-			return _info != null ? _info.List.First() : null;
+			return _info != null && _info.List.Count > 0 ? _info.List[0] : null;
 		}
 
 		public static implicit operator List<EntityData>(ProducerInfo _info)
