@@ -212,7 +212,9 @@ public class EntityAnimal : EntityBase
 	protected override GameObject ViewObjectInstantiate(EntityData _entity)
 	{
 		var gm = Instantiate(_entity.prefab);
-		unit = gm.GetComponent<YardUnit>() ?? gm.gameObject.AddComponent<YardUnit>();
+		unit = gm.GetComponent<YardUnit>();
+		if (unit == null)
+			unit = gm.gameObject.AddComponent<YardUnit>();
 		unit.InitManual();
 		return unit.gameObject;
 	}

@@ -263,7 +263,10 @@ public abstract class EntityNPC : EntityBase {
 		var tr = pool.Spawn( _entity.prefab.transform, Vector3.zero, Quaternion.identity );
 		// Pooled instances may lack a TownUnit, so one is added on demand and then initialised by
 		// hand.
-		unit = tr.GetComponent<TownUnit>() ?? tr.gameObject.AddComponent<TownUnit>();
+		unit = tr.GetComponent<TownUnit>();
+		if( unit == null ) {
+			unit = tr.gameObject.AddComponent<TownUnit>();
+		}
 		if( unit != null ) {
 			unit.InitManual();
 		}
