@@ -97,8 +97,8 @@ public class EntityTourist : EntityNPC
         {
             currentTarget.OnTaskChanged -= OnTaskChanged;
 
-            TargetConnections.Replace(currentTarget, this);
-            freeTargets.Add(currentTarget);
+            TargetConnections.Remove(currentTarget);
+            if (allTargets.Contains(currentTarget)) freeTargets.Add(currentTarget);
             currentTarget = null;
         }
     }
@@ -121,7 +121,7 @@ public class EntityTourist : EntityNPC
 
         if (oldTarget != null)
         {
-            freeTargets.Add(oldTarget);
+            if (allTargets.Contains(oldTarget)) freeTargets.Add(oldTarget);
             TargetConnections.Remove(oldTarget);
         }
 
