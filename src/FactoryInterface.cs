@@ -179,7 +179,7 @@ public class FactoryInterface : WindowBase, ITargetedWindow {
 	/// </summary>
 	private void ReciepeDragEnd(int _id)
 	{
-        if (Vector2.Distance(this.startPosition, Input.mousePosition) > 50)
+        if (startJob && Vector2.Distance(this.startPosition, Input.mousePosition) > 50)
         {
             OnRecieptEnter(currentItemId);
         }
@@ -195,6 +195,7 @@ public class FactoryInterface : WindowBase, ITargetedWindow {
     {
         startPosition = Input.mousePosition;
         currentItemId = itemId;
+        startJob = false;
         StartCoroutine(DragHandlerRoutine(itemId));
     }
     /// <summary>
@@ -207,6 +208,10 @@ public class FactoryInterface : WindowBase, ITargetedWindow {
         {
             if (taskPanel.nextSlot() != null)
                 taskPanel.nextSlot().Scale(Vector2.Distance(this.startPosition, Input.mousePosition) > 20);
+            startJob = false;
+            var find = GameCamera.instance.GetScreenPointObject();
+            if (find != null)
+                DragHandle(find, itemId);
             yield return null;
         }
     }
