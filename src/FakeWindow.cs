@@ -30,7 +30,8 @@ public class FakeWindow: MonoBehaviour
 	{
 		isClosing = false;
 		gameObject.SetActive(true);
-		animator.CrossFade("Show", 0);
+		if (animator != null)
+			animator.CrossFade("Show", 0);
 	}
 
 	public void Hide()
