@@ -314,10 +314,10 @@ public class FloatingGUI : MonoBehaviour
         var spawns = Spawns.ToArray();
         for (var i = spawns.Length - 1; i >= 0; i--)
         {
-            // Removes the whole pair, so this is a no-op for the keyed Dictionary.Remove.
-            if (spawns[i].Key == null)
+            // Removes the entry by its key.
+            if (spawns[i].Key is UnityEngine.Object && (UnityEngine.Object)spawns[i].Key == null)
             {
-                Spawns.Remove(spawns[i]);
+                Spawns.Remove(spawns[i].Key);
             }
         }
 
