@@ -85,8 +85,8 @@ public class GUIList : MonoBehaviour
 	GUIItem AddItemObject(bool gameObjActive = true)
 	{
 		var newObject = Instantiate(prefab);
-		// Rows are parented to this transform, not to grid.
-		newObject.SetParent(transform);
+		// Rows are parented to grid, or to this transform when grid is unset.
+		newObject.SetParent(grid != null ? grid : transform);
 		newObject.localScale = Vector3.one;
 		newObject.localPosition = Vector3.zero;
 		var item = newObject.gameObject.GetComponent<GUIItem>();
