@@ -146,7 +146,6 @@ public class HUD : MonoBehaviour
             // For coins, particles start at the coin counter and fly to the world position.
             var particles = SpawnResourceParticle(targetIndicator.target.position, itemData.icon);
 
-            var forTarget = PoolManager.Pools["particles"].Spawn(particlePrefab, targetIndicator.target.position, Quaternion.identity).GetComponent<AttractedParticles>();
 
             var count = particles.Set(
                     null,
