@@ -136,7 +136,9 @@ public class ItemDatabase : Database {
 	public List<ItemData> GetByTag( string _tag ) {
 		if( _tag == null ) return nullResult;
 		// A tag at position n in Tags becomes the mask 1 << n.
-		var mask = 1 << instance.Tags.IndexOf( _tag );
+		var index = instance.Tags.IndexOf( _tag );
+		if( index < 0 ) return nullResult;
+		var mask = 1 << index;
 		return GetByTag( mask );
 	}
 
