@@ -85,6 +85,7 @@ public class ItemTableController : MonoBehaviour
 	public float ActiveTimeout = 0f;
 
 	Coroutine TimeoutRoutine;
+	bool timeoutPending = false;
 
 	EntityProduction __activeDrop;
 	TableItem __itemActive;
@@ -158,11 +159,11 @@ public class ItemTableController : MonoBehaviour
 		// subscribing twice.
 		OnEnable();
 
+		UpdateTable(Data);
+
 		// A job already running when the table wakes starts at its current growth frame.
 		if (UseGrowthAnimation && Data.GetCurrentJob() != null)
 			BeginGrowth(Data, Data.GetCurrentJob());
-
-		UpdateTable(Data);
 	}
 
 	void Destroy()
@@ -194,6 +195,12 @@ public class ItemTableController : MonoBehaviour
 
 		isSubscribed = true;
 
+		if (timeoutPending)
+		{
+			timeoutPending = false;
+			TimeoutRoutine = StartCoroutine(Timeout());
+		}
+
 		Data.OnDropUpdate += UpdateTable;
 
 		// Handlers are hooked according to ActiveTimeout and UseGrowthAnimation. OnDisable unhooks
@@ -216,6 +223,13 @@ public class ItemTableController : MonoBehaviour
 			return;
 
 		isSubscribed = false;
+
+		if (TimeoutRoutine != null)
+		{
+			StopCoroutine(TimeoutRoutine);
+			TimeoutRoutine = null;
+			timeoutPending = true;
+		}
 
 		Data.OnDropUpdate -= UpdateTable;
 		if(ActiveTimeout>0) Data.OnTryClaim -= OnTryClaim;
