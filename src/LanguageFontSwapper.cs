@@ -68,13 +68,14 @@ public sealed class LanguageFontSwapper : LanguageReciever
 
         for (int i = possibleTargets.Length - 1 ; i >= 0 ; i--)
         {
+            RevertInfo[i].DoRevert();
             Text target = possibleTargets[i];
 
             for (int j = info.Swaps.Length - 1 ; j >= 0 ; j--)
             {
                 LanguageFontSwapperSettings.SwapTarget swap = info.Swaps[j];
-                // Only the first matching source font is swapped. A font that is already swapped
-                // matches only if it is itself listed as a source.
+                // Only the first matching source font is swapped. The original font is restored
+                // first, so matching is always against it.
                 if (swap.Source == target.font)
                 {
                     target.font = swap.Target;
