@@ -325,7 +325,8 @@ public abstract class ComponentBase< TSettings, TData > :
 
     public iComponentSettings DuplicateSettings( [ NotNull ] iComponentSettings _settings, [ NotNull ] DatabaseEntry _entry )
     {
-        return MakeSettings( _entry, _entry.Owner, _entry.GetCategoryKey() );
+        var result = ( TSettings )Instantiate( ( TSettings )_settings );
+        return InitSettings( result, _entry, _entry.Owner, _entry.id.ToString(), _entry.GetCategoryKey() );
     }
     
     public void RemoveSettings( iComponentSettings _settings )
