@@ -60,10 +60,9 @@ public class ComponentDataBase< TComponent, TSettings > : iComponentData, ISeria
     #region Utility
 
     /// <summary>
-    /// This field is static on the generic type, so it is cached once per TComponent/TSettings
-    /// pair. Subclasses that share the pair reuse the first subclass's requirement list.
+    /// The requirement lists, cached per concrete data type.
     /// </summary>
-    private static List<Type> RequiredComponents = null;
+    private static Dictionary<Type, List<Type>> RequirementsByType = new Dictionary<Type, List<Type>>();
 
     private List< Type > GetRequirements()
     {
@@ -87,12 +86,14 @@ public class ComponentDataBase< TComponent, TSettings > : iComponentData, ISeria
 
     private void ApplyComponents()
     {
-        if ( RequiredComponents == null )
+        List<Type> required;
+        if ( !RequirementsByType.TryGetValue( GetType(), out required ) )
         {
-            RequiredComponents = GetRequirements();
+            required = GetRequirements();
+            RequirementsByType[ GetType() ] = required;
         }
 
-        foreach ( Type type in RequiredComponents )
+        foreach ( Type type in required )
         {
             // Inactive children are searched too, so a component that is only disabled is not
             // added a second time.
