@@ -844,7 +844,7 @@ namespace Mimenia.SDK.Entities
 				var data = entity.GetData<ComponentJobQueueData>();
 				if (data != null && data.GotJob() == _mustHaveJob)
 				{
-					if (data.GetCurrentJob().ID == productId)
+					if (data.GetCurrentJob() == null || data.GetCurrentJob().ID == productId)
 					{
 						return entity;
 					}
