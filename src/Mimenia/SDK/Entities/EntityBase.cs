@@ -251,7 +251,7 @@ namespace Mimenia.SDK.Entities
 
 			if (_controller == null) _controller = Player.Active.Entities;
 
-			var temp = _controller.Transform.worldToLocalMatrix.MultiplyVector(_position);
+			var temp = _controller.Transform.InverseTransformPoint(_position);
 			entity.ViewObjectPosition = temp;
 
 			var l = _data.ComponentList();
@@ -581,7 +581,7 @@ namespace Mimenia.SDK.Entities
 		{
 			if (ViewObject == null) return;
 
-			ViewObjectPosition = ViewObject.Transform.position;
+			ViewObjectPosition = ViewObject.Transform.localPosition;
 			OnThisEntityVisibility.Execute(ViewObject, false);
 			OnEntityVisibility.Execute(ViewObject, false);
 			try
