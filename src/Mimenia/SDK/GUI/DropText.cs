@@ -38,6 +38,7 @@ namespace Mimenia.SDK.GUI
             if (go != null)
             {
                 dropText.text = text;
+                dropText.gameObject.SetActive(true);
                 anchorGameObject = go;
                 randomOffset =
                     new Vector3(UnityEngine.Random.Range(-RANDOM_OFFSET, RANDOM_OFFSET),
