@@ -69,6 +69,8 @@ namespace Mimenia.SDK.GUI
                         Overval();
                     else if (level != Player.Current.level)
                         newval = maxExpl;
+                    else
+                        newval = overval;
                 }
                 else if (overval > maxExpl)
                 {
@@ -150,7 +152,7 @@ namespace Mimenia.SDK.GUI
 
         private void UpdateSlider()
         {
-            if (myItem != null)
+            if (maxExpl > 0)
                 slider.value = (float)cCount / (float)maxExpl;
         }
     }
