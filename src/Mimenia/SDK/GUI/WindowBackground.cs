@@ -74,10 +74,13 @@ namespace Mimenia.SDK.GUI
             alphaTweener.onFinished = null;
             alphaTweener.PlayForward();
             // The backdrop is moved into the window's parent, one place before it, so it draws
-            // just underneath. If it was already earlier in that parent, removing it shifts the
-            // window's index and places it one step lower.
+            // just underneath. If it was already earlier in that parent, the target index allows
+            // for the shift caused by removing it.
             Instance.transform.SetParent(windowTransform.parent);
-            Instance.transform.SetSiblingIndex(windowTransform.GetSiblingIndex() - 1);
+            int targetIndex = windowTransform.GetSiblingIndex();
+            if (Instance.transform.GetSiblingIndex() < targetIndex)
+                targetIndex--;
+            Instance.transform.SetSiblingIndex(targetIndex);
         }
 
         public static void Show(bool show, WindowBase window)
