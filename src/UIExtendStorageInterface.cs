@@ -130,7 +130,7 @@ public class UIExtendStorageInterface : WindowBase
         // Captured in a local because TargetStorage is set to null in OnHide before the callback
         // runs.
         var stg = TargetStorage;
-        foreach (Item item in TargetStorage.UpgradePrice())
+        foreach (Item item in TargetStorage.UpgradePrice() ?? new List<Item>())
         {
             ((BuyItemPrefab) items.getElement(i, true)).Init(item,
                 //move to storage n the same state as it was

@@ -516,10 +516,15 @@ namespace Mimenia.SDK.Items
 								 DisplayType _type = DisplayType.Normal )
 		{
 			// All counts are checked before any removal so the batch is all or nothing; a null
-			// list passes the check and then throws in the loop.
+			// list passes the check and removes nothing.
 			if( !CanRemoveItems( _itemList ) )
 			{
 				return false;
+			}
+
+			if( _itemList == null )
+			{
+				return true;
 			}
 
 			foreach( Item item in _itemList )
