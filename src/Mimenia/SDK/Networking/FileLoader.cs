@@ -44,7 +44,7 @@ namespace Mimenia.SDK.Networking
 				if(file.type == pType && file.name == pName)
 					return file;
 			}
-			LoadedFile rFile = LoadedFile.Create(string.Empty, basePath, pType);
+			LoadedFile rFile = LoadedFile.Create(pName, basePath, pType);
 			files.Add(rFile);
 
 			changed = true;
@@ -183,6 +183,7 @@ namespace Mimenia.SDK.Networking
 			foreach (LoadedFile file in toDel) {
 				files.Remove(file);
 				UnityEngine.Object.Destroy(file);
+				changed = true;
 			}
 		}
 
