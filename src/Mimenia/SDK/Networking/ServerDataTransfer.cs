@@ -38,7 +38,7 @@ namespace Mimenia.SDK.Networking
 		public static bool isOnline
 		{
 			get {
-				 var r = Network.TestConnection(true);
+				 var r = Network.TestConnection(false);
 				return r != ConnectionTesterStatus.Error; }
 		}
 
