@@ -118,7 +118,7 @@ namespace Mimenia.SDK {
 		/// experience already exceeds the bar.
 		/// </summary>
 		public static int ExpNeedToLevel ( this Player _player ) {
-			if ( !PlayerExperience.instance.levels.IsInRange( _player.level - 1 ) ) {
+			if ( _player.level >= PlayerExperience.instance.levels.Length || !PlayerExperience.instance.levels.IsInRange( _player.level - 1 ) ) {
 				// Игрок уже на макс. уровне
 				return 0;
 			}
@@ -144,7 +144,7 @@ namespace Mimenia.SDK {
 
 		public static int LevelQuater ( this Player _player) {
 			//-- Значение уровня, достаточное для перехода на следующий уровень (max Exp)
-			int phase = PlayerExperience.instance.levels[_player.level - 1].experience >> 2;
+			int phase = PlayerExperience.instance.levels[_player.level == 0 ? 0 : _player.level - 1].experience >> 2;
 			//-- Количество целых четвертей уровня
 			phase = (int)_player.Items.Experience.Count / phase;
 			//-- Нормализация
