@@ -472,6 +472,7 @@ namespace Mimenia.SDK.Quests
             onQuestReject.Execute(quest);
             QuestConnections.SetDone(quest);
             ActiveQuests.Remove(quest);
+            onUpdate.Execute();
         }
 
         public PremadeQuest getPremadeById(int _complexID)
@@ -549,9 +550,8 @@ namespace Mimenia.SDK.Quests
 
         public virtual QuestInfo GenerateQuest(TaskData _genData, int _position = -1)
         {
-            // _genData is passed to GetPremade before the null check below, so a null _genData
-            // reaches the virtual GetPremade unguarded.
-            var questInfo = GetPremade(_genData);
+            // A null _genData skips GetPremade and is reported by the null check below.
+            var questInfo = _genData != null ? GetPremade(_genData) : null;
             if (questInfo == null)
             {
                 if (_genData == null)
