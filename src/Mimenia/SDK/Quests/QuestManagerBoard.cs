@@ -201,7 +201,7 @@ namespace Mimenia.SDK.Quests
                 foreach (Item item in pendingReward)
                 {
                     // Tools are shown as a drop, everything else normally.
-                    Player.Current.Items.AddItem(item, safe.gameObject, StatisticTag.TASK, ProcessMethod.NoCollect, item.Data.category == ItemCategory.Tool?DisplayType.Drop: DisplayType.Normal);
+                    Player.Current.Items.AddItem(item, safe != null ? safe.gameObject : null, StatisticTag.TASK, ProcessMethod.NoCollect, item.Data.category == ItemCategory.Tool?DisplayType.Drop: DisplayType.Normal);
                 }
                 pendingReward.Clear();
                 if (safe != null)
