@@ -26,7 +26,8 @@ namespace Mimenia.SDK
 			// A fresh install fetches from Firebase; an install with saves reuses the cached set
 			// so balance stays stable for that player.
 			if (!Player.HaveSaves) {
-                Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync().ContinueWith(
+                var fetchTask = Firebase.RemoteConfig.FirebaseRemoteConfig.FetchAsync();
+                StartCoroutine(RunWhenDone(fetchTask,
                     Task =>
                     {
                         if (Task.IsFaulted)
@@ -56,7 +57,7 @@ namespace Mimenia.SDK
                         // Item grants need a loaded player, so they wait for the load event rather
                         // than running here.
                         Player.OnAfterLoaded += OnAfterLoad;
-                    });
+                    }));
 			} else {
 				Load ();
 				ApplyParams ();
@@ -67,6 +68,13 @@ namespace Mimenia.SDK
 			// Unsubscribes first so the grant runs once per fetch.
 			Player.OnAfterLoaded -= OnAfterLoad;
 			ApplyParams (true);
+		}
+
+		private IEnumerator RunWhenDone(System.Threading.Tasks.Task task, System.Action<System.Threading.Tasks.Task> action)
+		{
+			while (!task.IsCompleted)
+				yield return null;
+			action (task);
 		}
 
 		void Load()
