@@ -190,23 +190,26 @@ public class Path : RoadBase
                 }
                 DeleteButton.gameObject.SetActive(true);
                 DeleteButton.transform.position = new Vector3(CurrentPoint.PointToWorld.x, 2f, CurrentPoint.PointToWorld.y);
-                // A new handler is added on every selection, so the bubble's onClick collects one
-                // handler per click.
-                DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += () =>
-                {
-                    UIConfirmAction.Instance.Open();
-                    UIConfirmAction.Instance.Init(() =>
-                    {
-                        StartCoroutine(Delete());
-                        DeleteButton.gameObject.SetActive(false);
-                    }, () =>
-                    {
-                        DeleteButton.gameObject.SetActive(false);
-                    }, DeleteRoadTag);
-                };
+                // The same handler is re-registered on every selection, so the bubble's onClick
+                // holds it only once.
+                DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick -= OnDeleteBubbleClick;
+                DeleteButton.bubbles[0].GetComponent<BubbleButton>().onClick += OnDeleteBubbleClick;
             }
         }
 	}
+
+    private void OnDeleteBubbleClick()
+    {
+        UIConfirmAction.Instance.Open();
+        UIConfirmAction.Instance.Init(() =>
+        {
+            StartCoroutine(Delete());
+            DeleteButton.gameObject.SetActive(false);
+        }, () =>
+        {
+            DeleteButton.gameObject.SetActive(false);
+        }, DeleteRoadTag);
+    }
 
     /// <summary>
     /// Routes CurrentPoint to the nearest existing path or road-adjacent cell with the A* seeker;
