@@ -187,6 +187,10 @@ namespace Mimenia.SDK.SocialPlatforms {
 		private static void GetMyInfo() {
 			FB.API("/me?fields=id,birthday,name,gender", HttpMethod.GET, (result) => 
 			{
+				if (!string.IsNullOrEmpty(result.Error)) {
+					Debug.LogError("<color=blue>FB:</color> Profile load error: " + result.Error);
+					return;
+				}
 				
 				var friendsJson = Json.decode<JsonObject>(result.RawResult);
 				
@@ -324,17 +328,22 @@ namespace Mimenia.SDK.SocialPlatforms {
 		/// </summary>
 		/// <param name="results">Results.</param>
 		private static void ShareResultCall(IResult results) {
-			// On a share error, asks for publish permission and then retries as a level-up post,
-			// whatever was shared first.
-			if (!string.IsNullOrEmpty(results.Error)) {
+			// On a share error, asks for publish permission (if not granted yet) and then retries as
+			// a level-up post, whatever was shared first.
+			if (!string.IsNullOrEmpty(results.Error) && !HasPublishPermission()) {
 				
 				List<string> permissions = new List<string>();
 				permissions.Add("publish_actions");
 				
 				FB.LogInWithPublishPermissions(permissions, (result) => {
-					if (!string.IsNullOrEmpty(result.RawResult))	FacebookPostLevelUp(Player.Current.level);
+					if (string.IsNullOrEmpty(result.Error) && !result.Cancelled && HasPublishPermission())	FacebookPostLevelUp(Player.Current.level);
 				});
 			}
+		}
+
+		private static bool HasPublishPermission() {
+			var token = AccessToken.CurrentAccessToken;
+			return token != null && token.Permissions != null && new List<string>(token.Permissions).Contains("publish_actions");
 		}
 		
 		public static string UnicodeToCharacter(string inStr) {
@@ -371,7 +380,7 @@ namespace Mimenia.SDK.SocialPlatforms {
 				else if (one.ContainsKey("uid"))
 					id = one["uid"].ToString();
 				else
-					id = data.ToString();
+					id = string.Empty;
 
 				if (id == string.Empty) continue;
 				
@@ -490,7 +499,7 @@ namespace Mimenia.SDK.SocialPlatforms {
 
 			// Pictures are saved as PNG under basePath, named by user id; a write failure is only
 			// logged.
-			if (www!= null && www.texture != null) {
+			if (www!= null && string.IsNullOrEmpty(www.error) && www.texture != null) {
 				try {
 					if (!System.IO.Directory.Exists(basePath))
 						System.IO.Directory.CreateDirectory(SocialManager.basePath);
