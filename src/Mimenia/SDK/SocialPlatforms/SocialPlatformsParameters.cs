@@ -19,7 +19,8 @@ namespace Mimenia.SDK.SocialPlatforms
 		public static string GetAchievementIdByKey(string achevementKey)
 		{
 			var achevementId = string.Empty;
-			achievementsDictionary.TryGetValue(achevementKey, out achevementId);
+			if (!achievementsDictionary.TryGetValue(achevementKey, out achevementId))
+				achevementId = string.Empty;
 			return achevementId;
 		}
 	}
