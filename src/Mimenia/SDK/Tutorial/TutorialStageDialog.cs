@@ -71,10 +71,10 @@ namespace Mimenia.SDK.Tutorial
                         // With DoNotWait no Continue callback is passed; the step completes now
                         // and the bubble stays until closed.
                         BubbleDialog    dialog  = BubbleDialog.Show(target, Root, Text, CloseOnAnyClick, !HideNextButton, 
-                            DoNotWait ? (Action)null : OnNext);
+                            DoNotWait || HideNextButton ? (Action)null : OnNext);
                         // Keeps the bubble's object unrestricted by the camera until End.
                         GameCamera.Allow(this, GameCamera.Restrictions.None, null, dialog.gameObject);
-                        if (DoNotWait)
+                        if (DoNotWait || HideNextButton)
                         {
                             Complete();
                         }
@@ -91,13 +91,13 @@ namespace Mimenia.SDK.Tutorial
             BubbleDialog.Hide(Root);
             UITutorialInterface.Show(
                 Text,
-                DoNotWait ? (Action)null : OnNext,
+                DoNotWait || HideNextButton ? (Action)null : OnNext,
                 position,
                 _forceButton: HideNextButton ? TriLogic.No : TriLogic.Yes,
                 mob:(UnityEngine.Object)target ?? SpeakerObject,
                 _closeOnAnyClick: CloseOnAnyClick);
             GameCamera.Allow(this, GameCamera.Restrictions.None, null, GUIManager.Instance.GetWindow<UITutorialInterface>().gameObject);
-            if (DoNotWait)
+            if (DoNotWait || HideNextButton)
             {
                 Complete();
             }
