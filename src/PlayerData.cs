@@ -106,7 +106,7 @@ public class PlayerData : PlayerStored {
 				return pd.currentData.Get( _key, default( T ) );
 			}
 			var serializator = CustomSerializers.ContainsKey( _key ) ? CustomSerializers[ _key ] : null;
-			return serializator != null ? serializator.Serialize( _player ).Cast<T>() : pd.currentData.Get( _key, default( T ) );
+			return serializator != null && serializator.Serialize != null ? serializator.Serialize( _player ).Cast<T>() : pd.currentData.Get( _key, default( T ) );
 		}
 		return default( T );
 	}
