@@ -109,6 +109,15 @@ public class PooledScrollPanel : MonoBehaviour
 					}
 				}
 				elements.RemoveAt(i);
+				contentHeight = elements.Count * elementHeight;
+				contentRectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, contentHeight);
+				for (int k = i; k < elements.Count; k++)
+				{
+					if (elements[k].Visual != null)
+					{
+						elements[k].Visual.transform.localPosition = new Vector3(0f, (-k + offset - 1f) * elementHeight, 0f);
+					}
+				}
 
 				// Forcing a full recheck, since indices have shifted and the cached range no
 				// longer matches.
@@ -193,6 +202,8 @@ public class PooledScrollPanel : MonoBehaviour
 			Push(i);
 		}
 		elements.Clear();
+		contentHeight = 0f;
+		contentRectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, contentHeight);
 		top = -1;
 		bottom = -1;
 	}
