@@ -25,6 +25,7 @@ public class QuestLogicAncientResearch : QuestLogic
         }
 
         _done = false;
+        EntityAncient.OnEntityResearched -= EntityAncientOnOnEntityResearched;
         EntityAncient.OnEntityResearched += EntityAncientOnOnEntityResearched;
     }
 
@@ -36,6 +37,11 @@ public class QuestLogicAncientResearch : QuestLogic
             _done = true;
             Complete();
         }
+    }
+
+    protected override void OnEnd()
+    {
+        EntityAncient.OnEntityResearched -= EntityAncientOnOnEntityResearched;
     }
 
     public override QuestActions.Objective GetObjectivesInfo()

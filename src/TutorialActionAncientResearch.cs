@@ -33,5 +33,10 @@ public class TutorialActionAncientResearch : TutorialAction
         EntityAncient.OnEntityResearched -= EntityAncientOnOnEntityResearched;
     }
 
+    protected override void End()
+    {
+        EntityAncient.OnEntityResearched -= EntityAncientOnOnEntityResearched;
+    }
+
     #endregion
 }
