@@ -13,8 +13,12 @@ public class ShopButton : MonoBehaviour {
 
     void Awake() {
         Instance = this;
-        // Subscribed here and never removed in the shown code.
+        // Subscribed here and removed in OnDestroy.
         Player.OnActiveChanged += Refresh;
+    }
+
+    void OnDestroy() {
+        Player.OnActiveChanged -= Refresh;
     }
 
     void Start() {
