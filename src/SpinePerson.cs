@@ -83,6 +83,11 @@ public class SpinePerson : MonoBehaviour
 		{
 			_tk2d_atlas = skeletonDataAsset.spriteCollection;
 		}
+		if (region == null)
+		{
+			Debug.LogError("Error: region attachment for slot '" + _slotName + "' not found!");
+			return null;
+		}
 		if (!_active)
 		{
 			// An all-zero offset array puts all four corners at the bone origin, so the quad has
@@ -133,6 +138,11 @@ public class SpinePerson : MonoBehaviour
 		if (_tk2d_atlas == null)
 		{
 			_tk2d_atlas = skeletonDataAsset.spriteCollection;
+		}
+		if (region == null)
+		{
+			Debug.LogError("Error: region attachment for bone '" + _boneName + "' not found!");
+			return null;
 		}
 		tk2dSpriteDefinition spriteDefinition = _tk2d_atlas.inst.GetSpriteDefinition(_spriteName);
 		if (spriteDefinition == null)
