@@ -48,7 +48,7 @@ public class StorageItem : ClickableItemPrefab {
     {
         MaximazeIcon();
         // In load mode a press selects the item. _myItem is null for entity cells.
-        if (UILoadGoods.Instance != null && UILoadGoods.Instance.isActiveAndEnabled)
+        if (_myItem != null && UILoadGoods.Instance != null && UILoadGoods.Instance.isActiveAndEnabled)
             UILoadGoods.Instance.SelectItem(_myItem.Data);
     }
 
