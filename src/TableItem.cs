@@ -94,9 +94,9 @@ public class TableItem : MonoBehaviour
 
 	void OnDisable()
 	{
-		// Checking GameCamera.instance avoids unsubscribing while the camera is already gone, such
+		// The event is static, so unsubscribe even when the camera is already gone, such
 		// as on scene teardown.
-		if (Application.isPlaying && GameCamera.instance != null)
+		if (Application.isPlaying)
 			GameCamera.OnClickEntity -= Entity;
 	}
 
