@@ -177,7 +177,7 @@ public class DropSettings : ISerializationCallbackReceiver {
 					// The roll picks which list to use, weighted by the two weight totals; the
 					// chosen list's own percent is then rolled.
 					var rand = Random.Range(0, DropChanceDefault.ChanceSum + _info.ChanceSum);
-					if(rand <= DropChanceDefault.ChanceSum) {
+					if(rand < DropChanceDefault.ChanceSum) {
 						return Random.value * 100 <= DropChanceDefault.Chance ? new[] { DropChanceDefault.GetRandomItem() } : null;
 					}
 					return Random.value * 100 <= chance ? new[] { _info.GetRandomItem() } : null;
@@ -385,7 +385,7 @@ public class ToolsDropper : MonoBehaviour {
     
 	[SerializeField, HideInInspector]
 	private ItemKeys[] item2Keys = new ItemKeys[0];
-	private bool subscribed;
+	private static bool subscribed;
 
 	[Serializable]
 	public class KeyInfo {
@@ -496,7 +496,7 @@ public class ToolsDropper : MonoBehaviour {
 		ClickerManager.OnClicked	 += (_group, _o, _go) =>{
 			// Clicker drops skip the storage check before adding.
 			Drop(Player.Current, instance.ClickerDrops, _group != null ? _group.Index.ToString() : "null", StatisticTag.GarbageCollector, _go, false, true);
-			Player.Current.Items.AddItem(Player.Current.Items.Experience.id, ClickerExperienceGain, _go, StatisticTag.GarbageCollector);
+			Player.Current.Items.AddItem(Player.Current.Items.Experience.id, instance.ClickerExperienceGain, _go, StatisticTag.GarbageCollector);
 			return true;
 		};
 
@@ -582,7 +582,7 @@ public class ToolsDropper : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// In play mode registers the singleton and subscribes once per component; in the editor
+	/// In play mode registers the singleton and subscribes only once; in the editor
 	/// rebuilds the settings and the item cache.
 	/// </summary>
 	void OnEnable() {
