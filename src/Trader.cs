@@ -706,20 +706,23 @@ public class Trader : MonoBehaviour
 			TargetObject.onReturn += OnReturn;
 		}
 
-		// Runs once on reaching exactly the unlock level; the handler is never removed.
-		Player.OnLevelUp += _player =>
-				{
-					if (_player.level == Level)
-					{
-						GenerateItems();
-						TryCall();
-					}
-				};
+		// Runs once on reaching exactly the unlock level; the handler is removed on destroy.
+		Player.OnLevelUp += OnPlayerLevelUp;
+	}
+
+	void OnPlayerLevelUp(Player _player)
+	{
+		if (_player.level == Level)
+		{
+			GenerateItems();
+			TryCall();
+		}
 	}
 
 	void OnDestroy()
 	{
 		Traders.Remove(this);
+		Player.OnLevelUp -= OnPlayerLevelUp;
 		if (!string.IsNullOrEmpty(SaveKey))
 		{
 			PlayerData.SerializationUnsubscribe(SaveKey);
