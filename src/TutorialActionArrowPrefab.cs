@@ -104,6 +104,8 @@ public class TutorialActionArrowPrefab : TutorialAction
     {
         if (Handles.TryGetValue(_root, out TutorialActionArrowPrefab handle))
         {
+            FloatingGUI.OnVisibility -= handle.CheckVisibility;
+            _root.OnStopEvent -= handle.OnRootStop;
             Clear(handle);
             Handles.Remove(_root);
         }
