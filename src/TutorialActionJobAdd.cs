@@ -34,7 +34,7 @@ public class TutorialActionJobAdd : TutorialAction
         // Sound is muted while jobs are added and finished in a burst, so their sounds are not
         // played all at once.
         SoundManager.ForceMute(true);
-        if(Job != null)
+        if(Job != null || InstantFinished)
         {
             foreach (var target in Owner.Targets)
             {
