@@ -54,14 +54,14 @@ public class TutorialActionMovePath : TutorialAction
                 return;
             }
         }
-        // When waiting, completion comes only from StopChecker; with no unit found, nothing ever
-        // completes.
-        if (!WaitForComplete) Complete();
+        // When waiting, completion comes from StopChecker; with no unit found, it completes at
+        // once.
+        if (!WaitForComplete || waitList.Count == 0) Complete();
     }
 
     private bool Move(GameObject _object)
     {
-        var unit = _object.GetComponentInChildren<Unit>();
+        var unit = _object != null ? _object.GetComponentInChildren<Unit>() : null;
         if (unit == null) return false;
         unit.OnStop += StopChecker;
         waitList.Add(unit);
