@@ -35,6 +35,8 @@ public class TutorialActionSetTargetDynamic : TutorialAction
 
         GameCamera.UpdateRestrictions();
 
+        DynamicTarget.OnEnabled -= CheckTargets;
+        DynamicTarget.OnDisabled -= ReCheckTargets;
         DynamicTarget.OnEnabled += CheckTargets;
         DynamicTarget.OnDisabled += ReCheckTargets;
 
