@@ -141,6 +141,7 @@ public class TutorialConditionBoardCheck : TutorialCondition
             board.OnQuestComplete -= Complete;
             board.OnCollect -= Complete;
             board.OnReady -= CheckGotReward;
+            board.OnReady -= Complete;
         }
     }
 
