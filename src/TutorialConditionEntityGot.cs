@@ -46,6 +46,20 @@ public class TutorialConditionEntityGot : TutorialCondition
 		if (!_isBuilt || _entityBase.EntityData != Entity) 
 			return;
 
+		List<EntityBase> _entities = Player.Current.Entities.GetEntities(Entity);
+		int _tmp = 0;
+
+		for (var i = _entities.Count - 1; i >= 0; i--)
+		{
+			if (!IncludeNotComplete & _entities[i] is EntityBuilder) 
+				continue;
+
+			++_tmp;
+		}
+
+		if (_tmp < Count)
+			return;
+
 		Complete();
 	}
 }
