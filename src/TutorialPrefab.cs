@@ -226,6 +226,7 @@ public class TutorialPrefab : TutorialBranch<TutorialStage>
             if (this.currentStage.IsComplete)
             {
                 this.stageIndex++;
+                this.paused = this.stageIndex < this.Stages.Count;
                 this.TryContinue();
             }
             else
