@@ -147,7 +147,7 @@ public class TutorialPrefabDoNPCQuest : TutorialAction
                 foreach (var _target in Owner.Targets)
                 {
                     var npc = _target as EntityNPC;
-                    if (npc != null && npc.IsWaitingForQuest)
+                    if (npc != null && npc.IsWaitingForQuest && (AddRequiredItems || npc.Quest.ready))
                     {
                         currentTarget = npc;
                         // Recursive switch; the return stops the loop after the first waiting NPC
