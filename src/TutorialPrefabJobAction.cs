@@ -264,7 +264,7 @@ public abstract class TutorialPrefabJobAction : TutorialPrefab, ISerializationCa
 
         if (!CheckConditions())
         {
-            Fail(!CheckFailed());
+            Fail(!DoNotCloseWindow || CheckFailed());
         }
 
         return true;
