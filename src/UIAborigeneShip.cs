@@ -218,7 +218,7 @@ public class UIAborigeneShip : WindowBase
 
     /// <summary>
     /// Reward coins take the first element positions, and export slots are only drawn from that
-    /// index on. Slots under that index are never checked or cleared here.
+    /// index on. Slots under that index are emptied here.
     /// </summary>
     private void Refresh()
     {
@@ -232,6 +232,10 @@ public class UIAborigeneShip : WindowBase
                 uI_AborigeneBox.ShowCoin(item);
                 num++;
             }
+        }
+        for (int i = 0; i < num && i < this.exportItemArray.Length; i++)
+        {
+            this.exportItemArray[i] = null;
         }
         for (int i = num; i < this.exportItemArray.Length; i++)
         {
