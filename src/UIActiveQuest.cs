@@ -33,6 +33,17 @@ public class UIActiveQuest : MonoBehaviour
         CBQuestManager.OnQuestBegin += OnQuestBegin;
     }
 
+    void OnDestroy()
+    {
+        Mimenia.SDK.Player.OnBeforeLoad -= Cleanup;
+        Mimenia.SDK.Player.OnAfterLoaded -= OnPlayerLoaded;
+        Mimenia.SDK.Player.OnActiveChanged -= OnPlayerChanged;
+        Mimenia.SDK.GUI.GUIManager.OnWindowOpened -= GUIManager_OnWindowOpened;
+        Mimenia.SDK.GUI.GUIManager.OnWindowClosed -= GUIManager_OnWindowClosed;
+
+        CBQuestManager.OnQuestBegin -= OnQuestBegin;
+    }
+
     void GUIManager_OnWindowClosed(Mimenia.SDK.GUI.WindowBase _obj = null)
     {
         if (questGuiList.gameObject.activeSelf)
@@ -67,7 +78,7 @@ public class UIActiveQuest : MonoBehaviour
         }
         else
         {
-            GUIManager_OnWindowOpened();
+            questGuiList.gameObject.SetActive(false);
         }
     }
 
