@@ -143,8 +143,11 @@ public class UIExtendStorageInterface : WindowBase
 
     public override void OnShow()
     {
-        storeName.text = Extensions.CapitalLocalize(TargetStorage.StorageName.Tag);
-        storeIcon.sprite = TargetStorage.StorageIcon;
+        if (TargetStorage != null)
+        {
+            storeName.text = Extensions.CapitalLocalize(TargetStorage.StorageName.Tag);
+            storeIcon.sprite = TargetStorage.StorageIcon;
+        }
         LoadItems();
     }
 
