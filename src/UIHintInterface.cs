@@ -35,7 +35,7 @@ public class UIHintInterface : WindowBase, IPointerClickHandler
         componentsItems.gameObject.SetActive(true);
         // The stock line is shown only when the item's producer is a factory; OnShow hides it
         // again for every other case.
-        bool countTextActive = EntityDatabase.instance.GetProducer(id).Category == EntityCategory.Factory;
+        bool countTextActive = EntityDatabase.instance.GetProducer(id) != null && EntityDatabase.instance.GetProducer(id).Category == EntityCategory.Factory;
         if (countTextActive)
         {
             currentCountText.transform.parent.gameObject.SetActive(true);
@@ -53,8 +53,9 @@ public class UIHintInterface : WindowBase, IPointerClickHandler
         // the name, then "x3".
         titleText.text = recipe != null && recipe.Item.Count > 1 ? ItemDatabase.instance[id].name.CapitalLocalize() + "\r\nx" + recipe.Item.Count : ItemDatabase.instance[id].name.CapitalLocalize();
         int i = 0;
-        foreach (var b in recipe.Components)
-            (componentsItems.getElement(i++, true) as ItemPrefab).Init(b);
+        if (recipe != null)
+            foreach (var b in recipe.Components)
+                (componentsItems.getElement(i++, true) as ItemPrefab).Init(b);
         // Runs last so the popup animates only after the title and parts are filled in.
         StartAnimation();
     }
