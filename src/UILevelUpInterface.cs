@@ -180,6 +180,7 @@ public class UILevelUpInterface : WindowBase {
     {
         ShareWithFriend();
         newItemPanel.Clear();
+        rewardItems.Clear();
         PlayerExperience.ShowItemEffects();
     }
 }
