@@ -312,13 +312,13 @@ public class UIOrdersInterface : WindowBase
         if (index < 0)
             index = CurrentOrder();
 
-        // Bails only when the index equals the current selection and is out of range.
-        if (index == selected && !questList.IsInRange(index))
+        // Bails when the index is out of range.
+        if (!questList.IsInRange(index))
         {
             return;
         }
 
-        // Throws if the list is empty, since CurrentOrder then returns 0.
+        // An empty list never reaches here, since index 0 is then out of range.
         if (questList[index].time > 0)
         {
             ShowTimer(index);
