@@ -282,13 +282,14 @@ public class UIProgressInterface : WindowBase, ITargetedWindow
     {
         var price = GamePricing.SpeedUpPrice(_jobs);
         if (
-            Player.Current.Items.RemoveItem(ItemDatabase.instance.bankCurrencyId, price, _jobs[0].Entity.ViewGameObject,
+            Player.Current.Items.RemoveItem(ItemDatabase.instance.bankCurrencyId, price, _jobs[0] != null ? _jobs[0].Entity.ViewGameObject : null,
                 StatisticTag.JobFinish))
         {
             var jobs = _jobs.ToArray();
             foreach (var current in jobs)
             {
-                current.DoCurrentJob();
+                if (current != null)
+                    current.DoCurrentJob();
             }
             return true;
         }
@@ -456,7 +457,7 @@ public class UIProgressInterface : WindowBase, ITargetedWindow
         var result = new EntityBase[jobsData.Length];
         for (var i = jobsData.Length - 1; i >= 0; i--)
         {
-            result[i] = jobsData[i].Entity;
+            result[i] = jobsData[i] != null ? jobsData[i].Entity : null;
         }
         return result;
     }
