@@ -275,6 +275,7 @@ public class UIQuestInterface : WindowBase
         takeRewardButton.image.material = allComplete ? null : Materials.Get(MaterialType.Grayscale);
         takeRewardButton.interactable = allComplete;
         takeRewardButton.image.raycastTarget = allComplete;
+        takeRewardButton.onClick.RemoveAllListeners();
         if (allComplete)
         {
             takeRewardButton.onClick.AddListener(() =>
