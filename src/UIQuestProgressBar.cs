@@ -43,6 +43,7 @@ public class UIQuestProgressBar : MonoBehaviour
 
         if (questInfo == null)
         {
+            StopAllCoroutines();
             return;
         }
 
