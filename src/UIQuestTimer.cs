@@ -21,6 +21,7 @@ public class UIQuestTimer : MonoBehaviour
 	public void Init()
 	{
 		SetProgress(Player.Current.BoatQuests.ReturnTime);
+		StartCoroutine(UpdateProgress());
 
         // Price comes from the seconds still left, not from the absolute return time.
         if (gemCount != null)
