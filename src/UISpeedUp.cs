@@ -94,6 +94,12 @@ public class UISpeedUpButton : MonoBehaviour{
         TargetWindows = GetComponentsInParent<Mimenia.SDK.GUI.WindowBase>(true);
     }
 
+    void OnEnable()
+    {
+        Visible.Add(this);
+        OnShow.Execute();
+    }
+
     void OnDisable()
     {
         Visible.Remove(this);
