@@ -249,6 +249,7 @@ public class UIStorageInterface : WindowBase
         items.Clear();
         List<Item> filteredItems = new List<Item>();
 
+        if (currentCategory != null)
         foreach (var item in TargetStorage.GetItems())
         {
             bool add = false;
@@ -377,7 +378,12 @@ public class UIStorageInterface : WindowBase
     public void ShowFillAnimation(int _from, int _to)
     {
         if (_from == _to)
+        {
+            if (animRoutine != null)
+                StopCoroutine(animRoutine);
+            animRoutine = null;
             return;
+        }
         // Duration is 0.2 s per unit changed, capped at 2 s; for example, 4 units give 0.8 s.
         this.StartCoroutine(FillAnimationRoutine(_from, _to, Mathf.Min(Mathf.Abs(_to - _from) * 0.2f, 2)), ref animRoutine);
     }
