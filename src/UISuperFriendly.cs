@@ -29,6 +29,7 @@ public class UISuperFriendly : WindowBase
 
     protected override void Awake()
     {
+        base.Awake();
         instance = this;
         // Unsubscribes first so the key is not subscribed twice when Awake runs again.
         PlayerData.SerializationUnsubscribe("fbquest");
