@@ -81,9 +81,10 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
 		{
 			yield return null;
 			yield return null;
-			Close(true);
-			OnNext.Execute();
+			Action next = OnNext;
 			OnNext = null;
+			Close(true);
+			next.Execute();
 			CloseRoutine = null;
 				
 		}
@@ -121,10 +122,11 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
 		void NextStep ()
 		{
 			Close();
-			// OnNext is cleared right after it runs, so each callback runs at most once even
+			// OnNext is cleared just before it runs, so each callback runs at most once even
 			// though OnHide also calls it.
-			OnNext.Execute();
+			Action next = OnNext;
 			OnNext = null;
+			next.Execute();
 		}
 
 		protected override void Awake ()
@@ -192,8 +194,9 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
   			        speakerMob.StateChange(prevState);
             }
 			GameCamera.OnClick -= OnClick;
-			OnNext.Execute();
+			Action next = OnNext;
 			OnNext = null;
+			next.Execute();
 			onTutorialClose.Execute(this);
 		}
 
@@ -318,6 +321,7 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
 		void AttachTail (Transform _target)
 		{
 			Extensions.StopCoroutine(this, ref tailRoutine);
+			tail.gameObject.SetActive(true);
 			// AttachTail must run before SetPosition in Show, because the layout reads
 			// IsTargetingUI.
 			IsTargetingUI = (_target == null);
@@ -371,7 +375,7 @@ public class UITutorialInterface : WindowBase, IPointerClickHandler
                 delta = Time.deltaTime;
 			}
 			// When the target is destroyed, the tail is hidden after one more frame. A later
-			// AttachTail(null) only resets its position and size and does not show it again.
+			// AttachTail shows it again.
 			yield return null;
 			tail.gameObject.SetActive(false);
 		}
