@@ -249,10 +249,11 @@ public class UiActiveQuestButton : GUIItem
     void Complete()
     {
         ShowDone();
+        bool hiddenQuest = IsHiddenQuest();
         QuestActionsOrder = null;
         isClickable = false;
         gameObject.SetActive(true);
-        if (IsHiddenQuest() || !HideAnim())
+        if (hiddenQuest || !HideAnim())
             DisableObject();
     }
 
