@@ -310,6 +310,7 @@ public class Unit : MonoBehaviour
     {
         if (_path.count == 0)
         {
+            yield return null;
             StopWalking();
             yield break;
         }
@@ -321,9 +322,9 @@ public class Unit : MonoBehaviour
 
         float speed = GetSpeed();
         float length = 0f;
-        // Sums segments 1 through count-2 only, so the last segment is left out of the length.
-        // With two nodes the length and so the time are zero, and timestep becomes infinite.
-        for (int id = 1; id < _path.count - 1; id++)
+        // Sums every segment between neighbouring nodes, the last one included.
+        // With two nodes the length is the single segment between them.
+        for (int id = 1; id < _path.count; id++)
         {
             length += Vector3.Distance(_path[id], _path[id - 1]);
         }
@@ -351,7 +352,7 @@ public class Unit : MonoBehaviour
 
             // Airborne points pass speed 0, so MoveStep only turns and notifies; the lerp above
             // does the moving.
-            MoveStep(Trans, Trans.InverseTransformPoint(pnt), grounded ? speed : 0f);
+            MoveStep(Trans, Trans.parent != null ? Trans.parent.InverseTransformPoint(pnt) : pnt, grounded ? speed : 0f);
             // Airborne parts advance twice as fast along the curve.
             pos += Time.deltaTime * timestep * (grounded ? 1f : 2f);
             yield return null;
@@ -363,6 +364,7 @@ public class Unit : MonoBehaviour
     {
         if (_path.Length == 0)
         {
+            yield return null;
             StopWalking();
             yield break;
         }
