@@ -175,7 +175,8 @@ public abstract class UnitAppearance : MonoBehaviour
         }
         var state = animator.GetCurrentAnimatorStateInfo(0);
         // Seconds left in the current loop, e.g. length 2 at normalized 0.25 leaves 1.5.
-        return state.length*(1f - state.normalizedTime);
+        var t = state.loop ? Mathf.Repeat(state.normalizedTime, 1f) : Mathf.Min(state.normalizedTime, 1f);
+        return state.length*(1f - t);
     }
 
     private float _speed;

@@ -68,6 +68,8 @@ namespace UnityEngine
 		public int shortNameHash { get { return m_Name; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
+		// A state plays once and stays at its end (see Animator.Update).
+		public bool loop { get { return false; } }
 	}
 
 	public class Animator : Behaviour
