@@ -33,7 +33,11 @@ public class UnitAppearance2DPuppetMecanim : UnitAppearance
 
     public override void OnStop()
     {
-        // Throws with an empty idle list, as Random.Range(0, 0) gives index 0.
+        // An empty idle list does nothing, as Random.Range(0, 0) gives index 0.
+        if (idleAnimationStates.Count == 0)
+        {
+            return;
+        }
         TriggerState(customStateToHash[idleAnimationStates[Random.Range(0, idleAnimationStates.Count)]]);
     }
 

@@ -36,8 +36,8 @@ public class UnitAppearance2DSpine : UnitAppearance
 
     public override void OnStop()
     {
-        // Needs at least one idle name, or the index is out of range.
-        if (skeleton != null)
+        // An empty idle list does nothing, as Random.Range(0, 0) gives index 0.
+        if (skeleton != null && idleAnimationStates.Count > 0)
             skeleton.AnimationName = idleAnimationStates[Random.Range(0, idleAnimationStates.Count)];
 
     }
