@@ -46,6 +46,11 @@ public class Tuzeme : Vehicle
         Player.OnLoaded += OnLoad;
     }
 
+    void OnDestroy()
+    {
+        Player.OnLoaded -= OnLoad;
+    }
+
     /// <summary>
     /// Parameter is ignored; no return callback is registered here.
     /// </summary>
@@ -61,6 +66,7 @@ public class Tuzeme : Vehicle
         // Only summons while away; onReturnOnce is removed after the next return.
         if (available || !unlocked) return;
 
+        this.onReturn -= onReturnOnce;
         onReturnOnce = onReturn;
         if (onReturnOnce != null)
             this.onReturn += onReturnOnce;
@@ -87,8 +93,8 @@ public class Tuzeme : Vehicle
 
         float distance = 0;
 
-        // Sums segments but skips the last one, so the final leg is not counted in travel time.
-        for (int i = 1; i < currentPath.Length - 1; i++)
+        // Every segment counts toward the length used for travel time.
+        for (int i = 1; i < currentPath.Length; i++)
             distance += Vector3.Distance(currentPath[i].position, currentPath[i - 1].position);
 
         // Time is distance divided by speed, e.g. 10 units at 0.5 speed takes 20 seconds.

@@ -79,6 +79,7 @@ public class Vehicle : MonoBehaviour
 
         OnVehicleSent.Execute(this);
 
+        this.onReturn -= onReturnOnce;
         onReturnOnce = onReturn;
         if (onReturnOnce != null)
             this.onReturn += onReturnOnce;
@@ -94,6 +95,7 @@ public class Vehicle : MonoBehaviour
     {
         if (available || !unlocked) return;
 
+        this.onReturn -= onReturnOnce;
         onReturnOnce = onReturn;
         if (onReturnOnce != null)
             this.onReturn += onReturnOnce;
@@ -188,8 +190,8 @@ public class Vehicle : MonoBehaviour
 
         float length = 0;
 
-        // Last segment is excluded from the length used for travel time.
-        for (int i = 1; i < path.Length - 1; i++)
+        // Every segment counts toward the length used for travel time.
+        for (int i = 1; i < path.Length; i++)
         {
             length += Vector3.Distance(path[i].position, path[i - 1].position);
         }
