@@ -10,7 +10,7 @@ public class ZoneBorderFence : ZoneBorderElement
     {
         // Back sides (BackLeft, BackRight) get the back sprite; FrontRight and FrontLeft get the
         // front one, relying on the enum order.
-        Renderer.sprite = _side < Side.FrontLeft ? FenceBack : FenceFront;
+        Renderer.sprite = _side < Side.FrontRight ? FenceBack : FenceFront;
         // Even sides (BackLeft, FrontRight) run along one axis, odd sides along the other, so the
         // piece is turned 180 or 90 degrees.
         Trans.localRotation = (int)_side % 2 == 0 ? Quaternion.Euler(0, 180, 0) : Quaternion.Euler(0, 90, 0);
