@@ -243,7 +243,7 @@ public class ZooRewards : PlayerStored {
                 Bubbles.ShowCustom(TargetObject.BubbleNode, "rew", Bubbles.BShiningIcon(GiftIcon, () => Mimenia.SDK.GUI.GUIManager.Instanse.OpenWindow<UIHotelInterface>()));
                 if (!notificationTweener)
                     SetupNotificationTweener();
-                notificationTweener.PlayForward();
+                if (notificationTweener) notificationTweener.PlayForward();
             }
         }
     }
