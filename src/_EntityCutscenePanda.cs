@@ -54,7 +54,8 @@ public class _EntityCutscenePanda : EntityBase
         GameObject r = UnityEngine.Object.Instantiate(_entity.prefab);
 
         // Reuses the prefab's Unit or adds one, then starts it by hand.
-        unit = r.GetComponent<Unit>() ?? r.AddComponent<Unit>();
+        unit = r.GetComponent<Unit>();
+        if (unit == null) unit = r.AddComponent<Unit>();
         unit.InitManual();
 
         return unit.gameObject;
