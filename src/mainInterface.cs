@@ -21,8 +21,8 @@ public class mainInterface : MonoBehaviour {
 
     void Awake()
     {
-        // Only the first instance registers itself and wires buttons; later copies remove this
-        // component, leaving their GameObject in place.
+        // Only the first instance registers itself and wires buttons; later copies destroy
+        // their whole GameObject.
         if(instance == null)
         {
             instance = this;
@@ -38,7 +38,7 @@ public class mainInterface : MonoBehaviour {
         plusDiamondsButton.onClick.AddListener(PlusDiamondsShow);
 
         }
-        else Destroy(this);
+        else Destroy(gameObject);
     }
 
 
