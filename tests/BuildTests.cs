@@ -86,6 +86,14 @@ public class BuildTests
 		Tap("Bakery");
 		Assert.Contains("titleText: Bakery", Screen());
 
+		// Dropped on bare ground the recipe queues nothing and asks for nothing.
+		int coins = Count("coins");
+		Do("drag RecipeItem(Clone) @-8,-4");
+		Assert.False(Opened<UINeedResourcesInterface>());
+		Assert.False(Jobs("Bakery").GotJob());
+		Assert.Equal(coins, Count("coins"));
+		Assert.Equal(10, Count("wheat"));
+
 		// No egg yet: the missing one is offered for a gem first.
 		Do("drag RecipeItem(Clone) Bakery");
 		Assert.Contains("window UINeedResourcesInterface", Screen());
