@@ -242,6 +242,10 @@ public class WorldTests
 		FirstSteps.Play();
 		Program.Command("wait 30");
 		Assert.True(Airplane.instance.available);
+		// An area's window open, a tap on the plane (an object at the map's root) closes it and deselects the area.
+		Program.Command("tap area_beach");
+		Assert.DoesNotContain("NullReferenceException", Boot.Output(() => Program.Command("tap Airplane")));
+		Assert.False(IsOpen<UIExtendAreaInterface>());
 		Program.Command("tap Airplane");
 		Assert.True(IsOpen<UIOrdersInterface>());
 	}
@@ -426,6 +430,16 @@ public class WorldTests
 			Assert.Equal(gems - Payment.GetHardPrice(new Item(1, 300 - coins)), Items.ItemCount(2));
 		}
 		else Assert.Equal((coins, gems), (Items.ItemCount(1), Items.ItemCount(2)));
+	}
+
+	[Fact]
+	public void TheAreaWindowsRowBuysTheShortCoinsAndShowsTheFullNeed()
+	{
+		Boot.Game();
+		FirstSteps.Play();
+		Program.Command("tap area_beach");
+		Program.Command("click buyItemButton");
+		Assert.Contains("countText: 300/300", Program.Screen());   // the full need, not the 100 bought
 	}
 
 	[Fact]
