@@ -230,7 +230,19 @@ public class WorldTests
 		Program.Command("tap Tuzeme");
 		Program.Command("click ExportBox(Clone)#1");
 		Assert.Equal(coins + 7, Items.ItemCount(1));
-		Program.Command("click ExportBox(Clone)#2");
+
+		// Two wood loaded into the emptied box: the coin left slides back over it, and the order
+		// sent while it shows takes no wood; that coin, now the first box, still pays.
+		wood = Items.ItemCount(9);
+		Program.Command("click ExportBox(Clone)#1");
+		Program.Command("click TabPrefab(Clone)#2");
+		Program.Command("wait 1");
+		Program.Command("click StorageItemPrefab(Clone)");
+		Program.Command("click upButton");
+		Program.Command("click sendOrder");
+		Program.Command("click sendOrder");
+		Assert.Equal(wood, Items.ItemCount(9));
+		Program.Command("click ExportBox(Clone)#1");
 		Assert.Equal(coins + 7 + 8, Items.ItemCount(1));
 		Assert.Empty(trader.Reward);
 	}
@@ -271,7 +283,10 @@ public class WorldTests
 
 		int gems = Items.ItemCount(2);
 		Program.Command("tap Desk_ship");
-		Assert.Matches(@"timeText: \d+:\d+\n  gemCount: \d+\n  buttons: NextOrderItem\(Clone\)", Program.Screen());   // time, price, the bonus coming
+		string shown = Program.Screen();
+		Assert.Matches(@"timeText: \d+:\d+\n  gemCount: \d+\n  buttons: NextOrderItem\(Clone\)", shown);   // time, price, the bonus coming
+		Program.Command("wait 2");
+		Assert.True(string.CompareOrdinal(Regex.Match(Program.Screen(), @"timeText: \S+").Value, Regex.Match(shown, @"timeText: \S+").Value) < 0);   // its time counts down
 		Program.Command("click NextOrderItem(Clone)");
 		Assert.DoesNotContain("#!#", Program.Screen());   // its hint
 		Program.Command("click extendButton");
