@@ -23,7 +23,7 @@ public class DragItemPrefab : ClickableItemPrefab, IBeginDragHandler, IDragHandl
 	/// True while the icon is being dragged.
 	/// </summary>
 	[System.NonSerialized]
-	public bool isDrug;
+	public bool isDragged;
 
 	/// <summary>
 	/// Only an active item can be dragged.
@@ -63,7 +63,7 @@ public class DragItemPrefab : ClickableItemPrefab, IBeginDragHandler, IDragHandl
 	{
 		if (imageHome == null)
 			imageHome = image.transform.parent;
-		isDrug = false;
+		isDragged = false;
 		ReturnImage();
 	}
 
@@ -71,7 +71,7 @@ public class DragItemPrefab : ClickableItemPrefab, IBeginDragHandler, IDragHandl
 	{
 		if (!Active)
 			return;
-		isDrug = true;
+		isDragged = true;
 		FindCanvas();
 		image.transform.SetParent(DragParent, true);
 		image.transform.SetAsLastSibling();
@@ -94,7 +94,7 @@ public class DragItemPrefab : ClickableItemPrefab, IBeginDragHandler, IDragHandl
 	/// </summary>
 	public virtual void OnEndDrag(PointerEventData eventData)
 	{
-		isDrug = false;
+		isDragged = false;
 		ReturnImage();
 		MinIcon();
 		if (Active && UIEventManager.onReciepeDragEnd != null)

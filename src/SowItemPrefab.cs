@@ -110,7 +110,7 @@ public class SowItemPrefab : DragItemPrefab
     {
         if (Active)
         {
-            isDrug = true;
+            isDragged = true;
             image.transform.SetParent(DragParent, true);
             image.transform.SetAsLastSibling();
             if (UIEventManager.onReciepeDragStart != null)
@@ -166,11 +166,11 @@ public class SowItemPrefab : DragItemPrefab
     {
 
         // A press that never turned into a drag counts as a tap and shows the hint.
-        if (!isDrug)
+        if (!isDragged)
         {
             ShowHint();
         }
-        isDrug = false;
+        isDragged = false;
     }
 
 }

@@ -127,7 +127,7 @@ public abstract class UIFeedBase : WindowBase, ITargetedWindow {
     arrowAnimator.SetActive(false);
     var prefabList = GetComponentsInChildren<DragItemPrefab>();
     foreach ( var item in prefabList ) {
-      if ( !item.isDrug ) {
+      if ( !item.isDragged ) {
         item.gameObject.SetActive ( false );
       } else {
         item.ActiveBG ( false );
@@ -437,7 +437,7 @@ public abstract class UIFeedBase : WindowBase, ITargetedWindow {
     base.Close();
     var prefabList = GetComponentsInChildren<DragItemPrefab>();
     foreach ( var item in prefabList ) {
-      if ( !item.isDrug ) {
+      if ( !item.isDragged ) {
         item.gameObject.SetActive ( false );
       } else {
         item.OnEndDrag( null );
