@@ -169,15 +169,15 @@ public class UIAborigeneShip : WindowBase
         {
             return 0;
         }
-        int num = 0;
+        int total = 0;
         foreach (Item item in this.exportItemArray)
         {
             if (item != null && !object.ReferenceEquals(item, _item) && _item.id == item.id)
             {
-                num += item.Count;
+                total += item.Count;
             }
         }
-        return num;
+        return total;
     }
 
     /// <summary>
@@ -223,50 +223,50 @@ public class UIAborigeneShip : WindowBase
     private void Refresh()
     {
         List<Item> reward = Trader.Current.Reward;
-        int num = 0;
+        int coinSlots = 0;
         if (reward != null && reward.Count > 0)
         {
             foreach (Item item in reward)
             {
-                AborigeneBox uI_AborigeneBox = (AborigeneBox)this.itemsExport.getElement(num, true);
-                uI_AborigeneBox.ShowCoin(item);
-                num++;
+                AborigeneBox coinBox = (AborigeneBox)this.itemsExport.getElement(coinSlots, true);
+                coinBox.ShowCoin(item);
+                coinSlots++;
             }
         }
-        for (int i = 0; i < num && i < this.exportItemArray.Length; i++)
+        for (int i = 0; i < coinSlots && i < this.exportItemArray.Length; i++)
         {
             this.exportItemArray[i] = null;
         }
-        for (int i = num; i < this.exportItemArray.Length; i++)
+        for (int i = coinSlots; i < this.exportItemArray.Length; i++)
         {
             // Ids of 0 or less are treated as having no stock, so the slot gets emptied.
-            int num2 = (this.exportItemArray[i] != null) ? this.exportItemArray[i].id : -1;
-            int num3 = (num2 > 0) ? Player.Current.Items.ItemCount(num2) : 0;
-            AborigeneBox uI_AborigeneBox2 = (AborigeneBox)this.itemsExport.getElement(i, true);
-            if (this.exportItemArray[i] == null || num3 <= 0)
+            int itemId = (this.exportItemArray[i] != null) ? this.exportItemArray[i].id : -1;
+            int inStock = (itemId > 0) ? Player.Current.Items.ItemCount(itemId) : 0;
+            AborigeneBox box = (AborigeneBox)this.itemsExport.getElement(i, true);
+            if (this.exportItemArray[i] == null || inStock <= 0)
             {
-                uI_AborigeneBox2.ShowEmpty();
+                box.ShowEmpty();
                 this.exportItemArray[i] = null;
             }
             else
             {
                 // Cuts a slot down to what the player owns now; 10 loaded with 6 in stock becomes
                 // a new Item of 6, and the original object is left unchanged.
-                if (this.exportItemArray[i].Count > num3)
+                if (this.exportItemArray[i].Count > inStock)
                 {
-                    this.exportItemArray[i] = new Item(num2, num3);
+                    this.exportItemArray[i] = new Item(itemId, inStock);
                 }
-                uI_AborigeneBox2.ShowItem(this.exportItemArray[i]);
+                box.ShowItem(this.exportItemArray[i]);
             }
         }
         // The import list is cleared and rebuilt, while the export elements are reused by index.
         this.itemsImport.Clear(0);
-        int num4 = 0;
+        int index = 0;
         foreach (Trader.ItemFlagged itemFlagged in Trader.Current.Items)
         {
-            SaleAborigeneBox uI_SaleAborigeneBox = (SaleAborigeneBox)this.itemsImport.getElement(num4, true);
-            uI_SaleAborigeneBox.ShowItem(itemFlagged);
-            num4++;
+            SaleAborigeneBox saleBox = (SaleAborigeneBox)this.itemsImport.getElement(index, true);
+            saleBox.ShowItem(itemFlagged);
+            index++;
         }
         // Wait time and departure text are computed after the slot cleanup above, so they use the
         // trimmed counts.
@@ -296,28 +296,27 @@ public class UIAborigeneShip : WindowBase
     /// Only negative counts, which are removals, are handled. The removed amount is taken from
     /// matching slots in slot order until it is used up.
     /// </summary>
-    private void ItemUpdate(int pId, int removedCount, StatisticTag pStatisticTag)
+    private void ItemUpdate(int pId, int change, StatisticTag pStatisticTag)
     {
-        if (removedCount < 0)
+        if (change < 0)
         {
-            int num = -1 * removedCount;
+            int toRemove = -1 * change;
             for (int i = 0; i < this.exportItemArray.Length; i++)
             {
                 Item item = this.exportItemArray[i];
-                if (item != null && item.id == pId && num > 0)
+                if (item != null && item.id == pId && toRemove > 0)
                 {
-                    if (item.Count > num)
+                    if (item.Count > toRemove)
                     {
                         int count = item.Count;
-                        Item item2 = new Item(item.id, count - num);
-                        this.exportItemArray[i] = item2;
-                        // Here num drops by the whole original count, which makes it zero or
+                        this.exportItemArray[i] = new Item(item.id, count - toRemove);
+                        // Here toRemove drops by the whole original count, which makes it zero or
                         // negative, so no later slot is reduced.
-                        num -= count;
+                        toRemove -= count;
                     }
                     else
                     {
-                        num -= item.Count;
+                        toRemove -= item.Count;
                         this.exportItemArray[i] = null;
                     }
                 }
