@@ -54,19 +54,19 @@ public class SpinePerson : MonoBehaviour
 		SkeletonDataAsset skeletonDataAsset = _anim.skeletonDataAsset;
 		SkeletonData skeletonData = skeletonDataAsset.GetSkeletonData(true);
 		SlotData slotData = null;
-		int num = 0;
-		int num2 = 0;
-		while (num2 < skeletonData.Slots.Count)
+		int slotIndex = 0;
+		int index = 0;
+		while (index < skeletonData.Slots.Count)
 		{
-			SlotData slotData2 = skeletonDataAsset.GetSkeletonData(true).Slots[num2];
-			BoneData boneData = slotData2.BoneData;
-			if (boneData.Name == _boneName && slotData2.Name == _slotName)
+			SlotData candidate = skeletonDataAsset.GetSkeletonData(true).Slots[index];
+			BoneData boneData = candidate.BoneData;
+			if (boneData.Name == _boneName && candidate.Name == _slotName)
 			{
-				slotData = slotData2;
-				num = num2;
+				slotData = candidate;
+				slotIndex = index;
 				break;
 			}
-			num2++;
+			index++;
 		}
 		if (slotData == null)
 		{
@@ -74,10 +74,10 @@ public class SpinePerson : MonoBehaviour
 			return null;
 		}
 		Skin skin = skeletonData.FindSkin("default");
-		RegionAttachment region = skin.GetAttachment(num, slotData.AttachmentName) as RegionAttachment;
+		RegionAttachment region = skin.GetAttachment(slotIndex, slotData.AttachmentName) as RegionAttachment;
 		if (region == null)
 		{
-			region = (skin.GetAttachment(num, slotData.Name) as RegionAttachment);
+			region = (skin.GetAttachment(slotIndex, slotData.Name) as RegionAttachment);
 		}
 		if (_tk2d_atlas == null)
 		{
@@ -110,19 +110,19 @@ public class SpinePerson : MonoBehaviour
 		SkeletonDataAsset skeletonDataAsset = _anim.skeletonDataAsset;
 		SkeletonData skeletonData = skeletonDataAsset.GetSkeletonData(true);
 		SlotData slotData = null;
-		int num = 0;
-		int num2 = 0;
-		while (num2 < skeletonData.Slots.Count)
+		int slotIndex = 0;
+		int index = 0;
+		while (index < skeletonData.Slots.Count)
 		{
-			SlotData slotData2 = skeletonDataAsset.GetSkeletonData(true).Slots[num2];
-			BoneData boneData = slotData2.BoneData;
+			SlotData candidate = skeletonDataAsset.GetSkeletonData(true).Slots[index];
+			BoneData boneData = candidate.BoneData;
 			if (boneData.Name == _boneName)
 			{
-				slotData = slotData2;
-				num = num2;
+				slotData = candidate;
+				slotIndex = index;
 				break;
 			}
-			num2++;
+			index++;
 		}
 		if (slotData == null)
 		{
@@ -130,10 +130,10 @@ public class SpinePerson : MonoBehaviour
 			return null;
 		}
 		Skin skin = skeletonData.FindSkin("default");
-		RegionAttachment region = skin.GetAttachment(num, slotData.AttachmentName) as RegionAttachment;
+		RegionAttachment region = skin.GetAttachment(slotIndex, slotData.AttachmentName) as RegionAttachment;
 		if (region == null)
 		{
-			region = (skin.GetAttachment(num, slotData.Name) as RegionAttachment);
+			region = (skin.GetAttachment(slotIndex, slotData.Name) as RegionAttachment);
 		}
 		if (_tk2d_atlas == null)
 		{
@@ -150,26 +150,26 @@ public class SpinePerson : MonoBehaviour
 			Debug.LogError("Error: Cant change bone texture, sprite with name '" + _spriteName + "' not found!");
 			return region;
 		}
-		Vector2 v = new Vector2(1f, 1f);
-		Vector2 v2 = new Vector2(0f, 0f);
+		Vector2 uvMin = new Vector2(1f, 1f);
+		Vector2 uvMax = new Vector2(0f, 0f);
 		// This finds the bounding UV rectangle of the sprite, whatever order its corners are
 		// stored in.
 		for (int i = 0; i < spriteDefinition.uvs.Length; i++)
 		{
-			Vector2 v3 = spriteDefinition.uvs[i];
-			v = Vector2.Min(v, v3);
-			v2 = Vector2.Max(v2, v3);
+			Vector2 uv = spriteDefinition.uvs[i];
+			uvMin = Vector2.Min(uvMin, uv);
+			uvMax = Vector2.Max(uvMax, uv);
 		}
 		// For tk2d-rotated sprites, swapping the u bounds and passing the flag lets Spine rotate
 		// the UVs to match.
-		bool flag = spriteDefinition.flipped == tk2dSpriteDefinition.FlipMode.Tk2d;
-		if (flag)
+		bool rotated = spriteDefinition.flipped == tk2dSpriteDefinition.FlipMode.Tk2d;
+		if (rotated)
 		{
-			float x = v.x;
-			v.x = v2.x;
-			v2.x = x;
+			float x = uvMin.x;
+			uvMin.x = uvMax.x;
+			uvMax.x = x;
 		}
-		region.SetUVs(v.x, v2.y, v2.x, v.y, flag);
+		region.SetUVs(uvMin.x, uvMax.y, uvMax.x, uvMin.y, rotated);
 		// Bounds are stored in local units, so dividing by texel size gives pixels: 0.64 / 0.01 =
 		// 64.
 		region.RegionOriginalWidth = (int)(spriteDefinition.untrimmedBoundsData[1].x / spriteDefinition.texelSize.x);
@@ -179,23 +179,23 @@ public class SpinePerson : MonoBehaviour
 		// The offset is the trimmed left edge minus the untrimmed left edge. With an untrimmed
 		// rect at centre 0, size 1 (edge -0.5), a trimmed rect at centre 0.1, size 0.6 (edge
 		// -0.2), and texel size 0.01, the offset is 0.3 / 0.01 = 30 px.
-		float num3 = spriteDefinition.untrimmedBoundsData[0].x - spriteDefinition.untrimmedBoundsData[1].x / 2f;
-		float num4 = spriteDefinition.boundsData[0].x - spriteDefinition.boundsData[1].x / 2f;
-		region.RegionOffsetX = (int)((num4 - num3) / spriteDefinition.texelSize.x);
-		float num5 = spriteDefinition.untrimmedBoundsData[0].y - spriteDefinition.untrimmedBoundsData[1].y / 2f;
-		float num6 = spriteDefinition.boundsData[0].y - spriteDefinition.boundsData[1].y / 2f;
-		region.RegionOffsetY = (int)((num6 - num5) / spriteDefinition.texelSize.y);
+		float untrimmedLeft = spriteDefinition.untrimmedBoundsData[0].x - spriteDefinition.untrimmedBoundsData[1].x / 2f;
+		float trimmedLeft = spriteDefinition.boundsData[0].x - spriteDefinition.boundsData[1].x / 2f;
+		region.RegionOffsetX = (int)((trimmedLeft - untrimmedLeft) / spriteDefinition.texelSize.x);
+		float untrimmedBottom = spriteDefinition.untrimmedBoundsData[0].y - spriteDefinition.untrimmedBoundsData[1].y / 2f;
+		float trimmedBottom = spriteDefinition.boundsData[0].y - spriteDefinition.boundsData[1].y / 2f;
+		region.RegionOffsetY = (int)((trimmedBottom - untrimmedBottom) / spriteDefinition.texelSize.y);
 		region.RendererObject = spriteDefinition.material;
 		// Converts tk2d pixel values to skeleton units. With invOrthoSize 0.5 and halfTargetHeight
 		// 20, one pixel is 0.1, so a width of 64 becomes 6.4 at skeleton scale 1.
-		float num7 = 1f / (_tk2d_atlas.invOrthoSize * (float)_tk2d_atlas.halfTargetHeight) * skeletonDataAsset.scale;
-		region.x = _x * num7;
-		region.y = _y * num7;
+		float unitsPerPixel = 1f / (_tk2d_atlas.invOrthoSize * _tk2d_atlas.halfTargetHeight) * skeletonDataAsset.scale;
+		region.x = _x * unitsPerPixel;
+		region.y = _y * unitsPerPixel;
 		region.scaleX = _scaleX;
 		region.scaleY = _scaleY;
 		region.rotation = _rotation;
-		region.width = _width * num7;
-		region.height = _height * num7;
+		region.width = _width * unitsPerPixel;
+		region.height = _height * unitsPerPixel;
 		region.UpdateOffset();
 		return region;
 	}
@@ -209,41 +209,40 @@ public class SpinePerson : MonoBehaviour
 	{
 		// Any old container is destroyed first, so repeated calls do not stack duplicate effect
 		// instances.
-		Transform transform = base.transform.Find("effects");
-		GameObject gameObject = null;
-		if (transform != null)
+		Transform oldEffects = base.transform.Find("effects");
+		if (oldEffects != null)
 		{
-			UnityEngine.Object.DestroyImmediate(transform.gameObject, false);
+			UnityEngine.Object.DestroyImmediate(oldEffects.gameObject, false);
 		}
-		gameObject = new GameObject("effects");
-		gameObject.transform.parent = base.transform;
-		gameObject.transform.localPosition = Vector3.zero;
-		gameObject.transform.localScale = Vector3.one;
-		gameObject.transform.localRotation = Quaternion.identity;
+		GameObject effects = new GameObject("effects");
+		effects.transform.parent = base.transform;
+		effects.transform.localPosition = Vector3.zero;
+		effects.transform.localScale = Vector3.one;
+		effects.transform.localRotation = Quaternion.identity;
 		this.bones = this.spine_anim.skeleton.Bones;
 		int count = this.bones.Count;
-		Dictionary<string, Bone> dictionary = new Dictionary<string, Bone>();
+		Dictionary<string, Bone> bonesByName = new Dictionary<string, Bone>();
 		for (int i = 0; i < count; i++)
 		{
 			// Add throws if two bones share a name.
-			dictionary.Add(this.bones[i].Data.Name, this.bones[i]);
+			bonesByName.Add(this.bones[i].Data.Name, this.bones[i]);
 		}
 		for (int j = 0; j < this.linked_effects.Count; j++)
 		{
 			SpinePersonEffect spinePersonEffect = this.linked_effects[j];
 			if (spinePersonEffect != null && spinePersonEffect.effect_prefab != null)
 			{
-				GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(spinePersonEffect.effect_prefab);
-				spinePersonEffect.effect = gameObject2;
-				gameObject2.transform.parent = gameObject.transform;
+				GameObject effect = UnityEngine.Object.Instantiate<GameObject>(spinePersonEffect.effect_prefab);
+				spinePersonEffect.effect = effect;
+				effect.transform.parent = effects.transform;
 				// If the bone name is not found, the bone stays unset and update falls back to
 				// following this object's transform.
-				if (dictionary.ContainsKey(spinePersonEffect.bone_name))
+				if (bonesByName.ContainsKey(spinePersonEffect.bone_name))
 				{
-					spinePersonEffect.bone = dictionary[spinePersonEffect.bone_name];
+					spinePersonEffect.bone = bonesByName[spinePersonEffect.bone_name];
 					spinePersonEffect.bone_id = this.bones.IndexOf(spinePersonEffect.bone);
 				}
-				spinePersonEffect.scale = gameObject2.transform.localScale;
+				spinePersonEffect.scale = effect.transform.localScale;
 				spinePersonEffect.update(base.transform);
 			}
 		}
@@ -337,39 +336,39 @@ public class SpinePersonEffect
 				// A bone at rotation 0 points along x. Subtracting 90 lines the effect's up axis
 				// up with the bone.
 				eulerAngles.z += this.bone.WorldRotation - 90f;
-				Quaternion localRotation = this.effect.transform.rotation;
-				localRotation.eulerAngles = eulerAngles;
+				Quaternion effectRotation = this.effect.transform.rotation;
+				effectRotation.eulerAngles = eulerAngles;
 				// The pivot turns with the bone only, before the extra rotation is added below.
-				Vector3 rhs = localRotation * this.pivot;
+				Vector3 turnedPivot = effectRotation * this.pivot;
 				// Bone coordinates are in skeleton space, so they are scaled and rotated like this
 				// object and then offset by its position.
-				Vector3 a = _transform.rotation * Vector3.Scale(new Vector3(this.bone.WorldX, this.bone.WorldY) + rhs, _transform.localScale);
+				Vector3 position = _transform.rotation * Vector3.Scale(new Vector3(this.bone.WorldX, this.bone.WorldY) + turnedPivot, _transform.localScale);
 				eulerAngles += this.rotation;
-				localRotation.eulerAngles = eulerAngles;
-				this.effect.transform.localRotation = localRotation;
-				a += _transform.position;
+				effectRotation.eulerAngles = eulerAngles;
+				this.effect.transform.localRotation = effectRotation;
+				position += _transform.position;
 				// If z_free is false, depth is pinned to fixed_z so the effect does not take the
 				// bone's z.
 				if (!this.z_free)
 				{
-					a.z = this.fixed_z;
+					position.z = this.fixed_z;
 				}
-				this.effect.transform.position = a;
+				this.effect.transform.position = position;
 				this.effect.transform.localScale = Vector3.Scale(this.to_scale, this.scale);
 			}
 			else
 			{
-				Quaternion localRotation2 = _transform.rotation;
-				localRotation2.eulerAngles += this.rotation;
-				this.effect.transform.rotation = localRotation2;
-				Vector3 a2 = _transform.position + this.pivot;
+				Quaternion effectRotation = _transform.rotation;
+				effectRotation.eulerAngles += this.rotation;
+				this.effect.transform.rotation = effectRotation;
+				Vector3 position = _transform.position + this.pivot;
 				if (!this.z_free)
 				{
-					a2.z = this.fixed_z;
+					position.z = this.fixed_z;
 				}
-				this.effect.transform.position = a2;
-				Vector3 a3 = Vector3.Scale(_transform.localScale, this.scale);
-				this.effect.transform.localScale = Vector3.Scale(a3, this.to_scale);
+				this.effect.transform.position = position;
+				Vector3 scaled = Vector3.Scale(_transform.localScale, this.scale);
+				this.effect.transform.localScale = Vector3.Scale(scaled, this.to_scale);
 			}
 		}
 	}
