@@ -31,28 +31,28 @@ public static class SwipeDistance
 
 	private static void OnDrag(EntityView _view)
 	{
-		Vector3 vector = GameCamera.instance.camera.MouseViewport();
+		Vector3 viewportPoint = GameCamera.instance.camera.MouseViewport();
 		// The first drag event on an entity only records a start point.
 		if (!SlideDistanceTemp.ContainsKey(_view.Entity))
 		{
-			SlideDistanceTemp.Add(_view.Entity, vector);
+			SlideDistanceTemp.Add(_view.Entity, viewportPoint);
 			return;
 		}
-		float num = (vector - SlideDistanceTemp[_view.Entity]).magnitude;
+		float distance = (viewportPoint - SlideDistanceTemp[_view.Entity]).magnitude;
 		// Moves under 0.001 viewport units leave the stored point unchanged, so slow drags still
 		// add up once they pass the threshold.
-		if (!(num < 0.001f))
+		if (!(distance < 0.001f))
 		{
 			int id = _view.Entity.EntityData.id;
-			SlideDistanceTemp[_view.Entity] = vector;
+			SlideDistanceTemp[_view.Entity] = viewportPoint;
 			if (SlideDistance.ContainsKey(id))
 			{
 				// Viewport units are scaled by 100, so a swipe across the full screen adds 100.
-				SlideDistance[id] += num * 100f;
+				SlideDistance[id] += distance * 100f;
 			}
 			else
 			{
-				SlideDistance.Add(id, num * 100f);
+				SlideDistance.Add(id, distance * 100f);
 			}
 		}
 	}
@@ -63,7 +63,7 @@ public static class SwipeDistance
 		JsonArray jsonArray = new JsonArray(SlideDistance.Count);
 		foreach (KeyValuePair<int, float> item in SlideDistance)
 		{
-			JsonObject item2 = new JsonObject
+			JsonObject entry = new JsonObject
 			{
 				{
 					"i",
@@ -74,7 +74,7 @@ public static class SwipeDistance
 					Mathf.FloorToInt(item.Value)
 				}
 			};
-			jsonArray.Add(item2);
+			jsonArray.Add(entry);
 		}
 		jsonObject["d"] = jsonArray;
 		return jsonObject;
@@ -90,12 +90,12 @@ public static class SwipeDistance
 		{
 			return;
 		}
-		foreach (JsonObject item in (List<object>)jsonArray)
+		foreach (JsonObject item in jsonArray)
 		{
-			int num = Mimenia.SDK.JSONHelper.Get(item, "i", -1);
-			if (num >= 0)
+			int id = Mimenia.SDK.JSONHelper.Get(item, "i", -1);
+			if (id >= 0)
 			{
-				SlideDistance.Add(num, Mimenia.SDK.JSONHelper.Get(item, "v", 0f));
+				SlideDistance.Add(id, Mimenia.SDK.JSONHelper.Get(item, "v", 0f));
 			}
 		}
 	}
