@@ -138,7 +138,7 @@ public class UILoadGoods : MonoBehaviour
         {
             if (this.progressBar != null)
             {
-                this.progressBar.SetAnimated((this.currentMax <= 0) ? 0f : (float)this.currentCount / (float)this.currentMax, 1f, new Easing.EaseFunction(Easing.easeOutBounce));
+                this.progressBar.SetAnimated((this.currentMax <= 0) ? 0f : (float)this.currentCount / this.currentMax, 1f, new Easing.EaseFunction(Easing.easeOutBounce));
             }
             this.itemLoadProgressText.text = this.currentCount + "/" + this.currentMax;
             this.priceText.text = ((this.currentCount <= 0) ? "0" : this.priceCalculator(new Item(this.itemSelected, this.currentCount)).Count.ToString());
@@ -164,7 +164,7 @@ public class UILoadGoods : MonoBehaviour
         {
             return;
         }
-        bool flag = this.itemSelected != _item;
+        bool changed = this.itemSelected != _item;
         this.itemSelected = _item;
         if (this.itemSelected == null)
         {
@@ -176,16 +176,16 @@ public class UILoadGoods : MonoBehaviour
         }
         else
         {
-            int num = Player.Current.Items.ItemCount(this.itemSelected.id);
-            int num2 = this.loadedCount(this.itemSelected, this.itemTarget);
-            if (flag)
+            int inStock = Player.Current.Items.ItemCount(this.itemSelected.id);
+            int loadedElsewhere = this.loadedCount(this.itemSelected, this.itemTarget);
+            if (changed)
             {
                 this.itemNameText.text = this.itemSelected.name.CapitalLocalize();
                 this.itemImage.enabled = true;
                 this.itemImage.sprite = this.itemSelected.icon;
                 // The max is stock minus units loaded elsewhere, capped by the limiter. It can be
                 // zero or negative, and then the count becomes 0.
-                this.currentMax = Math.Min(this.itemLimiter(this.itemSelected), num - num2);
+                this.currentMax = Math.Min(this.itemLimiter(this.itemSelected), inStock - loadedElsewhere);
                 // A fresh pick with anything available starts at least at 1.
                 this.currentCount = ((this.currentMax <= 0) ? 0 : Mathf.Max(1, this.currentCount));
             }
