@@ -30,7 +30,7 @@ public class UISpeedUpAborigebe : WindowBase
         while (!Trader.Current.IsAvailable)
         {
             int sec = Mathf.CeilToInt((float)(Trader.Current.NextAvailable - DateTime.Now).TotalSeconds);
-            this.PriceText.text = GamePricing.SpeedUpPrice((float)sec).ToString();
+            this.PriceText.text = GamePricing.SpeedUpPrice(sec).ToString();
             this.TimerText.text = Clocks.SecToTime(sec);
             yield return null;
         }
@@ -47,8 +47,7 @@ public class UISpeedUpAborigebe : WindowBase
     {
         // When the next availability time has already passed, a message is shown instead of
         // opening.
-        bool flag = Trader.Current.NextAvailable >= DateTime.Now;
-        if (flag)
+        if (Trader.Current.NextAvailable >= DateTime.Now)
         {
             base.Open();
         }
@@ -69,8 +68,8 @@ public class UISpeedUpAborigebe : WindowBase
         // whether the payment succeeds or not.
         this.SpeedUpButton.onClick.AddListener(delegate ()
         {
-            int price = Mathf.CeilToInt((float)(Trader.Current.NextAvailable - DateTime.Now).TotalSeconds);
-            Payment.Pay(new Item(Player.Current.Items.Gems.id, GamePricing.SpeedUpPrice((float)price)), StatisticTag.SPEEDUP_TRADER, new Payment.EventHandler(Trader.Current.SpeedUp), null, Trader.Current.gameObject);
+            int sec = Mathf.CeilToInt((float)(Trader.Current.NextAvailable - DateTime.Now).TotalSeconds);
+            Payment.Pay(new Item(Player.Current.Items.Gems.id, GamePricing.SpeedUpPrice(sec)), StatisticTag.SPEEDUP_TRADER, new Payment.EventHandler(Trader.Current.SpeedUp), null, Trader.Current.gameObject);
             this.Close();
         });
     }
