@@ -163,8 +163,7 @@ public class ClickerArea : MonoBehaviour, ISerializationCallbackReceiver
 				foreach (ClickerManager.ClickerObjectInfo inf in grp.Group.Clickers)
 					info.Add(new ParsedInfo(grp, inf));
 
-		int num = objects.Count;
-		if (num >= MaxCount)
+		if (objects.Count >= MaxCount)
 			return;
 
 		if (_onlyOne)

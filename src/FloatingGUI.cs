@@ -421,7 +421,7 @@ public class FloatingGUI : MonoBehaviour
                 return;
             }
 
-            bool flag = true;
+            bool isFirst = true;
 
             for (int i = 0; i < Items.Count; i++)
             {
@@ -429,11 +429,11 @@ public class FloatingGUI : MonoBehaviour
 
                 if (item.IsActive && item.IsVisible)
                 {
-                    item.gameObject.SetActive(flag);
+                    item.gameObject.SetActive(isFirst);
 
-                    OnVisibility.Execute(item, flag);
+                    OnVisibility.Execute(item, isFirst);
 
-                    flag = false;
+                    isFirst = false;
                 }
                 else
                 {

@@ -103,7 +103,7 @@ public class UIAchievementInterface : WindowBase
                 this.ShowAll();
             });
             // The remaining lines are spread over about half a second in total.
-            yield return new WaitForSeconds(0.5f / (float)tempList.Count);
+            yield return new WaitForSeconds(0.5f / tempList.Count);
         }
         this.StopAllCoroutines();
         yield break;
@@ -120,9 +120,9 @@ public class UIAchievementInterface : WindowBase
     /// </summary>
     private void CheckPosition(Vector2 scrollPos)
     {
-        for (int num = this.allAchievments.Count - 1; num >= 0; num--)
+        for (int i = this.allAchievments.Count - 1; i >= 0; i--)
         {
-            this.allAchievments[num].HideObj();
+            this.allAchievments[i].HideObj();
         }
     }
 

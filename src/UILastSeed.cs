@@ -51,8 +51,8 @@ public partial class UILastSeed : WindowBase {
     void StartRandomAnimation() {
         // Random.Range with ints excludes the upper bound, so this picks animator states named "1"
         // through "4".
-        var num = UnityEngine.Random.Range(1, 5);
-        _myAnimator.CrossFade(num.ToString(), 0.0f);
+        var state = UnityEngine.Random.Range(1, 5);
+        _myAnimator.CrossFade(state.ToString(), 0.0f);
     }
 
     /// <summary>

@@ -30,8 +30,8 @@ public class VCSellEntities : VCReactor<VCSellEntities.Pack> {
 			// Goes from the last pack down to the player's one, selling the newest buildings until
 			// each pack's smaller limit is met, each at that pack's price.
 			for ( int packIndex = packs.IndexOf( packLast ), i = packs.Length - 1; i >= packIndex; i-- ) {
-				var num = i > packIndex ? Mathf.Min( packs.GetClamped( i - 1 ).maxSelfCount, packs[ i ].maxSelfCount ) : packs[ i ].maxSelfCount;
-				while ( entList.Count > num ) {
+				var maxCount = i > packIndex ? Mathf.Min( packs.GetClamped( i - 1 ).maxSelfCount, packs[ i ].maxSelfCount ) : packs[ i ].maxSelfCount;
+				while ( entList.Count > maxCount ) {
 					var ent = entList.Last();
 					Debug.Log( ent + " sold for " + packs[ i ].price );
 					EntitySeller.Sell( ent, new Item( ItemDatabase.instance.basicCurrencyId, packs[ i ].price ) );
