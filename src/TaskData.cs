@@ -97,8 +97,8 @@ public class TaskData : DatabaseEntry {
 		var L = Expression.Arg.Make("L", level);
 		var R = Expression.Arg.Make("R", UnityEngine.Random.value);
 
-		float orderPrice = (float)settings.TaskPrice.Evaluate(L, R);
-		float orderSize = (float)settings.TaskSize.Evaluate(L, R);
+		float orderPrice = settings.TaskPrice.Evaluate(L, R);
+		float orderSize = settings.TaskSize.Evaluate(L, R);
 
 		List<ItemData> goods;
 		if (_item != null) {
@@ -116,7 +116,7 @@ public class TaskData : DatabaseEntry {
 			var E = Expression.Arg.Make("E", data.expOnUse);
 			var l = Expression.Arg.Make("l", data.Level);
 			if (!string.IsNullOrEmpty(settings.TaskPositionPrice.Formula))
-				P = Expression.Arg.Make("P", (float)settings.TaskPositionPrice.Evaluate(P, S, L, R, E, l));
+				P = Expression.Arg.Make("P", settings.TaskPositionPrice.Evaluate(P, S, L, R, E, l));
 			int count = ToCount(settings.TaskItemCount.Evaluate(P,
 				Expression.Arg.Make("PF", orderPrice), S, Expression.Arg.Make("SF", orderSize),
 				L, R, Expression.Arg.Make("r", UnityEngine.Random.value), E, l));
@@ -141,10 +141,10 @@ public class TaskData : DatabaseEntry {
 				quest.rewards.Add(new QuestReward(currency.Type, total) { visibility = currency.Visibility });
 		}
 
-		float dropChance = (float)settings.ItemDropProbability.Evaluate(L, R,
+		float dropChance = settings.ItemDropProbability.Evaluate(L, R,
 			Expression.Arg.Make("P", totalPrice), Expression.Arg.Make("PF", orderPrice));
 		if (RewardList.Items.Count > 0 && UnityEngine.Random.value < dropChance) {
-			float rewardSize = (float)settings.RewardSize.Evaluate(L, R);
+			float rewardSize = settings.RewardSize.Evaluate(L, R);
 			int positions = Mathf.Max(1, settings.RewardPositionsMax.EvaluateToInt(L, R));
 			var rewards = Pick(RewardList, positions, settings.RewardWeightFormula, player, false);
 			foreach (var data in rewards) {
@@ -153,7 +153,7 @@ public class TaskData : DatabaseEntry {
 				var E = Expression.Arg.Make("E", data.expOnUse);
 				var l = Expression.Arg.Make("l", data.Level);
 				if (!string.IsNullOrEmpty(settings.RewardPositionPrice.Formula))
-					P = Expression.Arg.Make("P", (float)settings.RewardPositionPrice.Evaluate(P, S, L, R, E, l));
+					P = Expression.Arg.Make("P", settings.RewardPositionPrice.Evaluate(P, S, L, R, E, l));
 				int count = ToCount(settings.RewardItemCount.Evaluate(P,
 					Expression.Arg.Make("PF", orderPrice), S, Expression.Arg.Make("SF", rewardSize), L, R, E, l));
 				quest.rewards.Add(new QuestReward(data, count));
@@ -189,7 +189,7 @@ public class TaskData : DatabaseEntry {
 			if (!available) continue;
 			float w = entry.Weight;
 			if (!string.IsNullOrEmpty(_weight.Formula))
-				w = (float)_weight.Evaluate(
+				w = _weight.Evaluate(
 					Expression.Arg.Make("W", entry.Weight),
 					Expression.Arg.Make("l", data.Level),
 					Expression.Arg.Make("L", level),
