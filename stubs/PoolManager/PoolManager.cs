@@ -21,8 +21,7 @@ public class SpawnPoolsDict
 	public SpawnPool Create(string poolName)
 	{
 		var owner = new GameObject(poolName + "Pool");
-		var pool = owner.AddComponent<SpawnPool>();
-		return pool;
+		return owner.AddComponent<SpawnPool>();
 	}
 
 	public SpawnPool this[string poolName]

@@ -6,7 +6,7 @@ namespace UnityEngine
 	{
 		internal static double s_Time;
 		internal static int s_FrameCount;
-		internal static float s_DeltaTime = 1f / 30f;
+		internal static float s_DeltaTime = EngineHost.FrameStep;
 
 		public static float time => (float)s_Time;
 		public static float realtimeSinceStartup => (float)s_Time;
