@@ -15,7 +15,11 @@ public class TutorialConditionEntityGot : TutorialCondition
     [Tooltip("Включать ли ещё не достроенные здания в расчёт?")]
     public bool IncludeNotComplete;
 
-	protected override void Begin()
+	/// <summary>
+	/// The entities of this kind the player has; ones still being built count only with
+	/// IncludeNotComplete.
+	/// </summary>
+	private int CountGot()
 	{
 		List<EntityBase> _entities = Player.Current.Entities.GetEntities(Entity);
 		int _tmp = 0;
@@ -27,8 +31,12 @@ public class TutorialConditionEntityGot : TutorialCondition
 			
 			++_tmp;
 	    }
+		return _tmp;
+	}
 
-        if (_tmp >= Count)
+	protected override void Begin()
+	{
+        if (CountGot() >= Count)
 		{
 			Complete();
 			return;
@@ -46,18 +54,7 @@ public class TutorialConditionEntityGot : TutorialCondition
 		if (!_isBuilt || _entityBase.EntityData != Entity) 
 			return;
 
-		List<EntityBase> _entities = Player.Current.Entities.GetEntities(Entity);
-		int _tmp = 0;
-
-		for (var i = _entities.Count - 1; i >= 0; i--)
-		{
-			if (!IncludeNotComplete & _entities[i] is EntityBuilder) 
-				continue;
-
-			++_tmp;
-		}
-
-		if (_tmp < Count)
+		if (CountGot() < Count)
 			return;
 
 		Complete();
