@@ -195,14 +195,6 @@ public class AnimatorResetter : MonoBehaviour
         if (Animator == null)
             return;
 
-        // The hierarchy is reset and rebound before the parameters are read, so the values read
-        // come from the rebound Animator.
-        if (cache != null)
-        {
-            cache.Apply(transform);
-            Animator.Rebind();
-        }
-
         if (m_Parameters != null)
         {
             foreach (var param in m_Parameters)
@@ -227,6 +219,14 @@ public class AnimatorResetter : MonoBehaviour
                 m_LayerStates[i].m_ShortNameHash = state.shortNameHash;
                 m_LayerStates[i].m_NormalizedTime = state.normalizedTime;
             }
+        }
+
+        // The hierarchy is reset and rebound only after the parameters and states are read, so
+        // the values saved are the ones the Animator had.
+        if (cache != null)
+        {
+            cache.Apply(transform);
+            Animator.Rebind();
         }
     }
 }
