@@ -150,9 +150,9 @@ public class FloatingGUI : MonoBehaviour
 
         Show(_owner, _target, hand);
 
-        // The hand is spawned without targets here; this call adds the first one, since the owner
-        // is now registered.
-        HandAppend(_owner, _target, _easer, _offset);
+        // Set already gave the hand its first target, so only the visibility is announced, as
+        // HandAppend does for the targets added after it.
+        OnVisibility.Execute(hand, true);
     }
 
     /// <summary>
