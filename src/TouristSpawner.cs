@@ -113,6 +113,9 @@ public class TouristSpawner : MonoBehaviour {
 
     bool isEnabled = true;
 
+    Action<Player, bool> onAfterLoaded, onBeforeLoad;
+    Action<Player> onSaved;
+
     /// <summary>
     /// Calculate total number of tourists in specified player's zoo. 
     /// Factors: player's level and current amount of objects in zoo
@@ -183,7 +186,7 @@ public class TouristSpawner : MonoBehaviour {
         
         Instance = this;
         
-        Player.OnAfterLoaded += delegate(Player _player, bool _b) {
+        Player.OnAfterLoaded += onAfterLoaded = delegate(Player _player, bool _b) {
             // Leftover tourists from a previous load are destroyed before the lists are rebuilt.
             if (existing != null && existing.Count > 0) {
                 Debug.LogWarning("Tourist still exists even after cleanup!");
@@ -234,11 +237,11 @@ public class TouristSpawner : MonoBehaviour {
             SpawnByShedule();
         };
 
-        Player.OnSaved += delegate(Player _player) {
+        Player.OnSaved += onSaved = delegate(Player _player) {
             if (Player.Active.IsCurrent()) SpawnByShedule();
         };
         
-        Player.OnBeforeLoad += delegate (Player _player, bool _b) {
+        Player.OnBeforeLoad += onBeforeLoad = delegate (Player _player, bool _b) {
             CleanupMobs(true);
         };
 
@@ -246,6 +249,9 @@ public class TouristSpawner : MonoBehaviour {
     }
 
     void OnDestroy() {
+        Player.OnAfterLoaded -= onAfterLoaded;
+        Player.OnSaved -= onSaved;
+        Player.OnBeforeLoad -= onBeforeLoad;
         PlayerData.SerializationUnsubscribe("tspw");
     }
 
@@ -368,6 +374,7 @@ public class TouristSpawner : MonoBehaviour {
     }
 
     void DoSpawn(Player _player) {
+        if (!isEnabled) return;
         if (loading != null) {
             StopCoroutine(loading);
         }
