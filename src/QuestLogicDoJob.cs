@@ -145,6 +145,7 @@ public class QuestLogicDoJob : QuestLogic<QuestLogicDoJob_Objective>
 
     protected override void OnEnd()
     {
+        base.OnEnd();
         switch (Job)
         {
             case JobKind.BeginJob:

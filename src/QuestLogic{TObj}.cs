@@ -112,6 +112,12 @@ public abstract class QuestLogic<TObj> : QuestLogic where TObj : Objective, new(
         InitObjectives();
     }
 
+    protected override void OnEnd()
+    {
+        // A stage stopped while still waiting for a level-up no longer hears it.
+        Mimenia.SDK.Player.OnLevelUp -= OnLvlUP;
+    }
+
     private void OnLvlUP(Mimenia.SDK.Player _player)
     {
         // Unsubscribe before OnBegin, which may subscribe again if nothing fits yet. Otherwise the
