@@ -56,11 +56,11 @@ public struct PackedLayoutPosition_UINT {
 		// whole word.
 		maskSelect = (~(uint.MaxValue << _bitSize) << bitOffset);
 	}
-	public ushort Set( uint _pack, uint _value ) {
+	public uint Set( uint _pack, uint _value ) {
 		if( _value > maxValue ) throw new ArgumentOutOfRangeException( "_value", "Maximum value is " + maxValue );
-		return (ushort)((_pack & (~maskSelect)) | (_value << bitOffset));
+		return (_pack & (~maskSelect)) | (_value << bitOffset);
 	}
-	public ushort Set( uint _pack, bool _value ) {
+	public uint Set( uint _pack, bool _value ) {
 		return Set(_pack, (uint)(_value ? 1 : 0));
 	}
 	public uint Get( uint _pack ) {
