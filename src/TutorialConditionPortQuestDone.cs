@@ -24,11 +24,11 @@ public class TutorialConditionPortQuestDone : TutorialCondition {
         Player.Current.Items.ItemsUpdatedEvent += Check;
         Player.Current.BoardQuests.OnQuestNew += Check;
 
+        addLacking = AddLackingItems;
         if (!mng.isReady) {
             mng.OnReady += Check;
             return;
         }
-        addLacking = AddLackingItems;
         if (ContinueIfAlreadyDone)
             Check(0, 0, 0);
     }
