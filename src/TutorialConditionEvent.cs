@@ -22,7 +22,7 @@ public class TutorialConditionEvent : TutorialCondition
 	//Владелец события будет добавлен сюда при Begin
 	private readonly List<object> InvokeTargets = new List<object>();
 	private EventInfo ev;
-	private System.Delegate del;
+	private readonly List<System.Delegate> dels = new List<System.Delegate>();
 	private byte invokeCount;
 	
 	protected override void Begin()
@@ -36,7 +36,6 @@ public class TutorialConditionEvent : TutorialCondition
 			Complete();
 			return;
 		}
-		del = Delegates.Make(ev, Invoked);
 		if (Type == EventType.Static)
 		{
 			InvokeTargets.Add(null);
@@ -76,24 +75,35 @@ public class TutorialConditionEvent : TutorialCondition
 			Complete();
 			return;
 		}
-		foreach (var invokeTarget in InvokeTargets)
-			ev.AddEventHandler(invokeTarget, del);
+		// Each target gets its own handler, so AllTargets can tell which of them fired.
+		dels.Clear();
+		for (var i = 0; i < InvokeTargets.Count; i++)
+		{
+			var index = i;
+			dels.Add(Delegates.Make(ev, () => Invoked(index)));
+			ev.AddEventHandler(InvokeTargets[i], dels[i]);
+		}
 	}
 
 	protected override void End()
 	{
 		for (var i = InvokeTargets.Count - 1; i >= 0; i--)
-			ev.RemoveEventHandler(InvokeTargets[i], del);
+			ev.RemoveEventHandler(InvokeTargets[i], dels[i]);
 	}
 
-	protected void Invoked()
+	protected void Invoked(int _index)
 	{
 		Debug.Log("Invoked!");
 		
 		if (Type != EventType.AllTargets)
 			Complete();
-		else if (++invokeCount >= InvokeTargets.Count)
-			Complete();
+		else
+		{
+			// A target counts once: its handler goes as soon as it has fired.
+			ev.RemoveEventHandler(InvokeTargets[_index], dels[_index]);
+			if (++invokeCount >= InvokeTargets.Count)
+				Complete();
+		}
 	}
 
 	public enum EventType
