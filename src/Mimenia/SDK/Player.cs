@@ -646,7 +646,8 @@ namespace Mimenia.SDK
         
         gotProfile = !string.IsNullOrEmpty(ServerDataTransfer.lastUID);
         // If a server profile can't be fetched and no fallback was asked for, the load stops
-        // before Active or any other state has changed.
+        // before Active has changed: Loaded stays false and UserId names the profile, which
+        // Players.WaitForLoad reports as not loaded.
         if (!gotProfile && !_loadDefaultOnError) yield break;
       }
       Active = this;
